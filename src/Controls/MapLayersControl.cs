@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using ZenreVik.Helpers;
+using SharpMap.Forms;
+using SharpMap.Layers;
+
+namespace ZenreVik.Controls
+{
+    /// <summary>
+    /// Class that will contain all the layerControl composing the layer list
+    /// </summary>
+    internal partial class MapLayersControl : UserControl
+    {
+        SharpMap.Forms.MapBox mapBox;
+        Tracer tracer;
+        /// <summary>
+        /// Initialize the class
+        /// </summary>
+        /// <param name="_mapBox"></param>
+        /// <param name="parent"></param>
+        internal MapLayersControl(MapBox _mapBox, ZenreVikRibbon parent)
+        {
+            // The tracer exists before the try, so a failing subscription can still be logged.
+            tracer = new Helpers.Tracer();
+            this.InitializeComponent();
+            try
+            {
+                this.mapBox = _mapBox;
+                // The ribbon passed here is the Parent whose mUiContext each new item later
+                // receives.
+                this.Parent = parent;
+                //Apply event handler on list change and remove to refresh layer controls
+                this.mapBox.Map.Layers.ListChanged += MapLayersChanged;
+                this.mapBox.Map.Layers.BeforeRemove += Layers_BeforeRemove;
+            }
+            catch (Exception ex)
+            {
+                tracer.Warn("MapLayersControl_Load Error", ex.Message);
+            }
+        }
+
+        #region Events
+
+        /// <summary>
+        /// Called when one of the layer has been removed
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="args"></param>
+        void Layers_BeforeRemove(object sender, ListChangedEventArgs args)
+        {
+            try
+            {
+                // The layer is read by OldIndex, so it must still be in the list at this point;
+                // indices out of range are ignored.
+                if (args.ListChangedType.Equals(ListChangedType.ItemDeleted) && args.OldIndex > -1 && args.OldIndex < this.mapBox.Map.Layers.Count)
+                {
+                    foreach (Control cntrl in this.flpLayers.Controls)
+                    {
+                        // Items are matched by layer name, ignoring case in the current culture,
+                        // so every item whose layer shares that name is removed.
+                        if ((cntrl is MapLayerItemControl) && (cntrl as MapLayerItemControl).Layer.LayerName.Equals(this.mapBox.Map.Layers[args.OldIndex].LayerName, StringComparison.CurrentCultureIgnoreCase))
+                        {
+                            ControlHelpers.InvokeIfRequired(flpLayers, c =>
+                             {
+                                 this.flpLayers.Controls.Remove(cntrl);
+                             });
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                tracer.ErrorLog("Layers_BeforeRemove", ex.Message);
+                if (ex.InnerException != null)
+                    tracer.ErrorLog("Layers_BeforeRemove", ex.InnerException.Message);
+                tracer.ErrorLog("Layers_BeforeRemove", ex.StackTrace);
+                tracer.ErrorLog("Layers_BeforeRemove", ex.Source);
+            }
+        }
+
+        /// <summary>
+        /// Called when the layer list change, used to refresh the MapLayerControl list when a layer is added or removed
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="args"></param>
+        void MapLayersChanged(object sender, ListChangedEventArgs args)
+        {
+            try
+            {
+
+                // Only additions and resets are handled here; deletions go through BeforeRemove
+                // and other change types are ignored.
+                if (args.ListChangedType.Equals(ListChangedType.ItemAdded))
+                {
+                    MapLayerItemControl MLI = null;
+                    // The item is built on the control's thread and then added to the panel in a
+                    // second call.
+                    ControlHelpers.InvokeIfRequired(this, c =>
+                    {
+                        MLI = new MapLayerItemControl(this, this.mapBox.Map.Layers[args.NewIndex] as Layer, this.mapBox, Parent.mUiContext);
+                        // Selection, label and watermark layers still get an item, hidden, so
+                        // panel positions stay aligned with the layer list.
+                        if (this.mapBox.Map.Layers[args.NewIndex].LayerName.Equals("Selection", StringComparison.CurrentCultureIgnoreCase) || this.mapBox.Map.Layers[args.NewIndex] is LabelLayer || this.mapBox.Map.Layers[args.NewIndex] is WatermarkLayer)
+                            MLI.Visible = false;
+                    });
+                    ControlHelpers.InvokeIfRequired(flpLayers, c =>
+                    {
+                        flpLayers.Controls.Add(MLI);
+                        if (this.mapBox.Map.Layers.Count > 1 && args.NewIndex > 0)
+                        {
+                            // The panel lists the top layer first: with 5 layers, index 4 goes to
+                            // slot 0 and index 2 to slot 2, while index 0 stays appended at the
+                            // bottom.
+                            int iIndex = this.mapBox.Map.Layers.Count - args.NewIndex - 1;
+                            flpLayers.Controls.SetChildIndex(MLI, iIndex > -1 ? iIndex : 0);
+                        }
+                    });
+
+                }
+                else if (args.ListChangedType.Equals(ListChangedType.Reset))
+                {
+                    // A reset empties the panel; items come back only through later ItemAdded
+                    // events.
+                    ControlHelpers.InvokeIfRequired(this.flpLayers, c => flpLayers.Controls.Clear());
+                }
+            }
+            catch (Exception ex)
+            {
+                tracer.ErrorLog("MapLayersChanged", ex.Message);
+                if (ex.InnerException != null)
+                    tracer.ErrorLog("MapLayersChanged", ex.InnerException.Message);
+                tracer.ErrorLog("MapLayersChanged", ex.StackTrace);
+                tracer.ErrorLog("MapLayersChanged", ex.Source);
+            }
+        }
+
+        /// <summary>
+        /// Performs a drag and drop operation on an instance of MapLayerItemControl
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void flowLayoutPanel1_DragDrop(object sender, DragEventArgs e)
+        {
+            try
+            {
+                MapLayerItemControl compDrag = ((MapLayerItemControl)e.Data.GetData(typeof(MapLayerItemControl)));
+                FlowLayoutPanel flowCont = (FlowLayoutPanel)sender;
+                Point _newLOcation = flowCont.PointToClient(new Point(e.X, e.Y));
+                Control cntr = flowCont.GetChildAtPoint(_newLOcation);
+                int NewIndex = flowCont.Controls.GetChildIndex(cntr, false);
+                MapLayerItemControl before = null, after = null;
+                Boolean IsAfter = false;
+                // The large start value lets the first visible item set the nearest edge.
+                double DistToTreshold = 99999;
+                
+                // Hidden items are skipped. An item under the pointer that sits below the dragged
+                // one is the target; otherwise the target is the last item passed, or the hit item
+                // with IsAfter set. With no hit, the target is the item with the nearest top or
+                // bottom edge.
+                foreach(Control ctrl in this.flpLayers.Controls)
+                {
+                        if (ctrl is MapLayerItemControl && ctrl.Visible)
+                        {
+                            if (ctrl.Bounds.Contains(_newLOcation))
+                            {
+                                if (this.flpLayers.Controls.GetChildIndex(ctrl, false) > this.flpLayers.Controls.GetChildIndex(compDrag, false))
+                                {
+                                    before = ctrl as MapLayerItemControl;
+                                    break;
+                                }
+                                else
+                                {
+                                    before = (after == null) ? ctrl as MapLayerItemControl : after;
+                                    IsAfter = (after == null);
+                                    break;
+                                }
+
+                            }
+                            else
+                            {
+                                if (Math.Abs(ctrl.Bounds.Top - _newLOcation.Y) < DistToTreshold)
+                                {
+                                    DistToTreshold = Math.Abs(ctrl.Bounds.Top - _newLOcation.Y);
+                                    before = ctrl as MapLayerItemControl;
+                                }
+
+                                if (Math.Abs(ctrl.Bounds.Bottom - _newLOcation.Y) < DistToTreshold)
+                                {
+                                    DistToTreshold = Math.Abs(ctrl.Bounds.Bottom - _newLOcation.Y);
+                                    before = ctrl as MapLayerItemControl;
+                                }
+
+                                after = ctrl as MapLayerItemControl;
+                            }
+                        }
+                    }
+            
+               
+                // Both layers must be in the list and differ, otherwise nothing moves.
+                int iLayDrag = this.mapBox.Map.Layers.IndexOf(compDrag.Layer);
+                int iLaybef = this.mapBox.Map.Layers.IndexOf(before.Layer);
+                if(iLaybef != iLayDrag && iLayDrag > -1 && iLaybef > -1)
+                {
+                    this.mapBox.Map.Layers.SetIndex(iLayDrag, iLaybef, IsAfter);
+                    // The map is redrawn so the new drawing order shows at once.
+                    this.mapBox.RaiseZoomHandler();
+                    this.mapBox.Refresh();
+                }
+
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Event to specify the drag operation
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+       
+        private void flpLayers_DragEnter(object sender, DragEventArgs e)
+        {
+
+            // Move is offered for any dragged data, whatever its type.
+            e.Effect = DragDropEffects.Move; 
+        }
+       
+        #endregion
+    }
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace ZenreVik.Helpers
+{
+    class MatrixCollection: List<MaxtrixResult>
+    {
+        internal void FromJson(dynamic Result)
+        {
+            if (Result != null)
+            {
+                // Any failure stops parsing, and the outer catch swallows it, so entries added
+                // before the failure stay in the list.
+                try
+                {
+                    if (Result.Response != null)
+                    {
+                        foreach (dynamic Response in Result.Response)
+                        {
+                            if (Response.Name == "MatrixEntry")
+                            {
+                                foreach (dynamic Item in Response.Value)
+                                {
+                                    MaxtrixResult R = new MaxtrixResult();
+                                    // Each field has its own try so that a missing or
+                                    // unconvertible value sets only that field. An index of -1
+                                    // marks it as unknown.
+                                    try{ R.StartIndex = Item.StartIndex; } catch { R.StartIndex = -1; }
+                                    try { R.DestinationIndex = Item.DestinationIndex; } catch { R.DestinationIndex = -1; }
+                                    if (Item.Route != null)
+                                    {
+                                        if (Item.Route.Summary != null)
+                                        {
+                                            try { R.Distance = Item.Route.Summary.Distance; } catch { R.Distance = 0; }
+                                            try { R.BaseTime = Item.Route.Summary.BaseTime; } catch { R.BaseTime = 0; }
+
+                                        }
+                                    }
+                                    // Added even without a route or summary.
+                                    Add(R);
+                                }
+                            }
+                        }
+                    }
+                }
+                catch { }
+            }          
+        }
+    }
+}

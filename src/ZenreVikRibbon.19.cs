@@ -1,0 +1,205 @@
+using ZenreVik.Helpers;
+using Microsoft.Office.Tools.Ribbon;
+using SharpMap;
+using SharpMap.Data;
+using SharpMap.Data.Providers;
+using SharpMap.Layers;
+using System;
+using System.Data;
+using System.Windows.Forms;
+using GeoAPI.Geometries;
+using System.Globalization;
+using NetTopologySuite.IO;
+using ZenreVik.Properties;
+using NetTopologySuite.Geometries;
+using static ZenreVik.Helpers.Globals;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
+using System.Net.Http;
+
+namespace ZenreVik
+{
+    public partial class ZenreVikRibbon
+    {
+        private sealed partial class ColumnPredicate
+        {
+            internal bool Matches(int c)
+            {
+                return Convert.ToString(c) == Column.Column;
+            }
+        }
+
+        private sealed class MapFormScope
+        {
+            public MapFormScope()
+            {
+            }
+        }
+
+        private sealed class LayerScope
+        {
+            public LayerScope()
+            {
+            }
+        }
+
+        private sealed partial class RowScope
+        {
+            public RowScope()
+            {
+            }
+
+            internal void AddRow(int r)
+            {
+                object val;
+                try
+                {
+                    // When there is more than one value, Xdata is read as a two-dimensional array
+                    // at [r, 1]. Otherwise it holds the single cell's value, which is also the
+                    // fallback if indexing throws.
+                    if (xDatalenght > 1)
+                    {
+                        val = um.Xdata[r, 1];
+                    }
+                    else
+                    {
+                        val = um.Xdata;
+                    }
+                }
+                catch
+                {
+                    try
+                    {
+                        val = um.Xdata;
+                    }
+                    catch
+                    {
+                        val = null;
+                    }
+                }
+
+                object val2;
+                try
+                {
+                    if (xDatalenght > 1)
+                    {
+                        val2 = um.Ydata[r, 1];
+                    }
+                    else
+                    {
+                        val2 = um.Ydata;
+                    }
+                }
+                catch
+                {
+                    try
+                    {
+                        val2 = um.Ydata;
+                    }
+                    catch
+                    {
+                        val2 = null;
+                    }
+                }
+
+                // The row is skipped if either coordinate cell is null.
+                if (val != null && val2 != null)
+                {
+                    double dblval;
+                    // Strings are parsed by Functions.StringToDouble. Other values are converted
+                    // with the invariant culture.
+                    if (Convert.ToString(val.GetType()) == typeof(string).ToString())
+                    {
+                        dblval = Functions.StringToDouble(Convert.ToString(val));
+                    }
+                    else
+                    {
+                        dblval = Convert.ToDouble(val, CultureInfo.InvariantCulture.NumberFormat);
+                    }
+
+                    double dblval2;
+                    if (Convert.ToString(val2.GetType()) == typeof(string).ToString())
+                    {
+                        dblval2 = Functions.StringToDouble(Convert.ToString(val2));
+                    }
+                    else
+                    {
+                        dblval2 = Convert.ToDouble(val2, CultureInfo.InvariantCulture.NumberFormat);
+                    }
+
+                    int r2 = default(int);
+                    // Maps the data index to a worksheet row. For example, rangeStartRow 5,
+                    // iStartRow 1 and r 3 give r2 = 7.
+                    r2 = rangeStartRow + r - um.ul.iStartRow;
+                    // A zero in either coordinate counts as empty, and values at or below -2000000
+                    // are rejected. The Find lookup on r2 keeps a row that is already in the table
+                    // from being added twice.
+                    if (dblval != 0.0 && dblval2 != 0.0 && dblval > -2000000.0 && dblval2 > -2000000.0 && ((DataTable)um.ul.VDO.fdt).Rows.Find(r2) == null)
+                    {
+                        NetTopologySuite.Geometries.Point point;
+                        // Map projections are compared by reference, not by value.
+                        if (um.ul.addLayerResults.projection.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase) && (object)um.ul.uk.mapForm.mapProjection != (object)um.ul.uk.mapForm.epsg28992)
+                        {
+                            double lat;
+                            double lon;
+                            // The casts to int drop any fractional part of the RD coordinates.
+                            CoordinateTransform.RDToLatLong((int)dblval, (int)dblval2, out lat, out lon);
+                            // Point takes x first, so longitude comes before latitude.
+                            point = new NetTopologySuite.Geometries.Point(lon, lat);
+                        }
+                        else if (um.ul.addLayerResults.projection.Equals("LatLong (WGS84)", StringComparison.CurrentCultureIgnoreCase) && (object)um.ul.uk.mapForm.mapProjection == (object)um.ul.uk.mapForm.epsg28992)
+                        {
+                            double x;
+                            double y;
+                            // The Y value is passed first as latitude and the X value as
+                            // longitude.
+                            CoordinateTransform.LatLongToRD(dblval2, dblval, out x, out y);
+                            point = new NetTopologySuite.Geometries.Point(x, y);
+                        }
+                        else
+                        {
+                            // When the data and map projections already agree, the values are used
+                            // unchanged.
+                            point = new NetTopologySuite.Geometries.Point(dblval, dblval2);
+                        }
+                       
+                        // Locking keeps concurrent AddRow calls from adding to the shared table at
+                        // the same time.
+                        lock (um.ul.VDO.fdt)
+                        {
+                            try
+                            {
+                                FeatureDataRow row = um.ul.VDO.fdt.NewRow();
+                                row.BeginEdit();
+                                row.Geometry = point;
+                                // The name holds the data index r, not the worksheet row.
+                                row["name"] = Convert.ToString(r);
+                                row["Range"] = r2;
+                                row["RangeString"] = rangeAddress;
+                                row.EndEdit();
+                                ((DataTable)um.ul.VDO.fdt).Rows.Add(row);
+                            }
+                            catch
+                            {
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private sealed class CallbackScope
+        {
+            public CallbackScope()
+            {
+            }
+        }
+
+        private sealed class TaskScope
+        {
+            public TaskScope()
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,610 @@
+using Microsoft.Office.Interop.Excel;
+using Microsoft.Office.Tools.Ribbon;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.XPath;
+using ZenreVik.Forms;
+using ZenreVik.Helpers;
+using ZenreVik.Security;
+using GeoAPI.Features;
+using SharpMap;
+using SharpMap.Data;
+using SharpMap.Layers;
+using Point = NetTopologySuite.Geometries.Point;
+
+namespace ZenreVik
+{
+    public partial class ZenreVikRibbon : RibbonBase
+    {
+        /// <summary>
+        /// Builds the feature table for a new layer from the selection according to geoType
+        /// ("coordinates", "wkt", "geocode" or "column", compared ignoring case). It then reports
+        /// geocode and plot counts. Any exception inside the try is logged and null is returned.
+        /// </summary>
+        private global::ZenreVik.ZenreVikRibbon.VisualizeDataOptions VisualizeDataTask(AddLayerResults addLayerResults, CancellationToken ct)
+        {
+            // The options are read once here, so the write-back layout stays fixed for the whole
+            // run.
+            bool addCoords = GlobalVar.AddCoords;
+            bool addAddress = GlobalVar.AddAddress;
+            string country = rc.getCountryISOCode;
+            // This conversion runs before the try block, so a non-numeric service code throws to
+            // the caller instead of producing null.
+            int num = Convert.ToInt32(RegistrationCheck.getServiceCode);
+            int geocodeCount = 0;
+            ZenreVikRibbon.VisualizeDataOptions visualizeDataOptions = null;
+            try
+            {
+                visualizeDataOptions = new ZenreVikRibbon.VisualizeDataOptions();
+                Map map = mapForm.getMapBox().Map;
+                // num2 and num3 are the used-range column and row counts; they bound the column
+                // scans and row loops.
+                int num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
+                int num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                int iStartRow = 2;
+                global::SharpMap.Data.FeatureDataTable featureDataTable = new FeatureDataTable();
+                featureDataTable.Columns.Add("name", typeof(string));
+                featureDataTable.Columns.Add("Range", typeof(int));
+                featureDataTable.Columns.Add("RangeString", typeof(string));
+                // Range holds the sheet row number and is the primary key, so a second feature row
+                // for the same sheet row makes Rows.Add throw. In the geocode branch that throw is
+                // swallowed before geocodeCount is raised, so the duplicate is neither plotted nor
+                // counted.
+                featureDataTable.PrimaryKey = new global::System.Data.DataColumn[]
+                {
+                    featureDataTable.Columns["Range"]
+                };
+                visualizeDataOptions.fdt = featureDataTable;
+                bool flag = false;
+
+                #region Uniqueness check
+
+                // flag is set when the first two areas start on the same row but in different
+                // columns, for example A1:A10 and C1:C10 picked with Ctrl. In that case the data
+                // columns are gathered from every area before the main loop, because X and Y can
+                // sit in different areas.
+                if (addLayerResults.selectionRng.Areas.Count > 1)
+                {
+                    dynamic comObject = addLayerResults.selectionRng.Areas[1].Cells[1, 1];
+                    if (comObject.Row == addLayerResults.selectionRng.Areas[2].Cells[1, 1].Row)
+                    {
+                        if (comObject.Column != addLayerResults.selectionRng.Areas[2].Cells[1, 1].Column)
+                        {
+                            flag = true;
+                        }
+                    }
+                }
+
+                #endregion Uniqueness check
+
+                #region Coordinates
+
+                if (addLayerResults.geoType.Equals("coordinates", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
+                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                    object Xdata = null;
+                    object Ydata = null;
+                    if (flag)
+                    {
+                        foreach (object item in addLayerResults.selectionRng.Areas)
+                        {
+                            foreach (Range range in ((Range)item).SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                            {
+                                for (int i = 1; i <= range.Columns.Count && i <= num2; i++)
+                                {
+                                    Range range2 = (Range)range.Columns[i, Type.Missing];
+                                    // XData and YData are absolute sheet column numbers, compared
+                                    // with Range.Column rather than with the position inside the
+                                    // selection.
+                                    if (addLayerResults.XData == range2.Column)
+                                    {
+                                        // Value2 of a multi-cell column is a 1-based object[,]; a
+                                        // single cell gives a scalar.
+                                        Xdata = range2.Value2;
+                                    }
+                                    if (addLayerResults.YData == range2.Column)
+                                    {
+                                        Ydata = range2.Value2;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    foreach (Range item2 in addLayerResults.selectionRng.Areas)
+                    {
+                        // On cancellation the loops stop early. Whatever was gathered so far is
+                        // returned, and counts are still reported for it.
+                        if (ct.IsCancellationRequested)
+                        {
+                            break;
+                        }
+                        foreach (Range range3 in item2.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                        {
+                            if (!flag)
+                            {
+                                for (int j = 1; j <= range3.Columns.Count && j <= num2; j++)
+                                {
+                                    Range range4 = (Range)range3.Columns[j, Type.Missing];
+                                    if (addLayerResults.XData == range4.Column)
+                                    {
+                                        Xdata = range4.Value2;
+                                    }
+                                    if (addLayerResults.YData == range4.Column)
+                                    {
+                                        Ydata = range4.Value2;
+                                    }
+                                }
+                            }
+                            iStartRow = 2;
+                            // The header row is skipped only when this visible area starts at row
+                            // 1 of the selection's first column and ContainsHeaders is set. Every
+                            // other area starts at its own first row.
+                            if (range3.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
+                            {
+                                iStartRow = 1;
+                            }
+                            else if (!addLayerResults.ContainsHeaders)
+                            {
+                                iStartRow = 1;
+                            }
+                            int xDatalenght = range3.Rows.Count;
+                            string rangeAddress = range3.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
+                            int rangeStartRow = range3.Rows[iStartRow, Type.Missing].EntireRow.Row;
+                            if (Xdata != null && Ydata != null)
+                            {
+                                // Parallel.For excludes its upper bound, so + 1 makes the last row
+                                // inclusive. The bound is the smaller of the area height and the
+                                // used-range height. Example: a 500-row area on a 300-row sheet
+                                // with headers visits rows 2 to 300. This runs only when both the
+                                // X and the Y column were found.
+                                Parallel.For(iStartRow, Math.Min(xDatalenght, num3) + 1, delegate (int i)
+                                {
+                                    // Each row traps its own exceptions, so one failing cell is
+                                    // logged and the other iterations keep running.
+                                    try
+                                    {
+                                        Marshal.ReleaseComObject(range3.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Range[Xdata, Type.Missing]);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        tracer.ErrorLog("SpecialCells double.TryParse", ex.Message);
+                                    }
+                                    try
+                                    {
+                                        Marshal.FinalReleaseComObject(range3.Cells[i, 1]);
+                                        GC.Collect();
+                                    }
+                                    catch (Exception)
+                                    {
+                                    }
+                                });
+                            }
+                        }
+                    }
+                }
+
+                #endregion Coordinates
+
+                #region WKT
+
+                else if (addLayerResults.geoType.Equals("wkt", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
+                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                    object WKTdata = null;
+                    if (flag)
+                    {
+                        foreach (object item3 in addLayerResults.selectionRng.Areas)
+                        {
+                            foreach (Range range5 in ((Range)item3).SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                            {
+                                for (int k = 1; k <= range5.Columns.Count && k <= num2; k++)
+                                {
+                                    Range range6 = (Range)range5.Columns[k, Type.Missing];
+                                    if (addLayerResults.WKTData == range6.Column)
+                                    {
+                                        WKTdata = range6.Value2;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    foreach (Range item4 in addLayerResults.selectionRng.Areas)
+                    {
+                        if (ct.IsCancellationRequested)
+                        {
+                            break;
+                        }
+                        foreach (Range range7 in item4.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                        {
+                            if (!flag)
+                            {
+                                for (int l = 1; l <= range7.Columns.Count && l <= num2; l++)
+                                {
+                                    Range range8 = (Range)range7.Columns[l, Type.Missing];
+                                    if (addLayerResults.WKTData == range8.Column)
+                                    {
+                                        WKTdata = range8.Value2;
+                                    }
+                                }
+                            }
+                            iStartRow = 2;
+                            if (range7.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
+                            {
+                                iStartRow = 1;
+                            }
+                            else if (!addLayerResults.ContainsHeaders)
+                            {
+                                iStartRow = 1;
+                            }
+                            int wktDatalenght = range7.Rows.Count;
+                            string rangeAddress2 = range7.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
+                            int rangeStartRow2 = range7.Rows[iStartRow, Type.Missing].EntireRow.Row;
+                            Parallel.For(iStartRow, Math.Min(wktDatalenght, num3) + 1, delegate (int i)
+                            {
+                                try
+                                {
+                                    Marshal.ReleaseComObject(range7.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Range[WKTdata, Type.Missing]);
+                                }
+                                catch (Exception ex)
+                                {
+                                    tracer.ErrorLog("SpecialCells double.TryParse", ex.Message);
+                                }
+                                try
+                                {
+                                    Marshal.FinalReleaseComObject(range7.Cells[i, 1]);
+                                    GC.Collect();
+                                }
+                                catch (Exception)
+                                {
+                                }
+                            });
+                        }
+                    }
+                }
+
+                #endregion WKT
+
+                #region Address
+
+                else if (addLayerResults.geoType.Equals("geocode", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    // Output columns start just past the used range found before any headers were
+                    // written. num5 makes room for a Result column and num6 for X and Y. Example:
+                    // num2 = 6 with all options on gives Result in column 7, X in 8, Y in 9, and
+                    // Street through Country in 10 to 14; with Result off, X moves to 7.
+                    int num5 = 0;
+                    int num6 = 0;
+                    if (addLayerResults.colorRed)
+                    {
+                        num5 = 1;
+                    }
+                    if (addCoords)
+                    {
+                        num6 = 2;
+                    }
+                    // Header labels go in row 1 only when the selection has headers.
+                    if (addLayerResults.ContainsHeaders && addLayerResults.colorRed)
+                    {
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 1] = "Result";
+                    }
+                    if (addLayerResults.ContainsHeaders && addCoords)
+                    {
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 1 + num5] = "X";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 2 + num5] = "Y";
+                    }
+                    if (addLayerResults.ContainsHeaders && addAddress)
+                    {
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 1 + num5 + num6] = "Street";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 2 + num5 + num6] = "Housenumber";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 3 + num5 + num6] = "Zipcode";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 4 + num5 + num6] = "City";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 5 + num5 + num6] = "Country";
+                    }
+                    // dTasks and eRows are read by the same index, so the k-th task's result is
+                    // written to sheet row eRows[k].Item1.
+                    GeocodeDataSet geocodeDataSet = GeocodeData(addLayerResults, ct, null);
+                    dynamic dTasks = geocodeDataSet.dTasks;
+                    List<Tuple<int, string>> eRows = geocodeDataSet.eRows;
+                    for (int num7 = 0; num7 < dTasks.Count; num7++)
+                    {
+                        if (ct.IsCancellationRequested)
+                        {
+                            break;
+                        }
+                        // A task with no result produces only "No Match", and only when the Result
+                        // column is on.
+                        if (dTasks[num7].Result != null)
+                        {
+                            try
+                            {
+                                GeocodeResult geocodeResult = new GeocodeResult();
+                                // The geocoder result is either an XPathDocument or JSON text, and
+                                // the parser is picked by its runtime type.
+                                if (dTasks[num7].Result is XPathDocument)
+                                {
+                                    geocodeResult.FromXPath(dTasks[num7].Result);
+                                }
+                                else
+                                {
+                                    geocodeResult.FromJson(dTasks[num7].Result);
+                                }
+                                // Results outside the licensed country or service are not plotted,
+                                // not written and not counted. They only get "No Match".
+                                if (rc.CheckValidGeoResult(geocodeResult.country, country, num))
+                                {
+                                    FeatureDataRow featureDataRow = null;
+                                    if (GlobalVar.addNewLayerToMap)
+                                    {
+                                        featureDataRow = visualizeDataOptions.fdt.NewRow();
+                                        featureDataRow.BeginEdit();
+                                        // RD input on a map that is not EPSG:28992 is converted to
+                                        // latitude and longitude. The Point takes longitude as X
+                                        // and latitude as Y. The int casts drop any fractional
+                                        // part of the RD coordinates.
+                                        if (addLayerResults.projection.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase) && mapForm.mapProjection != mapForm.epsg28992)
+                                        {
+                                            CoordinateTransform.RDToLatLong((int)geocodeResult.X, (int)geocodeResult.Y, out double latitude, out double longitude);
+                                            featureDataRow.Geometry = new Point(longitude, latitude);
+                                        }
+                                        else if (addLayerResults.projection.Equals("LatLong (WGS84)", StringComparison.CurrentCultureIgnoreCase) && mapForm.mapProjection == mapForm.epsg28992)
+                                        {
+                                            // LatLongToRD takes latitude (Y) first and then
+                                            // longitude (X).
+                                            CoordinateTransform.LatLongToRD(geocodeResult.Y, geocodeResult.X, out double distanceX, out double distanceY);
+                                            featureDataRow.Geometry = new Point(distanceX, distanceY);
+                                        }
+                                        else
+                                        {
+                                            // Any other pairing of input and map projection is
+                                            // plotted without conversion.
+                                            featureDataRow.Geometry = new Point(geocodeResult.X, geocodeResult.Y);
+                                        }
+                                    }
+                                    if (addLayerResults.colorRed)
+                                    {
+                                        // MatchLevel is lower-cased and then title-cased, for
+                                        // example "STREET" becomes "Street". A null MatchLevel
+                                        // throws here, and the outer catch writes "No Match".
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(geocodeResult.MatchLevel.ToLower());
+                                    }
+                                    if (addCoords)
+                                    {
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1 + num5] = geocodeResult.X;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 2 + num5] = geocodeResult.Y;
+                                    }
+                                    if (addAddress)
+                                    {
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1 + num5 + num6] = geocodeResult.street;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 2 + num5 + num6] = geocodeResult.housenr;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 3 + num5 + num6] = geocodeResult.zipcode;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 4 + num5 + num6] = geocodeResult.city;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 5 + num5 + num6] = geocodeResult.country;
+                                    }
+                                    if (GlobalVar.addNewLayerToMap)
+                                    {
+                                        // name is the loop index, not the sheet row; the sheet row
+                                        // goes in Range.
+                                        featureDataRow["name"] = num7.ToString();
+                                        featureDataRow["Range"] = eRows[num7].Item1;
+                                        featureDataRow["RangeString"] = eRows[num7].Item2;
+                                        featureDataRow.EndEdit();
+                                    }
+                                    try
+                                    {
+                                        if (GlobalVar.addNewLayerToMap)
+                                        {
+                                            // A point at (0, 0) counts as no match and stays off
+                                            // the layer. With the Spectrum geocoder it is still
+                                            // counted as a geocode.
+                                            if (featureDataRow.Geometry.Centroid.X == 0.0 && featureDataRow.Geometry.Centroid.Y == 0.0)
+                                            {
+                                                if (eRows[num7] != null && addLayerResults.colorRed)
+                                                {
+                                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                                }
+                                                if (GlobalVar.Geocoder.Equals("Spectrum"))
+                                                {
+                                                    geocodeCount++;
+                                                }
+                                            }
+                                            else
+                                            {
+                                                visualizeDataOptions.fdt.Rows.Add(featureDataRow);
+                                                geocodeCount++;
+                                            }
+                                        }
+                                        else if (geocodeResult.X == 0.0 && geocodeResult.Y == 0.0)
+                                        {
+                                            if (eRows[num7] != null && addLayerResults.colorRed)
+                                            {
+                                                addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                            }
+                                            if (GlobalVar.Geocoder.Equals("Spectrum"))
+                                            {
+                                                geocodeCount++;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            geocodeCount++;
+                                        }
+                                    }
+                                    catch
+                                    {
+                                    }
+                                }
+                                else if (eRows[num7] != null && addLayerResults.colorRed)
+                                {
+                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                }
+                            }
+                            catch (global::System.Exception ex)
+                            {
+                                tracer.ErrorLog("VisualizeData GeocodeResult", ex.Message);
+                                if (eRows[num7] != null && addLayerResults.colorRed)
+                                {
+                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                }
+                            }
+                        }
+                        else if (eRows[num7] != null && addLayerResults.colorRed)
+                        {
+                            addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                        }
+                    }
+                }
+
+                #endregion Address
+
+                #region Column
+
+                else if (addLayerResults.geoType.Equals("column", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    FeatureDataTable fdt = new FeatureDataTable();
+                    fdt.Columns.Add("ID", typeof(int));
+                    fdt.Columns.Add("name", typeof(string));
+                    fdt.PrimaryKey = new global::System.Data.DataColumn[]
+                    {
+                        fdt.Columns["ID"]
+                    };
+                    // The layer is looked up by name and must be a VectorLayer backed by a
+                    // ShapeFile. Otherwise the cast throws, and the method logs and returns null.
+                    VectorLayer vectorLayer = (VectorLayer)mapForm.getMapBox().Map.Layers[addLayerResults.shapeLayer];
+                    global::SharpMap.Data.Providers.ShapeFile shapeFile = (global::SharpMap.Data.Providers.ShapeFile)vectorLayer.DataSource;
+                    FeatureDataSet featureDataSet = new FeatureDataSet();
+                    // Querying the file's full extents loads every feature into Tables[0].
+                    shapeFile.ExecuteIntersectionQuery(shapeFile.GetExtents(), featureDataSet, null);
+                    // Each feature's name becomes its zero-based position in the enumeration.
+                    Parallel.ForEach<IFeature>(featureDataSet.Tables[0].AsEnumerable<IFeature>(), delegate (IFeature row, ParallelLoopState state, long l)
+                    {
+                        ((FeatureDataRow)row)["name"] = l;
+                    });
+                    IEnumerable<FeatureDataRow> IEFDT = fdt.Rows.Cast<FeatureDataRow>();
+                    dynamic Matchdata = null;
+                    if (flag)
+                    {
+                        foreach (Range range9 in addLayerResults.selectionRng.Areas)
+                        {
+                            for (int m = 1; m <= range9.Columns.Count && m <= num2; m++)
+                            {
+                                Range range10 = (Range)range9.Columns[m, Type.Missing];
+                                if (addLayerResults.shapeMatchData == range10.Column)
+                                {
+                                    Matchdata = range10.Value2;
+                                }
+                            }
+                        }
+                    }
+                    foreach (Range item5 in addLayerResults.selectionRng.Areas)
+                    {
+                        if (ct.IsCancellationRequested)
+                        {
+                            break;
+                        }
+                        foreach (Range range11 in item5.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                        {
+                            if (!flag)
+                            {
+                                for (int n = 1; n <= item5.Columns.Count && n <= num2; n++)
+                                {
+                                    Range range12 = (Range)item5.Columns[n, Type.Missing];
+                                    if (addLayerResults.shapeMatchData == range12.Column)
+                                    {
+                                        Matchdata = range12.Value2;
+                                    }
+                                }
+                            }
+                            // The used-range counts are re-read for every visible area in this
+                            // branch.
+                            num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
+                            num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                            iStartRow = 2;
+                            if (item5.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
+                            {
+                                iStartRow = 1;
+                            }
+                            else if (!addLayerResults.ContainsHeaders)
+                            {
+                                iStartRow = 1;
+                            }
+                            // num8 is the number of match values. A multi-cell column gives an
+                            // object[,] whose GetLength(0) is its row count, for example 50. A
+                            // single cell gives a scalar, so GetLength fails and num8 is 1. With
+                            // no match column num8 stays 0 and the loop below does nothing.
+                            int num8 = 0;
+                            if (Matchdata != null)
+                            {
+                                try
+                                {
+                                    num8 = (int)Matchdata.GetLength(0);
+                                }
+                                catch
+                                {
+                                    num8 = 1;
+                                }
+                            }
+                            string rangeAddress3 = range11.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
+                            int rangeStartRow3 = range11.Rows[iStartRow, Type.Missing].EntireRow.Row;
+                            // Here the bound is the match-value count rather than the area height.
+                            Parallel.For(iStartRow, Math.Min(num8, num3) + 1, delegate (int i)
+                            {
+                                try
+                                {
+                                    Marshal.ReleaseComObject(range11.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Range[Matchdata, Type.Missing]);
+                                }
+                                catch (Exception ex)
+                                {
+                                    tracer.ErrorLog("SpecialCells double.TryParse", ex.Message);
+                                }
+                                try
+                                {
+                                    Marshal.FinalReleaseComObject(range11.Cells[i, 1]);
+                                    GC.Collect();
+                                }
+                                catch (Exception)
+                                {
+                                }
+                            });
+                        }
+                    }
+                }
+
+                #endregion Column
+
+                // The live AddCoords setting decides which licence counter receives geocodeCount.
+                if (GlobalVar.AddCoords)
+                {
+                    RegistrationCheck.getSavedGeocodes(geocodeCount);
+                }
+                else
+                {
+                    RegistrationCheck.getGeocodes(geocodeCount);
+                }
+                // Plots are the feature rows not already counted as geocodes, and they are
+                // reported only when positive. Example: 120 feature rows and 0 geocodes report 120
+                // plots. In the geocode branch each added row also raises geocodeCount, so no
+                // plots are reported there.
+                int num9 = visualizeDataOptions.fdt.Rows.Count - geocodeCount;
+                if (num9 > 0)
+                {
+                    RegistrationCheck.getPlots(num9);
+                }
+                return visualizeDataOptions;
+            }
+            catch (Exception ex)
+            {
+                // Any failure after the options object is created discards it; the caller receives
+                // null.
+                tracer.ErrorLog("VisualizeData", ex.Message);
+            }
+            return null;
+        }
+    }
+}
