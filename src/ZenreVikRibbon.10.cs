@@ -5,7 +5,6 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using SharpMap.UI;
 using SharpMap.Layers;
 using SharpMap.Data.Providers;
 using SharpMap.Rendering;
@@ -263,7 +262,7 @@ namespace ZenreVik
 
 
                 if (loc_CRS.Equals("LatLong (WGS84)", StringComparison.CurrentCultureIgnoreCase) ||
-                    loc_CRS.Equals("RD", StringComparison.CurrentCultureIgnoreCase))
+                    loc_CRS.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase))
                 {
                     layExcel.SRID = 4326;
                     layExcel.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg4326, mapProjection());

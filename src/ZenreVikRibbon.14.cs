@@ -15,11 +15,9 @@ using ZenreVik.Forms;
 using ZenreVik.Helpers;
 using ZenreVik.Security;
 using BruTile.Web;
-using Expander.Expander;
 using BruTile;
 using BruTile.Predefined;
 using BruTile.Cache;
-using BruTile.Web.Wmts;
 using ZenreVik.Layers;
 using NetTopologySuite.Geometries;
 using System.Windows.Forms;
@@ -42,8 +40,9 @@ namespace ZenreVik
 
             string currentCountry = rc.getCountryISOCode;
             int service = Convert.ToInt32(RegistrationCheck.getServiceCode);
-            string geocoder = MapTools.OSMSettings.geocoder;
-            string projection = MapTools.OSMSettings.geocoderProjection;
+            string geocoder = GlobalVar.Geocoder;
+            // PDOK answers in RD; the other geocoders in WGS84.
+            string projection = geocoder.Equals("PDOK") ? "RD" : "LatLong (WGS84)";
 
             // Declared dynamic because the task list type differs per geocoder, so Result later
             // dispatches to FromXPath or FromJson at runtime.

@@ -9,12 +9,9 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using BruTile.Predefined;
 using BruTile.Web;
-using BruTile.Wms;
 using ZenreVik.Forms;
-using ZenreVik.Classes;
 using Microsoft.Office.Tools.Ribbon;
 using SharpMap;
-using SharpMap.Base;
 using SharpMap.Data;
 using SharpMap.Data.Providers;
 using SharpMap.Layers;
@@ -23,20 +20,13 @@ using SharpMap.Rendering.Decoration;
 using SharpMap.Rendering.Decoration.ScaleBar;
 using SharpMap.Rendering.Thematics;
 using SharpMap.Styles;
-using SharpMap.UI;
-using SharpMap.UI.Forms;
-using SharpMap.UI.Jobs;
 using Newtonsoft.Json.Linq;
-using ColorPicker;
 using GeoJSON.Net.Geometry;
 using Expander;
 using GeoJSON.Net.Feature;
 using System.IO.Compression;
 using BruTile.Cache;
 using GeoAPI.Geometries;
-using GeoAPI.Extensions.Coverages;
-using ZenreVik.RibbonClasses;
-using ZenreVik.RibbonHelperClasses;
 
 namespace ZenreVik
 {
@@ -234,6 +224,45 @@ namespace ZenreVik
                 ebDrawingAmount.Visible = false;
                 lblDrawingAmount.Visible = false;
                 ddDrawingIsoUnits.Visible = false;
+            }
+        }
+        private void btnSelectionType_Click(object sender, RibbonControlEventArgs e)
+        {
+            if (!isActivated())
+                return;
+
+            // Unchecking returns to pan, as for the drawing tools.
+            if (!btnSelectionType.Checked)
+            {
+                mapForm.btnPan_Click(null, null);
+                return;
+            }
+
+            btnDrawingType_Disable();
+
+            // The tool is chosen by the label copied from the menu item in btnSelectionType_Change.
+            if (btnSelectionType.Label.Equals(btnSelectionType_Selectobject.Label))
+                mapForm.selectPointTool();
+            else if (btnSelectionType.Label.Equals(btnSelectionType_SelectBox.Label))
+                mapForm.selectBoxTool();
+            else if (btnSelectionType.Label.Equals(btnSelectionType_SelectPoly.Label))
+                mapForm.selectPolygonTool();
+            else if (btnSelectionType.Label.Equals(btnSelectionType_SelectCircle.Label))
+                mapForm.selectCircleTool();
+            else if (btnSelectionType.Label.Equals(btnSelectionType_SelectBoundary.Label))
+                mapForm.selectBoundaryTool();
+            else if (btnSelectionType.Label.Equals(btnSelectionType_SelectIsochrone.Label))
+                mapForm.selectIsochroneTool("car", ddDrivetime.SelectedItem.Label);
+            else if (btnSelectionType.Label.Equals(btnSelectionType_SelectIsochroneWalk.Label))
+                mapForm.selectIsochroneTool("pedestrian", ddDrivetime.SelectedItem.Label);
+            else if (btnSelectionType.Label.Equals(btnSelectionType_SelectIsochroneTransit.Label))
+                mapForm.selectIsochroneTool("transit", ddDrivetime.SelectedItem.Label);
+        }
+        internal void btnSelectionType_Disable()
+        {
+            if (btnSelectionType.Checked)
+            {
+                btnSelectionType.Checked = false;
             }
         }
         private void ddDrivetime_SelectionChanged(object sender, RibbonControlEventArgs e)

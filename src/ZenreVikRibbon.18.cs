@@ -11,6 +11,7 @@ namespace ZenreVik
 	{
 		internal class VisualizeDataOptions
 		{
+			internal SharpMap.Data.FeatureDataTable fdt;
 		}
 
 		private StatisticsForm statForm;

@@ -12,7 +12,6 @@ using System.Globalization;
 using NetTopologySuite.IO;
 using ZenreVik.Properties;
 using NetTopologySuite.Geometries;
-using static ZenreVik.Helpers.Globals;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using System.Net.Http;
@@ -23,9 +22,11 @@ namespace ZenreVik
     {
         private sealed partial class ColumnPredicate
         {
+            internal Microsoft.Office.Interop.Excel.Range Column;
+
             internal bool Matches(int c)
             {
-                return Convert.ToString(c) == Column.Column;
+                return c == Column.Column;
             }
         }
 
@@ -38,6 +39,12 @@ namespace ZenreVik
 
         private sealed class LayerScope
         {
+            internal ZenreVikRibbon uk;
+            internal ZenreVik.Forms.AddLayerResults addLayerResults;
+            internal VisualizeDataOptions VDO;
+            internal int iStartRow;
+            internal Map map;
+
             public LayerScope()
             {
             }
@@ -45,6 +52,11 @@ namespace ZenreVik
 
         private sealed partial class RowScope
         {
+            internal int xDatalenght;
+            internal CallbackScope um;
+            internal int rangeStartRow;
+            internal string rangeAddress;
+
             public RowScope()
             {
             }
@@ -190,6 +202,10 @@ namespace ZenreVik
 
         private sealed class CallbackScope
         {
+            internal dynamic Xdata;
+            internal dynamic Ydata;
+            internal LayerScope ul;
+
             public CallbackScope()
             {
             }
@@ -197,6 +213,9 @@ namespace ZenreVik
 
         private sealed class TaskScope
         {
+            internal dynamic WKTdata;
+            internal LayerScope uo;
+
             public TaskScope()
             {
             }

@@ -281,7 +281,7 @@ namespace ZenreVik {
                 }
                 catch { }
 
-                DIF = new Forms.AddLayerForm(this, null);
+                DIF = new Forms.AddLayerForm(this);
                 DIF.ShowDialog();
             }
         }

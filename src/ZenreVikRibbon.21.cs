@@ -9,6 +9,10 @@ namespace ZenreVik
     {
         private sealed partial class MatchRowClosure
         {
+            internal SelectionScope uu;
+            internal int rangeStartRow;
+            internal string rangeAddress;
+
             internal void AddMatchedRow(int r)
             {
                 object a;
@@ -83,6 +87,7 @@ namespace ZenreVik
         
         private sealed partial class MatchNameClosure
         {
+            internal string matchVal;
             
             public MatchNameClosure()
             {
@@ -96,6 +101,12 @@ namespace ZenreVik
         
         private sealed partial class FeatureLoadClosure
         {
+            internal SharpMap.Layers.VectorLayer sSourceLayer;
+            internal SharpMap.Data.FeatureDataTable fdt;
+            internal ZenreVik.Forms.AddLayerResults addLayerResults;
+            internal System.Collections.Generic.Dictionary<string, SharpMap.Styles.IStyle> themeStyles;
+            internal double minVal;
+            internal double maxVal;
             
             public FeatureLoadClosure()
             {

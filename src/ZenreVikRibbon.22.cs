@@ -17,6 +17,12 @@ namespace ZenreVik
     public partial class ZenreVikRibbon : RibbonBase
     {
         private sealed class FeatureRowBuilder {
+            internal SharpMap.Layers.VectorLayer sSourceLayer;
+            internal FeatureDataTable fdt;
+            internal ZenreVik.Forms.AddLayerResults addLayerResults;
+            internal Dictionary<string, IStyle> themeStyles;
+            internal double minVal;
+            internal double maxVal;
             
             /// <summary>
             /// Runs once per feature from a parallel loop, and r becomes the row ID. Features that
@@ -202,6 +208,7 @@ namespace ZenreVik
         {}
 
         private sealed class ColumnFilter {
+            internal Microsoft.Office.Interop.Excel.Range Column;
             
             public ColumnFilter() {
             }
@@ -211,7 +218,10 @@ namespace ZenreVik
             }
         }
         private sealed class SelectionScope {
-            
+            internal dynamic Matchdata;
+            internal IEnumerable<FeatureDataRow> IEFDT;
+            internal LayerScope ur;
+
             public SelectionScope() {
             }
         }

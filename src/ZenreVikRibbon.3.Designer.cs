@@ -1,6 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Office.Tools.Ribbon;
+using SharpMap.Layers;
+using SharpMap.Rendering.Symbolizer;
+using SharpMap.Styles;
+using ZenreVik.Forms;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ZenreVik
 {
@@ -71,9 +80,9 @@ namespace ZenreVik
                                 mapSettings.Add("projection", map.SRID.ToString());
                                 mapSettings.Add("center", map.Center.X.ToString() + "|" + map.Center.Y.ToString());
                                 mapSettings.Add("version", Security.RegistrationCheck.getVersion);
-                                if (map.BackgroundLayer.Count > 1)
+                                if (map.BackgroundLayer.Count > 0)
                                 {
-                                    mapSettings.Add("basemap", map.BackgroundLayer[1].LayerName);
+                                    mapSettings.Add("basemap", map.BackgroundLayer[map.BackgroundLayer.Count - 1].LayerName);
                                 }
 
                                 try
@@ -146,7 +155,7 @@ namespace ZenreVik
                                                                 cmd.Parameters.Add("@sheet", System.Data.DbType.String).Value = "";
                                                             }
 
-                                                            cmd.Parameters.Add("@range", System.Data.DbType.String).Value = eLayer != null && eLayer.rng != null ? eLayer.rng[System.Type.Missing, System.Type.Missing, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1] : "";
+                                                            cmd.Parameters.Add("@range", System.Data.DbType.String).Value = eLayer != null && eLayer.rng != null ? eLayer.rng.get_Address(System.Type.Missing, System.Type.Missing, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing) : "";
                                                             cmd.Parameters.Add("@geotype", System.Data.DbType.String).Value = eLayer.GeoType;
                                                             cmd.Parameters.Add("@projection", System.Data.DbType.String).Value = eLayer.projection;
                                                             cmd.Parameters.Add("@thematictype", System.Data.DbType.String).Value = eLayer.thematicType;
@@ -208,6 +217,10 @@ namespace ZenreVik
                                                             else if (eLayer.GeoType == "column")
                                                             {
                                                                 layerColumns.Add("shapeMatch", eLayer.AddLayerResult.shapeMatchData.ToString());
+                                                            }
+                                                            else if (eLayer.GeoType == "wkt")
+                                                            {
+                                                                layerColumns.Add("WKT", eLayer.AddLayerResult.WKTData.ToString());
                                                             }
                                                         }
                                                         else
@@ -276,7 +289,7 @@ namespace ZenreVik
                                                             cmd.Parameters.Add("@name", System.Data.DbType.String).Value = eLayer.LayerName;
                                                             cmd.Parameters.Add("@path", System.Data.DbType.String).Value = eLayer.ExcelWorkBook.Path + "\\" + eLayer.ExcelWorkBook.Name;
                                                             cmd.Parameters.Add("@sheet", System.Data.DbType.String).Value = eLayer.ExcelWorkSheet.Name;
-                                                            cmd.Parameters.Add("@range", System.Data.DbType.String).Value = eLayer != null ? eLayer.rng[System.Type.Missing, System.Type.Missing, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1] : "";
+                                                            cmd.Parameters.Add("@range", System.Data.DbType.String).Value = eLayer != null ? eLayer.rng.get_Address(System.Type.Missing, System.Type.Missing, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing) : "";
                                                             cmd.Parameters.Add("@geotype", System.Data.DbType.String).Value = eLayer.GeoType;
                                                             cmd.Parameters.Add("@projection", System.Data.DbType.String).Value = eLayer.projection;
                                                             cmd.Parameters.Add("@thematictype", System.Data.DbType.String).Value = "Heatmap";
@@ -591,6 +604,301 @@ namespace ZenreVik
                         finally { System.Data.SQLite.SQLiteConnection.ClearAllPools(); }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Opens a project written by btnSaveProject_Click: the map's layers are replaced by the
+        /// saved ones, each rebuilt by the builder that made it, then the base map and view are set.
+        /// </summary>
+        internal void loadProject(string path)
+        {
+            SharpMap.Map map = mapForm.getMapBox().Map;
+            ILayer[] oldLayers = new ILayer[map.Layers.Count];
+            map.Layers.CopyTo(oldLayers, 0);
+            foreach (ILayer layer in oldLayers)
+            {
+                // The trial watermark stays.
+                if (!(layer is WatermarkLayer))
+                    map.Layers.RemoveLayer(layer);
+            }
+            List<Task> loading = new List<Task>();
+            Dictionary<string, string> mapSettings;
+            try
+            {
+                using (SQLiteConnection con = new SQLiteConnection(Helpers.Functions.SQLiteConnectionStringBuilder(path).ConnectionString, true))
+                {
+                    con.Open();
+                    mapSettings = ReadProjectValues(con, "select setting, value from map_settings", 0);
+                    if (mapSettings.ContainsKey("basemap"))
+                    {
+                        foreach (RibbonDropDownItem item in btnBaseMap.Items)
+                        {
+                            if (item.Label == mapSettings["basemap"])
+                            {
+                                btnBaseMap.SelectedItem = item;
+                                btnBaseMap_Click(null, null);
+                            }
+                        }
+                    }
+                    System.Data.DataTable layers = new System.Data.DataTable();
+                    using (SQLiteDataAdapter adapter = new SQLiteDataAdapter("select * from layers order by id", con))
+                    {
+                        adapter.Fill(layers);
+                    }
+                    foreach (System.Data.DataRow row in layers.Rows)
+                    {
+                        int id = Convert.ToInt32(row["id"]);
+                        Dictionary<string, string> style = ReadProjectValues(con, "select setting, value from layer_styles where layerid = @id", id);
+                        Dictionary<string, string> columns = ReadProjectValues(con, "select coltype, colid from layer_Columns where layerid = @id", id);
+                        Dictionary<string, string> colors = ReadProjectValues(con, "select themeValue, value from layer_thematics where layerid = @id", id);
+                        string layerType = row["layertype"].ToString();
+                        string file = row["path"].ToString();
+                        string name = row["name"].ToString();
+                        string thematicColumn = row["thematicColumn"].ToString();
+
+                        AddLayerResults alr = new AddLayerResults();
+                        alr.layerName = row["layername"].ToString();
+                        alr.geoType = row["geotype"].ToString();
+                        alr.projection = row["projection"].ToString();
+                        alr.thematicType = row["thematictype"].ToString();
+                        alr.ContainsHeaders = row["rowtitles"].ToString().Equals("true", StringComparison.OrdinalIgnoreCase);
+                        alr.CountryCode = row["countrycode"].ToString();
+                        alr.Aggregation = row["aggregation"].ToString();
+                        alr.sLayerSettings = style;
+                        alr.ObjectStyle = ProjectStyle(style);
+                        if (style.ContainsKey("labelcol"))
+                            alr.labelCol = style["labelcol"];
+                        if (style.ContainsKey("labelfont"))
+                            alr.labelFont = (Font)new FontConverter().ConvertFromString(style["labelfont"]);
+                        if (style.ContainsKey("labelcolor"))
+                            alr.labelColor = Color.FromArgb(Convert.ToInt32(style["labelcolor"]));
+                        alr.labelVisible = !style.ContainsKey("labelVisible") || Convert.ToBoolean(style["labelVisible"]);
+                        alr.XData = ProjectColumn(columns, "X");
+                        alr.YData = ProjectColumn(columns, "Y");
+                        alr.StreetData = ProjectColumn(columns, "Street");
+                        alr.ZipcodeData = ProjectColumn(columns, "Zip");
+                        alr.CityData = ProjectColumn(columns, "City");
+                        alr.HousenumberData = ProjectColumn(columns, "House");
+                        alr.CountryData = ProjectColumn(columns, "Country");
+                        alr.shapeMatchData = ProjectColumn(columns, "shapeMatch");
+                        alr.WKTData = ProjectColumn(columns, "WKT");
+                        alr.shapeThematicColumn = thematicColumn;
+                        List<int> thematicData = new List<int>();
+                        foreach (string part in thematicColumn.Split('|'))
+                        {
+                            int column;
+                            if (int.TryParse(part, out column))
+                                thematicData.Add(column);
+                        }
+                        alr.ThematicData = thematicData.Count > 0 ? thematicData : null;
+                        if (colors.Count > 0)
+                        {
+                            alr.sThemeStyles = new Dictionary<string, IStyle>();
+                            alr.dThemeStyles = new Dictionary<double, IStyle>();
+                            alr.sThemeColors = new Dictionary<string, Color>();
+                            foreach (KeyValuePair<string, string> color in colors)
+                            {
+                                VectorStyle themeStyle = ProjectStyle(new Dictionary<string, string>(style, StringComparer.OrdinalIgnoreCase) { ["fillcolor"] = color.Value, ["pointcolor"] = color.Value, ["linecolor"] = color.Value });
+                                if (alr.thematicType == "Range Colors")
+                                    alr.dThemeStyles.Add(Convert.ToDouble(color.Key), themeStyle);
+                                else
+                                    alr.sThemeStyles.Add(color.Key, themeStyle);
+                                alr.sThemeColors.Add(color.Key, Color.FromArgb(Convert.ToInt32(color.Value)));
+                            }
+                        }
+                        if (!file.Equals("") && alr.geoType.Equals("") && !file.StartsWith("layer_"))
+                            alr.shapeFiles = new System.Windows.Forms.OpenFileDialog { FileName = file };
+
+                        ExcelLayer dataLayer = map.Layers[name] as ExcelLayer;
+                        if (layerType == "Excel" || (layerType == "Heatmap" && !alr.geoType.Equals("")))
+                        {
+                            alr.selectionRng = ProjectRange(path, file, row["sheet"].ToString(), row["range"].ToString());
+                            if (alr.geoType == "column")
+                            {
+                                alr.shapeColumn = alr.CountryCode;
+                                alr.shapeLayer = alr.Aggregation;
+                            }
+                            if (alr.thematicType == "Fixed Color" || dataLayer == null)
+                            {
+                                // A theme whose base layer was not saved is built together with it.
+                                if (dataLayer == null && alr.thematicType != "Fixed Color")
+                                    alr.layerName = name;
+                                VisualizeData(alr);
+                                ExcelLayer loaded = map.Layers[alr.layerName] as ExcelLayer;
+                                if (loaded != null && loaded.VisualizeDataTask != null)
+                                    loading.Add(loaded.VisualizeDataTask);
+                            }
+                            else
+                            {
+                                alr.thematicLayer = dataLayer;
+                                alr.ContainsHeaders = dataLayer.FirstRowTitle;
+                                if (alr.thematicType == "Heatmap")
+                                    AfterProjectLayer(dataLayer, () => VisualizeHeatmap(alr));
+                                else
+                                    AfterProjectLayer(dataLayer, () => VisualizeThematicExcel(alr));
+                            }
+                        }
+                        else if (layerType == "Heatmap" && alr.shapeFiles == null)
+                        {
+                            createHeatmap(alr);
+                        }
+                        else if (layerType == "Heatmap" || layerType == "ThematicShape")
+                        {
+                            if (dataLayer != null)
+                            {
+                                alr.thematicDataLayer = dataLayer;
+                                alr.selectionRng = dataLayer.rng;
+                                alr.ContainsHeaders = dataLayer.FirstRowTitle;
+                            }
+                            else
+                            {
+                                alr.ThematicData = null;
+                            }
+                            AfterProjectLayer(dataLayer, () => { VisualizeThematicShape(alr); ProjectLayerState(alr, style); });
+                        }
+                        else if (layerType == "Vector")
+                        {
+                            if (alr.shapeFiles != null)
+                            {
+                                alr.thematicType = "Fixed Color";
+                                VisualizeShape(alr);
+                            }
+                            else
+                            {
+                                alr.features = new List<GeoAPI.Geometries.IGeometry>();
+                                using (SQLiteCommand cmd = new SQLiteCommand("select geo from layer_" + id.ToString() + " order by id", con))
+                                using (SQLiteDataReader reader = cmd.ExecuteReader())
+                                {
+                                    while (reader.Read())
+                                        alr.features.Add(Helpers.ObjectFunctions.ByteArrayToGeometry((byte[])reader["geo"]));
+                                }
+                                VisualizeFeatures(alr);
+                            }
+                            ProjectLayerState(alr, style);
+                        }
+                    }
+                    con.Close();
+                }
+            }
+            finally
+            {
+                SQLiteConnection.ClearAllPools();
+            }
+
+            // The saved view is set once the worksheet layers have loaded, as a first layer zooms
+            // to itself.
+            Action setView = () =>
+            {
+                if (mapSettings.ContainsKey("width") && mapSettings.ContainsKey("height"))
+                    mapForm.Size = new Size(Convert.ToInt32(mapSettings["width"]), Convert.ToInt32(mapSettings["height"]));
+                if (mapSettings.ContainsKey("zoom") && mapSettings.ContainsKey("center"))
+                {
+                    string[] center = mapSettings["center"].Split('|');
+                    map.Zoom = Convert.ToDouble(mapSettings["zoom"]);
+                    map.Center = new GeoAPI.Geometries.Coordinate(Convert.ToDouble(center[0]), Convert.ToDouble(center[1]));
+                }
+                mapForm.getMapBox().Refresh();
+            };
+            if (loading.Count > 0)
+                Task.Factory.ContinueWhenAll(loading.ToArray(), tasks => setView(), System.Threading.CancellationToken.None, TaskContinuationOptions.None, m_ui);
+            else
+                setView();
+        }
+
+        private static Dictionary<string, string> ReadProjectValues(SQLiteConnection con, string sql, int id)
+        {
+            // Keys are read without case, so "visible" and "Visible" are one setting.
+            Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, con))
+            {
+                if (sql.Contains("@id"))
+                    cmd.Parameters.Add("@id", System.Data.DbType.Int32).Value = id;
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        if (!reader.IsDBNull(0) && !reader.IsDBNull(1))
+                            values[reader.GetValue(0).ToString()] = reader.GetValue(1).ToString();
+                    }
+                }
+            }
+            return values;
+        }
+
+        private static int ProjectColumn(Dictionary<string, string> columns, string key)
+        {
+            int column;
+            return columns.ContainsKey(key) && int.TryParse(columns[key], out column) ? column : 0;
+        }
+
+        /// <summary>
+        /// The layer style from its saved colours, sizes and symbol.
+        /// </summary>
+        private static VectorStyle ProjectStyle(Dictionary<string, string> style)
+        {
+            VectorStyle vectorStyle = new VectorStyle();
+            if (style.ContainsKey("fillcolor"))
+                vectorStyle.Fill = new SolidBrush(Color.FromArgb(Convert.ToInt32(style["fillcolor"])));
+            if (style.ContainsKey("pointcolor"))
+                vectorStyle.PointColor = new SolidBrush(Color.FromArgb(Convert.ToInt32(style["pointcolor"])));
+            if (style.ContainsKey("pointsize"))
+                vectorStyle.PointSize = Convert.ToSingle(style["pointsize"]);
+            if (style.ContainsKey("linewidth"))
+                vectorStyle.Line.Width = Convert.ToSingle(style["linewidth"]);
+            if (style.ContainsKey("linecolor"))
+                vectorStyle.Line.Color = Color.FromArgb(Convert.ToInt32(style["linecolor"]));
+            if (style.ContainsKey("linecolorlinewidth"))
+                vectorStyle.Line.Color = Color.FromArgb(Convert.ToInt32(style["linecolorlinewidth"]));
+            CharacterPointSymbolizer symbol = new CharacterPointSymbolizer();
+            symbol.CharacterIndex = style.ContainsKey("symbol") ? Convert.ToInt32(style["symbol"]) : 152;
+            symbol.Font = new Font(style.ContainsKey("symbolfont") ? style["symbolfont"] : "Wingdings 2", vectorStyle.PointSize, FontStyle.Regular);
+            symbol.Foreground = vectorStyle.PointColor;
+            symbol.HaloEnabled = style.ContainsKey("halo") && Convert.ToBoolean(style["halo"]);
+            vectorStyle.PointSymbolizer = symbol;
+            return vectorStyle;
+        }
+
+        /// <summary>
+        /// The saved range of a worksheet; the workbook is opened when it is not open yet. A
+        /// workbook saved by name alone lies beside the project.
+        /// </summary>
+        private Excel.Range ProjectRange(string project, string book, string sheet, string address)
+        {
+            string bookName = book.Substring(book.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+            Excel.Workbook workbook = null;
+            foreach (Excel.Workbook open in _excelApplication.Workbooks)
+            {
+                if (open.Name == bookName)
+                    workbook = open;
+            }
+            if (workbook == null)
+                workbook = _excelApplication.Workbooks.Open(book == bookName ? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(project), book) : book);
+            workbook.Activate();
+            return ((Excel.Worksheet)workbook.Worksheets[sheet]).Range[address, Type.Missing];
+        }
+
+        /// <summary>
+        /// Runs build on the UI thread once the worksheet layer it reads has loaded.
+        /// </summary>
+        private void AfterProjectLayer(ExcelLayer dataLayer, Action build)
+        {
+            if (dataLayer != null && dataLayer.VisualizeDataTask != null)
+                dataLayer.VisualizeDataTask.ContinueWith(task => build(), m_ui);
+            else
+                build();
+        }
+
+        private void ProjectLayerState(AddLayerResults alr, Dictionary<string, string> style)
+        {
+            SharpMap.Map map = mapForm.getMapBox().Map;
+            if (map.Layers[alr.layerName] != null && style.ContainsKey("visible"))
+                map.Layers[alr.layerName].Enabled = Convert.ToBoolean(style["visible"]);
+            LabelLayer labelLayer = map.Layers[alr.layerName + "_labels"] as LabelLayer;
+            if (labelLayer != null && alr.labelCol != null)
+            {
+                labelLayer.LabelColumn = alr.labelCol;
+                labelLayer.Enabled = alr.labelVisible;
             }
         }
     }

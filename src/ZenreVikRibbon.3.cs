@@ -122,7 +122,7 @@ namespace ZenreVik
                     case "PDOK BRT":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/brt/achtergrondkaart/wmts/v2_0?request=getcapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_BRT_WMTS))
                             {
                                 // Wait blocks the ribbon thread until the capabilities document
                                 // arrives. A failed download surfaces from Wait as an
@@ -173,7 +173,7 @@ namespace ZenreVik
                     case "PDOK BRT Zwart/wit":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/brt/achtergrondkaart/wmts/v2_0?request=getcapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_BRT_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -203,7 +203,7 @@ namespace ZenreVik
                     case "PDOK BRT Grijs":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/brt/achtergrondkaart/wmts/v2_0?request=getcapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_BRT_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -231,7 +231,7 @@ namespace ZenreVik
                     case "PDOK BRT Pastel":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/brt/achtergrondkaart/wmts/v2_0?request=getcapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_BRT_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -259,7 +259,7 @@ namespace ZenreVik
                     case "PDOK BRT Water":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/brt/achtergrondkaart/wmts/v2_0?request=getcapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_BRT_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -287,7 +287,7 @@ namespace ZenreVik
                     case "PDOK Luchtfoto":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/hwh/luchtfotorgb/wmts/v1_0?&request=GetCapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_LuchtfotoRGB_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -318,7 +318,7 @@ namespace ZenreVik
                             // The aerial photo is added first and the label set afterwards, so the
                             // labels draw on top. Both layers share the name "PDOK Hybrid", and
                             // only the photo layer drives the zoom.
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/hwh/luchtfotorgb/wmts/v1_0?&request=GetCapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_LuchtfotoRGB_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -341,7 +341,7 @@ namespace ZenreVik
                             source = null;
                             // A second capabilities request. If the label set is missing, the
                             // photo stays on its own.
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/bzk/luchtfotolabels/wmts/v1_0?request=getcapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_LuchtfotoLabels_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -361,7 +361,7 @@ namespace ZenreVik
                     case "PDOK Luchtfoto HR":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/hwh/luchtfotorgb/wmts/v1_0?&request=GetCapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_LuchtfotoRGB_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -389,7 +389,7 @@ namespace ZenreVik
                     case "PDOK Luchtfoto Infrarood":
                         {
                             ITileSource source = null;
-                            using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/hwh/luchtfotocir/wmts/v1_0?&request=GetCapabilities&service=wmts"))
+                            using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_LuchtfotoCIR_WMTS))
                             {
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
@@ -423,7 +423,7 @@ namespace ZenreVik
                             {
                                 ITileSource source = null;
                                 TileAsyncLayer bkgrnd = null;
-                                using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/kadaster/kadastralekaart/wmts/v5_0?request=GetCapabilities&service=WMTS"))
+                                using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_Kadaster_WMTS))
                                 {
                                     task.Wait();
                                     var sources = WmtsParser.Parse(task.Result);
@@ -479,7 +479,7 @@ namespace ZenreVik
                             if (mapServer.Layers["PDOK AHN3"] == null)
                             {
                                 ITileSource source = null;
-                                using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/rws/ahn3/wmts/v1_0?request=getcapabilities&service=wmts"))
+                                using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_AHN3_WMTS))
                                 {
                                     task.Wait();
                                     source = WmtsParser.Parse(task.Result)
@@ -508,7 +508,7 @@ namespace ZenreVik
                             if (mapServer.Layers["PDOK AHN3 50cm"] == null)
                             {
                                 ITileSource source = null;
-                                using (var task = httpClient.GetStreamAsync("https://service.pdok.nl/rws/ahn3/wmts/v1_0?request=getcapabilities&service=wmts"))
+                                using (var task = httpClient.GetStreamAsync(Properties.Settings.Default.PDOK_AHN3_WMTS))
                                 {
                                     task.Wait();
                                     source = WmtsParser.Parse(task.Result)

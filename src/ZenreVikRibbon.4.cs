@@ -6,7 +6,6 @@ using GeoAPI.Features;
 using GeoAPI.Geometries;
 using Icons = ZenreVik.Properties.Resources;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
-using NetTopologySuite.Features;
 using PixelFormat = System.Drawing.Imaging.PixelFormat;
 using Pen = System.Drawing.Pen;
 using Point = System.Drawing.Point;

@@ -2,7 +2,14 @@ namespace ZenreVik
 {
     partial class ZenreVikRibbon : Microsoft.Office.Tools.Ribbon.RibbonBase
     {
-        private void AddWktRow(int r)
+        private sealed class WktRowClosure
+        {
+        internal TaskScope up;
+        internal int wktDatalenght;
+        internal int rangeStartRow;
+        internal string rangeAddress;
+
+        internal void AddWktRow(int r)
         {
             dynamic wktData;
             try { wktData = wktDatalenght > 1 ? up.WKTdata[r, 1] : up.WKTdata; } catch { try { wktData = up.WKTdata; } catch { wktData = null; } }
@@ -21,11 +28,11 @@ namespace ZenreVik
                     {
                         GeoAPI.Geometries.IGeometry geom;
                         if (up.uo.addLayerResults.projection.Equals("Netherlands National System (RD)", System.StringComparison.CurrentCultureIgnoreCase) && up.uo.uk.mapForm.mapProjection != up.uo.uk.mapForm.epsg28992)
-                        { // convert from RD to dedicated map projection
+                        { // convert from RD to WGS84; the layer's transformation takes it on to the map projection
                             reader.DefaultSRID = 28992;
                             geom = reader.Read(geomStr);
                             geom = Helpers.GeometryTransformations.MakeValid(geom, up.uo.map.Factory);
-                            geom = DotSpatial.Projections.GeometryTransform.TransformGeometry(geom, up.uo.uk.mapForm.epsg28992, up.uo.uk.mapForm.mapProjection, up.uo.map.Factory);
+                            geom = DotSpatial.Projections.GeometryTransform.TransformGeometry(geom, up.uo.uk.mapForm.epsg28992, up.uo.uk.mapForm.epsg4326, up.uo.map.Factory);
                         }
                         else if (up.uo.addLayerResults.projection.Equals("LatLong (WGS84)", System.StringComparison.CurrentCultureIgnoreCase) && up.uo.uk.mapForm.mapProjection == up.uo.uk.mapForm.epsg28992)
                         { // convert from wgs84 to dedicated map projection
@@ -61,6 +68,7 @@ namespace ZenreVik
                     }
                 }
             }
+        }
         }
     }
 }

@@ -60,6 +60,7 @@ namespace ZenreVik
                     featureDataTable.Columns["Range"]
                 };
                 visualizeDataOptions.fdt = featureDataTable;
+                LayerScope layerScope = new LayerScope { uk = this, addLayerResults = addLayerResults, VDO = visualizeDataOptions, map = map };
                 bool flag = false;
 
                 #region Uniqueness check
@@ -163,13 +164,15 @@ namespace ZenreVik
                                 // used-range height. Example: a 500-row area on a 300-row sheet
                                 // with headers visits rows 2 to 300. This runs only when both the
                                 // X and the Y column were found.
+                                layerScope.iStartRow = iStartRow;
+                                RowScope rowScope = new RowScope { xDatalenght = xDatalenght, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, um = new CallbackScope { Xdata = Xdata, Ydata = Ydata, ul = layerScope } };
                                 Parallel.For(iStartRow, Math.Min(xDatalenght, num3) + 1, delegate (int i)
                                 {
                                     // Each row traps its own exceptions, so one failing cell is
                                     // logged and the other iterations keep running.
                                     try
                                     {
-                                        Marshal.ReleaseComObject(range3.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Range[Xdata, Type.Missing]);
+                                        rowScope.AddRow(i);
                                     }
                                     catch (Exception ex)
                                     {
@@ -246,11 +249,13 @@ namespace ZenreVik
                             int wktDatalenght = range7.Rows.Count;
                             string rangeAddress2 = range7.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
                             int rangeStartRow2 = range7.Rows[iStartRow, Type.Missing].EntireRow.Row;
+                            layerScope.iStartRow = iStartRow;
+                            WktRowClosure wktRow = new WktRowClosure { wktDatalenght = wktDatalenght, rangeStartRow = rangeStartRow2, rangeAddress = rangeAddress2, up = new TaskScope { WKTdata = WKTdata, uo = layerScope } };
                             Parallel.For(iStartRow, Math.Min(wktDatalenght, num3) + 1, delegate (int i)
                             {
                                 try
                                 {
-                                    Marshal.ReleaseComObject(range7.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Range[WKTdata, Type.Missing]);
+                                    wktRow.AddWktRow(i);
                                 }
                                 catch (Exception ex)
                                 {
@@ -481,12 +486,20 @@ namespace ZenreVik
                     FeatureDataSet featureDataSet = new FeatureDataSet();
                     // Querying the file's full extents loads every feature into Tables[0].
                     shapeFile.ExecuteIntersectionQuery(shapeFile.GetExtents(), featureDataSet, null);
-                    // Each feature's name becomes its zero-based position in the enumeration.
+                    // Each feature's name becomes its value in the chosen shapefile column, and its
+                    // geometry is taken into the map projection.
+                    if (!featureDataSet.Tables[0].Columns.Contains("name"))
+                        featureDataSet.Tables[0].Columns.Add("name", typeof(string));
                     Parallel.ForEach<IFeature>(featureDataSet.Tables[0].AsEnumerable<IFeature>(), delegate (IFeature row, ParallelLoopState state, long l)
                     {
-                        ((FeatureDataRow)row)["name"] = l;
+                        lock (featureDataSet)
+                        {
+                            ((FeatureDataRow)row)["name"] = ((FeatureDataRow)row)[addLayerResults.shapeColumn];
+                            if (vectorLayer.CoordinateTransformation != null)
+                                ((FeatureDataRow)row).Geometry = DotSpatial.Projections.GeometryTransform.TransformGeometry(((FeatureDataRow)row).Geometry, vectorLayer.CoordinateTransformation.Source, vectorLayer.CoordinateTransformation.Target, vectorLayer.CoordinateTransformation.TargetFactory);
+                        }
                     });
-                    IEnumerable<FeatureDataRow> IEFDT = fdt.Rows.Cast<FeatureDataRow>();
+                    IEnumerable<FeatureDataRow> IEFDT = featureDataSet.Tables[0].Rows.Cast<FeatureDataRow>();
                     dynamic Matchdata = null;
                     if (flag)
                     {
@@ -553,11 +566,13 @@ namespace ZenreVik
                             string rangeAddress3 = range11.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
                             int rangeStartRow3 = range11.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             // Here the bound is the match-value count rather than the area height.
+                            layerScope.iStartRow = iStartRow;
+                            MatchRowClosure matchRow = new MatchRowClosure { rangeStartRow = rangeStartRow3, rangeAddress = rangeAddress3, uu = new SelectionScope { Matchdata = Matchdata, IEFDT = IEFDT, ur = layerScope } };
                             Parallel.For(iStartRow, Math.Min(num8, num3) + 1, delegate (int i)
                             {
                                 try
                                 {
-                                    Marshal.ReleaseComObject(range11.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Range[Matchdata, Type.Missing]);
+                                    matchRow.AddMatchedRow(i);
                                 }
                                 catch (Exception ex)
                                 {

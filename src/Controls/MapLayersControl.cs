@@ -16,6 +16,8 @@ namespace ZenreVik.Controls
     {
         SharpMap.Forms.MapBox mapBox;
         Tracer tracer;
+        // The ribbon that owns this panel; it hides Control.Parent inside this class.
+        internal new ZenreVikRibbon Parent { get; set; }
         /// <summary>
         /// Initialize the class
         /// </summary>

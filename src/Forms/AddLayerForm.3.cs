@@ -318,7 +318,7 @@ namespace ZenreVik.Forms
                         addLayerResult.shapeThematicColumn = cbThematicColumn.Text;
                     }
 
-                    _parentForm.closeThematicImportForm(addLayerResult);
+                    _parentForm.closeThematicForm(addLayerResult);
                     return;
                 }
 
@@ -451,7 +451,7 @@ namespace ZenreVik.Forms
                                 }
                             }
 
-                            _parentForm.closeThematicImportForm(addLayerResult);
+                            _parentForm.closeThematicForm(addLayerResult);
                             return;
                         }
                     }
@@ -614,7 +614,7 @@ namespace ZenreVik.Forms
                         {
                             addLayerResult.shapeLayer = cbThematicTable.Text;
                             addLayerResult.Aggregation = cbAggregation.Text;
-                            _parentForm.closeThematicImportForm(addLayerResult);
+                            _parentForm.closeThematicForm(addLayerResult);
                             return;
                         }
                     }

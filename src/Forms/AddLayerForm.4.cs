@@ -1,5 +1,3 @@
-using ZenreVik.Data;
-using MapTools;
 using System;
 using System.Data;
 using System.Linq;

@@ -5,7 +5,6 @@ using SharpMap.Data;
 using SharpMap.Data.Providers;
 using SharpMap.Layers;
 using ZenreVik.Helpers.Objects;
-using ZenreVik.Helpers.Tools;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ZenreVik.Forms

@@ -1,5 +1,4 @@
 using ZenreVik.Helpers;
-using ZenreVik.Resources.Lang;
 using System;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;

@@ -9,7 +9,6 @@ using GeoAPI.Geometries;
 using Microsoft.Office.Interop.Excel;
 using SM = SharpMap;
 using static System.Windows.Forms.ListBox;
-using ZenreVik.Styles;
 using System.Drawing.Imaging;
 using ZenreVik.Helpers;
 using ZenreVik.Layers;
@@ -22,15 +21,11 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace ZenreVik.Forms
 {
-    using MapTools.Diagram;
     using SharpMap.Rendering;
     using SharpMap.Rendering.Symbolizer;
-    using ArrowStyle = Controls.ArrowButton.ArrowStyle;
 
     internal partial class AddLayerForm : Form
     {
-        internal enum DataImportType { ThematicMap, Graduated, Diagram }
-
         private void btnClose_Click(object sender, EventArgs e)
         {
             Close();

@@ -21,7 +21,7 @@ namespace ZenreVik.Forms
       {
         int num = 0;
         int usedColumns = this._xlApp.ActiveSheet.UsedRange.Columns.Count;
-        foreach (Range row in AddLayerForm.addLayerResult.selectionRng.Rows)
+        foreach (Range row in this.addLayerResult.selectionRng.Rows)
         {
           for (int column = 1; column <= row.Cells.Count; ++column)
           {
@@ -32,7 +32,7 @@ namespace ZenreVik.Forms
               if (row.Cells[column].Value2 != null)
               {
                 ++num;
-                Range columnRange = (Range) AddLayerForm.addLayerResult.selectionRng.Columns[column];
+                Range columnRange = (Range) this.addLayerResult.selectionRng.Columns[column];
                 Range entireColumn = (Range) row.Cells[column].EntireColumn;
                 string columnName;
                 if (this.cbColumnHeader.Checked)

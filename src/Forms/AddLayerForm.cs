@@ -1,13 +1,9 @@
-using ZenreVik.ImportData;
 using ZenreVik.Layers;
-using ZenreVik.Layers.ThematicLayers;
 using ZenreVik.Properties;
 using GeoAPI.Geometries;
-using MapTools;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools.Excel;
 using Microsoft.VisualBasic;
-using OfficeTools;
 using SharpMap.Data;
 using SharpMap.Data.Providers;
 using SharpMap.Forms;

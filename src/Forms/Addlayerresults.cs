@@ -51,6 +51,7 @@ namespace ZenreVik.Forms
         /// Selected range in the worksheet
         /// </summary>
         internal Excel.Range selectionRng;
+        internal string[] rangeNames { get; set; }
 
         /// <summary>
         /// Style of the objects in the layer

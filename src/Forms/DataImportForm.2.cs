@@ -13,7 +13,6 @@ using SharpMap.Layers;
 using SharpMap.Styles;
 using System.Net.Sockets;
 using ZenreVik.Security;
-using ZenreVik.Travel;
 
 namespace ZenreVik.Forms
 {

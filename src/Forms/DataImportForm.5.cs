@@ -1,5 +1,3 @@
-using ZenreVik.classes;
-using ZenreVik.classes.CountryClasses;
 using SharpMap.Data;
 using SharpMap.Data.Providers;
 using SharpMap.Layers;

@@ -1,6 +1,3 @@
-using ZenreVik.Calculations;
-using ZenreVik.DataManagement;
-using ZenreVik.File;
 using ZenreVik.Helpers;
 using ZenreVik.Helpers.Objects;
 using Microsoft.Office.Interop.Excel;
@@ -9,12 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
-using SharpMap.CoordinateSystems;
-using SharpMap.CoordinateSystems.Transformations;
 using DotSpatial.Projections;
-using ZenreVik.Calculations.Export;
-using DotSpatial.Projections.ProjectedCategories;
-using static ZenreVik.Calculations.Export.DXF;
 
 namespace ZenreVik.Forms
 {

@@ -1,5 +1,4 @@
 using ZenreVik.Controls;
-using ZenreVik.Functions;
 using ZenreVik.Security;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using SharpMap.UI;
 using System.Security.Cryptography;
 using SharpMap;
 using Microsoft.Office.Interop.Excel;

@@ -286,6 +286,7 @@ namespace ZenreVik.Forms
                     if (routingResult.RRObjecten != null)
                     {
                         Collection<IGeometry> resultGeometry = new Collection<IGeometry>();
+                        List<IPolygon> allPolygons = new List<IPolygon>();
 
                         if (GlobalVar.Debug)
                         {
@@ -329,12 +330,14 @@ namespace ZenreVik.Forms
                             }
                             // One multipolygon is built per result object, and Insert(0) reverses
                             // their order, so index i+1 always holds the result returned just
-                            // before index i. multiPolygon is left holding the last result, still
-                            // in EPSG:4326, and the row selection further down queries with it in
-                            // that form.
+                            // before index i.
                             multiPolygon = geometryFactory.CreateMultiPolygon(polygons.ToArray());
                             resultGeometry.Insert(0, multiPolygon);
+                            allPolygons.AddRange(polygons);
                         }
+                        // The row selection further down queries with the areas of all results
+                        // (every stop of a transit isochrone), still in EPSG:4326.
+                        multiPolygon = geometryFactory.CreateMultiPolygon(allPolygons.ToArray());
 
                         if (GlobalVar.Debug)
                         {
@@ -342,7 +345,7 @@ namespace ZenreVik.Forms
                             if (resultGeometry.Count > 0)
                             {
                                 tracer.Warn("MapUserControl_MouseClick", "Geometry 1 Coordinates: " + resultGeometry[0].Coordinates.Count());
-                                tracer.Warn("MapUserControl_MouseClick", "Geometry 1 Coordinates: " + String.Join(";", resultGeometry[0].Coordinates));
+                                tracer.Warn("MapUserControl_MouseClick", "Geometry 1 Coordinates: " + String.Join<Coordinate>(";", resultGeometry[0].Coordinates));
                             }
                         }
 
@@ -466,12 +469,13 @@ namespace ZenreVik.Forms
                 }
 
                 // Drawing never runs a query. Otherwise rows are queried only while the map box
-                // uses a polygon or ellipse selection tool.
+                // uses the point query tool (object, boundary and isochrone selection) or a
+                // polygon or ellipse selection tool.
                 if (activeTool == "drawIsochrone")
                 {
                     isQuery = false;
                 }
-                else if (mapBox1.ActiveTool == MapBox.Tools.SelectFeaturesPolygon || mapBox1.ActiveTool == MapBox.Tools.SelectFeaturesEllipse)
+                else if (mapBox1.ActiveTool == MapBox.Tools.QueryPoint || mapBox1.ActiveTool == MapBox.Tools.SelectFeaturesPolygon || mapBox1.ActiveTool == MapBox.Tools.SelectFeaturesEllipse)
                 {
                     isQuery = true;
                 }
@@ -557,6 +561,12 @@ namespace ZenreVik.Forms
                                                 if (multiPolygon != null && vectorLayer.CoordinateTransformation != null && vectorLayer.CoordinateTransformation.Source != epsg4326)
                                                 {
                                                     multiPolygon = (IMultiPolygon)fRow.Geometry.Factory.CreateGeometry(GeometryTransform.TransformGeometry(multiPolygon, vectorLayer.CoordinateTransformation.Source, epsg4326, mapBox1.Map.Factory));
+                                                }
+                                                // Without a transformation the features are in map
+                                                // coordinates.
+                                                else if (multiPolygon != null && vectorLayer.CoordinateTransformation == null)
+                                                {
+                                                    multiPolygon = (IMultiPolygon)GeometryTransform.TransformGeometry(multiPolygon, mapProjection, epsg4326, mapBox1.Map.Factory);
                                                 }
                                             }
                                             if (multiPolygon != null)
@@ -657,7 +667,11 @@ namespace ZenreVik.Forms
                                 // other tool queries with the pixel box.
                                 if ((activeTool == "Isochrone" || activeTool == "Boundary") && multiPolygon != null)
                                 {
-                                    vectorLayer.DataSource.ExecuteIntersectionQuery(multiPolygon, fds);
+                                    // The area is in EPSG:4326 and is moved into the layer's source
+                                    // projection (map projection without a transformation), as the
+                                    // box below is.
+                                    ProjectionInfo layerSource = vectorLayer.CoordinateTransformation != null ? vectorLayer.CoordinateTransformation.Source : mapProjection;
+                                    vectorLayer.DataSource.ExecuteIntersectionQuery(GeometryTransform.TransformGeometry(multiPolygon, epsg4326, layerSource, mapBox1.Map.Factory), fds);
                                 }
                                 else
                                 {
@@ -933,7 +947,7 @@ namespace ZenreVik.Forms
                                     }
                                     c = new Coordinate(xy[0], xy[1]);
 
-                                    var oWS = "https://service.pdok.nl/kadaster/kadastralekaart/wfs/v5_0";
+                                    var oWS = Properties.Settings.Default.PDOK_Kadaster_WFS;
 
                                     var pWS = new NameValueCollection();
                                     // The invariant culture keeps a dot as the decimal separator.

@@ -2,13 +2,11 @@ using BruTile;
 using DotSpatial.Projections;
 using ZenreVik.Helpers;
 using ZenreVik.Properties;
-using GeoAPI.Extensions.Feature;
 using GeoAPI.Features;
 using GeoAPI.Geometries;
 using Newtonsoft.Json.Linq;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
-using NetTopologySuite.Operation.Polygonize;
 using SharpMap;
 using SharpMap.Data;
 using SharpMap.Data.Providers;
@@ -227,7 +225,7 @@ namespace ZenreVik.Forms
 
 								if (this.mapBox1.ActiveTool == MapBox.Tools.QueryPointLayer && activeTool == "Circle")
 								{
-									double cDist = ERibbon.ddRadiusSelect.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
+									double cDist = ERibbon.ddDrivetime.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
 									if (mapProjection != epsg28992)
 									{
 										cDist = cDist * 1.609347219;
@@ -246,11 +244,13 @@ namespace ZenreVik.Forms
 								}
 								else if (geometry != null)
 								{
+									// A local copy keeps geometry in map coordinates for the next layer.
+									IGeometry queryGeometry = geometry;
 									if (currentLayer.CoordinateTransformation != null)
 									{
-										geometry = DotSpatial.Projections.GeometryTransform.TransformGeometry(geometry, mapProjection, currentLayer.CoordinateTransformation.Source, this.mapBox1.Map.Factory);
+										queryGeometry = DotSpatial.Projections.GeometryTransform.TransformGeometry(geometry, mapProjection, currentLayer.CoordinateTransformation.Source, this.mapBox1.Map.Factory);
 									}
-									currentLayer.DataSource.ExecuteIntersectionQuery(geometry, ds);
+									currentLayer.DataSource.ExecuteIntersectionQuery(queryGeometry, ds);
 								}
 
 								if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
@@ -810,7 +810,7 @@ namespace ZenreVik.Forms
 				}
 				else
 				{
-					cDistD1 = ERibbon.ddRadiusSelect.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
+					cDistD1 = ERibbon.ddDrivetime.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
 				}
 
 				if (mapProjection != epsg28992)

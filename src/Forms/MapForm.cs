@@ -66,6 +66,8 @@ namespace ZenreVik.Forms
 
         private DistanceForm measureForm;
 
+        internal ZenreVikRibbon ERibbon;
+
         // Controls
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Button btnSelect;
@@ -361,15 +363,16 @@ namespace ZenreVik.Forms
                             // in its layer's own source projection, so both corners are
                             // reprojected (z is null; one point from index 0).
                             DotSpatial.Projections.Reproject.ReprojectPoints(outEnvelopePoint, null, mapProjection, excelLayer.CoordinateTransformation.Source, 0, 1);
-                            c1 = new Coordinate(outEnvelopePoint[0], outEnvelopePoint[1]);
+                            // New variables keep c1 and c2 in map coordinates for the next layer.
+                            Coordinate q1 = new Coordinate(outEnvelopePoint[0], outEnvelopePoint[1]);
 
                             outEnvelopePoint = new[] { c2.X, c2.Y };
                             DotSpatial.Projections.Reproject.ReprojectPoints(outEnvelopePoint, null, mapProjection, excelLayer.CoordinateTransformation.Source, 0, 1);
-                            c2 = new Coordinate(outEnvelopePoint[0], outEnvelopePoint[1]);
+                            Coordinate q2 = new Coordinate(outEnvelopePoint[0], outEnvelopePoint[1]);
 
                             // An Envelope built from two corners takes the min and max of each
                             // axis, so the image Y axis pointing down does not invert the box.
-                            Envelope envelopeQuery = new GeoAPI.Geometries.Envelope(c1, c2);
+                            Envelope envelopeQuery = new GeoAPI.Geometries.Envelope(q1, q2);
                             SharpMap.Data.FeatureDataSet ds = new FeatureDataSet();
 
                             excelLayer.DataSource.ExecuteIntersectionQuery(envelopeQuery, ds);

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using SharpMap.Data;
-using SharpMap.UI;
 
 namespace ZenreVik.Forms
 {

@@ -7,7 +7,6 @@ using BruTile;
 using SharpMap.Layers;
 using SharpMap.Rendering.Thematics;
 using ZenreVik.Helpers;
-using ZenreVik.Helpers.Extensions;
 using ZenreVik.Helpers.Objects;
 using ZenreVik.Security;
 using ExcelInterop = Microsoft.Office.Interop.Excel;

@@ -1,5 +1,4 @@
 using GeoAPI;
-using SharpMap.UI;
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -1,9 +1,5 @@
-using ZenreVik.Connections;
-using ZenreVik.Dependencies;
 using ZenreVik.Helpers;
-using ZenreVik.UIControls.Dialogs;
 using GeoAPI.Geometries;
-using SharpMap.Converters.WellKnownText;
 using SharpMap.Rendering.Symbolizer;
 using SharpMap.Styles;
 using System;

@@ -3,12 +3,8 @@ using System.Drawing;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
-using GeoAPI.CoordinateSystems;
-using SharpMap.CoordinateSystems;
-using SharpMap.Geometries;
 using System.Globalization;
 using SharpMap.Layers;
-using SharpMap.CoordinateSystems.Transformations;
 using Microsoft.VisualBasic.CompilerServices;
 using ZenreVik.Helpers;
 using Newtonsoft.Json.Linq;
@@ -17,19 +13,6 @@ namespace ZenreVik.Helpers
 {
     partial class GeocodeResult
     {
-        internal string street { get; set; }
-        internal string housenr { get; set; }
-        internal string city { get; set; }
-        internal string zipcode { get; set; }
-        internal string country { get; set; }
-        /// <summary>
-        /// X holds the longitude and Y the latitude in both readers, matching the map's x/y order
-        /// rather than the usual lat/lon order.
-        /// </summary>
-        internal double X { get; set; }
-        internal double Y { get; set; }
-        internal string MatchLevel { get; set; }
-
         /// <summary>
         /// Walks Response → View[] → Result[] → Location and takes street, number, postal code,
         /// city, country and the display position. A null object or a missing "Response" leaves

@@ -18,10 +18,11 @@ namespace ZenreVik.Helpers
     {
         static Tracer tracer = new Tracer();
 
-        internal static string PDOK2017 { get; set; } = "https://api.pdok.nl/bzk/locatieserver/search/v3_1/free";
-        internal static string Here_token { get; set; } = "https://geocode.search.hereapi.com/v1/geocode";
-        internal static string Spectrum { get; set; } = "http://spectrumdev.pbinsight.com:8080/services/GeocodeAddressAllCountries?wsdl";
-        internal static string SpectrumJson { get; set; } = " https://spectrum.pbondemand.com/rest/GeocodeAddressAllCountries/results.json";
+        internal static string PDOK2017 { get; set; } = Properties.Settings.Default.Geocoder_PDOK2017;
+        internal static string Here_token { get; set; } = Properties.Settings.Default.Geocoder_Here_token;
+        internal static string Spectrum { get; set; } = Properties.Settings.Default.Geocoder_Spectrum;
+        internal static string SpectrumJson { get; set; } = Properties.Settings.Default.Geocoder_SpectrumJson;
+        internal static string HereReverse_token { get; set; } = Properties.Settings.Default.Geocoder_HereReverse_token;
 
         static HttpClient _httpclient = null;
 

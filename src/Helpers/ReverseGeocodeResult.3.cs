@@ -1,15 +1,9 @@
-using ZenreVik.Dependencies;
 using ZenreVik.Helpers;
-using ZenreVik.UIControls;
 using GeoAPI.Geometries;
-using NetTopologySuite.Operation.Union;
 using Newtonsoft.Json;
 using SharpMap;
-using SharpMap.Converters.WellKnownText;
 using SharpMap.Data.Providers;
 using SharpMap.Layers;
-using SharpMap.UI;
-using SharpMap.UI.Tools;
 using System;
 using System.Data;
 using System.Data.SQLite;
@@ -25,10 +19,6 @@ namespace ZenreVik.Helpers
 {
     internal partial class ReverseGeocodeResult
     {
-        internal string country { get; set; }
-
-        internal string MatchLevel { get; set; }
-
         /// <summary>
         /// Fills country and MatchLevel from a geocoding reply. The SOAP form is picked whenever
         /// "GeocodeAddressAllCountries" appears anywhere in the XML; any other reply is read as

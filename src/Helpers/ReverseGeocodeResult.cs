@@ -1,6 +1,6 @@
 namespace ZenreVik.Helpers
 {
-    internal class ReverseGeocodeResult
+    internal partial class ReverseGeocodeResult
     {
         internal string street { get; set; }
         internal string housenr { get; set; }

@@ -60,9 +60,9 @@ namespace ZenreVik.Helpers
                     {
                         if (Result.response.isoline != null)
                         {
-                            // RRObjecten is replaced only when an isoline array is present.
-                            // Otherwise it keeps its earlier value, which may be null.
-                            RRObjecten = new List<RoutingResultobject>();
+                            // RRObjecten is created only when an isoline array is present, and
+                            // later calls add to it (one call per transit stop).
+                            RRObjecten = RRObjecten ?? new List<RoutingResultobject>();
                             foreach (var Rit in Result.response.isoline)
                             {
                                 RoutingResultobject TimeZone = new RoutingResultobject();
@@ -107,7 +107,7 @@ namespace ZenreVik.Helpers
                     }
                     else if (Result.isolines != null)
                     {
-                        RRObjecten = new List<RoutingResultobject>();
+                        RRObjecten = RRObjecten ?? new List<RoutingResultobject>();
                         foreach (var QQQ in Result.isolines)
                         {
                             RoutingResultobject TimeZone = new RoutingResultobject();
@@ -214,6 +214,14 @@ namespace ZenreVik.Helpers
                             // below then keeps only the points read before that row.
                             this.Coordinates.Add(new Coordinate(Convert.ToDouble(item["Longitude"].InnerText, System.Globalization.CultureInfo.InvariantCulture.NumberFormat), Convert.ToDouble(item["Latitude"].InnerText, System.Globalization.CultureInfo.InvariantCulture.NumberFormat)));
                         }
+                        // The boundary points form one area, handed on through RRObjecten as the
+                        // isoline readers do.
+                        Polygon boundary = new Polygon();
+                        boundary.Type = "Polygon";
+                        boundary.Coordinates = this.Coordinates;
+                        RoutingResultobject travelBoundary = new RoutingResultobject();
+                        travelBoundary.Polygons.Add(boundary);
+                        RRObjecten = new List<RoutingResultobject> { travelBoundary };
                     }
                     catch
                     {

@@ -14,8 +14,8 @@ namespace ZenreVik.Layers
         protected string _mapType;
         protected HereMapType hereMapType;
 
-        private const string HereRasterAPI = @"https://maps.hereapi.com";
-        private const string HereTrafficAPI = @"https://traffic.maps.hereapi.com";
+        private static string HereRasterAPI => Properties.Settings.Default.HereRequest_HereRasterAPI;
+        private static string HereTrafficAPI => Properties.Settings.Default.HereRequest_HereTrafficAPI;
         private const string HereAPIVersion = @"v3";
         private readonly string LanguageHereMaps = @"en";
         private readonly string LanguageHereMaps2 = @"";
@@ -115,7 +115,7 @@ namespace ZenreVik.Layers
 
     public class HereRequestRaster : HereRequest
     {
-        private const string HereRasterAPI = @"https://maps.hereapi.com";
+        private static string HereRasterAPI => Properties.Settings.Default.HereRequest_HereRasterAPI;
 
         public HereRequestRaster(HereMapType mapType, int size = 256) : base(mapType, size)
         { }
@@ -191,7 +191,7 @@ namespace ZenreVik.Layers
 
     public class HereRequestTraffic : HereRequest
     {
-        private const string HereTrafficAPI = @"https://traffic.maps.hereapi.com";
+        private static string HereTrafficAPI => Properties.Settings.Default.HereRequest_HereTrafficAPI;
 
         public HereRequestTraffic(int size = 256) : base(HereMapType.Traffic, size)
         { }

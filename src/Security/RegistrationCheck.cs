@@ -334,7 +334,7 @@ namespace ZenreVik.Security
         protected string getIP()
         {
             string externalip = "";
-            using (WebResponse response = WebRequest.Create("http://checkip.dyndns.org/").GetResponse())
+            using (WebResponse response = WebRequest.Create(Properties.Settings.Default.RegistrationCheck_CheckIP).GetResponse())
                 using (StreamReader stream = new StreamReader(response.GetResponseStream()))
                 {
                     externalip = stream.ReadToEnd().Replace("Current IP Address:", "").Trim();
@@ -353,7 +353,7 @@ namespace ZenreVik.Security
             {
                 using (WebClient wc = new WebClient())
                 {
-                    externalip = wc.DownloadString("http://icanhazip.com/");
+                    externalip = wc.DownloadString(Properties.Settings.Default.RegistrationCheck_IcanHazIP);
                 }
             }
             catch { }
@@ -466,7 +466,7 @@ namespace ZenreVik.Security
                         {
                             countryCode = key.GetValue("tp").ToString();
                             List<string> listErrors = new List<string>();
-                            DataSet dscountries = Helpers.Csv.DataSetGet(Properties.Resources.ISOCountries, "|", out listErrors);
+                            DataTable dscountries = Helpers.Csv.DataSetGet(Properties.Resources.ISOCountries, "|", out listErrors);
                             foreach(DataRow dr in dscountries.Select("GAUL_CODE = '" + countryCode + "'"))
                             {
                                 countryCode = dr["ISO3"].ToString();
@@ -501,7 +501,7 @@ namespace ZenreVik.Security
                         {
                             string CC = key.GetValue("tp").ToString();
                             List<string> listErrors = new List<string>();
-                            DataSet dscountries = Helpers.Csv.DataSetGet(Properties.Resources.ISOCountries, "|", out listErrors);
+                            DataTable dscountries = Helpers.Csv.DataSetGet(Properties.Resources.ISOCountries, "|", out listErrors);
                             foreach (DataRow dr in dscountries.Select("GAUL_CODE = '" + CC + "'"))
                             {
                                 countryCode = dr["LISTNAME_EN"].ToString();

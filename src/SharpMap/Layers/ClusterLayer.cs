@@ -9,7 +9,6 @@ using SharpMap.Rendering.Symbolizer;
 using SharpMap.Rendering.Thematics;
 using SharpMap.Styles;
 using DotSpatial.Projections;
-using GeoAPI.CoordinateSystems.Transformations;
 using GeoAPI.Features;
 using GeoAPI.Geometries;
 using Geometry = GeoAPI.Geometries.IGeometry;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using SharpMap.Features;
 using SharpMap.Styles;
 using GeoAPI.Features;
 using System.Windows.Forms.DataVisualization.Charting;

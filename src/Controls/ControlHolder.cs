@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace ZenreVik.Controls
+{
+    internal class ControlHolder : UserControl
+    {
+    }
+}
