@@ -261,8 +261,9 @@ namespace ZenreVik
                 layExcel.DataSource = searchFeatureProvider;
 
 
-                if (loc_CRS.Equals("LatLong (WGS84)", StringComparison.CurrentCultureIgnoreCase) ||
-                    loc_CRS.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase))
+                // On an EPSG:28992 map the rows are already in RD (see above).
+                if ((loc_CRS.Equals("LatLong (WGS84)", StringComparison.CurrentCultureIgnoreCase) ||
+                    loc_CRS.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase)) && mapForm.mapProjection != mapForm.epsg28992)
                 {
                     layExcel.SRID = 4326;
                     layExcel.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg4326, mapProjection());

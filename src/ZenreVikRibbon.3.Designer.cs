@@ -607,10 +607,8 @@ namespace ZenreVik
             }
         }
 
-        /// <summary>
-        /// Opens a project written by btnSaveProject_Click: the map's layers are replaced by the
-        /// saved ones, each rebuilt by the builder that made it, then the base map and view are set.
-        /// </summary>
+        // Opens a project written by btnSaveProject_Click: the map's layers are replaced by the
+        // saved ones, each rebuilt by the builder that made it, then the base map and view are set.
         internal void loadProject(string path)
         {
             SharpMap.Map map = mapForm.getMapBox().Map;
@@ -700,8 +698,9 @@ namespace ZenreVik
                             foreach (KeyValuePair<string, string> color in colors)
                             {
                                 VectorStyle themeStyle = ProjectStyle(new Dictionary<string, string>(style, StringComparer.OrdinalIgnoreCase) { ["fillcolor"] = color.Value, ["pointcolor"] = color.Value, ["linecolor"] = color.Value });
-                                if (alr.thematicType == "Range Colors")
-                                    alr.dThemeStyles.Add(Convert.ToDouble(color.Key), themeStyle);
+                                double rangeKey;
+                                if (alr.thematicType == "Range Colors" && double.TryParse(color.Key, out rangeKey))
+                                    alr.dThemeStyles.Add(rangeKey, themeStyle);
                                 else
                                     alr.sThemeStyles.Add(color.Key, themeStyle);
                                 alr.sThemeColors.Add(color.Key, Color.FromArgb(Convert.ToInt32(color.Value)));
@@ -732,11 +731,14 @@ namespace ZenreVik
                             else
                             {
                                 alr.thematicLayer = dataLayer;
-                                alr.ContainsHeaders = dataLayer.FirstRowTitle;
-                                if (alr.thematicType == "Heatmap")
-                                    AfterProjectLayer(dataLayer, () => VisualizeHeatmap(alr));
-                                else
-                                    AfterProjectLayer(dataLayer, () => VisualizeThematicExcel(alr));
+                                AfterProjectLayer(dataLayer, () =>
+                                {
+                                    alr.ContainsHeaders = dataLayer.FirstRowTitle;
+                                    if (alr.thematicType == "Heatmap")
+                                        VisualizeHeatmap(alr);
+                                    else
+                                        VisualizeThematicExcel(alr);
+                                });
                             }
                         }
                         else if (layerType == "Heatmap" && alr.shapeFiles == null)
@@ -745,17 +747,19 @@ namespace ZenreVik
                         }
                         else if (layerType == "Heatmap" || layerType == "ThematicShape")
                         {
-                            if (dataLayer != null)
-                            {
-                                alr.thematicDataLayer = dataLayer;
-                                alr.selectionRng = dataLayer.rng;
-                                alr.ContainsHeaders = dataLayer.FirstRowTitle;
-                            }
-                            else
-                            {
+                            alr.thematicDataLayer = dataLayer;
+                            if (dataLayer == null)
                                 alr.ThematicData = null;
-                            }
-                            AfterProjectLayer(dataLayer, () => { VisualizeThematicShape(alr); ProjectLayerState(alr, style); });
+                            AfterProjectLayer(dataLayer, () =>
+                            {
+                                if (dataLayer != null)
+                                {
+                                    alr.selectionRng = dataLayer.rng;
+                                    alr.ContainsHeaders = dataLayer.FirstRowTitle;
+                                }
+                                VisualizeThematicShape(alr);
+                                ProjectLayerState(alr, style);
+                            });
                         }
                         else if (layerType == "Vector")
                         {
@@ -832,9 +836,7 @@ namespace ZenreVik
             return columns.ContainsKey(key) && int.TryParse(columns[key], out column) ? column : 0;
         }
 
-        /// <summary>
-        /// The layer style from its saved colours, sizes and symbol.
-        /// </summary>
+        // The layer style from its saved colours, sizes and symbol.
         private static VectorStyle ProjectStyle(Dictionary<string, string> style)
         {
             VectorStyle vectorStyle = new VectorStyle();
@@ -859,10 +861,8 @@ namespace ZenreVik
             return vectorStyle;
         }
 
-        /// <summary>
-        /// The saved range of a worksheet; the workbook is opened when it is not open yet. A
-        /// workbook saved by name alone lies beside the project.
-        /// </summary>
+        // The saved range of a worksheet; the workbook is opened when it is not open yet. A
+        // workbook saved by name alone lies beside the project.
         private Excel.Range ProjectRange(string project, string book, string sheet, string address)
         {
             string bookName = book.Substring(book.LastIndexOfAny(new[] { '\\', '/' }) + 1);
@@ -878,9 +878,7 @@ namespace ZenreVik
             return ((Excel.Worksheet)workbook.Worksheets[sheet]).Range[address, Type.Missing];
         }
 
-        /// <summary>
-        /// Runs build on the UI thread once the worksheet layer it reads has loaded.
-        /// </summary>
+        // Runs build on the UI thread once the worksheet layer it reads has loaded.
         private void AfterProjectLayer(ExcelLayer dataLayer, Action build)
         {
             if (dataLayer != null && dataLayer.VisualizeDataTask != null)

@@ -56,7 +56,18 @@ namespace ZenreVik
             DIF.Dispose();
             DIF = null;
 
-            VisualizeData(addLayerResults);
+            // A layer already on the map is themed as it is; new data is loaded first.
+            if (addLayerResults.geoType == null && addLayerResults.thematicLayer is ExcelLayer)
+            {
+                if (addLayerResults.thematicType.Equals("Heatmap", StringComparison.CurrentCultureIgnoreCase))
+                    VisualizeHeatmap(addLayerResults);
+                else
+                    VisualizeThematicExcel(addLayerResults);
+            }
+            else if (addLayerResults.geoType == null && addLayerResults.thematicLayer is VectorLayer)
+                VisualizeThematicShape(addLayerResults);
+            else
+                VisualizeData(addLayerResults);
         }
 
         internal void closeDataImportForm(AddLayerResults addLayerResults)

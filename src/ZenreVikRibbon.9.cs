@@ -205,7 +205,9 @@ namespace ZenreVik
 									// first region whose geometry contains that point. A feature
 									// whose centroid falls in no region adds nothing, and a
 									// Contains call that throws counts as no match.
-									NetTopologySuite.Geometries.Point punt = new NetTopologySuite.Geometries.Point (findFDR.Geometry.Centroid.X, findFDR.Geometry.Centroid.Y);
+									// The regions are in map coordinates, so the point is taken there too.
+									IGeometry dataPoint = addLayerResults.thematicDataLayer.CoordinateTransformation == null ? findFDR.Geometry.Centroid : GeometryTransform.TransformGeometry (findFDR.Geometry.Centroid, addLayerResults.thematicDataLayer.CoordinateTransformation.Source, addLayerResults.thematicDataLayer.CoordinateTransformation.Target, addLayerResults.thematicDataLayer.CoordinateTransformation.TargetFactory);
+									NetTopologySuite.Geometries.Point punt = new NetTopologySuite.Geometries.Point (dataPoint.Centroid.X, dataPoint.Centroid.Y);
 									SharpMap.Data.FeatureDataRow found = IEFDT.FirstOrDefault (x => {
 										try {
 											return x.Geometry.Contains (punt);
@@ -231,6 +233,8 @@ namespace ZenreVik
 												}
 											}
 										}
+										// The region's value is read and written under one lock, so no count or sum is lost.
+										lock (tmpDT) {
 										// Count adds 1 per matching worksheet row to whatever the
 										// region already holds, with DBNull read as 0.
 										if (addLayerResults.Aggregation.Equals ("count", StringComparison.CurrentCultureIgnoreCase)) {
@@ -284,6 +288,7 @@ namespace ZenreVik
 											found ["Thematic"] = values;
 											found.EndEdit ();
 										}
+										}
 									}
 								}
 							}
@@ -319,12 +324,16 @@ namespace ZenreVik
 						} else {
 							if (addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Colors", StringComparison.CurrentCultureIgnoreCase)) {
 								double currVal = (double)findFDR ["Thematic"];
+								lock (themeStyles) {
 								minVal = Math.Min (minVal, currVal);
 								maxVal = Math.Max (maxVal, currVal);
+								}
 							} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 								double[] currVAlue = (double [])findFDR ["Thematic"];
+								lock (themeStyles) {
 								minVal = Math.Min (minVal, currVAlue.Sum ());
 								maxVal = Math.Max (maxVal, currVAlue.Sum ());
+								}
 							}
 						}
 					}
@@ -395,8 +404,10 @@ namespace ZenreVik
 								if (val < -2000000) {
 									val = 0;
 								}
+								lock (themeStyles) {
 								minVal = Math.Min (minVal, val);
 								maxVal = Math.Max (maxVal, val);
+								}
 								value = val;
 							} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 								List<double> pieColTotal = new List<double> ();
@@ -419,8 +430,10 @@ namespace ZenreVik
 									}
 								}
 								double[] pieVals = pieColTotal.ToArray ();
+								lock (themeStyles) {
 								minVal = Math.Min (minVal, pieVals.Sum ());
 								maxVal = Math.Max (maxVal, pieVals.Sum ());
+								}
 								value = pieVals;
 							}
 						}

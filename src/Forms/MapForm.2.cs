@@ -669,9 +669,10 @@ namespace ZenreVik.Forms
                                 {
                                     // The area is in EPSG:4326 and is moved into the layer's source
                                     // projection (map projection without a transformation), as the
-                                    // box below is.
+                                    // box below is. Buffer(0) merges overlapping areas (transit stops)
+                                    // into one valid area.
                                     ProjectionInfo layerSource = vectorLayer.CoordinateTransformation != null ? vectorLayer.CoordinateTransformation.Source : mapProjection;
-                                    vectorLayer.DataSource.ExecuteIntersectionQuery(GeometryTransform.TransformGeometry(multiPolygon, epsg4326, layerSource, mapBox1.Map.Factory), fds);
+                                    vectorLayer.DataSource.ExecuteIntersectionQuery(GeometryTransform.TransformGeometry(multiPolygon, epsg4326, layerSource, mapBox1.Map.Factory).Buffer(0), fds);
                                 }
                                 else
                                 {

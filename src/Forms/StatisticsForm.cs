@@ -9,11 +9,9 @@ using SharpMap.Layers;
 
 namespace ZenreVik.Forms
 {
-    /// <summary>
-    /// Statistics of the map's data: per layer the number of features and, for every number
-    /// column, count, sum, minimum, maximum and mean. Shown without blocking; Refresh reads the
-    /// map again.
-    /// </summary>
+    // Statistics of the map's data: per layer the number of features and, for every number
+    // column, count, sum, minimum, maximum and mean. Shown without blocking; Refresh reads the
+    // map again.
     internal class StatisticsForm : Form
     {
         private readonly ZenreVikRibbon ribbon;

@@ -10,19 +10,15 @@ namespace ZenreVik.Helpers
 {
     internal static class MapFunctions
     {
-        /// <summary>
-        /// The map as shown, drawn at factor times its size.
-        /// </summary>
+        // The map as shown, drawn at factor times its size.
         internal static Bitmap getLargeMap(MapBox mapBox, int factor)
         {
             Map map = mapBox.Map;
             return getLargeMap(map, factor, map.BackgroundLayer, map.Layers, true, map.BackColor);
         }
 
-        /// <summary>
-        /// The view of map with only the given layers (and decorations), drawn at factor times its
-        /// size on a copy of the map, so the shown map is left alone.
-        /// </summary>
+        // The view of map with only the given layers (and decorations), drawn at factor times its
+        // size on a copy of the map, so the shown map is left alone.
         internal static Bitmap getLargeMap(Map map, int factor, IEnumerable<ILayer> background, IEnumerable<ILayer> layers, bool decorations, Color backColor)
         {
             Map large = new Map(new Size(map.Size.Width * factor, map.Size.Height * factor));

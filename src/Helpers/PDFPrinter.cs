@@ -14,10 +14,8 @@ namespace ZenreVik.Helpers
 {
     internal static class PDFPrinter
     {
-        /// <summary>
-        /// Writes the map as one page, fitted within a 20 pt margin. Layered: the background, each
-        /// visible layer and the decorations are separate images, one above the other.
-        /// </summary>
+        // Writes the map as one page, fitted within a 20 pt margin. Layered: the background, each
+        // visible layer and the decorations are separate images, one above the other.
         internal static void GeneratePDF(MapBox mapBox, string file, PageSize pageSize, bool layered, int factor)
         {
             Map map = mapBox.Map;

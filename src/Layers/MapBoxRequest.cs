@@ -5,9 +5,7 @@ using System.Globalization;
 
 namespace ZenreVik.Layers
 {
-    /// <summary>
-    /// Builds MapBox raster tile URLs: {0} style, {1} zoom, {2} x, {3} y, {4} access token.
-    /// </summary>
+    // Builds MapBox raster tile URLs: {0} style, {1} zoom, {2} x, {3} y, {4} access token.
     public class MapBoxRequest : IRequest
     {
         public const string UrlMapBox = @"https://api.mapbox.com/styles/v1/mapbox/{0}/tiles/256/{1}/{2}/{3}?access_token={4}";

@@ -373,9 +373,9 @@ namespace ZenreVik.Security
                 //Get version from ClickOnce or AssemblyInformation (CIAT)
                 try
                 {
-                    if (ApplicationDeployment.IsNetworkDeployed)
+                    Version v = clickOnceVersion();
+                    if (v != null)
                     {
-                        Version v = ApplicationDeployment.CurrentDeployment.CurrentVersion;
                         retval = string.Format("{0}.{1}.{2}.{3}", v.Major, v.Minor, v.Build, v.Revision);
                     }
                     else
@@ -386,6 +386,19 @@ namespace ZenreVik.Security
                 catch { }
                 return retval;
             }
+        }
+
+        // The ClickOnce lookup is kept apart: a runtime without ClickOnce (Mono) fails to load it.
+        static Version clickOnceVersion()
+        {
+            try { return deployedVersion(); }
+            catch (TypeLoadException) { return null; }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static Version deployedVersion()
+        {
+            return ApplicationDeployment.IsNetworkDeployed ? ApplicationDeployment.CurrentDeployment.CurrentVersion : null;
         }
 
         /// <summary>

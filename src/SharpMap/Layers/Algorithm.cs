@@ -7,10 +7,8 @@ using SharpMap.Styles;
 
 namespace SharpMap.Layers
 {
-    /// <summary>
-    /// Groups the geometries handed to it and draws each group: a lone geometry as itself, a
-    /// group as a circle at its centre with the number of members.
-    /// </summary>
+    // Groups the geometries handed to it and draws each group: a lone geometry as itself, a
+    // group as a circle at its centre with the number of members.
     public class Algorithm
     {
         public enum ClusterType

@@ -11,11 +11,9 @@ using ZenreVik.Forms;
 
 namespace SharpMap.Layers
 {
-    /// <summary>
-    /// A layer of worksheet rows: its FeatureProvider holds one feature per sheet row, keyed by
-    /// the "Range" column (the sheet row) with a "name" label column. It is drawn like a vector
-    /// layer, but is not one.
-    /// </summary>
+    // A layer of worksheet rows: its FeatureProvider holds one feature per sheet row, keyed by
+    // the "Range" column (the sheet row) with a "name" label column. It is drawn like a vector
+    // layer, but is not one.
     public class ExcelLayer : Layer
     {
         public ExcelLayer(string layername)
@@ -38,9 +36,7 @@ namespace SharpMap.Layers
         public long ExcelWindowID { get; set; }
 
         internal CancellationTokenSource VisualizeDataToken { get; set; }
-        /// <summary>
-        /// The loading task; null once the rows are on the layer.
-        /// </summary>
+        // The loading task; null once the rows are on the layer.
         internal Task VisualizeDataTask { get; set; }
 
         internal bool FirstRowTitle { get; set; }
@@ -67,9 +63,7 @@ namespace SharpMap.Layers
             base.Render(g, map);
         }
 
-        /// <summary>
-        /// A vector layer over the same data, style, theme and transformation, which does the drawing.
-        /// </summary>
+        // A vector layer over the same data, style, theme and transformation, which does the drawing.
         private VectorLayer AsVectorLayer()
         {
             VectorLayer layer = new VectorLayer(LayerName, DataSource);

@@ -6,10 +6,8 @@ using SharpMap.Styles;
 
 namespace SharpMap.Layers
 {
-    /// <summary>
-    /// A shapefile's regions with a theme. Point themes (sizes, pies, bars, heat) carry the
-    /// regions' centroids as their geometry. It is drawn like a vector layer, but is not one.
-    /// </summary>
+    // A shapefile's regions with a theme. Point themes (sizes, pies, bars, heat) carry the
+    // regions' centroids as their geometry. It is drawn like a vector layer, but is not one.
     public class ThematicShapeLayer : Layer
     {
         public ThematicShapeLayer(string layername)

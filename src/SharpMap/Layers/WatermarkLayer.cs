@@ -3,9 +3,7 @@ using GeoAPI.Geometries;
 
 namespace SharpMap.Layers
 {
-    /// <summary>
-    /// The trial watermark: a grey text across the map.
-    /// </summary>
+    // The trial watermark: a grey text across the map.
     public class WatermarkLayer : Layer
     {
         public WatermarkLayer(string layername)

@@ -168,6 +168,8 @@ namespace SharpMap.Rendering.Thematics
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+                try
+                {
                 using (System.Windows.Forms.DataVisualization.Charting.Chart chart = new System.Windows.Forms.DataVisualization.Charting.Chart())
                 {
                     chart.Size = bitmap.Size;
@@ -203,6 +205,21 @@ namespace SharpMap.Rendering.Thematics
                         // the Chart control itself is never shown.
                         chart.Printing.PrintPaint(g, chartArea);
 
+                    }
+                }
+                }
+                catch (Exception)
+                {
+                    // Where the chart control cannot draw (Mono has no working one), the bars are
+                    // drawn plainly, each scaled to the largest value.
+                    Color[] barColors = PieColors.Values.ToArray();
+                    float barWidth = (float)bitmap.Width / values.Length;
+                    double maxValue = values.Max();
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        float barHeight = maxValue > 0 ? (float)(values[i] / maxValue * (bitmap.Height - 2)) : 0;
+                        using (Brush brush = new SolidBrush(barColors[i]))
+                            g.FillRectangle(brush, i * barWidth + 1, bitmap.Height - 1 - barHeight, barWidth - 2, barHeight);
                     }
                 }
             }

@@ -53,7 +53,7 @@ namespace BruTile.Wmts
                     TileSchema schema;
                     if (!schemas.TryGetValue((string)link.Element(Wmts + "TileMatrixSet"), out schema)) continue;
                     var url = template != null
-                        ? template.Replace("{Style}", style).Replace("{TileMatrixSet}", schema.Name)
+                        ? template.Replace("{Layer}", identifier).Replace("{Style}", style).Replace("{TileMatrixSet}", schema.Name)
                         : kvpUrl + (kvpUrl.Contains("?") ? "" : "?") + "SERVICE=WMTS&REQUEST=GetTile&VERSION=1.0.0&LAYER=" + identifier + "&STYLE=" + style
                           + "&FORMAT=" + format + "&TILEMATRIXSET=" + schema.Name + "&TILEMATRIX={TileMatrix}&TILEROW={TileRow}&TILECOL={TileCol}";
                     schema.Format = format;

@@ -1,0 +1,393 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DotSpatial.Projections;
+using GeoAPI.Geometries;
+using SharpMap.Data;
+using SharpMap.Data.Providers;
+using SharpMap.Layers;
+using ZenreVik.Forms;
+using Xunit;
+
+namespace ZenreVik.Tests
+{
+    /// <summary>Shared steps of the layer and output tests: modal dialogs, the wizard's result, map checks.</summary>
+    internal static class MapKit
+    {
+        internal static string Data(string file) => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "data", file));
+
+        internal static string Temp(string ext) => Path.Combine(Path.GetTempPath(), "zv" + Guid.NewGuid().ToString("N") + ext);
+
+        /// <summary>Runs act on the first shown form of type T (or matching when) once it is open.</summary>
+        internal static void OnForm<T>(Action<T> act, Func<T, bool> when = null) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (when == null || when(f)));
+                if (form == null) return;
+                timer.Stop();
+                timer.Dispose();
+                act(form);
+            };
+            timer.Start();
+        }
+
+        /// <summary>Answers the next Open/Save file dialog (under Mono a form of its own) with path.</summary>
+        internal static void FileDialog(string path)
+        {
+            OnForm<Form>(f =>
+            {
+                f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown && !(c.GetType().Name == "DirComboBox")).Text = path;
+                f.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+            }, f => f.GetType().FullName.Contains("CommonDialog"));
+        }
+
+        /// <summary>btnExcelData's wizard, finished with the result set up by set, handed to closeDataImportForm.</summary>
+        internal static T AddLayer<T>(AddIn addIn, string name, Action<AddLayerResults> set) where T : class, ILayer
+        {
+            OnForm<AddLayerForm>(f =>
+            {
+                AddLayerResults r = f.addLayerResult;
+                r.layerName = name;
+                r.thematicType = "Fixed Color";
+                r.projection = "LatLong (WGS84)";
+                r.ContainsHeaders = true;
+                r.ThematicData = new List<int>();
+                set(r);
+                addIn.Ribbon.closeDataImportForm(r);
+            });
+            addIn.Ribbon.btnExcelData.PerformClick();
+            return WaitLayer<T>(addIn, name);
+        }
+
+        /// <summary>btnThematic's wizard on a layer already on the map, handed to closeThematicForm.</summary>
+        internal static T Theme<T>(AddIn addIn, ExcelLayer layer, string type, string aggregation, params int[] columns) where T : class, ILayer
+        {
+            OnForm<AddLayerForm>(f =>
+            {
+                AddLayerResults r = f.addLayerResult;
+                r.thematicLayer = layer;
+                r.selectionRng = layer.rng;
+                r.thematicType = type;
+                r.projection = "LatLong (WGS84)";
+                r.ContainsHeaders = true;
+                r.Aggregation = aggregation;
+                r.ThematicData = columns.ToList();
+                addIn.Ribbon.closeThematicForm(r);
+            });
+            addIn.Ribbon.btnThematic.PerformClick();
+            return WaitLayer<T>(addIn, layer.LayerName + " " + type);
+        }
+
+        internal static T WaitLayer<T>(AddIn addIn, string name) where T : class, ILayer
+        {
+            SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
+            AddIn.Pump(() => map.Layers[name] is T && !(map.Layers[name] is ExcelLayer && ((ExcelLayer)map.Layers[name]).VisualizeDataTask != null), 10000);
+            return (T)map.Layers[name];
+        }
+
+        internal static FeatureDataTable Rows(IProvider source)
+        {
+            FeatureDataSet ds = new FeatureDataSet();
+            source.ExecuteIntersectionQuery(source.GetExtents(), ds);
+            return ds.Tables[0];
+        }
+
+        /// <summary>A geometry as it lies on the map (the layer's transformation applied).</summary>
+        internal static IGeometry OnMap(ILayer layer, IGeometry g)
+        {
+            var t = ((Layer)layer).CoordinateTransformation;
+            return t == null ? g : GeometryTransform.TransformGeometry(g, t.Source, t.Target, null);
+        }
+
+        /// <summary>lon/lat in the map's projection.</summary>
+        internal static Coordinate Expected(AddIn addIn, double lon, double lat, ProjectionInfo to = null)
+        {
+            double[] xy = { lon, lat };
+            Reproject.ReprojectPoints(xy, null, ProjectionInfo.FromEpsgCode(4326), to ?? addIn.Ribbon.mapForm.mapProjection, 0, 1);
+            return new Coordinate(xy[0], xy[1]);
+        }
+
+        internal static Bitmap Render(AddIn addIn) => (Bitmap)addIn.Ribbon.mapForm.getMapBox().Map.GetMap();
+    }
+
+    public class LayerTests
+    {
+        static readonly string[][] Sample = AddIn.Sample.Trim().Split('\n').Skip(1).Select(l => l.Split(',')).ToArray();
+
+        [Theory]
+        [InlineData("LatLong (WGS84)", 20)]
+        [InlineData("Netherlands National System (RD)", 20)]
+        [InlineData("LatLong (WGS84)", 10)]
+        public void J9_ExcelRowsByXY_LandWhereTheyBelong(string projection, int serviceCode)
+        {
+            string csv = AddIn.Sample;
+            if (projection.Contains("RD"))
+                foreach (string[] row in Sample)
+                {
+                    Coordinate rd = MapKit.Expected(null, double.Parse(row[6]), double.Parse(row[7]), ProjectionInfo.FromEpsgCode(28992));
+                    csv = csv.Replace(row[6] + "," + row[7], Math.Round(rd.X) + "," + Math.Round(rd.Y));
+                }
+            using (AddIn addIn = new AddIn(csv, serviceCode))
+            {
+                ExcelLayer layer = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.projection = projection; r.XData = 7; r.YData = 8; });
+                FeatureDataTable rows = MapKit.Rows(layer.DataSource);
+                Assert.Equal(4, rows.Rows.Count);
+                foreach (FeatureDataRow row in rows.Rows)
+                {
+                    string[] cells = Sample[(int)row["Range"] - 2];
+                    Coordinate want = MapKit.Expected(addIn, double.Parse(cells[6]), double.Parse(cells[7]));
+                    Coordinate got = MapKit.OnMap(layer, row.Geometry).Coordinate;
+                    Assert.True(want.Distance(got) < 5, cells[0] + ": " + got + " instead of " + want);
+                }
+                Assert.NotNull(addIn.Ribbon.mapForm.getMapBox().Map.Layers["points_labels"]);
+            }
+        }
+
+        [Theory]
+        [InlineData("LatLong (WGS84)")]
+        [InlineData("Netherlands National System (RD)")]
+        public void J10_WktColumn_GivesTheGeometries(string projection)
+        {
+            double[][] shapes = { new[] { 4.86, 52.35, 4.87, 52.36, 4.88, 52.35, 4.86, 52.35 }, new[] { 5.1214, 52.0907 }, new[] { 4.9, 52.3, 5.1, 52.1 } };
+            Func<double[], string> wkt = c => string.Join(", ", Enumerable.Range(0, c.Length / 2).Select(i =>
+            {
+                Coordinate p = projection.Contains("RD") ? MapKit.Expected(null, c[2 * i], c[2 * i + 1], ProjectionInfo.FromEpsgCode(28992)) : new Coordinate(c[2 * i], c[2 * i + 1]);
+                return p.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            }));
+            string csv = "Name,Shape\nPark,\"POLYGON ((" + wkt(shapes[0]) + "))\"\nDom,POINT (" + wkt(shapes[1]) + ")\nRoad,\"LINESTRING (" + wkt(shapes[2]) + ")\"\n";
+            using (AddIn addIn = new AddIn(csv, 43))
+            {
+                ExcelLayer layer = MapKit.AddLayer<ExcelLayer>(addIn, "shapes", r => { r.geoType = "wkt"; r.projection = projection; r.WKTData = 2; });
+                FeatureDataRow[] rows = MapKit.Rows(layer.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).ToArray();
+                Assert.Equal(new[] { "Polygon", "Point", "LineString" }, rows.Select(r => r.Geometry.GeometryType));
+                for (int i = 0; i < 3; i++)
+                {
+                    IGeometry onMap = MapKit.OnMap(layer, rows[i].Geometry);
+                    Coordinate first = MapKit.Expected(addIn, shapes[i][0], shapes[i][1]);
+                    Assert.True(first.Distance(onMap.Coordinates[0]) < 5, rows[i].Geometry.GeometryType + " at " + onMap.Coordinates[0]);
+                    Assert.Equal(shapes[i].Length / 2, onMap.NumPoints);
+                }
+            }
+        }
+
+        static string Pick(AddIn addIn, string label)
+        {
+            addIn.Ribbon.btnBaseMap.PerformSelect(addIn.Ribbon.btnBaseMap.Items.First(i => i.Label == label));
+            return addIn.Ribbon.mapForm.getMapBox().Map.Decorations.OfType<SharpMap.Rendering.Decoration.Disclaimer>().Last().Text;
+        }
+
+        static Color Mostly(AddIn addIn)
+        {
+            using (Bitmap map = MapKit.Render(addIn))
+                return Enumerable.Range(0, 400).Select(i => map.GetPixel(map.Width * (i % 20) / 20, map.Height * (i / 20) / 20)).GroupBy(c => c.ToArgb()).OrderByDescending(g => g.Count()).First().First();
+        }
+
+        [Fact]
+        public void J8_BaseMapsAndOverlays_ChangeBackgroundAndCredits()
+        {
+            string year = DateTime.Now.Year.ToString();
+            using (AddIn addIn = new AddIn(serviceCode: 42))
+            {
+                SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
+                map.ZoomToBox(new Envelope(358297, 819431, 6569869, 7089956));
+                Assert.Equal("© Here " + year, Pick(addIn, "Roads Night"));
+                Assert.Equal("Roads Night", map.BackgroundLayer.Last().LayerName);
+                Assert.Equal(Color.FromArgb(40, 45, 60).ToArgb(), Mostly(addIn).ToArgb());
+                Assert.Equal("© Here " + year, Pick(addIn, "Aerial"));
+                Assert.Equal(Color.FromArgb(104, 122, 88).ToArgb(), Mostly(addIn).ToArgb());
+                Assert.Equal("© OSM  " + year, Pick(addIn, "OpenStreetMap (OSM)"));
+                Assert.Equal("OpenStreetMap (OSM)", map.BackgroundLayer.Last().LayerName);
+                Assert.Equal("© PDOK  " + year, Pick(addIn, "PDOK BRT Grijs"));
+                Assert.Equal(3857, map.SRID);
+                Assert.Equal(Color.FromArgb(222, 222, 222).ToArgb(), Mostly(addIn).ToArgb());
+                Assert.Equal("© PDOK  " + year + ", © Here Traffic" + year, Pick(addIn, "Traffic"));
+                Assert.True(map.Layers["Traffic"].Enabled);
+                Assert.Equal("© PDOK  " + year, Pick(addIn, "Traffic"));
+                Assert.False(map.Layers["Traffic"].Enabled);
+                Pick(addIn, "Kadaster DKK");
+                Assert.NotNull(map.Layers["Kadaster DKK"]);
+                Assert.Equal("", Pick(addIn, "Blank"));
+                Assert.Empty(map.BackgroundLayer);
+                Assert.Equal(Color.White.ToArgb(), Mostly(addIn).ToArgb());
+            }
+            using (AddIn addIn = new AddIn(serviceCode: 10))
+            {
+                SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
+                Assert.Equal(28992, map.SRID);
+                Assert.Equal("© PDOK  " + year, Pick(addIn, "PDOK BRT"));
+                Assert.Equal("PDOK BRT", map.BackgroundLayer.Single().LayerName);
+                map.ZoomToBox(new Envelope(0, 300000, 300000, 620000));
+                Assert.Same(addIn.Ribbon.mapForm.epsg28992, addIn.Ribbon.mapForm.mapProjection);
+                Assert.Equal("© PDOK  " + year, Pick(addIn, "PDOK Luchtfoto"));
+                Assert.Equal(Color.FromArgb(104, 122, 88).ToArgb(), Mostly(addIn).ToArgb());
+                Assert.Equal(28992, map.SRID);
+            }
+        }
+
+        [Fact]
+        public void J12_ExcelColumnJoinedToShapefile_GivesMatchedShapes()
+        {
+            using (AddIn addIn = new AddIn("Name,City\nA,Amsterdam\nB,utrecht \nC,Groningen\n", 40))
+            {
+                VectorLayer cities = MapKit.AddLayer<VectorLayer>(addIn, "cities", r => r.shapeFiles = new OpenFileDialog { FileName = MapKit.Data("cities.shp") });
+                ExcelLayer joined = MapKit.AddLayer<ExcelLayer>(addIn, "joined", r => { r.geoType = "column"; r.shapeMatchData = 2; r.shapeLayer = "cities"; r.shapeColumn = "NAME"; });
+                FeatureDataRow[] rows = MapKit.Rows(joined.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).ToArray();
+                Assert.Equal(new[] { 2, 3 }, rows.Select(r => (int)r["Range"]));
+                Assert.All(rows, r => Assert.EndsWith("Polygon", r.Geometry.GeometryType));
+                Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(MapKit.OnMap(joined, rows[0].Geometry).Centroid.Coordinate) < 1000);
+                Assert.True(MapKit.Expected(addIn, 5.1214, 52.0907).Distance(MapKit.OnMap(joined, rows[1].Geometry).Centroid.Coordinate) < 1000);
+            }
+        }
+
+        [Theory]
+        [InlineData(".shp", 3)]
+        [InlineData(".gpx", 3)]
+        public void J13_MapFileViaAddMapLayer_GivesVectorLayer(string ext, int features)
+        {
+            string file = MapKit.Data("cities.shp");
+            if (ext == ".gpx")
+            {
+                file = MapKit.Temp(".gpx");
+                File.WriteAllText(file, "<gpx version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\"><wpt lat=\"52.36\" lon=\"4.8852\"><name>Rijksmuseum</name></wpt><wpt lat=\"52.0907\" lon=\"5.1214\"><name>Dom</name></wpt>" +
+                    "<trk><name>A2</name><trkseg><trkpt lat=\"52.36\" lon=\"4.8852\"/><trkpt lat=\"52.0907\" lon=\"5.1214\"/></trkseg></trk></gpx>");
+            }
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                MapKit.FileDialog(file);
+                addIn.Ribbon.btnAddMapLayer.PerformClick();
+                VectorLayer layer = MapKit.WaitLayer<VectorLayer>(addIn, Path.GetFileNameWithoutExtension(file));
+                FeatureDataTable rows = MapKit.Rows(layer.DataSource);
+                Assert.Equal(features, rows.Rows.Count);
+                IGeometry first = MapKit.OnMap(layer, ((FeatureDataRow)rows.Rows[0]).Geometry);
+                Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(first.Centroid.Coordinate) < 1000, first.ToString());
+                Assert.True(addIn.Ribbon.mapForm.Visible);
+            }
+        }
+
+        static float Size(SharpMap.Styles.IStyle style)
+        {
+            var v = (SharpMap.Styles.VectorStyle)style;
+            return v.Symbol != null ? v.Symbol.Height : v.PointSize;
+        }
+
+        [Fact]
+        public void J14_ThematicMapsOnExcelData_StyleEachRowByValue()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
+                foreach (string type in new[] { "Individual Colors", "Range Colors", "Range Sizes", "Pie Chart", "Bar Chart" })
+                {
+                    ExcelLayer themed = MapKit.Theme<ExcelLayer>(addIn, points, type, "", type == "Individual Colors" ? new[] { 5 } : type.EndsWith("Chart") ? new[] { 3, 9 } : new[] { 9 });
+                    FeatureDataRow[] rows = MapKit.Rows(themed.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).ToArray();
+                    Assert.Equal(4, rows.Length);
+                    Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(MapKit.OnMap(themed, rows[0].Geometry).Coordinate) < 5, type);
+                    var styles = rows.Select(r => themed.Theme.GetStyle(r)).ToArray();
+                    if (type == "Individual Colors")
+                        Assert.Equal(4, styles.Select(st => ((SolidBrush)((SharpMap.Styles.VectorStyle)st).PointColor).Color).Distinct().Count());
+                    else if (type == "Range Colors")
+                        Assert.NotEqual(((SolidBrush)((SharpMap.Styles.VectorStyle)styles[0]).PointColor).Color, ((SolidBrush)((SharpMap.Styles.VectorStyle)styles[3]).PointColor).Color);
+                    else if (themed.Theme is SharpMap.Rendering.Thematics.BarTheme)
+                    {
+                        var bar = (SharpMap.Rendering.Thematics.BarTheme)themed.Theme;
+                        Assert.Equal(new[] { "Housenumber", "Value" }, bar.PieColors.Keys);
+                        Assert.True(Size(bar.GetStyle(391.0)) > Size(bar.GetStyle(39.0)));
+                    }
+                    else
+                        Assert.True(Size(styles[2]) > Size(styles[3]), type + ": " + Size(styles[2]) + " <= " + Size(styles[3]));
+                }
+            }
+        }
+
+        [Fact]
+        public void J15_ThematicMapsOnShapefile_FromOwnFieldAndFromSheetPoints()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                OpenFileDialog shp = new OpenFileDialog { FileName = MapKit.Data("cities.shp") };
+                ThematicShapeLayer own = MapKit.AddLayer<ThematicShapeLayer>(addIn, "cities Range Colors", r => { r.shapeFiles = shp; r.layerName = "cities"; r.thematicType = "Range Colors"; r.shapeThematicColumn = "POP"; });
+                FeatureDataRow[] rows = MapKit.Rows(own.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (double)r["Thematic"]).ToArray();
+                Assert.Equal(new[] { 361924d, 655468d, 872680d }, rows.Select(r => (double)r["Thematic"]));
+                Assert.NotEqual(((SolidBrush)((SharpMap.Styles.VectorStyle)own.Theme.GetStyle(rows[0])).Fill).Color, ((SolidBrush)((SharpMap.Styles.VectorStyle)own.Theme.GetStyle(rows[2])).Fill).Color);
+                Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(rows[2].Geometry.Centroid.Coordinate) < 1000);
+
+                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
+                ThematicShapeLayer summed = MapKit.AddLayer<ThematicShapeLayer>(addIn, "value Range Sizes", r =>
+                {
+                    r.shapeFiles = new OpenFileDialog { FileName = MapKit.Data("cities.shp") };
+                    r.layerName = "value";
+                    r.thematicType = "Range Sizes";
+                    r.thematicDataLayer = points;
+                    r.selectionRng = points.rng;
+                    r.Aggregation = "Sum";
+                    r.ThematicData = new List<int> { 9 };
+                });
+                Assert.Equal(new[] { 64d, 93d, 120d }, MapKit.Rows(summed.DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]).OrderBy(v => v));
+            }
+        }
+
+        static Point Pixel(AddIn addIn, ILayer layer, double lon, double lat)
+        {
+            PointF p = addIn.Ribbon.mapForm.getMapBox().Map.WorldToImage(MapKit.Expected(addIn, lon, lat));
+            return new Point((int)Math.Round(p.X), (int)Math.Round(p.Y));
+        }
+
+        [Fact]
+        public void J16_HeatMap_PeaksAtThePoints()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
+                SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
+                map.ZoomToBox(new Envelope(358297, 819431, 6569869, 7089956));
+                addIn.Ribbon.btnHeatMap.PerformClick();
+                HeatMapLayer heat = (HeatMapLayer)map.Layers["Heatmap"];
+                MapKit.Render(addIn).Dispose();
+                foreach (string[] row in Sample)
+                {
+                    Point p = Pixel(addIn, points, double.Parse(row[6]), double.Parse(row[7]));
+                    Assert.Equal(1, heat.GridValues[p.X, p.Y], 3);
+                    Assert.True(heat.GridValues[p.X + 20, p.Y] < 1 && heat.GridValues[p.X + 20, p.Y] > 0);
+                }
+                Assert.Equal(0, heat.GridValues[5, 5]);
+
+                HeatMapLayer weighted = MapKit.Theme<HeatMapLayer>(addIn, points, "Heatmap", "Value", 9);
+                MapKit.Render(addIn).Dispose();
+                Point amsterdam = Pixel(addIn, points, 4.8852, 52.36), groningen = Pixel(addIn, points, 6.5683, 53.2193);
+                Assert.Equal(120, weighted.GridValues[amsterdam.X, amsterdam.Y], 3);
+                Assert.Equal(38, weighted.GridValues[groningen.X, groningen.Y], 3);
+            }
+        }
+
+        [Fact]
+        public void J17_Clustering_DrawsKMeansClusters()
+        {
+            string csv = "Name,X,Y\n";
+            foreach (double[] c in new[] { new[] { 4.88, 52.36 }, new[] { 4.48, 51.92 } })
+                for (int i = 0; i < 4; i++)
+                    csv += "P" + i + "," + (c[0] + (i % 2 == 0 ? -0.1 : 0.1)).ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + (c[1] + (i < 2 ? -0.06 : 0.06)).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\n";
+            using (AddIn addIn = new AddIn(csv, 40))
+            {
+                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 2; r.YData = 3; });
+                addIn.Ribbon.mapForm.getMapBox().Map.ZoomToBox(new Envelope(358297, 819431, 6569869, 7089956));
+                Point[] centres = { Pixel(addIn, points, 4.88, 52.36), Pixel(addIn, points, 4.48, 51.92) };
+                Func<Color[]> probe = () => { using (Bitmap map = MapKit.Render(addIn)) return centres.Select(c => map.GetPixel(c.X - 9, c.Y)).Concat(new[] { map.GetPixel((centres[0].X + centres[1].X) / 2, (centres[0].Y + centres[1].Y) / 2) }).ToArray(); };
+                Color[] before = probe();
+                addIn.Ribbon.btnClustering.PerformClick();
+                Assert.IsType<ClusterLayer>(addIn.Ribbon.mapForm.getMapBox().Map.Layers["Cluster"]);
+                Color[] after = probe();
+                Assert.Equal(Color.Red.ToArgb(), after[0].ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), after[1].ToArgb());
+                Assert.NotEqual(Color.Red.ToArgb(), before[0].ToArgb());
+                Assert.Equal(before[2], after[2]);
+                addIn.Ribbon.btnClustering.PerformClick();
+                Assert.Null(addIn.Ribbon.mapForm.getMapBox().Map.Layers["Cluster"]);
+            }
+        }
+    }
+}

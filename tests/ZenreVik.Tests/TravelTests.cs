@@ -1,0 +1,128 @@
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.Excel;
+using ZenreVik.Forms;
+using Xunit;
+
+namespace ZenreVik.Tests
+{
+    public class TravelTests
+    {
+        const string Stops = "Name,X,Y\nRijksmuseum,4.8852,52.36\nMarkthal,4.4866,51.92\nMartinitoren,6.5683,53.2193\nDomtoren,5.1214,52.0907\n";
+
+        static object Cell(Worksheet sheet, int row, int column) => sheet.Cells[row, column].Value2;
+
+        static object[] Column(Worksheet sheet, int column, int from, int to) => Enumerable.Range(from, to - from + 1).Select(r => Cell(sheet, r, column)).ToArray();
+
+        /// <summary>The data wizard opened by a travel form's button, finished on the coordinates page (after pick, if given).</summary>
+        static void PickData(Button button, System.Action<AddLayerForm> pick = null) => User.Modal<AddLayerForm>(() => button.PerformClick(), form =>
+        {
+            User.Click(form, "btnNext_Click");
+            User.Click(form, "btnNext_Click");
+            pick?.Invoke(form);
+            User.Click(form, "btnNext_Click");
+        });
+
+        static Worksheet Order(AddIn addIn, string mode, bool newSheet = true)
+        {
+            User.Modal<TravelOrderForm>(() => (mode == "matrix" ? addIn.Ribbon.btnCalcTravelMatrix : addIn.Ribbon.btnCalcTravelOrder).PerformClick(), form =>
+            {
+                PickData(form.btnData);
+                form.cbNewSheet.Checked = newSheet;
+                form.btnCalculate.PerformClick();
+            });
+            return newSheet ? (Worksheet)addIn.Excel.Worksheets["TravelResult"] : addIn.Sheet;
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void J32_TravelOrderWritesOrderNextStopDistanceTime(bool newSheet)
+        {
+            using (AddIn addIn = new AddIn(Stops, 42))
+            {
+                Worksheet sheet = Order(addIn, "Order", newSheet);
+                Assert.Equal(new object[] { "Name", "Rijksmuseum", "Domtoren", "Markthal", "Martinitoren" }, Column(sheet, 1, 1, 5));
+                Assert.Equal(new object[] { "Order", 1.0, 2.0, 3.0, 4.0 }, Column(sheet, 4, 1, 5));
+                if (newSheet)
+                {
+                    Assert.Equal(new object[] { "Next stop", 5.0, 3.0, 4.0, null }, Column(sheet, 5, 1, 5));
+                    Assert.Equal(new object[] { "Distance", "Time" }, new[] { Cell(sheet, 1, 6), Cell(sheet, 1, 7) });
+                    Assert.InRange((double)Cell(sheet, 2, 6), 33000, 35000);
+                    Assert.InRange((double)Cell(sheet, 2, 7), 33000 / 13.9, 35000 / 13.8);
+                }
+            }
+        }
+
+        [Fact]
+        public void J33_TravelMatrixSheetHasDistanceAndTimeBlocks()
+        {
+            using (AddIn addIn = new AddIn(Stops, 42))
+            {
+                Worksheet sheet = Order(addIn, "matrix");
+                object[] rows = { 2.0, 3.0, 4.0, 5.0 };
+                Assert.Equal(new object[] { "Distance (km)", null }.Concat(rows), Column(sheet, 1, 1, 6));
+                Assert.Equal(rows, Enumerable.Range(2, 4).Select(c => Cell(sheet, 2, c)));
+                Assert.Equal(new object[] { "Time (min)", null }.Concat(rows), Column(sheet, 1, 9, 14));
+                Assert.Equal(rows, Enumerable.Range(2, 4).Select(c => Cell(sheet, 10, c)));
+                Assert.Null(Cell(sheet, 3, 2));
+                Assert.Equal(34.0, Cell(sheet, 3, 5));
+                Assert.Equal(34.0, Cell(sheet, 6, 2));
+                Assert.Equal(41.0, Cell(sheet, 11, 5));
+            }
+        }
+    
+        const string Trips = "Name,X,Y,ToX,ToY\nA,4.8852,52.36,5.1214,52.0907\nB,4.4866,51.92,6.5683,53.2193\n";
+
+        static void Destinations(AddLayerForm form)
+        {
+            User.Get<ComboBox>(form, "cbColumnX").SelectedIndex = 4;
+            User.Get<ComboBox>(form, "cbColumnY").SelectedIndex = 5;
+        }
+
+        [Fact]
+        public void J34_DriveTimesPerStartAndDestinationRow()
+        {
+            using (AddIn addIn = new AddIn(Trips, 42))
+            {
+                User.Modal<TravelCalculationForm>(() => addIn.Ribbon.btnCalcDrivetimes.PerformClick(), form =>
+                {
+                    PickData(form.btnStart);
+                    PickData(form.btnDestination, Destinations);
+                    form.btnCalculate.PerformClick();
+                });
+                Worksheet sheet = (Worksheet)addIn.Excel.Worksheets["TravelResult"];
+                Assert.Equal(new object[] { "Start", "Destination", "Distance (km)", "Time (min)" }, Enumerable.Range(1, 4).Select(c => Cell(sheet, 1, c)));
+                Assert.Equal(new object[] { 2.0, 2.0 }, new[] { Cell(sheet, 2, 1), Cell(sheet, 2, 2) });
+                Assert.InRange((double)Cell(sheet, 2, 3), 33, 35);
+                Assert.InRange((double)Cell(sheet, 3, 3), 195, 210);
+                Assert.Equal((double)Cell(sheet, 3, 3) / 50 * 60, (double)Cell(sheet, 3, 4), 0);
+            }
+        }
+
+        [Fact]
+        public void DriveTimesRefuseFewerDestinationsThanStarts()
+        {
+            using (AddIn addIn = new AddIn(Trips, 42))
+            {
+                string error = null;
+                User.Modal<TravelCalculationForm>(() => addIn.Ribbon.btnCalcDrivetimes.PerformClick(), form =>
+                {
+                    PickData(form.btnStart);
+                    User.Modal<AddLayerForm>(() => form.btnDestination.PerformClick(), data =>
+                    {
+                        User.Modal<Form>(() => User.Call(data, "lbtnSelectRange_LinkClicked", null, null), box =>
+                        {
+                            box.Controls.OfType<TextBox>().First().Text = "A1:E2";
+                            box.Controls.OfType<Button>().First().PerformClick();
+                        }, box => box.Text == "Input");
+                        User.Click(data, "btnNext_Click");
+                        error = User.Get<Label>(data, "lblLayerTypeError").Text;
+                    });
+                    Assert.False(form.btnCalculate.Enabled);
+                });
+                Assert.Equal("The number of start locations and destinations must be equal", error);
+            }
+        }
+    }
+}
