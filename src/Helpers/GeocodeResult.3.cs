@@ -38,7 +38,7 @@ namespace ZenreVik.Helpers
                 X = Convert.ToDouble(point[0], CultureInfo.InvariantCulture);
                 Y = Convert.ToDouble(point[1], CultureInfo.InvariantCulture);
                 street = (string)doc["straatnaam"] ?? "";
-                housenr = (string)doc["huisnummer"] ?? "";
+                housenr = (string)(doc["huis_nlt"] ?? doc["huisnummer"]) ?? "";
                 zipcode = (string)doc["postcode"] ?? "";
                 city = (string)doc["woonplaatsnaam"] ?? "";
                 country = "NLD";
@@ -50,7 +50,7 @@ namespace ZenreVik.Helpers
                 Y = Convert.ToDouble((string)o["Latitude"], CultureInfo.InvariantCulture);
                 X = Convert.ToDouble((string)o["Longitude"], CultureInfo.InvariantCulture);
                 street = (string)o["AddressLine1"] ?? "";
-                zipcode = (string)o["PostCode"] ?? "";
+                zipcode = (string)o["PostalCode"] ?? "";
                 city = (string)o["City"] ?? "";
                 country = (string)o["Country"] ?? "";
                 MatchLevel = (string)o["Geocoder.MatchCode"] ?? "";

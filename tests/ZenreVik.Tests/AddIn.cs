@@ -79,7 +79,6 @@ namespace ZenreVik.Tests
         {
             if (server != null)
                 return;
-            Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zvhome" + Guid.NewGuid().ToString("N"))).FullName);
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;

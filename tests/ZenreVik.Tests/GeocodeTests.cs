@@ -74,7 +74,9 @@ namespace ZenreVik.Tests
                 SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
                 ExcelLayer layer = (ExcelLayer)map.GetLayerByName("layer");
                 AddIn.Pump(() => layer.DataSource != null, 10000);
-                Assert.Equal(2, ((SharpMap.Data.Providers.FeatureProvider)layer.DataSource).Features.Rows.Count);
+                SharpMap.Data.FeatureDataTable found = ((SharpMap.Data.Providers.FeatureProvider)layer.DataSource).Features;
+                Assert.Equal(2, found.Rows.Count);
+                Assert.Equal(new GeoAPI.Geometries.Coordinate(4.89702, 52.37601), ((SharpMap.Data.FeatureDataRow)found.Rows[0]).Geometry.Coordinate);
                 Assert.Equal(new object[] { "Result", "X", "Y", "Street", "Housenumber", "Zipcode", "City", "Country" }, Enumerable.Range(7, 8).Select(c => Cell(addIn, 1, c)));
                 Assert.Equal(new object[] { "Housenumber", 4.89702, 52.37601, "Damrak", 1.0, "1012 LG", "Amsterdam", "NLD" }, Enumerable.Range(7, 8).Select(c => Cell(addIn, 2, c)));
                 Assert.Equal("Utrecht", Cell(addIn, 3, 13));

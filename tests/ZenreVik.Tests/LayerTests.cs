@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -25,13 +26,14 @@ namespace ZenreVik.Tests
         internal static void OnForm<T>(Action<T> act, Func<T, bool> when = null) where T : Form
         {
             Timer timer = new Timer { Interval = 50 };
+            DateTime end = DateTime.Now.AddSeconds(15);
             timer.Tick += (s, e) =>
             {
                 T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (when == null || when(f)));
-                if (form == null) return;
+                if (form == null && DateTime.Now < end) return;
                 timer.Stop();
                 timer.Dispose();
-                act(form);
+                if (form != null) act(form);
             };
             timer.Start();
         }
@@ -43,7 +45,7 @@ namespace ZenreVik.Tests
             {
                 f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown && !(c.GetType().Name == "DirComboBox")).Text = path;
                 f.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
-            }, f => f.GetType().FullName.Contains("CommonDialog"));
+            }, f => f.GetType().FullName.Contains("CommonDialog") && (f.Text == "Save As" || f.Text == "Open"));
         }
 
         /// <summary>btnExcelData's wizard, finished with the result set up by set, handed to closeDataImportForm.</summary>
@@ -113,6 +115,10 @@ namespace ZenreVik.Tests
         }
 
         internal static Bitmap Render(AddIn addIn) => (Bitmap)addIn.Ribbon.mapForm.getMapBox().Map.GetMap();
+
+        internal static double D(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+        internal static string S(double d) => d.ToString(CultureInfo.InvariantCulture);
     }
 
     public class LayerTests
@@ -129,8 +135,8 @@ namespace ZenreVik.Tests
             if (projection.Contains("RD"))
                 foreach (string[] row in Sample)
                 {
-                    Coordinate rd = MapKit.Expected(null, double.Parse(row[6]), double.Parse(row[7]), ProjectionInfo.FromEpsgCode(28992));
-                    csv = csv.Replace(row[6] + "," + row[7], Math.Round(rd.X) + "," + Math.Round(rd.Y));
+                    Coordinate rd = MapKit.Expected(null, MapKit.D(row[6]), MapKit.D(row[7]), ProjectionInfo.FromEpsgCode(28992));
+                    csv = csv.Replace(row[6] + "," + row[7], MapKit.S(Math.Round(rd.X)) + "," + MapKit.S(Math.Round(rd.Y)));
                 }
             using (AddIn addIn = new AddIn(csv, serviceCode))
             {
@@ -140,7 +146,7 @@ namespace ZenreVik.Tests
                 foreach (FeatureDataRow row in rows.Rows)
                 {
                     string[] cells = Sample[(int)row["Range"] - 2];
-                    Coordinate want = MapKit.Expected(addIn, double.Parse(cells[6]), double.Parse(cells[7]));
+                    Coordinate want = MapKit.Expected(addIn, MapKit.D(cells[6]), MapKit.D(cells[7]));
                     Coordinate got = MapKit.OnMap(layer, row.Geometry).Coordinate;
                     Assert.True(want.Distance(got) < 5, cells[0] + ": " + got + " instead of " + want);
                 }
@@ -157,7 +163,7 @@ namespace ZenreVik.Tests
             Func<double[], string> wkt = c => string.Join(", ", Enumerable.Range(0, c.Length / 2).Select(i =>
             {
                 Coordinate p = projection.Contains("RD") ? MapKit.Expected(null, c[2 * i], c[2 * i + 1], ProjectionInfo.FromEpsgCode(28992)) : new Coordinate(c[2 * i], c[2 * i + 1]);
-                return p.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                return MapKit.S(p.X) + " " + MapKit.S(p.Y);
             }));
             string csv = "Name,Shape\nPark,\"POLYGON ((" + wkt(shapes[0]) + "))\"\nDom,POINT (" + wkt(shapes[1]) + ")\nRoad,\"LINESTRING (" + wkt(shapes[2]) + ")\"\n";
             using (AddIn addIn = new AddIn(csv, 43))
@@ -245,9 +251,9 @@ namespace ZenreVik.Tests
         }
 
         [Theory]
-        [InlineData(".shp", 3)]
-        [InlineData(".gpx", 3)]
-        public void J13_MapFileViaAddMapLayer_GivesVectorLayer(string ext, int features)
+        [InlineData(".shp")]
+        [InlineData(".gpx")]
+        public void J13_MapFileViaAddMapLayer_GivesVectorLayer(string ext)
         {
             string file = MapKit.Data("cities.shp");
             if (ext == ".gpx")
@@ -262,7 +268,7 @@ namespace ZenreVik.Tests
                 addIn.Ribbon.btnAddMapLayer.PerformClick();
                 VectorLayer layer = MapKit.WaitLayer<VectorLayer>(addIn, Path.GetFileNameWithoutExtension(file));
                 FeatureDataTable rows = MapKit.Rows(layer.DataSource);
-                Assert.Equal(features, rows.Rows.Count);
+                Assert.Equal(3, rows.Rows.Count);
                 IGeometry first = MapKit.OnMap(layer, ((FeatureDataRow)rows.Rows[0]).Geometry);
                 Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(first.Centroid.Coordinate) < 1000, first.ToString());
                 Assert.True(addIn.Ribbon.mapForm.Visible);
@@ -292,14 +298,12 @@ namespace ZenreVik.Tests
                         Assert.Equal(4, styles.Select(st => ((SolidBrush)((SharpMap.Styles.VectorStyle)st).PointColor).Color).Distinct().Count());
                     else if (type == "Range Colors")
                         Assert.NotEqual(((SolidBrush)((SharpMap.Styles.VectorStyle)styles[0]).PointColor).Color, ((SolidBrush)((SharpMap.Styles.VectorStyle)styles[3]).PointColor).Color);
-                    else if (themed.Theme is SharpMap.Rendering.Thematics.BarTheme)
-                    {
-                        var bar = (SharpMap.Rendering.Thematics.BarTheme)themed.Theme;
-                        Assert.Equal(new[] { "Housenumber", "Value" }, bar.PieColors.Keys);
-                        Assert.True(Size(bar.GetStyle(391.0)) > Size(bar.GetStyle(39.0)));
-                    }
                     else
+                    {
+                        if (type.EndsWith("Chart"))
+                            Assert.Equal(new[] { "Housenumber", "Value" }, ((dynamic)themed.Theme).PieColors.Keys);
                         Assert.True(Size(styles[2]) > Size(styles[3]), type + ": " + Size(styles[2]) + " <= " + Size(styles[3]));
+                    }
                 }
             }
         }
@@ -331,7 +335,7 @@ namespace ZenreVik.Tests
             }
         }
 
-        static Point Pixel(AddIn addIn, ILayer layer, double lon, double lat)
+        static Point Pixel(AddIn addIn, double lon, double lat)
         {
             PointF p = addIn.Ribbon.mapForm.getMapBox().Map.WorldToImage(MapKit.Expected(addIn, lon, lat));
             return new Point((int)Math.Round(p.X), (int)Math.Round(p.Y));
@@ -350,7 +354,7 @@ namespace ZenreVik.Tests
                 MapKit.Render(addIn).Dispose();
                 foreach (string[] row in Sample)
                 {
-                    Point p = Pixel(addIn, points, double.Parse(row[6]), double.Parse(row[7]));
+                    Point p = Pixel(addIn, MapKit.D(row[6]), MapKit.D(row[7]));
                     Assert.Equal(1, heat.GridValues[p.X, p.Y], 3);
                     Assert.True(heat.GridValues[p.X + 20, p.Y] < 1 && heat.GridValues[p.X + 20, p.Y] > 0);
                 }
@@ -358,7 +362,7 @@ namespace ZenreVik.Tests
 
                 HeatMapLayer weighted = MapKit.Theme<HeatMapLayer>(addIn, points, "Heatmap", "Value", 9);
                 MapKit.Render(addIn).Dispose();
-                Point amsterdam = Pixel(addIn, points, 4.8852, 52.36), groningen = Pixel(addIn, points, 6.5683, 53.2193);
+                Point amsterdam = Pixel(addIn, 4.8852, 52.36), groningen = Pixel(addIn, 6.5683, 53.2193);
                 Assert.Equal(120, weighted.GridValues[amsterdam.X, amsterdam.Y], 3);
                 Assert.Equal(38, weighted.GridValues[groningen.X, groningen.Y], 3);
             }
@@ -370,12 +374,12 @@ namespace ZenreVik.Tests
             string csv = "Name,X,Y\n";
             foreach (double[] c in new[] { new[] { 4.88, 52.36 }, new[] { 4.48, 51.92 } })
                 for (int i = 0; i < 4; i++)
-                    csv += "P" + i + "," + (c[0] + (i % 2 == 0 ? -0.1 : 0.1)).ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + (c[1] + (i < 2 ? -0.06 : 0.06)).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\n";
+                    csv += "P" + i + "," + MapKit.S(c[0] + (i % 2 == 0 ? -0.1 : 0.1)) + "," + MapKit.S(c[1] + (i < 2 ? -0.06 : 0.06)) + "\n";
             using (AddIn addIn = new AddIn(csv, 40))
             {
-                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 2; r.YData = 3; });
+                MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 2; r.YData = 3; });
                 addIn.Ribbon.mapForm.getMapBox().Map.ZoomToBox(new Envelope(358297, 819431, 6569869, 7089956));
-                Point[] centres = { Pixel(addIn, points, 4.88, 52.36), Pixel(addIn, points, 4.48, 51.92) };
+                Point[] centres = { Pixel(addIn, 4.88, 52.36), Pixel(addIn, 4.48, 51.92) };
                 Func<Color[]> probe = () => { using (Bitmap map = MapKit.Render(addIn)) return centres.Select(c => map.GetPixel(c.X - 9, c.Y)).Concat(new[] { map.GetPixel((centres[0].X + centres[1].X) / 2, (centres[0].Y + centres[1].Y) / 2) }).ToArray(); };
                 Color[] before = probe();
                 addIn.Ribbon.btnClustering.PerformClick();

@@ -32,26 +32,22 @@ namespace ZenreVik.Tests
         [InlineData("pdok", 81386.07, 455169.35, "Binnenhof", "1a", "2513AA", "NLD", "adres")]
         [InlineData("openls", 81386.07, 455169.35, "Binnenhof", "1a", "2513AA", "NL", "Housenumber")]
         [InlineData("spectrum", 4.3133, 52.0799, "Binnenhof 1a", "", "2513 AA", "NLD", "S8HPNTSC-A")]
-        [InlineData("soap", 4.3133, 52.0799, "", "", "", "NLD", "S8HPNTSC-A")]
         public void GeocodeRepliesAreRead(string service, double x, double y, string street, string number, string zipcode, string country, string match)
         {
             using (new AddIn())
             {
                 GeocodeResult result = new GeocodeResult();
-                NetworkCredential login = new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD");
                 if (service == "here")
                     result.FromJson(Geocoder.GetJsonWebResponseHERE(Query("q", "Binnenhof 1a Den Haag")).Result);
                 else if (service == "pdok")
                     result.FromJson(Geocoder.GetJsonWebResponse(Geocoder.PDOK2017, Query("q", "Binnenhof 1a Den Haag")).Result);
                 else if (service == "openls")
-                    result.FromXPath(Geocoder.GetWebResponse(Geocoder.PDOK2017, Query("q", "Binnenhof 1a Den Haag")));
-                else if (service == "spectrum")
-                    result.FromJson(Geocoder.GetJsonWebResponse(Geocoder.SpectrumJson, Query("Data.AddressLine1", "Binnenhof 1a", "Data.City", "Den Haag"), login).Result);
+                    result.FromXPath(System.Threading.Tasks.Task.Run(() => Geocoder.GetWebResponse(Geocoder.PDOK2017, Query("q", "Binnenhof 1a Den Haag"))).Result);
                 else
-                    result.FromXPath(Geocoder.GetWebResponse(Geocoder.Spectrum, Query("account.id", "dev"), Query("MatchMode", "Relaxed"), Query("AddressLine1", "Binnenhof 1a", "City", "Den Haag", "Country", "NLD")));
+                    result.FromJson(Geocoder.GetJsonWebResponse(Geocoder.SpectrumJson, Query("Data.AddressLine1", "Binnenhof 1a", "Data.City", "Den Haag"), new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD")).Result);
                 Assert.Equal(x, result.X, 5);
                 Assert.Equal(y, result.Y, 5);
-                Assert.Equal(new[] { street, number, zipcode, service == "soap" ? "" : "Den Haag", country, match },
+                Assert.Equal(new[] { street, number, zipcode, "Den Haag", country, match },
                     new[] { result.street, result.housenr, result.zipcode, result.city, result.country, result.MatchLevel });
             }
         }

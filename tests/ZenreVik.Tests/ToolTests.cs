@@ -170,7 +170,7 @@ namespace ZenreVik.Tests
                 addIn.Ribbon.ebLocation.Text = "Domplein 29 Utrecht";
                 addIn.Ribbon.btnFindLocation.PerformClick();
                 if (layer == "cities")
-                    User.OpenFile(() => User.Call(addIn.Ribbon, "btnAddMapLayer_Click", null, null), System.IO.Path.GetFullPath("../../../data/cities.shp"));
+                    User.OpenFile(() => addIn.Ribbon.btnAddMapLayer.PerformClick(), System.IO.Path.GetFullPath(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../data/cities.shp")));
                 else
                     addIn.Ribbon.btnBaseMap.PerformSelect(addIn.Ribbon.btnBaseMap.Items.First(i => i.Label == layer));
                 addIn.Ribbon.btnSelectionType_Selectobject.PerformClick();

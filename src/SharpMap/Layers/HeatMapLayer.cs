@@ -557,6 +557,9 @@ namespace SharpMap.Layers
                             // edge contribute only their visible part.
                             if (cellIndexX >= 0 & cellIndexX < sGridSize.Width)
                             {
+                                // Features are stamped in parallel; the lock keeps two of them
+                                // from adding to one cell at the same time and losing a value.
+                                lock (GridValues)
                                 for (var iYGrid = 0; iYGrid < SearchRadiusPixels * 2 + 1; iYGrid++)
                                 {
                                     var cellIndexY = cellCenterYInt + iYGrid;
@@ -631,6 +634,7 @@ namespace SharpMap.Layers
                                             var cellIndexX = cellCenterXInt + iXGrid;
                                             if (cellIndexX >= 0 & cellIndexX < sGridSize.Width)
                                             {
+                                                lock (GridValues)
                                                 for (var iYGrid = 0; iYGrid < SearchRadiusPixels * 2 + 1; iYGrid++)
                                                 {
                                                     var cellIndexY = cellCenterYInt + iYGrid;
