@@ -109,9 +109,13 @@ namespace ZenreVik.Tests
                 Assert.StartsWith("About ZenreVik: ZenreVik", about);
                 Assert.Contains("Version " + Security.RegistrationCheck.getVersion, about);
 
-                // Mono cannot hand an address to a browser (the shell open fails); elsewhere the shell opens it and returns.
+                // Mono 6.8 refuses to shell-open an address (even with xdg-open installed); BROWSER keeps any opener from waiting.
+                Environment.SetEnvironmentVariable("BROWSER", "true");
                 Exception help = Record.Exception(() => addIn.Ribbon.btnHelp.PerformClick());
-                Assert.True(help == null || help is System.ComponentModel.Win32Exception && help.StackTrace.Contains("Process.Start"), help?.ToString());
+                if (Type.GetType("Mono.Runtime") == null)
+                    Assert.Null(help);
+                else
+                    Assert.True(help is System.ComponentModel.Win32Exception && help.StackTrace.Contains("btnHelp_Click"), help?.ToString());
                 Assert.Single(watch.Seen);
             }
         }
