@@ -150,7 +150,18 @@ namespace ZenreVik.Tests
                     Coordinate got = MapKit.OnMap(layer, row.Geometry).Coordinate;
                     Assert.True(want.Distance(got) < 5, cells[0] + ": " + got + " instead of " + want);
                 }
-                Assert.NotNull(addIn.Ribbon.mapForm.getMapBox().Map.Layers["points_labels"]);
+                SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
+                map.Layers["points_labels"].Enabled = false;
+                using (Bitmap shown = (Bitmap)map.GetMap())
+                {
+                    layer.Enabled = false;
+                    using (Bitmap hidden = (Bitmap)map.GetMap())
+                        foreach (FeatureDataRow row in rows.Rows)
+                        {
+                            System.Drawing.Point p = System.Drawing.Point.Round(map.WorldToImage(MapKit.OnMap(layer, row.Geometry).Coordinate));
+                            Assert.Contains(Enumerable.Range(0, 81), i => hidden.GetPixel(p.X + i % 9 - 4, p.Y + i / 9 - 4) != shown.GetPixel(p.X + i % 9 - 4, p.Y + i / 9 - 4));
+                        }
+                }
             }
         }
 
