@@ -8,7 +8,7 @@ namespace ZenreVik.Layers
     // Builds MapBox raster tile URLs: {0} style, {1} zoom, {2} x, {3} y, {4} access token.
     public class MapBoxRequest : IRequest
     {
-        public const string UrlMapBox = @"https://api.mapbox.com/styles/v1/mapbox/{0}/tiles/256/{1}/{2}/{3}?access_token={4}";
+        public static string UrlMapBox => Properties.Settings.Default.MapBoxRequest_UrlMapBox;
 
         private readonly string _url;
         private readonly string _accessToken;

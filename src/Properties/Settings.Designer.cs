@@ -110,6 +110,15 @@ namespace ZenreVik.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.mapbox.com/styles/v1/mapbox/{0}/tiles/256/{1}/{2}/{3}?access_token={4}")]
+        public string MapBoxRequest_UrlMapBox {
+            get {
+                return ((string)(this["MapBoxRequest_UrlMapBox"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://isoline.router.hereapi.com/v8/isolines")]
         public string Routing_HereIso_token {
             get {

@@ -93,12 +93,6 @@ namespace Microsoft.Office.Interop.Excel
             ToolStripItem it;
             switch (c)
             {
-                case RibbonBox box:
-                    foreach (var x in box.Items) AddItem(to, x, inMenu);
-                    return;
-                case RibbonSeparator _:
-                    it = new ToolStripSeparator();
-                    break;
                 case RibbonLabel _:
                     it = new ToolStripLabel();
                     break;

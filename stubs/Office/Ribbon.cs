@@ -22,14 +22,6 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public class RibbonUIEventArgs : EventArgs { }
 
-    public enum RibbonControlIdType { Custom = 0, Office = 1 }
-
-    public class RibbonControlId
-    {
-        public RibbonControlIdType ControlIdType { get; set; }
-        public string OfficeId { get; set; }
-    }
-
     public class RibbonBase : Component
     {
         public RibbonBase(RibbonFactory factory) { Factory = factory; }
@@ -55,17 +47,13 @@ namespace Microsoft.Office.Tools.Ribbon
         public RibbonGroup CreateRibbonGroup() => new RibbonGroup();
         public RibbonButton CreateRibbonButton() => new RibbonButton();
         public RibbonToggleButton CreateRibbonToggleButton() => new RibbonToggleButton();
-        public RibbonCheckBox CreateRibbonCheckBox() => new RibbonCheckBox();
         public RibbonSplitButton CreateRibbonSplitButton() => new RibbonSplitButton();
-        public RibbonMenu CreateRibbonMenu() => new RibbonMenu();
         public RibbonGallery CreateRibbonGallery() => new RibbonGallery();
         public RibbonDropDown CreateRibbonDropDown() => new RibbonDropDown();
         public RibbonDropDownItem CreateRibbonDropDownItem() => new RibbonDropDownItem();
         public RibbonEditBox CreateRibbonEditBox() => new RibbonEditBox();
         public RibbonComboBox CreateRibbonComboBox() => new RibbonComboBox();
         public RibbonLabel CreateRibbonLabel() => new RibbonLabel();
-        public RibbonSeparator CreateRibbonSeparator() => new RibbonSeparator();
-        public RibbonBox CreateRibbonBox() => new RibbonBox();
     }
 
     public abstract class RibbonControl
@@ -73,16 +61,12 @@ namespace Microsoft.Office.Tools.Ribbon
         public string Name { get; set; }
         public string Label { get; set; }
         public Image Image { get; set; }
-        public string ImageName { get; set; }
-        public bool ShowImage { get; set; }
         public bool ShowLabel { get; set; } = true;
         public bool Visible { get; set; } = true;
         public bool Enabled { get; set; } = true;
         public object Tag { get; set; }
         public string ScreenTip { get; set; }
         public string SuperTip { get; set; }
-        public string KeyTip { get; set; }
-        public string OfficeImageId { get; set; }
         public string Description { get; set; }
         public Core.RibbonControlSize ControlSize { get; set; }
         public void SuspendLayout() { }
@@ -99,16 +83,10 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public class RibbonTab : RibbonControl
     {
-        public RibbonControlId ControlId { get; } = new RibbonControlId();
         public IList<RibbonGroup> Groups { get; } = new List<RibbonGroup>();
     }
 
     public class RibbonGroup : RibbonControl
-    {
-        public IList<RibbonControl> Items { get; } = new List<RibbonControl>();
-    }
-
-    public class RibbonBox : RibbonControl
     {
         public IList<RibbonControl> Items { get; } = new List<RibbonControl>();
     }
@@ -121,13 +99,9 @@ namespace Microsoft.Office.Tools.Ribbon
         public override void PerformClick() { Checked = !Checked; base.PerformClick(); }
     }
 
-    public class RibbonCheckBox : RibbonToggleButton { }
-
     public class RibbonMenu : RibbonControl
     {
         public IList<RibbonControl> Items { get; } = new List<RibbonControl>();
-        public bool Dynamic { get; set; }
-        public Core.RibbonControlSize ItemSize { get; set; }
         public event RibbonControlEventHandler ItemsLoading;
         public void PerformItemsLoading() => Raise(ItemsLoading);
     }
@@ -143,20 +117,12 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public class RibbonLabel : RibbonControl { }
 
-    public class RibbonSeparator : RibbonControl
-    {
-        public string Title { get; set; }
-    }
-
     public class RibbonDropDownItem : RibbonControl { }
 
     public class RibbonDropDown : RibbonControl
     {
         public IList<RibbonDropDownItem> Items { get; } = new List<RibbonDropDownItem>();
         public IList<RibbonControl> Buttons { get; } = new List<RibbonControl>();
-        public bool ShowItemImage { get; set; } = true;
-        public bool ShowItemLabel { get; set; } = true;
-        public string SizeString { get; set; }
         private RibbonDropDownItem selected;
         // Office shows the first item of a drop-down until another is picked; a gallery has no such default.
         public RibbonDropDownItem SelectedItem
@@ -182,9 +148,6 @@ namespace Microsoft.Office.Tools.Ribbon
     {
         public int ColumnCount { get; set; }
         public int RowCount { get; set; }
-        public Size ItemImageSize { get; set; }
-        public bool ShowItemSelection { get; set; }
-        public bool Dynamic { get; set; }
         // A gallery raises Click when the user picks an item.
         public override void PerformSelect(RibbonDropDownItem item) { SelectedItem = item; PerformClick(); }
     }
@@ -192,8 +155,6 @@ namespace Microsoft.Office.Tools.Ribbon
     public class RibbonEditBox : RibbonControl
     {
         public string Text { get; set; }
-        public int MaxLength { get; set; }
-        public string SizeString { get; set; }
         public event RibbonControlEventHandler TextChanged;
         // A user types text and leaves the box.
         public void PerformTextChange(string text) { Text = text; Raise(TextChanged); }

@@ -132,7 +132,7 @@ namespace Services
             if (request == "getcapabilities" && path.Contains("/wmts")) return Capabilities(req.Url, path);
             if (request == "getfeatureinfo") return FeatureInfo(q);
             if (request == "getfeature") return Parcel(q);
-            if (request == "getmap" || request == "gettile" || path.Contains("/wmts/") || path.Contains("/mc/"))
+            if (request == "getmap" || request == "gettile" || path.Contains("/wmts/") || path.Contains("/mc/") || path.Contains("/tiles/256/"))
                 return Png(path + " " + (q["layers"] ?? q["layer"]) + " " + q["style"], I(q["width"] ?? "256"), I(q["height"] ?? "256"), (q["transparent"] ?? "").ToLowerInvariant() == "true");
             if (path.StartsWith("/checkip")) return Text("Current IP Address: " + ip);
             if (path == "/") return Text(ip + "\n");
