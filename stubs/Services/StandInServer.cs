@@ -269,21 +269,13 @@ namespace Services
             switch (op)
             {
                 case "RegisterInstallation":
-                case "RegisterInstallation2":
-                case "RegisterIOSInstallation":
-                case "RegisterInAppInstallation":
-                case "GetRegistration":
                     result = "The licence key '" + (Field(body, "strAppID") ?? "").Replace(";", "") + "' is not registered for " + (Field(body, "strComputerName") ?? "this computer") + ".";
                     break;
                 case "TransferLicense": result = "LicenseNotFound"; break;
                 case "SetCountry": result = "false"; break;
-                case "GetDate":
-                case "GetValidDate":
-                case "getIOSEndDate":
-                case "getAndroidEndDate": result = "0001-01-01T00:00:00"; break;
+                case "GetValidDate": result = "0001-01-01T00:00:00"; break;
                 case "GetCurrentDate": result = DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss", IC); break;
-                case "GetService":
-                case "GetLicenseID": result = "-1"; break;
+                case "GetService": result = "-1"; break;
                 case "GetGeocodes":
                 case "GetExportGeocodes":
                 case "GetMaxGeocodes":
