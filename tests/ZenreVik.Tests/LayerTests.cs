@@ -362,10 +362,14 @@ namespace ZenreVik.Tests
                 map.ZoomToBox(new Envelope(358297, 819431, 6569869, 7089956));
                 addIn.Ribbon.btnHeatMap.PerformClick();
                 HeatMapLayer heat = (HeatMapLayer)map.Layers["Heatmap"];
-                MapKit.Render(addIn).Dispose();
+                using (Bitmap shown = MapKit.Render(addIn))
                 foreach (string[] row in Sample)
                 {
                     Point p = Pixel(addIn, MapKit.D(row[6]), MapKit.D(row[7]));
+                    heat.Enabled = false;
+                    using (Bitmap hidden = MapKit.Render(addIn))
+                        Assert.NotEqual(hidden.GetPixel(p.X, p.Y), shown.GetPixel(p.X, p.Y));
+                    heat.Enabled = true;
                     Assert.Equal(1, heat.GridValues[p.X, p.Y], 3);
                     Assert.True(heat.GridValues[p.X + 20, p.Y] < 1 && heat.GridValues[p.X + 20, p.Y] > 0);
                 }

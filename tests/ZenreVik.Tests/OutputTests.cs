@@ -136,7 +136,10 @@ namespace ZenreVik.Tests
                 {
                     f.cbLayers.SelectedItem = "points";
                     MapKit.FileDialog(shp);
+                    MapKit.OnForm<Form>(m => m.Close(), m => m.Text == "Export" && m.GetType().Name.Contains("MessageBox"));
                     f.Controls.OfType<Button>().First(b => b.Text == "Export...").PerformClick();
+                    if (f.DialogResult != DialogResult.OK)
+                        f.Close();
                 });
                 addIn.Ribbon.btnExportShape.PerformClick();
                 Assert.True(File.Exists(Path.ChangeExtension(shp, ".shx")) && File.Exists(Path.ChangeExtension(shp, ".dbf")));
