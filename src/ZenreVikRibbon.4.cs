@@ -57,14 +57,14 @@ namespace ZenreVik
             DIF = null;
 
             // A layer already on the map is themed as it is; new data is loaded first.
-            if (addLayerResults.geoType == null && addLayerResults.thematicLayer is ExcelLayer)
+            if (addLayerResults.thematicLayer is ExcelLayer)
             {
                 if (addLayerResults.thematicType.Equals("Heatmap", StringComparison.CurrentCultureIgnoreCase))
                     VisualizeHeatmap(addLayerResults);
                 else
                     VisualizeThematicExcel(addLayerResults);
             }
-            else if (addLayerResults.geoType == null && addLayerResults.thematicLayer is VectorLayer)
+            else if (addLayerResults.thematicLayer is VectorLayer)
                 VisualizeThematicShape(addLayerResults);
             else
                 VisualizeData(addLayerResults);

@@ -288,6 +288,12 @@ namespace ZenreVik.Forms
                             addLayerResult.shapeThematicColumn = cbThematicColumn.Text;
                         }
 
+                        // With the data of an Excel layer the combo lists its sheet columns.
+                        if (cbThematicColumn.SelectedIndex > 0 && cbThematicColumn.SelectedItem is ComboboxItem)
+                        {
+                            addLayerResult.ThematicData.Add(Convert.ToInt32(((ComboboxItem)cbThematicColumn.SelectedItem).Value));
+                        }
+
                         if (cbAggregation.SelectedIndex > -1)
                         {
                             addLayerResult.Aggregation = cbAggregation.Text;

@@ -66,23 +66,54 @@ namespace ZenreVik.Tests
             return WaitLayer<T>(addIn, name);
         }
 
-        /// <summary>btnThematic's wizard on a layer already on the map, handed to closeThematicForm.</summary>
-        internal static T Theme<T>(AddIn addIn, ExcelLayer layer, string type, string aggregation, params int[] columns) where T : class, ILayer
+        internal static void Press(Control c) => User.Call(c, "OnClick", EventArgs.Empty);
+
+        /// <summary>Picks the entry shown as text in one of the wizard's combo or list boxes.</summary>
+        internal static void Choose(Form form, string list, string text)
         {
-            OnForm<AddLayerForm>(f =>
+            ListControl c = User.Get<ListControl>(form, list);
+            int i = ((IList<object>)(c is ComboBox ? ((ComboBox)c).Items.Cast<object>() : ((ListBox)c).Items.Cast<object>()).ToList()).Select(x => x.ToString()).ToList().IndexOf(text);
+            Assert.True(i > -1, text + " is not in " + list);
+            if (c is ListBox) ((ListBox)c).SetSelected(i, true); else c.SelectedIndex = i;
+        }
+
+        /// <summary>btnExcelData's wizard on the sheet's guessed X and Y columns, Next until Finish.</summary>
+        internal static ExcelLayer Points(AddIn addIn)
+        {
+            User.Modal<AddLayerForm>(() => addIn.Ribbon.btnExcelData.PerformClick(), f =>
             {
-                AddLayerResults r = f.addLayerResult;
-                r.thematicLayer = layer;
-                r.selectionRng = layer.rng;
-                r.thematicType = type;
-                r.projection = "LatLong (WGS84)";
-                r.ContainsHeaders = true;
-                r.Aggregation = aggregation;
-                r.ThematicData = columns.ToList();
-                addIn.Ribbon.closeThematicForm(r);
+                for (int i = 0; i < 6 && f.Visible; i++)
+                    User.Get<Button>(f, "btnNext").PerformClick();
             });
-            addIn.Ribbon.btnThematic.PerformClick();
-            return WaitLayer<T>(addIn, layer.LayerName + " " + type);
+            return WaitLayer<ExcelLayer>(addIn, "layer");
+        }
+
+        /// <summary>btnThematic's wizard: first sets the opening tabs, then Next up to the thematic tab, its type, aggregation and columns, and Finish.</summary>
+        internal static void Thematic(AddIn addIn, Action<AddLayerForm> first, string type, string aggregation, params string[] columns)
+        {
+            User.Modal<AddLayerForm>(() => addIn.Ribbon.btnThematic.PerformClick(), f =>
+            {
+                first(f);
+                TabControl pages = User.Get<TabControl>(f, "wizardPages");
+                for (int i = 0; i < 4 && pages.SelectedIndex != pages.TabCount - 1; i++)
+                    User.Get<Button>(f, "btnNext").PerformClick();
+                Press(User.Get<FlowLayoutPanel>(f, "flpThematicType").Controls.OfType<CheckBox>().Single(t => t.Text == type));
+                if (aggregation != null)
+                    Choose(f, "cbAggregation", aggregation);
+                foreach (string column in columns)
+                    Choose(f, type.EndsWith("Chart") ? "lbThematicColumns" : "cbThematicColumn", column);
+                User.Get<Button>(f, "btnNext").PerformClick();
+                Assert.False(f.Visible, "the wizard did not finish");
+            });
+        }
+
+        /// <summary>btnThematic's wizard on a layer already on the map.</summary>
+        internal static T Theme<T>(AddIn addIn, ILayer layer, string type, string aggregation, params string[] columns) where T : class, ILayer
+        {
+            Thematic(addIn, f => { Press(User.Get<CheckBox>(f, "tbThematicLayerExisting")); Choose(f, "cbThematicLayer", layer.LayerName); }, type, aggregation, columns);
+            T themed = WaitLayer<T>(addIn, layer.LayerName + " " + type);
+            Assert.Null(addIn.Ribbon.mapForm.getMapBox().Map.Layers[layer.LayerName + " 1"]);
+            return themed;
         }
 
         internal static T WaitLayer<T>(AddIn addIn, string name) where T : class, ILayer
@@ -297,10 +328,10 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(serviceCode: 40))
             {
-                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
+                ExcelLayer points = MapKit.Points(addIn);
                 foreach (string type in new[] { "Individual Colors", "Range Colors", "Range Sizes", "Pie Chart", "Bar Chart" })
                 {
-                    ExcelLayer themed = MapKit.Theme<ExcelLayer>(addIn, points, type, "", type == "Individual Colors" ? new[] { 5 } : type.EndsWith("Chart") ? new[] { 3, 9 } : new[] { 9 });
+                    ExcelLayer themed = MapKit.Theme<ExcelLayer>(addIn, points, type, null, type == "Individual Colors" ? new[] { "City" } : type.EndsWith("Chart") ? new[] { "Housenumber", "Value" } : new[] { "Value" });
                     FeatureDataRow[] rows = MapKit.Rows(themed.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).ToArray();
                     Assert.Equal(4, rows.Length);
                     Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(MapKit.OnMap(themed, rows[0].Geometry).Coordinate) < 5, type);
@@ -324,24 +355,39 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(serviceCode: 40))
             {
-                OpenFileDialog shp = new OpenFileDialog { FileName = MapKit.Data("cities.shp") };
-                ThematicShapeLayer own = MapKit.AddLayer<ThematicShapeLayer>(addIn, "cities Range Colors", r => { r.shapeFiles = shp; r.layerName = "cities"; r.thematicType = "Range Colors"; r.shapeThematicColumn = "POP"; });
+                Action<AddLayerForm> shapefile = f =>
+                {
+                    MapKit.Press(User.Get<CheckBox>(f, "tbThematicLayerNew"));
+                    User.Get<Button>(f, "btnNext").PerformClick();
+                    User.OpenFile(() => MapKit.Press(User.Get<CheckBox>(f, "rbLayerFromShape")), MapKit.Data("cities.shp"));
+                    MapKit.Choose(f, "cbLayerTypeThematicData", "The shapefile's own data");
+                };
+                MapKit.Thematic(addIn, shapefile, "Range Colors", null, "POP");
+                ThematicShapeLayer own = MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Range Colors");
                 FeatureDataRow[] rows = MapKit.Rows(own.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (double)r["Thematic"]).ToArray();
                 Assert.Equal(new[] { 361924d, 655468d, 872680d }, rows.Select(r => (double)r["Thematic"]));
                 Assert.NotEqual(((SolidBrush)((SharpMap.Styles.VectorStyle)own.Theme.GetStyle(rows[0])).Fill).Color, ((SolidBrush)((SharpMap.Styles.VectorStyle)own.Theme.GetStyle(rows[2])).Fill).Color);
                 Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(rows[2].Geometry.Centroid.Coordinate) < 1000);
 
-                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
-                ThematicShapeLayer summed = MapKit.AddLayer<ThematicShapeLayer>(addIn, "value Range Sizes", r =>
+                MapKit.Points(addIn);
+                MapKit.Thematic(addIn, f =>
                 {
-                    r.shapeFiles = new OpenFileDialog { FileName = MapKit.Data("cities.shp") };
-                    r.layerName = "value";
-                    r.thematicType = "Range Sizes";
-                    r.thematicDataLayer = points;
-                    r.selectionRng = points.rng;
-                    r.Aggregation = "Sum";
-                    r.ThematicData = new List<int> { 9 };
-                });
+                    MapKit.Press(User.Get<CheckBox>(f, "tbThematicLayerExisting"));
+                    MapKit.Choose(f, "cbThematicLayer", "cities");
+                    MapKit.Choose(f, "cbThematicLayerData", "Data of another layer");
+                    MapKit.Choose(f, "cbThematicLayerDataSource", "layer");
+                }, "Range Sizes", "Sum", "Housenumber");
+                ThematicShapeLayer existing = MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Range Sizes");
+                Assert.Equal(new[] { 1d, 21d, 298d }, MapKit.Rows(existing.DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]).OrderBy(v => v));
+                Assert.Null(addIn.Ribbon.mapForm.getMapBox().Map.Layers["cities 1"]);
+
+                MapKit.Thematic(addIn, f =>
+                {
+                    shapefile(f);
+                    MapKit.Choose(f, "cbLayerTypeThematicData", "Data of an Excel layer");
+                    MapKit.Choose(f, "cbLayerTypeThematicDataSource", "layer");
+                }, "Range Sizes", "Sum", "Value");
+                ThematicShapeLayer summed = MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities 1 Range Sizes");
                 Assert.Equal(new[] { 64d, 93d, 120d }, MapKit.Rows(summed.DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]).OrderBy(v => v));
             }
         }
@@ -357,7 +403,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(serviceCode: 40))
             {
-                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
+                ExcelLayer points = MapKit.Points(addIn);
                 SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
                 map.ZoomToBox(new Envelope(358297, 819431, 6569869, 7089956));
                 addIn.Ribbon.btnHeatMap.PerformClick();
@@ -375,7 +421,7 @@ namespace ZenreVik.Tests
                 }
                 Assert.Equal(0, heat.GridValues[5, 5]);
 
-                HeatMapLayer weighted = MapKit.Theme<HeatMapLayer>(addIn, points, "Heatmap", "Value", 9);
+                HeatMapLayer weighted = MapKit.Theme<HeatMapLayer>(addIn, points, "Heatmap", "Value", "Value");
                 MapKit.Render(addIn).Dispose();
                 Point amsterdam = Pixel(addIn, 4.8852, 52.36), groningen = Pixel(addIn, 6.5683, 53.2193);
                 Assert.Equal(120, weighted.GridValues[amsterdam.X, amsterdam.Y], 3);
@@ -387,14 +433,14 @@ namespace ZenreVik.Tests
         public void J17_Clustering_DrawsKMeansClusters()
         {
             string csv = "Name,X,Y\n";
-            foreach (double[] c in new[] { new[] { 4.88, 52.36 }, new[] { 4.48, 51.92 } })
-                for (int i = 0; i < 4; i++)
-                    csv += "P" + i + "," + MapKit.S(c[0] + (i % 2 == 0 ? -0.1 : 0.1)) + "," + MapKit.S(c[1] + (i < 2 ? -0.06 : 0.06)) + "\n";
+            foreach (double[] c in new[] { new[] { 4.88, 52.36 }, new[] { 5.69, 50.85 } })
+                for (int i = 0; i < 3; i++)
+                    csv += "P" + i + "," + MapKit.S(c[0] + 0.1 * (i - 1)) + "," + MapKit.S(c[1] + (i == 1 ? 0.12 : -0.06)) + "\n";
             using (AddIn addIn = new AddIn(csv, 40))
             {
-                MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 2; r.YData = 3; });
+                MapKit.Points(addIn);
                 addIn.Ribbon.mapForm.getMapBox().Map.ZoomToBox(new Envelope(358297, 819431, 6569869, 7089956));
-                Point[] centres = { Pixel(addIn, 4.88, 52.36), Pixel(addIn, 4.48, 51.92) };
+                Point[] centres = { Pixel(addIn, 4.88, 52.36), Pixel(addIn, 5.69, 50.85) };
                 Func<Color[]> probe = () => { using (Bitmap map = MapKit.Render(addIn)) return centres.Select(c => map.GetPixel(c.X - 9, c.Y)).Concat(new[] { map.GetPixel((centres[0].X + centres[1].X) / 2, (centres[0].Y + centres[1].Y) / 2) }).ToArray(); };
                 Color[] before = probe();
                 addIn.Ribbon.btnClustering.PerformClick();

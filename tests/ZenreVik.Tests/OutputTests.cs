@@ -105,7 +105,7 @@ namespace ZenreVik.Tests
             {
                 SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
                 ExcelLayer points = Points(addIn);
-                MapKit.Theme<ExcelLayer>(addIn, points, "Range Colors", "", 9);
+                MapKit.Theme<ExcelLayer>(addIn, points, "Range Colors", null, "Value");
                 MapKit.AddLayer<VectorLayer>(addIn, "cities", r => r.shapeFiles = new OpenFileDialog { FileName = MapKit.Data("cities.shp") });
                 string[] names = map.Layers.Select(l => l.LayerName).Where(n => n != "Selection").ToArray();
                 string emp = MapKit.Temp(".emp");
@@ -175,7 +175,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(serviceCode: 40))
             {
-                MapKit.Theme<ExcelLayer>(addIn, Points(addIn), "Range Colors", "", 9);
+                MapKit.Theme<ExcelLayer>(addIn, Points(addIn), "Range Colors", null, "Value");
                 addIn.Ribbon.btnCalcStats.PerformClick();
                 StatisticsForm form = Application.OpenForms.OfType<StatisticsForm>().Single();
                 try

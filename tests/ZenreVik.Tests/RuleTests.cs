@@ -121,7 +121,7 @@ namespace ZenreVik.Tests
             {
                 SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
                 ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
-                ExcelLayer themed = MapKit.Theme<ExcelLayer>(addIn, points, "Individual Colors", "", 5);
+                ExcelLayer themed = MapKit.Theme<ExcelLayer>(addIn, points, "Individual Colors", null, "City");
                 VectorLayer cities = MapKit.AddLayer<VectorLayer>(addIn, "cities", r => r.shapeFiles = new System.Windows.Forms.OpenFileDialog { FileName = MapKit.Data("cities.shp") });
                 ((UniqueValuesTheme<string>)themed.Theme).SetStyle("Utrecht", new VectorStyle { PointColor = new SolidBrush(Color.Magenta), PointSymbolizer = ((VectorStyle)((UniqueValuesTheme<string>)themed.Theme).GetStyle("Utrecht")).PointSymbolizer });
                 points.Enabled = false;

@@ -37,10 +37,10 @@ namespace SharpMap.Layers
 
         public void Run(ClusterType type)
         {
-            // K-means on the centroids, k = sqrt(n / 2) (the rule of thumb), seeded with evenly
+            // K-means on the centroids, k = sqrt(n / 2) rounded up (the rule of thumb), seeded with evenly
             // spaced points, until no point changes its cluster.
             List<Coordinate> points = _geometries.Select(geometry => geometry.Centroid.Coordinate).ToList();
-            int k = Math.Min(points.Count, Math.Max(1, (int)Math.Sqrt(points.Count / 2.0)));
+            int k = Math.Min(points.Count, Math.Max(1, (int)Math.Ceiling(Math.Sqrt(points.Count / 2.0))));
             List<Coordinate> centres = Enumerable.Range(0, k).Select(i => new Coordinate(points[i * points.Count / k].X, points[i * points.Count / k].Y)).ToList();
             int[] member = Enumerable.Repeat(-1, points.Count).ToArray();
             bool changed = points.Count > 0;
