@@ -191,8 +191,8 @@ namespace ZenreVik
                             }
 
                             // Only results that pass the licence's country and service-code check
-                            // become rows.
-                            if (rc.CheckValidGeoResult(geocodeResult.country, strRestrictedCountry, restrictedServiceCode))
+                            // become rows, and only a hit: X and Y left at 0 means nothing was found.
+                            if (geocodeResult.X != 0 && geocodeResult.Y != 0 && rc.CheckValidGeoResult(geocodeResult.country, strRestrictedCountry, restrictedServiceCode))
                             {
                                 var aRow = fdt.NewRow();
 

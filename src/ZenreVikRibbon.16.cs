@@ -283,7 +283,7 @@ namespace ZenreVik
                                         }
                                         else
                                         {
-                                            if (TravelStart.lastRecordIsEnd && (Arg8.GetLength(0) == j || j == endOfSelection))
+                                            if (TravelStart.lastRecordIsEnd && (Arg8.GetLength(0) == j + offset || j + offset == endOfSelection))
                                             {
                                                 RouteCollection.Add("end", (j + offset) + ";" + Y.ToString().Replace(",", ".") + "," + X.ToString().Replace(",", "."));
                                             }

@@ -390,8 +390,8 @@ namespace ZenreVik.Forms
                                     }
 
                                     // Areas accumulate in DrawingLayer across clicks and are
-                                    // reprojected from EPSG:4326 to EPSG:900913 for display.
-                                    fP.Features.Add(fP.Factory.Create(GeometryTransform.TransformGeometry(nxtIsoline, epsg4326, epsg900913, mapBox1.Map.Factory)));
+                                    // reprojected from EPSG:4326 to the map's projection for display.
+                                    fP.Features.Add(fP.Factory.Create(GeometryTransform.TransformGeometry(nxtIsoline, epsg4326, mapProjection, mapBox1.Map.Factory)));
                                 }
                             }
                         }
@@ -413,7 +413,7 @@ namespace ZenreVik.Forms
 
                             for (int i = 0; i < resultGeometry.Count; i++)
                             {
-                                resultGeometry[i] = GeometryTransform.TransformGeometry(resultGeometry[i], epsg4326, epsg900913, mapBox1.Map.Factory);
+                                resultGeometry[i] = GeometryTransform.TransformGeometry(resultGeometry[i], epsg4326, mapProjection, mapBox1.Map.Factory);
                             }
 
                             vectorLayerr = new VectorLayer("IsochroneLayer");

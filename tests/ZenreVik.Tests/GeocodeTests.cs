@@ -111,6 +111,8 @@ namespace ZenreVik.Tests
         [InlineData(20, "Here", "Damrak 1 Amsterdam", 0, 0, "Your license does not allow results outside ")]
         [InlineData(50, "Spectrum", "Domplein 29", 5.1214, 52.0907, null)]
         [InlineData(80, "Here", "Stationshal 12 Utrecht", 5.1101, 52.0894, null)]
+        [InlineData(80, "Here", "Nergensweg 9", 0, 0, "Could not find a result for: \n Nergensweg 9")]
+        [InlineData(80, "Here", "", 0, 0, "Could not find a result for: \n ")]
         public void J18_FindLocationByTheTiersGeocoder(int tier, string geocoder, string text, double lon, double lat, string notice)
         {
             using (AddIn addIn = new AddIn(serviceCode: tier))

@@ -141,6 +141,7 @@ namespace ZenreVik.Tests
         [InlineData("car", 42, "45", 1)]
         [InlineData("transit", 42, "90", 12)]
         [InlineData("car", 50, "45", 1)]
+        [InlineData("car", 12, "45", 1)]
         public void J24_IsochroneToolMakesIsochroneLayerAndSelectsRowsInside(string mode, int tier, string minutes, int areas)
         {
             using (AddIn addIn = new AddIn(serviceCode: tier))
@@ -153,6 +154,7 @@ namespace ZenreVik.Tests
                 VectorLayer isochrone = (VectorLayer)map.GetLayerByName("IsochroneLayer");
                 Assert.Equal(areas, Shapes(isochrone).Length);
                 Assert.True(map.Envelope.Contains(isochrone.Envelope));
+                Assert.True(isochrone.Envelope.Contains(World(addIn, Sample[1][0], Sample[1][1])));
                 Assert.Equal(new[] { 2, 3 }, SelectedRows(addIn));
                 Assert.Equal(2, Features(map.GetLayerByName("Selection")));
             }

@@ -23,28 +23,30 @@ namespace ZenreVik.Tests
             User.Click(form, "btnNext_Click");
         });
 
-        static Worksheet Order(AddIn addIn, string mode, bool newSheet = true)
+        static Worksheet Order(AddIn addIn, string mode, bool newSheet = true, bool lastIsEnd = false)
         {
             User.Modal<TravelOrderForm>(() => (mode == "matrix" ? addIn.Ribbon.btnCalcTravelMatrix : addIn.Ribbon.btnCalcTravelOrder).PerformClick(), form =>
             {
                 PickData(form.btnData);
                 form.cbNewSheet.Checked = newSheet;
+                form.cbLastIsEnd.Checked = lastIsEnd;
                 form.btnCalculate.PerformClick();
             });
             return newSheet ? (Worksheet)addIn.Excel.Worksheets["TravelResult"] : addIn.Sheet;
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void J32_TravelOrderWritesOrderNextStopDistanceTime(bool newSheet)
+        [InlineData(true, false)]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        public void J32_TravelOrderWritesOrderNextStopDistanceTime(bool newSheet, bool lastIsEnd)
         {
             using (AddIn addIn = new AddIn(Stops, 42))
             {
-                Worksheet sheet = Order(addIn, "Order", newSheet);
-                Assert.Equal(new object[] { "Name", "Rijksmuseum", "Domtoren", "Markthal", "Martinitoren" }, Column(sheet, 1, 1, 5));
+                Worksheet sheet = Order(addIn, "Order", newSheet, lastIsEnd);
+                Assert.Equal(lastIsEnd ? new object[] { "Name", "Rijksmuseum", "Markthal", "Martinitoren", "Domtoren" } : new object[] { "Name", "Rijksmuseum", "Domtoren", "Markthal", "Martinitoren" }, Column(sheet, 1, 1, 5));
                 Assert.Equal(new object[] { "Order", 1.0, 2.0, 3.0, 4.0 }, Column(sheet, 4, 1, 5));
-                if (newSheet)
+                if (newSheet && !lastIsEnd)
                 {
                     Assert.Equal(new object[] { "Next stop", 5.0, 3.0, 4.0, null }, Column(sheet, 5, 1, 5));
                     Assert.Equal(new object[] { "Distance", "Time" }, new[] { Cell(sheet, 1, 6), Cell(sheet, 1, 7) });
