@@ -40,7 +40,7 @@ namespace ZenreVik.Forms
                 IProvider source = ExportShapeForm.GetSource(layer);
                 if (source == null)
                     continue;
-                FeatureDataTable table = ExportShapeForm.GetFeatures(source);
+                FeatureDataTable table = ExportShapeForm.GetFeatures(layer);
                 dgvStatistics.Rows.Add(layer.LayerName, "Features", table.Rows.Count);
                 foreach (DataColumn column in table.Columns)
                 {

@@ -125,16 +125,21 @@ namespace ZenreVik.Tests
             }
         }
 
+        const string Places = "Name,City,X,Y,Visitors\nRijksmuseum,Amsterdam,4.8852,52.36,120\nDomtoren,Utrecht,5.1214,52.0907,64\n" +
+            "Markthal,Rotterdam,4.4866,51.92,93\nMartinitoren,Groningen,6.5683,53.2193,38\nVrijthof,Maastricht,5.6889,50.8489,85";
+
+        static ExcelLayer AddPlaces(AddIn addIn) => MapKit.AddLayer<ExcelLayer>(addIn, "places", r => { r.geoType = "coordinates"; r.XData = 3; r.YData = 4; });
+
         [Fact]
         public void J30_ExportShapefile_ReadsBackTheLayer()
         {
-            using (AddIn addIn = new AddIn(serviceCode: 40))
+            using (AddIn addIn = new AddIn(Places, serviceCode: 40))
             {
-                ExcelLayer points = Points(addIn);
+                AddPlaces(addIn);
                 string shp = MapKit.Temp(".shp");
                 MapKit.OnForm<ExportShapeForm>(f =>
                 {
-                    f.cbLayers.SelectedItem = "points";
+                    f.cbLayers.SelectedItem = "places";
                     MapKit.FileDialog(shp);
                     MapKit.OnForm<Form>(m => m.Close(), m => m.Text == "Export" && m.GetType().Name.Contains("MessageBox"));
                     f.Controls.OfType<Button>().First(b => b.Text == "Export...").PerformClick();
@@ -143,9 +148,12 @@ namespace ZenreVik.Tests
                 });
                 addIn.Ribbon.btnExportShape.PerformClick();
                 Assert.True(File.Exists(Path.ChangeExtension(shp, ".shx")) && File.Exists(Path.ChangeExtension(shp, ".dbf")));
-                FeatureDataRow[] rows = MapKit.Rows(new ShapeFile(shp)).Rows.Cast<FeatureDataRow>().OrderBy(r => Convert.ToInt32(r["Range"])).ToArray();
-                Assert.Equal(new[] { 2, 3, 4, 5 }, rows.Select(r => Convert.ToInt32(r["Range"])));
-                Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(rows[0].Geometry.Coordinate) < 5, rows[0].Geometry.ToString());
+                FeatureDataTable back = MapKit.Rows(new ShapeFile(shp));
+                Assert.Equal("Name,City,X,Y,Visitors", string.Join(",", back.Columns.Cast<System.Data.DataColumn>()));
+                Assert.Equal(Places.Split('\n').Skip(1).OrderBy(l => l), back.Rows.Cast<FeatureDataRow>()
+                    .Select(r => string.Join(",", r.ItemArray.Select(v => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture)))).OrderBy(l => l));
+                FeatureDataRow first = back.Rows.Cast<FeatureDataRow>().Single(r => (string)r["Name"] == "Rijksmuseum");
+                Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(first.Geometry.Coordinate) < 5, first.Geometry.ToString());
             }
         }
 
@@ -173,16 +181,18 @@ namespace ZenreVik.Tests
         [Fact]
         public void J35_Statistics_SummariseTheMapData()
         {
-            using (AddIn addIn = new AddIn(serviceCode: 40))
+            using (AddIn addIn = new AddIn(Places, serviceCode: 40))
             {
-                MapKit.Theme<ExcelLayer>(addIn, Points(addIn), "Range Colors", "", 9);
+                MapKit.Theme<ExcelLayer>(addIn, AddPlaces(addIn), "Range Colors", "", 5);
                 addIn.Ribbon.btnCalcStats.PerformClick();
                 StatisticsForm form = Application.OpenForms.OfType<StatisticsForm>().Single();
                 try
                 {
                     string[] rows = form.dgvStatistics.Rows.Cast<DataGridViewRow>().Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
-                    Assert.Contains("points|Features|4||||", rows);
-                    Assert.Contains("points Range Colors|Thematic|4|315|38|120|78.75", rows);
+                    Assert.Contains("places|Features|5||||", rows);
+                    Assert.Contains("places|Visitors|5|400|38|120|80", rows);
+                    Assert.Contains("places Range Colors|Visitors|5|400|38|120|80", rows);
+                    Assert.DoesNotContain(rows, r => r.StartsWith("places") && r.Contains("|Range|"));
                 }
                 finally { form.Close(); }
             }
