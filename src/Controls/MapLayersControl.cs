@@ -37,6 +37,10 @@ namespace ZenreVik.Controls
                 //Apply event handler on list change and remove to refresh layer controls
                 this.mapBox.Map.Layers.ListChanged += MapLayersChanged;
                 this.mapBox.Map.Layers.BeforeRemove += Layers_BeforeRemove;
+                // Layers already on the map are listed as if added now; from the top index down,
+                // each lands below the previous one, as incremental adds place them.
+                for (int i = this.mapBox.Map.Layers.Count - 1; i > -1; i--)
+                    MapLayersChanged(this.mapBox.Map.Layers, new ListChangedEventArgs(ListChangedType.ItemAdded, i));
             }
             catch (Exception ex)
             {

@@ -283,6 +283,24 @@ namespace ZenreVik.Tests
                 IGeometry first = MapKit.OnMap(layer, ((FeatureDataRow)rows.Rows[0]).Geometry);
                 Assert.True(MapKit.Expected(addIn, 4.8852, 52.36).Distance(first.Centroid.Coordinate) < 1000, first.ToString());
                 Assert.True(addIn.Ribbon.mapForm.Visible);
+
+                addIn.Ribbon.btnShowLayers.PerformClick();
+                Controls.MapLayersControl panel = MapWindowTests.Listed(addIn);
+                if (ext == ".shp")
+                {
+                    SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
+                    LabelLayer labels = (LabelLayer)map.Layers["cities_labels"];
+                    map.ZoomToBox(layer.Envelope);
+                    ComboBox column = (ComboBox)panel.flpLayers.Controls[1].Controls.Find("cbLabelColumn", true).Single();
+                    int y = (int)map.WorldToImage(first.Centroid.Coordinate).Y;
+                    using (Bitmap plain = MapKit.Render(addIn))
+                    {
+                        column.SelectedIndex = column.FindStringExact("POP");
+                        Assert.True(labels.Enabled && labels.LabelColumn == "POP", labels.LabelColumn);
+                        using (Bitmap labelled = MapKit.Render(addIn))
+                            Assert.Contains(Enumerable.Range(0, plain.Width), x => plain.GetPixel(x, y) != labelled.GetPixel(x, y));
+                    }
+                }
             }
         }
 

@@ -33,6 +33,15 @@ namespace ZenreVik.Tests
 
         internal static MapBox Box(AddIn addIn) => addIn.Ribbon.mapForm.getMapBox();
 
+        /// <summary>The ribbon's Layers pane lists every map layer, top first; Selection, label and watermark items hidden.</summary>
+        internal static Controls.MapLayersControl Listed(AddIn addIn)
+        {
+            Controls.MapLayersControl panel = addIn.Ribbon.mapLayersControl;
+            Assert.Equal(Box(addIn).Map.Layers.AsEnumerable().Reverse().Select(l => l.LayerName + (l.LayerName == "Selection" || l is LabelLayer || l is WatermarkLayer ? " hidden" : "")),
+                panel.flpLayers.Controls.OfType<Controls.MapLayerItemControl>().Select(i => i.Layer.LayerName + (i.Visible ? "" : " hidden")));
+            return panel;
+        }
+
         // What a user's mouse does on a control: the control's own On<What> handler.
         internal static void Mouse(Control c, string what, int x, int y, int clicks = 1)
         {
@@ -145,6 +154,14 @@ namespace ZenreVik.Tests
             using (AddIn addIn = new AddIn())
             {
                 addIn.Window.Show();
+                MapKit.FileDialog(MapKit.Data("cities.shp"));
+                addIn.Ribbon.btnAddMapLayer.PerformClick();
+                addIn.Ribbon.btnShowLayers.PerformClick();
+                Control opened = Listed(addIn).flpLayers.Controls[1];
+                ((Button)opened.Controls.Find("btnToggle", true).Last()).PerformClick();
+                ((Button)opened.Controls.Find("btnDelete", true).Last()).PerformClick();
+                Assert.Empty(Box(addIn).Map.Layers);
+
                 ExcelLayer points = AddPoints(addIn);
                 SharpMap.Map map = Box(addIn).Map;
                 Microsoft.Office.Tools.CustomTaskPane pane = Globals.ThisAddIn.CustomTaskPanes.Single(p => p.Title == "Layers");

@@ -101,14 +101,15 @@ namespace ZenreVik.Tests
         [Fact]
         public void J29_SaveAndReopenProject_BringsTheLayersBack()
         {
+            string emp = MapKit.Temp(".emp");
+            string[] names;
             using (AddIn addIn = new AddIn(serviceCode: 40))
             {
                 SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
                 ExcelLayer points = Points(addIn);
                 MapKit.Theme<ExcelLayer>(addIn, points, "Range Colors", "", 9);
                 MapKit.AddLayer<VectorLayer>(addIn, "cities", r => r.shapeFiles = new OpenFileDialog { FileName = MapKit.Data("cities.shp") });
-                string[] names = map.Layers.Select(l => l.LayerName).Where(n => n != "Selection").ToArray();
-                string emp = MapKit.Temp(".emp");
+                names = map.Layers.Select(l => l.LayerName).Where(n => n != "Selection").ToArray();
                 MapKit.FileDialog(emp);
                 addIn.Ribbon.btnSaveProject.PerformClick();
                 Assert.True(new FileInfo(emp).Length > 0);
@@ -122,6 +123,16 @@ namespace ZenreVik.Tests
                 Assert.Equal(4, MapKit.Rows(back.DataSource).Rows.Count);
                 Assert.IsType<SharpMap.Rendering.Thematics.RangeTheme>(themed.Theme);
                 Assert.Equal(3, MapKit.Rows(((VectorLayer)map.Layers["cities"]).DataSource).Rows.Count);
+            }
+            // Opened in a new session, the project's layers are all listed in the Layers pane.
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                addIn.Window.Show();
+                MapKit.FileDialog(emp);
+                addIn.Ribbon.btnAddMapLayer.PerformClick();
+                MapKit.WaitLayer<ExcelLayer>(addIn, "points Range Colors");
+                addIn.Ribbon.btnShowLayers.PerformClick();
+                Assert.Equal(names.Length, MapWindowTests.Listed(addIn).flpLayers.Controls.Count);
             }
         }
 

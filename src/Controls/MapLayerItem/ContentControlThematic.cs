@@ -157,6 +157,9 @@ namespace ZenreVik.Controls.MapLayerItem
             {
                 nudPointSize.Visible = false;
                 lblMinPointSize.Visible = false;
+                // A shapefile's label layer offers the shapefile's columns.
+                if (MapBox.Map.Layers[Layer.LayerName + "_labels"] != null)
+                    loadLabelColumns();
             }
             startUp = false;
         }
