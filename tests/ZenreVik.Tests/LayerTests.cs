@@ -48,24 +48,6 @@ namespace ZenreVik.Tests
             }, f => f.GetType().FullName.Contains("CommonDialog") && (f.Text == "Save As" || f.Text == "Open"));
         }
 
-        /// <summary>btnExcelData's wizard, finished with the result set up by set, handed to closeDataImportForm.</summary>
-        internal static T AddLayer<T>(AddIn addIn, string name, Action<AddLayerResults> set) where T : class, ILayer
-        {
-            OnForm<AddLayerForm>(f =>
-            {
-                AddLayerResults r = f.addLayerResult;
-                r.layerName = name;
-                r.thematicType = "Fixed Color";
-                r.projection = "LatLong (WGS84)";
-                r.ContainsHeaders = true;
-                r.ThematicData = new List<int>();
-                set(r);
-                addIn.Ribbon.closeDataImportForm(r);
-            });
-            addIn.Ribbon.btnExcelData.PerformClick();
-            return WaitLayer<T>(addIn, name);
-        }
-
         internal static void Press(Control c) => User.Call(c, "OnClick", EventArgs.Empty);
 
         /// <summary>Picks the entry shown as text in one of the wizard's combo or list boxes.</summary>
@@ -77,16 +59,34 @@ namespace ZenreVik.Tests
             if (c is ListBox) ((ListBox)c).SetSelected(i, true); else c.SelectedIndex = i;
         }
 
-        /// <summary>btnExcelData's wizard on the sheet's guessed X and Y columns, Next until Finish.</summary>
-        internal static ExcelLayer Points(AddIn addIn)
+        /// <summary>btnExcelData's wizard: the layer named, set run on each tab shown, then Next, until it finishes.</summary>
+        internal static T Wizard<T>(AddIn addIn, string name, Action<AddLayerForm, string> set = null) where T : class, ILayer
         {
             User.Modal<AddLayerForm>(() => addIn.Ribbon.btnExcelData.PerformClick(), f =>
             {
-                for (int i = 0; i < 6 && f.Visible; i++)
-                    User.Get<Button>(f, "btnNext").PerformClick();
+                TabControl pages = User.Get<TabControl>(f, "wizardPages");
+                for (int i = 0; i < 8 && f.Visible; i++)
+                {
+                    User.Get<TextBox>(f, "tbLayername").Text = name;
+                    TabPage shown = pages.SelectedTab;
+                    set?.Invoke(f, f.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).First(x => x.GetValue(f) == shown).Name);
+                    // A location type button moves on by itself.
+                    if (f.Visible && pages.SelectedTab == shown)
+                        User.Get<Button>(f, "btnNext").PerformClick();
+                }
             });
-            return WaitLayer<ExcelLayer>(addIn, "layer");
+            return WaitLayer<T>(addIn, name);
         }
+
+        /// <summary>The wizard on the sheet's guessed X and Y columns.</summary>
+        internal static ExcelLayer Points(AddIn addIn, string name = "layer") => Wizard<ExcelLayer>(addIn, name);
+
+        /// <summary>The wizard's shapefile option on cities.shp.</summary>
+        internal static VectorLayer Shapefile(AddIn addIn) => Wizard<VectorLayer>(addIn, "cities", (f, tab) =>
+        {
+            if (tab == "tabLayerType" && User.Get<Label>(f, "lbtnShapeFile").Text == "None")
+                User.OpenFile(() => Press(User.Get<CheckBox>(f, "rbLayerFromShape")), Data("cities.shp"));
+        });
 
         /// <summary>btnThematic's wizard: first sets the opening tabs, then Next up to the thematic tab, its type, aggregation and columns, and Finish.</summary>
         internal static void Thematic(AddIn addIn, Action<AddLayerForm> first, string type, string aggregation, params string[] columns)
@@ -171,7 +171,7 @@ namespace ZenreVik.Tests
                 }
             using (AddIn addIn = new AddIn(csv, serviceCode))
             {
-                ExcelLayer layer = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.projection = projection; r.XData = 7; r.YData = 8; });
+                ExcelLayer layer = MapKit.Wizard<ExcelLayer>(addIn, "points", (f, tab) => { if (tab == "tabCoordinates") MapKit.Choose(f, "cbColumnProjection", projection); });
                 FeatureDataTable rows = MapKit.Rows(layer.DataSource);
                 Assert.Equal(4, rows.Rows.Count);
                 foreach (FeatureDataRow row in rows.Rows)
@@ -210,7 +210,16 @@ namespace ZenreVik.Tests
             string csv = "Name,Shape\nPark,\"POLYGON ((" + wkt(shapes[0]) + "))\"\nDom,POINT (" + wkt(shapes[1]) + ")\nRoad,\"LINESTRING (" + wkt(shapes[2]) + ")\"\n";
             using (AddIn addIn = new AddIn(csv, 43))
             {
-                ExcelLayer layer = MapKit.AddLayer<ExcelLayer>(addIn, "shapes", r => { r.geoType = "wkt"; r.projection = projection; r.WKTData = 2; });
+                ExcelLayer layer = MapKit.Wizard<ExcelLayer>(addIn, "shapes", (f, tab) =>
+                {
+                    if (tab == "tabType")
+                        MapKit.Press(User.Get<CheckBox>(f, "rdbtnWKT"));
+                    else if (tab == "tabCoordinates")
+                    {
+                        MapKit.Choose(f, "cbColumnX", "Shape");
+                        MapKit.Choose(f, "cbColumnProjection", projection);
+                    }
+                });
                 FeatureDataRow[] rows = MapKit.Rows(layer.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).ToArray();
                 Assert.Equal(new[] { "Polygon", "Point", "LineString" }, rows.Select(r => r.Geometry.GeometryType));
                 for (int i = 0; i < 3; i++)
@@ -282,8 +291,18 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn("Name,City\nA,Amsterdam\nB,utrecht \nC,Groningen\n", 40))
             {
-                VectorLayer cities = MapKit.AddLayer<VectorLayer>(addIn, "cities", r => r.shapeFiles = new OpenFileDialog { FileName = MapKit.Data("cities.shp") });
-                ExcelLayer joined = MapKit.AddLayer<ExcelLayer>(addIn, "joined", r => { r.geoType = "column"; r.shapeMatchData = 2; r.shapeLayer = "cities"; r.shapeColumn = "NAME"; });
+                MapKit.Shapefile(addIn);
+                ExcelLayer joined = MapKit.Wizard<ExcelLayer>(addIn, "joined", (f, tab) =>
+                {
+                    if (tab == "tabType")
+                        MapKit.Press(User.Get<CheckBox>(f, "rdbtnColumn"));
+                    else if (tab == "tabColumn")
+                    {
+                        MapKit.Choose(f, "cbDataColumn", "City");
+                        MapKit.Choose(f, "cbShapeTable", "cities");
+                        MapKit.Choose(f, "cbShapeColumn", "NAME");
+                    }
+                });
                 FeatureDataRow[] rows = MapKit.Rows(joined.DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).ToArray();
                 Assert.Equal(new[] { 2, 3 }, rows.Select(r => (int)r["Range"]));
                 Assert.All(rows, r => Assert.EndsWith("Polygon", r.Geometry.GeometryType));

@@ -11,26 +11,6 @@ namespace ZenreVik.Tests
 {
     public class MapWindowTests
     {
-        // The wizard's coordinates result for the sample's X/Y columns, handed to the ribbon as AddLayerForm does.
-        internal static ExcelLayer AddPoints(AddIn addIn, string name = "Points")
-        {
-            addIn.Ribbon.DIF = new Forms.AddLayerForm(addIn.Ribbon);
-            Forms.AddLayerResults res = addIn.Ribbon.DIF.addLayerResult;
-            res.selectionRng = addIn.Sheet.UsedRange;
-            res.geoType = "coordinates";
-            res.projection = "LatLong (WGS84)";
-            res.XData = 7;
-            res.YData = 8;
-            res.ContainsHeaders = true;
-            res.layerName = name;
-            res.thematicType = "Fixed Color";
-            res.ThematicData = new List<int>();
-            addIn.Ribbon.closeDataImportForm(res);
-            ExcelLayer layer = (ExcelLayer)Box(addIn).Map.Layers[res.layerName];
-            AddIn.Pump(() => layer.VisualizeDataTask == null);
-            return layer;
-        }
-
         internal static MapBox Box(AddIn addIn) => addIn.Ribbon.mapForm.getMapBox();
 
         /// <summary>The ribbon's Layers pane lists every map layer, top first; Selection, label and watermark items hidden.</summary>
@@ -87,7 +67,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn())
             {
-                ExcelLayer points = AddPoints(addIn);
+                ExcelLayer points = MapKit.Points(addIn, "Points");
                 MapBox box = Box(addIn);
                 SharpMap.Map map = box.Map;
                 map.ZoomToBox(new Envelope(0, 1000, 0, 1000));
@@ -162,7 +142,7 @@ namespace ZenreVik.Tests
                 ((Button)opened.Controls.Find("btnDelete", true).Last()).PerformClick();
                 Assert.Empty(Box(addIn).Map.Layers);
 
-                ExcelLayer points = AddPoints(addIn);
+                ExcelLayer points = MapKit.Points(addIn, "Points");
                 SharpMap.Map map = Box(addIn).Map;
                 Microsoft.Office.Tools.CustomTaskPane pane = Globals.ThisAddIn.CustomTaskPanes.Single(p => p.Title == "Layers");
                 Controls.MapLayersControl panel = addIn.Ribbon.mapLayersControl;
@@ -178,7 +158,7 @@ namespace ZenreVik.Tests
                 ((CheckBox)Find(points, "cbVisible")).Checked = true;
                 Assert.True(points.Enabled);
 
-                ExcelLayer second = AddPoints(addIn, "Second");
+                ExcelLayer second = MapKit.Points(addIn, "Second");
                 Assert.NotNull(Item(second));
                 Queue<string> names = new Queue<string>(new[] { "Second", "Cities" });
                 using (ModalWatch watch = new ModalWatch(f =>
@@ -228,7 +208,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn())
             {
-                ExcelLayer points = AddPoints(addIn);
+                ExcelLayer points = MapKit.Points(addIn, "Points");
                 MapBox box = Box(addIn);
                 addIn.Sheet.Range["B2", "B3"].EntireRow.Select();
                 Assert.Equal(new[] { 2, 3 }, Rows(box.Map.Layers["Selection"]));
@@ -253,7 +233,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn())
             {
-                ExcelLayer points = AddPoints(addIn);
+                ExcelLayer points = MapKit.Points(addIn, "Points");
                 SharpMap.Map map = Box(addIn).Map;
                 Microsoft.Office.Interop.Excel.Workbook first = addIn.Excel.ActiveWorkbook;
                 string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "zv" + System.Guid.NewGuid().ToString("N") + ".csv");
@@ -274,7 +254,7 @@ namespace ZenreVik.Tests
                 Assert.Null(map.Layers["Points_labels"]);
                 Assert.DoesNotContain(Globals.ThisAddIn.CustomTaskPanes, p => p.Window == first.Windows[1]);
 
-                ExcelLayer other = AddPoints(addIn, "Other");
+                ExcelLayer other = MapKit.Points(addIn, "Other");
                 using (ModalWatch watch = new ModalWatch())
                 {
                     Assert.True(addIn.Excel.ActiveWorkbook.Close());

@@ -17,7 +17,7 @@ namespace ZenreVik.Tests
 {
     public class OutputTests
     {
-        static ExcelLayer Points(AddIn addIn) => MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
+        static ExcelLayer Points(AddIn addIn) => MapKit.Points(addIn, "points");
 
         static Bitmap Load(string file)
         {
@@ -108,7 +108,7 @@ namespace ZenreVik.Tests
                 SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
                 ExcelLayer points = Points(addIn);
                 MapKit.Theme<ExcelLayer>(addIn, points, "Range Colors", null, "Value");
-                MapKit.AddLayer<VectorLayer>(addIn, "cities", r => r.shapeFiles = new OpenFileDialog { FileName = MapKit.Data("cities.shp") });
+                MapKit.Shapefile(addIn);
                 names = map.Layers.Select(l => l.LayerName).Where(n => n != "Selection").ToArray();
                 MapKit.FileDialog(emp);
                 addIn.Ribbon.btnSaveProject.PerformClick();
@@ -139,7 +139,7 @@ namespace ZenreVik.Tests
         const string Places = "Name,City,X,Y,Visitors\nRijksmuseum,Amsterdam,4.8852,52.36,120\nDomtoren,Utrecht,5.1214,52.0907,64\n" +
             "Markthal,Rotterdam,4.4866,51.92,93\nMartinitoren,Groningen,6.5683,53.2193,38\nVrijthof,Maastricht,5.6889,50.8489,85";
 
-        static ExcelLayer AddPlaces(AddIn addIn) => MapKit.AddLayer<ExcelLayer>(addIn, "places", r => { r.geoType = "coordinates"; r.XData = 3; r.YData = 4; });
+        static ExcelLayer AddPlaces(AddIn addIn) => MapKit.Points(addIn, "places");
 
         [Fact]
         public void J30_ExportShapefile_ReadsBackTheLayer()

@@ -120,9 +120,9 @@ namespace ZenreVik.Tests
             using (AddIn addIn = new AddIn(serviceCode: 40))
             {
                 SharpMap.Map map = addIn.Ribbon.mapForm.getMapBox().Map;
-                ExcelLayer points = MapKit.AddLayer<ExcelLayer>(addIn, "points", r => { r.geoType = "coordinates"; r.XData = 7; r.YData = 8; });
+                ExcelLayer points = MapKit.Points(addIn, "points");
                 ExcelLayer themed = MapKit.Theme<ExcelLayer>(addIn, points, "Individual Colors", null, "City");
-                VectorLayer cities = MapKit.AddLayer<VectorLayer>(addIn, "cities", r => r.shapeFiles = new System.Windows.Forms.OpenFileDialog { FileName = MapKit.Data("cities.shp") });
+                VectorLayer cities = MapKit.Shapefile(addIn);
                 ((UniqueValuesTheme<string>)themed.Theme).SetStyle("Utrecht", new VectorStyle { PointColor = new SolidBrush(Color.Magenta), PointSymbolizer = ((VectorStyle)((UniqueValuesTheme<string>)themed.Theme).GetStyle("Utrecht")).PointSymbolizer });
                 points.Enabled = false;
                 cities.Enabled = false;

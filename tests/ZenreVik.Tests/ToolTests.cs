@@ -16,19 +16,6 @@ namespace ZenreVik.Tests
 
         internal static MapBox Box(AddIn addIn) => addIn.Ribbon.mapForm.getMapBox();
 
-        /// <summary>The sheet's X/Y rows as a layer, through the wizard.</summary>
-        internal static ExcelLayer AddPoints(AddIn addIn)
-        {
-            User.Modal<Forms.AddLayerForm>(() => addIn.Ribbon.btnExcelData.PerformClick(), form =>
-            {
-                for (int i = 0; i < 4 && !form.IsDisposed; i++)
-                    User.Click(form, "btnNext_Click");
-            });
-            ExcelLayer layer = (ExcelLayer)Box(addIn).Map.GetLayerByName("layer");
-            AddIn.Pump(() => layer.DataSource != null, 10000);
-            return layer;
-        }
-
         internal static GeoAPI.Geometries.Coordinate World(AddIn addIn, double lon, double lat)
         {
             double[] xy = { lon, lat };
@@ -66,7 +53,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(serviceCode: 42))
             {
-                AddPoints(addIn);
+                MapKit.Points(addIn);
                 Point ams = Pixel(addIn, Sample[0][0], Sample[0][1]), utr = Pixel(addIn, Sample[1][0], Sample[1][1]);
                 if (tool == "box")
                 {
@@ -146,7 +133,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(serviceCode: tier))
             {
-                AddPoints(addIn);
+                MapKit.Points(addIn);
                 addIn.Ribbon.ebDrivetime.PerformTextChange(minutes);
                 (mode == "car" ? addIn.Ribbon.btnSelectionType_SelectIsochrone : addIn.Ribbon.btnSelectionType_SelectIsochroneTransit).PerformClick();
                 Mouse(addIn, "c", Pixel(addIn, Sample[1][0], Sample[1][1]));
