@@ -54,7 +54,8 @@ namespace ZenreVik.Tests
         internal static void Choose(Form form, string list, string text)
         {
             ListControl c = User.Get<ListControl>(form, list);
-            int i = ((IList<object>)(c is ComboBox ? ((ComboBox)c).Items.Cast<object>() : ((ListBox)c).Items.Cast<object>()).ToList()).Select(x => x.ToString()).ToList().IndexOf(text);
+            IEnumerable<object> items = c is ComboBox ? ((ComboBox)c).Items.Cast<object>() : ((ListBox)c).Items.Cast<object>();
+            int i = items.Select(x => x.ToString()).ToList().IndexOf(text);
             Assert.True(i > -1, text + " is not in " + list);
             if (c is ListBox) ((ListBox)c).SetSelected(i, true); else c.SelectedIndex = i;
         }

@@ -139,14 +139,12 @@ namespace ZenreVik.Tests
         const string Places = "Name,City,X,Y,Visitors\nRijksmuseum,Amsterdam,4.8852,52.36,120\nDomtoren,Utrecht,5.1214,52.0907,64\n" +
             "Markthal,Rotterdam,4.4866,51.92,93\nMartinitoren,Groningen,6.5683,53.2193,38\nVrijthof,Maastricht,5.6889,50.8489,85";
 
-        static ExcelLayer AddPlaces(AddIn addIn) => MapKit.Points(addIn, "places");
-
         [Fact]
         public void J30_ExportShapefile_ReadsBackTheLayer()
         {
             using (AddIn addIn = new AddIn(Places, serviceCode: 40))
             {
-                AddPlaces(addIn);
+                MapKit.Points(addIn, "places");
                 string shp = MapKit.Temp(".shp");
                 MapKit.OnForm<ExportShapeForm>(f =>
                 {
@@ -194,7 +192,7 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(Places, serviceCode: 40))
             {
-                MapKit.Theme<ExcelLayer>(addIn, AddPlaces(addIn), "Range Colors", null, "Visitors");
+                MapKit.Theme<ExcelLayer>(addIn, MapKit.Points(addIn, "places"), "Range Colors", null, "Visitors");
                 addIn.Ribbon.btnCalcStats.PerformClick();
                 StatisticsForm form = Application.OpenForms.OfType<StatisticsForm>().Single();
                 try
