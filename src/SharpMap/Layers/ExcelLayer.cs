@@ -1,12 +1,7 @@
 using System.Collections.Generic;
-using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
-using GeoAPI.Geometries;
 using Microsoft.Office.Interop.Excel;
-using SharpMap.Data.Providers;
-using SharpMap.Rendering.Thematics;
-using SharpMap.Styles;
 using ZenreVik.Forms;
 
 namespace SharpMap.Layers
@@ -14,19 +9,12 @@ namespace SharpMap.Layers
     // A layer of worksheet rows: its FeatureProvider holds one feature per sheet row, keyed by
     // the "Range" column (the sheet row) with a "name" label column. It is drawn like a vector
     // layer, but is not one.
-    public class ExcelLayer : Layer
+    public class ExcelLayer : VectorDrawnLayer
     {
         public ExcelLayer(string layername)
-            : base(new VectorStyle())
+            : base(layername)
         {
-            LayerName = layername;
         }
-
-        public IProvider DataSource { get; set; }
-
-        public VectorStyle Style { get { return base.Style as VectorStyle; } set { base.Style = value; } }
-
-        public ITheme Theme { get; set; }
 
         public Workbook ExcelWorkBook { get; set; }
         public Worksheet ExcelWorkSheet { get; set; }
@@ -50,27 +38,5 @@ namespace SharpMap.Layers
         internal string labelColumn { get; set; }
         internal AddLayerResults AddLayerResult { get; set; }
         internal ExcelLayer baseLayer { get; set; }
-
-        public override Envelope Envelope
-        {
-            get { return DataSource == null ? new Envelope() : AsVectorLayer().Envelope; }
-        }
-
-        public override void Render(Graphics g, Map map)
-        {
-            if (DataSource != null)
-                AsVectorLayer().Render(g, map);
-            base.Render(g, map);
-        }
-
-        // A vector layer over the same data, style, theme and transformation, which does the drawing.
-        private VectorLayer AsVectorLayer()
-        {
-            VectorLayer layer = new VectorLayer(LayerName, DataSource);
-            layer.Style = Style;
-            layer.Theme = Theme;
-            layer.CoordinateTransformation = CoordinateTransformation;
-            return layer;
-        }
     }
 }
