@@ -87,6 +87,16 @@ namespace ZenreVik.Tests
             Assert.Equal(25, ((VectorStyle)bar.GetStyle(130d)).PointSize, 3);
             Assert.Equal(40, ((VectorStyle)bar.GetStyle(400d)).PointSize);
             Assert.Same(fallback, bar.GetStyle(39d));
+
+            // With a third threshold a sum of 70 is sized toward the next one (100), not the top.
+            pie.SetStyle(100, Sized(16));
+            bar.SetStyle(100, Sized(26));
+            Assert.Equal(13, ((VectorStyle)pie.GetStyle(70d)).PointSize, 3);
+            Assert.Equal(Convert.ToInt32(13 * 96 / 72f) + 2, ((VectorStyle)pie.GetStyle(Feature(series, new[] { 30d, 40 }))).Symbol.Width);
+            Assert.Equal(Convert.ToInt32(13 * 96 / 72f) + 2, ((VectorStyle)pie.GetStyle(new[] { 30d, 40 })).Symbol.Width);
+            Assert.Equal(23, ((VectorStyle)bar.GetStyle(70d)).PointSize, 3);
+            Assert.Equal(Convert.ToInt32(23 * 96 / 72f) + 2, ((VectorStyle)bar.GetStyle(Feature(series, new[] { 30d, 40 }))).Symbol.Height);
+            Assert.Equal(Convert.ToInt32(23 * 96 / 72f) + 2, ((VectorStyle)bar.GetStyle(new[] { 30d, 40 })).Symbol.Height);
         }
 
         [Fact]

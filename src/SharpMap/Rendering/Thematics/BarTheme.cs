@@ -116,7 +116,7 @@ namespace SharpMap.Rendering.Thematics
                 KeyValuePair<double, IStyle> style = _styleMap.LastOrDefault(i => i.Key <= sum);
                 IStyle returnedStyle = style.Value;
 
-                KeyValuePair<double, IStyle> styleNext = _styleMap.LastOrDefault(i => i.Key > sum);
+                KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
                 float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
@@ -243,7 +243,7 @@ namespace SharpMap.Rendering.Thematics
                 KeyValuePair<double, IStyle> style = _styleMap.LastOrDefault(i => i.Key <= sum);
                 IStyle returnedStyle = style.Value;
 
-                KeyValuePair<double, IStyle> styleNext = _styleMap.LastOrDefault(i => i.Key > sum);
+                KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
                 float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
@@ -283,7 +283,7 @@ namespace SharpMap.Rendering.Thematics
 
                 IStyle returnedStyle = style.Value;
 
-                KeyValuePair<double, IStyle> styleNext = _styleMap.LastOrDefault(i => i.Key > sum);
+                KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
 
                 // At exactly Min or Max the stored style is returned as it is. Other values get a
                 // clone, so the PointSize change below leaves the map's style untouched.

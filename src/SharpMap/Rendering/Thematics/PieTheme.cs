@@ -113,7 +113,7 @@ namespace SharpMap.Rendering.Thematics
                 KeyValuePair<double, IStyle> style = _styleMap.LastOrDefault(i => i.Key <= sum);
                 IStyle returnedStyle = style.Value;
 
-                KeyValuePair<double, IStyle> styleNext = _styleMap.LastOrDefault(i => i.Key > sum);
+                KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
                 float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
@@ -250,7 +250,7 @@ namespace SharpMap.Rendering.Thematics
                 KeyValuePair<double, IStyle> style = _styleMap.LastOrDefault(i => i.Key <= sum);
                 IStyle returnedStyle = style.Value;
 
-                KeyValuePair<double, IStyle> styleNext = _styleMap.LastOrDefault(i => i.Key > sum);
+                KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
                 float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
@@ -293,7 +293,7 @@ namespace SharpMap.Rendering.Thematics
 
                 IStyle returnedStyle = ((VectorStyle)style.Value).Clone();
 
-                KeyValuePair<double, IStyle> styleNext = _styleMap.LastOrDefault(i => i.Key > sum);
+                KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
 
                 float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
