@@ -33,7 +33,7 @@ namespace ZenreVik.Thematics
 						// Values are percentages that sum to 100. Start and sweep are turned into
 						// degrees by integer division before conversion, so 25 gives 90 and 5
 						// gives 18 degrees.
-						q.FillPie(b2, new Rectangle(new Point(10, 10), myPieSize), Convert.ToSingle((ang * 360) / 100), Convert.ToSingle(values[i] * 360 / 100));
+						q.FillPie(b2, new Rectangle(new Point(0, 0), myPieSize), Convert.ToSingle((ang * 360) / 100), Convert.ToSingle(values[i] * 360 / 100));
 					}
 					ang = ang + values[i];
 				}

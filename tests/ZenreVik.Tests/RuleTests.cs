@@ -97,6 +97,9 @@ namespace ZenreVik.Tests
             Assert.Equal(23, ((VectorStyle)bar.GetStyle(70d)).PointSize, 3);
             Assert.Equal(Convert.ToInt32(23 * 96 / 72f) + 2, ((VectorStyle)bar.GetStyle(Feature(series, new[] { 30d, 40 }))).Symbol.Height);
             Assert.Equal(Convert.ToInt32(23 * 96 / 72f) + 2, ((VectorStyle)bar.GetStyle(new[] { 30d, 40 })).Symbol.Height);
+
+            // The fixed 50x50 pie fills its own 50x50 symbol, left rim included.
+            Assert.NotEqual(0, ((Bitmap)new Thematics.ThematicPieTheme().GetPieStyle(null).Symbol).GetPixel(2, 25).A);
         }
 
         [Fact]
