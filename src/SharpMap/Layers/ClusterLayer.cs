@@ -451,7 +451,7 @@ namespace SharpMap.Layers
                          {
                               VectorRenderer.DrawMultiPoint(style.PointSymbolizer, g, (IMultiPoint)feature, map);
                          }
-                         if (style.Symbol != null || style.PointColor == null)
+                         else if (style.Symbol != null || style.PointColor == null)
                          {
                               VectorRenderer.DrawMultiPoint(g, (IMultiPoint)feature, style.Symbol, style.SymbolScale, style.SymbolOffset,
                                                                  style.SymbolRotation, map);
@@ -498,14 +498,20 @@ namespace SharpMap.Layers
                     // The source is opened and closed unconditionally here, unlike in Envelope, so
                     // it is always closed after a query.
                     _dataSource.Open();
-                    var oldCount = ds.Tables.Count;
-                    _dataSource.ExecuteIntersectionQuery(box, ds);
+                    try
+                    {
+                         var oldCount = ds.Tables.Count;
+                         _dataSource.ExecuteIntersectionQuery(box, ds);
 
-                    // Only a table the provider actually appended is renamed after the layer, and
-                    // an empty result adds no table to rename.
-                    if (ds.Tables.Count > oldCount)
-                         ds.Tables[ds.Tables.Count - 1].TableName = LayerName;
-                    _dataSource.Close();
+                         // Only a table the provider actually appended is renamed after the layer, and
+                         // an empty result adds no table to rename.
+                         if (ds.Tables.Count > oldCount)
+                              ds.Tables[ds.Tables.Count - 1].TableName = LayerName;
+                    }
+                    finally
+                    {
+                         _dataSource.Close();
+                    }
                }
           }
 
@@ -522,12 +528,18 @@ namespace SharpMap.Layers
                lock (_dataSource)
                {
                     _dataSource.Open();
-                    var oldCount = ds.Tables.Count;
-                    _dataSource.ExecuteIntersectionQuery(geometry, ds);
+                    try
+                    {
+                         var oldCount = ds.Tables.Count;
+                         _dataSource.ExecuteIntersectionQuery(geometry, ds);
 
-                    if (ds.Tables.Count > oldCount)
-                         ds.Tables[ds.Tables.Count - 1].TableName = LayerName;
-                    _dataSource.Close();
+                         if (ds.Tables.Count > oldCount)
+                              ds.Tables[ds.Tables.Count - 1].TableName = LayerName;
+                    }
+                    finally
+                    {
+                         _dataSource.Close();
+                    }
                }
           }
 

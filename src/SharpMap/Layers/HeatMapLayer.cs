@@ -704,8 +704,8 @@ namespace SharpMap.Layers
                 var presetInflectionColors = new SortedDictionary<double, Color>(InflectionColors);
 
                 // The default palette is installed only when fewer than five colours are present,
-                // so a caller's palette of five or more survives.
-                if (Colors.Count < 5)
+                // so a caller's palette of five or more survives. Difference mode installs its own.
+                if (Colors.Count < 5 && !showDifference)
                 {
                     Colors.Clear();
                     Colors.Add(0, Color.Blue);
