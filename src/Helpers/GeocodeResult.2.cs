@@ -174,7 +174,9 @@ namespace ZenreVik.Helpers
                     XPathNodeIterator itAddresses = nav.Select("/xls:GeocodeResponse/xls:GeocodeResponseList/xls:GeocodedAddress", xnm);
                     if (itAddresses != null)
                     {
-                        while (itAddresses.MoveNext())
+                        // Only the first GeocodedAddress, the best match, is read: its point
+                        // here and its address below, as the JSON readers take the first hit.
+                        if (itAddresses.MoveNext())
                         {
                             XPathNodeIterator itPoints = itAddresses.Current.Select("gml:Point", xnm);
                             if (itPoints != null)
@@ -195,8 +197,7 @@ namespace ZenreVik.Helpers
                             {
                                 XmlDocument doc = new XmlDocument();
                                 doc.LoadXml(nav.OuterXml);
-                                // This always reads the first GeocodedAddress, whatever the
-                                // current iteration, so the address fields come from that entry.
+                                // addressRow[0] is the first GeocodedAddress, whose point was read above.
                                 XmlNodeList addressRow = doc.DocumentElement.SelectNodes("/xls:GeocodeResponse/xls:GeocodeResponseList/xls:GeocodedAddress", xnm);
                                 // The XmlNode indexer matches the qualified name, so the document
                                 // itself must use the "xls" prefix. Otherwise this returns null,
@@ -251,9 +252,8 @@ namespace ZenreVik.Helpers
                                     }
                                 }
                                 // MatchLevel reports the most precise part found, in the order
-                                // house number, postal code, street, city. If a field was never
-                                // assigned, it is null here. Its Length throws, and the catch
-                                // leaves MatchLevel as it was.
+                                // house number, postal code, street, city. A part not found keeps
+                                // the empty text the constructor gives it.
                                 if (housenr.Length > 0)
                                 {
                                     this.MatchLevel = "Housenumber";

@@ -73,6 +73,24 @@ namespace ZenreVik.Tests
                 Assert.Equal(41.0, Cell(sheet, 11, 5));
             }
         }
+
+        [Fact]
+        public void J33_TravelMatrixFromAnAddressStartsAtItsFirstMatch()
+        {
+            using (AddIn addIn = new AddIn(Stops, 10))
+            {
+                User.Modal<TravelOrderForm>(() => addIn.Ribbon.btnCalcTravelMatrix.PerformClick(), form =>
+                {
+                    PickData(form.btnData);
+                    form.tbAddress.Text = "Stationsplein 1";
+                    form.rbFromAddress.Checked = true;
+                    form.btnCalculate.PerformClick();
+                });
+                Worksheet sheet = (Worksheet)addIn.Excel.Worksheets["TravelResult"];
+                // PDOK lists Stationsplein 1 in Amsterdam first (then Rotterdam, Arnhem): 2 km to the Rijksmuseum
+                Assert.Equal(new object[] { "From Stationsplein 1", "Distance (km)", 2.0 }, new[] { Cell(sheet, 1, 1), Cell(sheet, 3, 1), Cell(sheet, 3, 2) });
+            }
+        }
     
         const string Trips = "Name,X,Y,ToX,ToY\nA,4.8852,52.36,5.1214,52.0907\nB,4.4866,51.92,6.5683,53.2193\n";
 
