@@ -33,6 +33,8 @@ namespace ZenreVik.Helpers
                     var coords = new Coordinate[exteriorRing.Coordinates.Length];
                     exteriorRing.Coordinates.CopyTo(coords, 0);
                     coords[coords.Length - 1] = new Coordinate(coords[0]);
+
+                    exteriorRing = gf.CreateLineString(coords);
                 }
 
                 for (var i = 0; i < g.NumInteriorRings; i++)
@@ -79,6 +81,8 @@ namespace ZenreVik.Helpers
                         var coords = new Coordinate[exteriorRing.Coordinates.Length];
                         exteriorRing.Coordinates.CopyTo(coords, 0);
                         coords[coords.Length - 1] = new Coordinate(coords[0]);
+
+                        exteriorRing = gf.CreateLineString(coords);
                     }
 
                     for (var j = 0; j < g.NumInteriorRings; j++)
