@@ -15,7 +15,7 @@ namespace ZenreVik.Helpers
     /// </summary>
     class RoutingResult
     {
-        private List<Coordinate> Coordinates { get; set; }
+        internal List<Coordinate> Coordinates { get; set; }
         internal List<RoutingResultobject> RRObjecten { get; set; }
         internal class Polygon
         {
