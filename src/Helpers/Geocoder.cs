@@ -230,10 +230,11 @@ namespace ZenreVik.Helpers
                 var response = await doWebResponse.Invoke();
                 if (response == null) { return null; }
 
-                while (response != null && response.StatusCode == (HttpStatusCode)429)
+                // A throttled request waits 1 s, 2 s, ... and gives up after five waits (15 s).
+                while (response != null && response.StatusCode == (HttpStatusCode)429 && toWait < 5)
                 {
                     toWait++;
-                    Thread.Sleep(toWait * 1000);
+                    await Task.Delay(toWait * 1000);
                     
                     response.Dispose();
                     response = await doWebResponse.Invoke();
