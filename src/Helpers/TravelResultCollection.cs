@@ -49,7 +49,8 @@ namespace ZenreVik.Helpers
                                 // Departure starts late and Arrival early so the Min and Max below
                                 // keep the earliest section departure and the latest section
                                 // arrival. For sections leaving 08:10 and 08:40, Departure ends as
-                                // 08:10. If no section time parses, these seed dates stay.
+                                // 08:10. If no section time parses, the seed goes back to MinValue
+                                // after the loop.
                                 currentTravelRoute.Departure = new DateTime(2100, 1, 1);
                                 currentTravelRoute.Arrival = new DateTime(2000, 1, 1);
                                 currentTravelRoute.Coordinates = new List<LatLngZ>();
@@ -87,6 +88,8 @@ namespace ZenreVik.Helpers
                                     }
                                     catch { }
                                 }
+                                if (currentTravelRoute.Departure == new DateTime(2100, 1, 1)) currentTravelRoute.Departure = DateTime.MinValue;
+                                if (currentTravelRoute.Arrival == new DateTime(2000, 1, 1)) currentTravelRoute.Arrival = DateTime.MinValue;
                                 this.Add(currentTravelRoute);
                             }
                         }
