@@ -200,6 +200,35 @@ namespace ZenreVik.Tests
             }
         }
 
+        [Fact]
+        public void J7_LegendValueEditRefusesText()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                addIn.Window.Show();
+                ExcelLayer points = MapKit.Points(addIn);
+                ExcelLayer ranged = MapKit.Theme<ExcelLayer>(addIn, points, "Range Colors", null, "Value");
+                addIn.Ribbon.btnHeatMap.PerformClick();
+                HeatMapLayer heat = (HeatMapLayer)Box(addIn).Map.Layers["Heatmap"];
+                MapKit.Render(addIn).Dispose();
+                addIn.Ribbon.btnShowLayers.PerformClick();
+                AddIn.Pump(() => Listed(addIn).flpLayers.Controls.Find("btnValue", true).Length > 0 && heat.InflectionColors.Count > 0);
+                double[] breaks = ((SharpMap.Rendering.Thematics.RangeTheme)ranged.Theme).UniqueValues, stops = heat.InflectionColors.Keys.ToArray();
+                foreach (ILayer layer in new ILayer[] { ranged, heat })
+                {
+                    Control item = Listed(addIn).flpLayers.Controls.OfType<Controls.MapLayerItemControl>().Single(i => i.Layer == layer);
+                    ((Button)item.Controls.Find("btnToggle", true).Last()).PerformClick();
+                    using (ModalWatch watch = new ModalWatch(f => { TextBox box = f.Controls.OfType<TextBox>().SingleOrDefault(); if (box != null) { box.Text = "abc"; ModalWatch.Click(f, "OK"); } }))
+                    {
+                        ((Button)item.Controls.Find("btnValue", true).Last()).PerformClick();
+                        Assert.Contains(watch.Seen, t => t.StartsWith("Modify thematic value"));
+                    }
+                }
+                Assert.Equal(breaks, ((SharpMap.Rendering.Thematics.RangeTheme)ranged.Theme).UniqueValues);
+                Assert.Equal(stops, heat.InflectionColors.Keys);
+            }
+        }
+
         static int[] Rows(ILayer layer) =>
             ((SharpMap.Data.Providers.FeatureProvider)((ExcelLayer)layer).DataSource).Features.Rows.Cast<System.Data.DataRow>().Select(r => (int)r["Range"]).OrderBy(r => r).ToArray();
 

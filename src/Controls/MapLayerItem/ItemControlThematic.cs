@@ -245,9 +245,11 @@ namespace ZenreVik.Controls.MapLayerItem
                             Style.Fill = new SolidBrush(frm._FillColor);
                             Style.Outline.Color = frm._BorderColor;
                             // With no theme of its own, the entry edits the layer style and also
-                            // the theme default, so unmatched features take the new colours.
-                            this.Layer.Style = Style;
-                            if (this.Layer.Theme != null)
+                            // the theme default, so unmatched features take the new colours. An
+                            // ExcelLayer entry has no Layer; its Style was changed in place above.
+                            if (this.Layer != null)
+                                this.Layer.Style = Style;
+                            if (this.Layer != null && this.Layer.Theme != null)
                             {
                                 if (this.Layer.Theme is RangeTheme)
                                 {
@@ -409,10 +411,10 @@ namespace ZenreVik.Controls.MapLayerItem
                     catch { }
                     double KeyToSet = newKey;
                     try { 
-                        // The key is renamed only when the new key is free and the old one is
-                        // still present. Re-entering the current value therefore leaves the layer
-                        // untouched.
-                        if (!HLayer.InflectionColors.ContainsKey(KeyToSet) && HLayer.InflectionColors.ContainsKey(dValue))
+                        // The key is renamed only when the entry is a number, the new key is free
+                        // and the old one is still present. Re-entering the current value therefore
+                        // leaves the layer untouched.
+                        if (KeyToSet > double.MinValue && !HLayer.InflectionColors.ContainsKey(KeyToSet) && HLayer.InflectionColors.ContainsKey(dValue))
                         {
                             HLayer.InflectionColors.Remove(dValue);
                             // The stop keeps this item's colour; only its key changes.
@@ -467,9 +469,9 @@ namespace ZenreVik.Controls.MapLayerItem
                     }
                     catch { }
                     double KeyToSet = newKey;
-                    // The button text and dValue change only when the theme accepts the move from
-                    // dValue to KeyToSet.
-                    if(gThema.SetValue(KeyToSet,dValue))
+                    // The button text and dValue change only when the entry is a number and the
+                    // theme accepts the move from dValue to KeyToSet.
+                    if(KeyToSet > double.MinValue && gThema.SetValue(KeyToSet,dValue))
                     {
                         // Only the old number's text is replaced, so "10 - 20" with 20 changed to
                         // 25 reads "10 - 25".
