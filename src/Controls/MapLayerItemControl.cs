@@ -161,7 +161,8 @@ namespace ZenreVik.Controls
         /// <param name="e"></param>
         private void Parent_SizeChanged(object sender, EventArgs e)
         {
-            // Parent is null once this item has left its container, so the resize is skipped then.
+            // Parent is null once this item has left its container, so the resize is skipped then
+            // and the handler released: the container no longer holds the removed item.
             if (this.Parent != null)
             {
                 hc.MaximumSize = new System.Drawing.Size(this.Parent.Width - 4, 100);
@@ -172,6 +173,8 @@ namespace ZenreVik.Controls
                     this.expander1.Content.MaximumSize = new System.Drawing.Size(this.Parent.Width - 4, int.MaxValue);
                 }
             }
+            else
+                ((Control)sender).SizeChanged -= Parent_SizeChanged;
         }
 
         /// <summary>

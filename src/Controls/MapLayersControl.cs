@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using ZenreVik.Helpers;
 using SharpMap.Forms;
@@ -63,7 +64,8 @@ namespace ZenreVik.Controls
                 // indices out of range are ignored.
                 if (args.ListChangedType.Equals(ListChangedType.ItemDeleted) && args.OldIndex > -1 && args.OldIndex < this.mapBox.Map.Layers.Count)
                 {
-                    foreach (Control cntrl in this.flpLayers.Controls)
+                    // A copy is walked, as removing from the live collection would skip the next item.
+                    foreach (Control cntrl in this.flpLayers.Controls.Cast<Control>().ToArray())
                     {
                         // Items are matched by layer name, ignoring case in the current culture,
                         // so every item whose layer shares that name is removed.

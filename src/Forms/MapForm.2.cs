@@ -579,8 +579,8 @@ namespace ZenreVik.Forms
 
                                     // When the data source returns no tables, small in-memory
                                     // providers with fewer than 50 features are scanned directly.
-                                    // Features without a layer transformation are taken to be in
-                                    // EPSG:900913 and converted to 4326.
+                                    // Features without a layer transformation are in the map's
+                                    // projection and are converted to 4326.
                                     if (vectorLayer.DataSource is FeatureProvider && vectorLayer.DataSource.Features.Count < 50)
                                     {
                                         IPoint clickPoint = new NetTopologySuite.Geometries.GeometryFactory().CreatePoint(coord);
@@ -598,7 +598,7 @@ namespace ZenreVik.Forms
                                                 }
                                                 if (multiPolygon != null && vectorLayer.CoordinateTransformation == null)
                                                 {
-                                                    multiPolygon = (IMultiPolygon)feature.Factory.Create(GeometryTransform.TransformGeometry(multiPolygon, epsg900913, epsg4326, mapBox1.Map.Factory)).Geometry;
+                                                    multiPolygon = (IMultiPolygon)feature.Factory.Create(GeometryTransform.TransformGeometry(multiPolygon, mapProjection, epsg4326, mapBox1.Map.Factory)).Geometry;
                                                 }
                                             }
                                             if (multiPolygon != null)

@@ -318,6 +318,7 @@ namespace ZenreVik.Forms
                         {
                             mapBox1.Map.Layers.RemoveLayer(tempOverlayLayer);
                             hasSelectionLayer = true;
+                            refreshMap = true;
                         }
                         else if (tempOverlayLayer is ExcelLayer)
                         {
@@ -326,6 +327,7 @@ namespace ZenreVik.Forms
                             {
                                 mapBox1.Map.Layers.RemoveLayer(overlayLayer);
                                 hasSelectionLayer = true;
+                                refreshMap = true;
                             }
                         }
                     }

@@ -393,6 +393,8 @@ namespace ZenreVik.Controls.MapLayerItem
             // "None" is always at index 0, and it is the only entry left when reading the columns
             // fails.
             cbLabelColumn.Items.Add(new ComboboxItem("None", "None"));
+            // Labels that are shown keep their column chosen; "None" would disable them.
+            LabelLayer labels = (LabelLayer)MapBox.Map.Layers[Layer.LayerName + "_labels"];
             if (Layer is ThematicShapeLayer)
             {
                 ThematicShapeLayer lyr = (ThematicShapeLayer)Layer;
@@ -425,7 +427,7 @@ namespace ZenreVik.Controls.MapLayerItem
                 }
                 // Setting SelectedIndex raises SelectedIndexChanged. With "None" selected, that
                 // handler disables the label layer.
-                cbLabelColumn.SelectedIndex = 0;
+                cbLabelColumn.SelectedIndex = labels.Enabled ? Math.Max(0, cbLabelColumn.FindStringExact(labels.LabelColumn)) : 0;
             }
             else if (Layer is VectorLayer)
             {
@@ -455,7 +457,7 @@ namespace ZenreVik.Controls.MapLayerItem
                 catch
                 {
                 }
-                cbLabelColumn.SelectedIndex = 0;
+                cbLabelColumn.SelectedIndex = labels.Enabled ? Math.Max(0, cbLabelColumn.FindStringExact(labels.LabelColumn)) : 0;
             }
             else
             {
@@ -512,16 +514,16 @@ namespace ZenreVik.Controls.MapLayerItem
                                         else
                                         {
                                             colName = tRange.Cells[1].Address;
-                                            // The address comes back absolute, e.g. "$C$1"; this
-                                            // keeps the single character after the leading '$',
-                                            // giving "C".
-                                            colName = colName.Substring(1, 1);
+                                            // The address comes back absolute, e.g. "$AC$1"; this
+                                            // keeps the letters between the first two '$',
+                                            // giving "AC".
+                                            colName = colName.Substring(1, colName.IndexOf('$', 1) - 1);
                                         }
                                     }
                                     else
                                     {
                                         colName = tRange.Cells[1].Address;
-                                        colName = colName.Substring(1, 1);
+                                        colName = colName.Substring(1, colName.IndexOf('$', 1) - 1);
                                     }
                                     // Excel entries carry the column Range as their value rather
                                     // than a string. cbLabelColumn_SelectedIndexChanged relies on
@@ -533,7 +535,7 @@ namespace ZenreVik.Controls.MapLayerItem
                             {
                             }
                         }
-                        cbLabelColumn.SelectedIndex = 0;
+                        cbLabelColumn.SelectedIndex = labels.Enabled ? Math.Max(0, cbLabelColumn.FindStringExact(lyr.labelColumn)) : 0;
                         return;
                     }
                 }

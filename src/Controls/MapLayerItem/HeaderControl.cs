@@ -219,8 +219,9 @@ namespace ZenreVik.Controls.MapLayerItem
             // Cancel in the InputBox returns an empty string, which leaves the name unchanged.
             if (newName.Trim().Length > 0)
             {
-                // Keep asking until the name is non-empty, at most 30 characters and not used by
-                // another layer. Keeping the current name is always accepted.
+                // Keep asking until the name is at most 30 characters and not used by another
+                // layer; an empty reply (Cancel) leaves the name unchanged. Keeping the current
+                // name is always accepted.
                 while ((MapBox.Map.Layers[newName.Trim()] != null || newName.Trim().Length == 0 || newName.Trim().Length > 30) && newName.Trim() != Layer.LayerName)
                 {
                     if (newName.Trim().Length > 30)
@@ -232,6 +233,10 @@ namespace ZenreVik.Controls.MapLayerItem
                         MessageBox.Show("The entered layername already exists or is invalid, please modify the name.", "Invalid name", MessageBoxButtons.OK);
                     }
                     newName = Microsoft.VisualBasic.Interaction.InputBox("Enter the new name for the layer", "Rename Layer", newName, -1, -1).Trim();
+                    if (newName.Length < 1)
+                    {
+                        return;
+                    }
                 }
                 Layer.LayerName = newName.Trim();
                 lblName.Text = Layer.LayerName;
