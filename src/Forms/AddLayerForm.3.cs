@@ -764,7 +764,7 @@ namespace ZenreVik.Forms
             }
             else if (wizardPages.SelectedTab == tabOptions && !rdbtnGeocode.Checked)
             {
-                wizardPages.SelectedTab = tabCoordinates;
+                wizardPages.SelectedTab = rdbtnColumn.Checked ? tabColumn : tabCoordinates;
             }
             else if (wizardPages.SelectedTab == tabOptions && rdbtnGeocode.Checked)
             {

@@ -44,9 +44,19 @@ namespace ZenreVik.Forms
                     addLayerResult.selectionRng = null;
                     lbtnSelectRange.Text = "None";
                     Top = oldTopform1;
+                    if (_TravelForm != null)
+                    {
+                        _TravelForm.Top = oldTopform2;
+                    }
+                    else if (_TravelOrderForm != null)
+                    {
+                        _TravelOrderForm.Top = oldTopform2;
+                    }
                 }
                 else if (range is Range)
                 {
+                    // Select fails on a range of a sheet that is not the active one.
+                    range.Worksheet.Activate();
                     range.Select();
                     addLayerResult.selectionRng = _xlApp.Selection;
                     Top = oldTopform1;
@@ -98,6 +108,14 @@ namespace ZenreVik.Forms
                 addLayerResult.selectionRng = null;
                 lbtnSelectRange.Text = "None";
                 Top = oldTopform1;
+                if (_TravelForm != null)
+                {
+                    _TravelForm.Top = oldTopform2;
+                }
+                else if (_TravelOrderForm != null)
+                {
+                    _TravelOrderForm.Top = oldTopform2;
+                }
             }
             Focus();
         }

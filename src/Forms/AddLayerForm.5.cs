@@ -46,7 +46,7 @@ namespace ZenreVik.Forms
                 if (addLayerResult.selectionRng != null) //If not, use existing range
                 {
                     sheet = _xlApp.ActiveSheet;
-                    int usedColumnCount = sheet.UsedRange.Columns.Count;
+                    int lastUsedColumn = sheet.UsedRange.Column + sheet.UsedRange.Columns.Count - 1;
                     // The blank first entry means "no column" and keeps every item index equal to
                     // i. lbThematicColumns gets no blank entry.
                     cbColumnX.Items.Add(new ComboboxItem("", null));
@@ -69,9 +69,9 @@ namespace ZenreVik.Forms
                                 break;
                         foreach (Excel.Range row in area.Rows)
                         {
-                            // j is capped by the column count of the sheet's used range as well as
-                            // by the width of the row.
-                            for (int j = 1; j <= row.Cells.Count && j <= usedColumnCount; j++)
+                            // j is capped by the width of the row, and its sheet column by the
+                            // last column of the sheet's used range.
+                            for (int j = 1; j <= row.Cells.Count && row.Column + j - 1 <= lastUsedColumn; j++)
                             {
 
                                 try
@@ -234,6 +234,7 @@ namespace ZenreVik.Forms
                 //Load fields for spatial joining and thematic mapping
                 cbShapeTable.Items.Clear();
                 cbShapeColumn.Items.Clear();
+                cbThematicTable.Items.Clear();
                 cbThematicLayer.Items.Clear();
                 cbThematicLayerDataSource.Items.Clear();
                 cbLayerTypeThematicDataSource.Items.Clear();

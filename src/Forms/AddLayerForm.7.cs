@@ -43,7 +43,7 @@ namespace ZenreVik.Forms
                         int colX = Convert.ToInt32(((ComboboxItem)cbColumnX.SelectedItem).Value);
                         int colY = Convert.ToInt32(((ComboboxItem)cbColumnY.SelectedItem).Value);
                         int iRowCheckProjection = 10;
-                        int xlsUsedColumn = addLayerResult.selectionRng.Worksheet.UsedRange.Columns.Count;
+                        int xlsUsedColumn = addLayerResult.selectionRng.Worksheet.UsedRange.Column + addLayerResult.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
                         dynamic X = null;
                         dynamic Y = null;
                         bool allAreaItemHasSameHeader = false;
@@ -58,9 +58,9 @@ namespace ZenreVik.Forms
                         {
                             for (int iArea = 1; iArea <= addLayerResult.selectionRng.Areas.Count; iArea++)
                             {
-                                // Stopping at the used-column count keeps the loop short when
-                                // whole columns are selected.
-                                for (int i = 1; i <= addLayerResult.selectionRng.Areas[iArea].Columns.Count && i <= xlsUsedColumn; i++)
+                                // Stopping at the used range's last column keeps the loop short
+                                // when whole rows are selected.
+                                for (int i = 1; i <= addLayerResult.selectionRng.Areas[iArea].Columns.Count && addLayerResult.selectionRng.Areas[iArea].Column + i - 1 <= xlsUsedColumn; i++)
                                 {
                                     Excel.Range temp = addLayerResult.selectionRng.Areas[iArea].Columns[i];
                                     if (colX == temp.Column)
@@ -82,7 +82,7 @@ namespace ZenreVik.Forms
                                 // paired with a column from another area.
                                 X = null;
                                 Y = null;
-                                for (int i = 1; i <= addLayerResult.selectionRng.Areas[iArea].Columns.Count && i <= xlsUsedColumn; i++)
+                                for (int i = 1; i <= addLayerResult.selectionRng.Areas[iArea].Columns.Count && addLayerResult.selectionRng.Areas[iArea].Column + i - 1 <= xlsUsedColumn; i++)
                                 {
                                     Excel.Range temp = addLayerResult.selectionRng.Areas[iArea].Columns[i];
                                     if (colX == temp.Column)
@@ -98,12 +98,10 @@ namespace ZenreVik.Forms
 
                             if (X != null && Y != null)
                             {
-                                for (int j = 1; j <= addLayerResult.selectionRng.Areas[iArea].Rows.Count && j <= iRowCheckProjection; j++)
+                                for (int j = 1; j <= addLayerResult.selectionRng.Areas[iArea].Rows.Count && iRowCheckProjection > 0; j++)
                                 {
                                     // The row budget is shared by all areas and drops once per row
-                                    // read. The loop also compares j against this shrinking
-                                    // budget, so it ends sooner than the area's row count alone
-                                    // would allow.
+                                    // read, so at most 10 rows are tested in all.
                                     iRowCheckProjection--;
                                     // Rows that fail to convert are skipped silently but still use
                                     // up the budget.

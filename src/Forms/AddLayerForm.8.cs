@@ -99,7 +99,7 @@ namespace ZenreVik.Forms
 
         private void AddLayerForm_Paint(object sender, PaintEventArgs e)
         {
-            ControlPaint.DrawBorder(e.Graphics, e.ClipRectangle, Color.Black, ButtonBorderStyle.Solid);
+            ControlPaint.DrawBorder(e.Graphics, ClientRectangle, Color.Black, ButtonBorderStyle.Solid);
         }
 
         private void lbtnShapeFile_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -197,6 +197,43 @@ namespace ZenreVik.Tests
             }
         }
 
+        [Fact]
+        public void J9_PickFromEmptyColumnA_OffersTheLastColumnsAndTheirProjection()
+        {
+            string csv = ",Name,X,Y\n";
+            foreach (string[] row in Sample)
+            {
+                Coordinate rd = MapKit.Expected(null, MapKit.D(row[6]), MapKit.D(row[7]), ProjectionInfo.FromEpsgCode(28992));
+                csv += "," + row[0] + "," + MapKit.S(Math.Round(rd.X)) + "," + MapKit.S(Math.Round(rd.Y)) + "\n";
+            }
+            using (AddIn addIn = new AddIn(csv))
+            {
+                addIn.Sheet.Range["A1:D5"].Select();
+                User.Modal<AddLayerForm>(() => addIn.Ribbon.btnExcelData.PerformClick(), f =>
+                {
+                    Assert.Equal("Y", User.Get<ComboBox>(f, "cbColumnY").Text);
+                    Assert.Equal("Netherlands National System (RD)", User.Get<ComboBox>(f, "cbColumnProjection").Text);
+                });
+            }
+        }
+
+        [Fact]
+        public void WizardFrameLiesOnTheFormEdge()
+        {
+            using (AddIn addIn = new AddIn())
+                User.Modal<AddLayerForm>(() => addIn.Ribbon.btnExcelData.PerformClick(), f =>
+                {
+                    using (Bitmap b = new Bitmap(f.Width, f.Height))
+                    using (Graphics g = Graphics.FromImage(b))
+                    {
+                        // A repaint of a small strip of the form's own surface, left of the pages.
+                        User.Call(f, "OnPaint", new PaintEventArgs(g, new Rectangle(2, 100, 2, 50)));
+                        Assert.Equal(Color.Black.ToArgb(), b.GetPixel(0, 120).ToArgb());
+                        Assert.NotEqual(Color.Black.ToArgb(), b.GetPixel(2, 120).ToArgb());
+                    }
+                });
+        }
+
         [Theory]
         [InlineData("LatLong (WGS84)")]
         [InlineData("Netherlands National System (RD)")]

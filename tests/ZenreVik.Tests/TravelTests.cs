@@ -126,5 +126,22 @@ namespace ZenreVik.Tests
                 Assert.Equal("The number of start locations and destinations must be equal", error);
             }
         }
+
+        [Fact]
+        public void CancelledRangePickBringsTheTravelFormBack()
+        {
+            using (AddIn addIn = new AddIn(Trips, 42))
+            {
+                int top = 0, after = 0;
+                User.Modal<TravelCalculationForm>(() => addIn.Ribbon.btnCalcDrivetimes.PerformClick(), form =>
+                {
+                    top = form.Top;
+                    User.Modal<AddLayerForm>(() => form.btnStart.PerformClick(), data =>
+                        User.Modal<Form>(() => User.Call(data, "lbtnSelectRange_LinkClicked", null, null), box => box.Close(), box => box.Text == "Input"));
+                    after = form.Top;
+                });
+                Assert.Equal(top, after);
+            }
+        }
     }
 }
