@@ -327,14 +327,14 @@ namespace ZenreVik.Forms
         private void btnBack_Click(object sender, EventArgs e)
         {
             // Back mirrors the jumps made by Next: the geocode page (2) and the column page (3)
-            // both return to the type page. From the options page (4), geocoding returns to page 2
-            // and every other method returns to page 1.
+            // both return to the type page. From the options page (4), geocoding returns to page 2,
+            // the region column to page 3 and every other method to page 1.
             if (wizardPages.SelectedIndex == 2)
                 wizardPages.SelectedIndex = 0;
             else if (wizardPages.SelectedIndex == 3)
                 wizardPages.SelectedIndex = 0;
             else if (wizardPages.SelectedIndex == 4 && !rdbtnGeocode.Checked)
-                wizardPages.SelectedIndex = 1;
+                wizardPages.SelectedIndex = rdbtnColumn.Checked ? 3 : 1;
             else if (wizardPages.SelectedIndex == 4 && rdbtnGeocode.Checked)
                 wizardPages.SelectedIndex = 2;
             else
@@ -396,6 +396,8 @@ namespace ZenreVik.Forms
                 }
                 else if (oRange is Excel.Range)
                 {
+                    // Select fails on a range of a sheet that is not the active one.
+                    (oRange as Excel.Range).Worksheet.Activate();
                     (oRange as Excel.Range).Select();
 
                     // The range is read back from the active selection after selecting it.

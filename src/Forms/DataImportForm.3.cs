@@ -27,6 +27,7 @@ namespace ZenreVik.Forms
             cbDataColumn.Items.Clear();
             cbShapeTable.Items.Clear();
             cbShapeColumn.Items.Clear();
+            cbThematicTable.Items.Clear();
 
             int interfaceIndex = 0;
 
@@ -51,7 +52,7 @@ namespace ZenreVik.Forms
                 }
             }
 
-            int countColumns = _xlApp.ActiveSheet.UsedRange.Columns.Count;
+            int lastColumn = _xlApp.ActiveSheet.UsedRange.Column + _xlApp.ActiveSheet.UsedRange.Columns.Count - 1;
             // Index 0 of each combobox is a blank "no column" entry. interfaceIndex starts at 0
             // and is raised before each add, so it equals the index of the item just added.
             // lbThematicColumns gets no blank entry.
@@ -68,8 +69,8 @@ namespace ZenreVik.Forms
             {
                 foreach (Excel.Range rowRange in areaRange.Rows)
                 {
-                    // Cells past the used range's column count are never listed.
-                    for (int i = 1; i <= rowRange.Cells.Count && i <= countColumns; i++)
+                    // Cells past the used range's last column are never listed.
+                    for (int i = 1; i <= rowRange.Cells.Count && rowRange.Column + i - 1 <= lastColumn; i++)
                     {
                         try
                         {
@@ -199,6 +200,8 @@ namespace ZenreVik.Forms
 
                         }
                     }
+                    // Only the first row of each area is read, as the header row.
+                    break;
                 }
             }
 

@@ -147,6 +147,7 @@ namespace ZenreVik.Forms
                 // must be a vector layer backed by a shapefile with at least one feature;
                 // otherwise the catch leaves the column list as it was.
                 FeatureDataRow singleRow = ((_parentForm.mapForm.getMapBox().Map.Layers[cbShapeTable.Text] as VectorLayer).DataSource as ShapeFile).GetFeatureByOid(0) as FeatureDataRow;
+                cbShapeColumn.Items.Clear();
                 for (int i = 0; i < singleRow.Table.Columns.Count; i++)
                 {
                     cbShapeColumn.Items.Add(singleRow.Table.Columns[i].ColumnName);

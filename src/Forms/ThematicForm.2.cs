@@ -29,6 +29,7 @@ namespace ZenreVik.Forms
             cbDataColumn.Items.Clear();
             cbShapeTable.Items.Clear();
             cbShapeColumn.Items.Clear();
+            cbThematicTable.Items.Clear();
             var columnIndex = 0;
             // With no range stored yet, the current Excel selection is taken. A selection that
             // spans several columns or several areas is stored, shown on the link label, and the
@@ -51,9 +52,9 @@ namespace ZenreVik.Forms
                 return;
             }
 
-            // The column loop below stops at this count, so columns outside the sheet's used range
-            // never become picker items.
-            int last = _xlApp.ActiveSheet.UsedRange.Columns.Count;
+            // The column loop below stops at this last used column, so columns outside the sheet's
+            // used range never become picker items.
+            int last = _xlApp.ActiveSheet.UsedRange.Column + _xlApp.ActiveSheet.UsedRange.Columns.Count - 1;
 
             // The blank item at index 0 means "no column". Because of it, columnIndex matches the
             // index of the item just added to each combo box, which the SelectedIndex assignments
@@ -79,7 +80,7 @@ namespace ZenreVik.Forms
 
                     // If a cell in this loop throws, the catch below skips only that column and
                     // carries on with the next.
-                    for (int i = 1; i <= row.Cells.Count && i <= last; i++)
+                    for (int i = 1; i <= row.Cells.Count && row.Column + i - 1 <= last; i++)
                     {
                         try
                         {
@@ -134,13 +135,13 @@ namespace ZenreVik.Forms
                                         columnName = thisColumn2.Cells[1, Type.Missing].Address;
                                         // Takes the letter from the absolute address, e.g. "$C$1"
                                         // gives "C".
-                                        columnName = columnName.Substring(1, 1);
+                                        columnName = columnName.Split('$')[1];
                                     }
                                 }
                                 else
                                 {
                                     columnName = thisColumn2.Cells[1, Type.Missing].Address;
-                                    columnName = columnName.Substring(1, 1);
+                                    columnName = columnName.Split('$')[1];
                                 }
                                 cbColumnX.Items.Add(new ComboboxItem(columnName, thisColumn));
                                 cbColumnY.Items.Add(new ComboboxItem(columnName, thisColumn));
@@ -213,6 +214,8 @@ namespace ZenreVik.Forms
                         }
                         catch { }
                     }
+                    // Only the first row of each area is read, as the header row.
+                    break;
                 }
             }
 

@@ -26,11 +26,11 @@ namespace ZenreVik.Forms
 			{
 				int itemsAdded = 0;
 
-				int lastColumn = _xlApp.ActiveSheet.UsedRange.Columns.Count;
+				int lastColumn = _xlApp.ActiveSheet.UsedRange.Column + _xlApp.ActiveSheet.UsedRange.Columns.Count - 1;
 
 				foreach (ExcelInterop.Range row in selectionRng.Rows)
 				{
-					for (int i = 1; i <= row.Cells.Count && i <= lastColumn; i += 1)
+					for (int i = 1; i <= row.Cells.Count && row.Column + i - 1 <= lastColumn; i += 1)
 					{
 						try
 						{
@@ -77,14 +77,14 @@ namespace ZenreVik.Forms
 									cbColumnHeader.Checked = false;
 									columnName = xCol.Cells[1, 1].Address;
 									// The address is absolute, so "$C$1" gives "C".
-									columnName= columnName.Substring(1, 1);
+									columnName= columnName.Split('$')[1];
 								}
 					}
 						}
 						else
 						{
 							columnName = xCol.Cells[1, 1].Address;
-							columnName = columnName.Substring(1, 1);
+							columnName = columnName.Split('$')[1];
 					}
 
 						cbCountry.Items.Add(new ComboboxItem(columnName, xCell));
@@ -115,7 +115,7 @@ namespace ZenreVik.Forms
 				dr.RowFilter = "CATEGORY = 'self_governing'";
 				dr.Sort = "LISTNAME_EN";
 
-				int rowIndex = -1;
+				int rowIndex = 0;
 				int SelectCode = Convert.ToInt32(RegistrationCheck.getServiceCode);
 
 				foreach(DataRowView drv in dr)

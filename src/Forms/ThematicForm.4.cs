@@ -135,6 +135,7 @@ namespace ZenreVik.Forms {
                 cbThematicTable.Enabled = false;
                 // get selected item featuredatarow columns
                 FeatureDataRow fDataRow = ((SharpMap.Data.Providers.ShapeFile)((SharpMap.Layers.VectorLayer)this._parentForm.mapForm.getMapBox().Map.Layers[this.cbShapeTable.Text]).DataSource).GetFeatureByOid(0);
+                this.cbShapeColumn.Items.Clear();
 
                 for (int i = 0; i < fDataRow.Table.Columns.Count; i++) {
                     this.cbShapeColumn.Items.Add(fDataRow.Table.Columns[i].ColumnName);

@@ -577,13 +577,14 @@ namespace ZenreVik.Forms
         private void btnBack_Click(object sender, EventArgs e)
         {
             // Back mirrors the jumps in Next. The geocode and column pages return to the type
-            // page. Options returns to page 2 when geocoding is checked, otherwise to page 1.
+            // page. Options returns to page 2 when geocoding is checked, to page 3 for the region
+            // column, otherwise to page 1.
             if (wizardPages.SelectedIndex == 2)
                 wizardPages.SelectedIndex = 0;
             else if (wizardPages.SelectedIndex == 3)
                 wizardPages.SelectedIndex = 0;
             else if (wizardPages.SelectedIndex == 4 && !rdbtnGeocode.Checked)
-                wizardPages.SelectedIndex = 1;
+                wizardPages.SelectedIndex = rdbtnColumn.Checked ? 3 : 1;
             else if (wizardPages.SelectedIndex == 4 && rdbtnGeocode.Checked)
                 wizardPages.SelectedIndex = 2;
             else
@@ -629,6 +630,10 @@ namespace ZenreVik.Forms
                     selectionRng = null;
                     lbtnSelectRange.Text = "None";
                     Top = top;
+                    if (_TravelForm != null)
+                    {
+                        _TravelForm.Top = tftop;
+                    }
                 }
                 else if (obj is Excel.Range)
                 {
