@@ -87,8 +87,8 @@ namespace ZenreVik
             {
                 dt.Columns.Add("Thematic", typeof(double[]));
             }
-            // Keyed by absolute sheet row. A row reached twice, for example through overlapping
-            // areas, makes dt.Rows.Add throw a ConstraintException.
+            // Keyed by absolute sheet row. A row reached twice, for example through areas side by
+            // side on the same rows, is taken once: the row loop skips a row already in dt.
             dt.PrimaryKey = new DataColumn[] { dt.Columns["Range"] };
             dynamic valueRng = null;
             bool unionCells = false;
@@ -201,9 +201,9 @@ namespace ZenreVik
                     for (int row = startRow; row <= rows && row <= mapRows; row++)
                     {
                         // Looks up the base feature by absolute sheet row number. A sheet row with
-                        // no base feature gets no point and no Thematic value.
+                        // no base feature, or one an earlier area already gave, gets no new point.
                         var mapRow = (FeatureDataRow)((System.Data.DataTable)fdt).Rows.Find(id + row - startRow);
-                        if (mapRow is object )
+                        if (mapRow is object && ((System.Data.DataTable)dt).Rows.Find(id + row - startRow) == null)
                         {
                             FeatureDataRow newRow = dt.NewRow();
                             newRow.BeginEdit();
@@ -549,7 +549,7 @@ namespace ZenreVik
                             {
                                 try
                                 {
-                                    if (addLayerResults.ThematicData.Any(col => col == c))
+                                    if (addLayerResults.ThematicData.Any(col => col == row.Cells[c].Column))
                                     {
                                         if (row.Cells[c].Value2 != null)
                                         {
@@ -659,7 +659,7 @@ namespace ZenreVik
                             {
                                 try
                                 {
-                                    if (addLayerResults.ThematicData.Any(col => col == c))
+                                    if (addLayerResults.ThematicData.Any(col => col == row.Cells[c].Column))
                                     {
                                         if (row.Cells[c].Value2 != null)
                                         {

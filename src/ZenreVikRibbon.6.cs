@@ -60,8 +60,8 @@ namespace ZenreVik
             // rows are not touched.
             SharpMap.Data.FeatureDataTable ft = fdt.Clone();
             ft.Columns.Add("Thematic", typeof(double));
-            // Rows are keyed by sheet row, so adding the same sheet row twice makes Rows.Add throw
-            // a constraint error.
+            // Rows are keyed by sheet row. A sheet row that areas side by side give again is
+            // skipped in the row loop, so Rows.Add never sees it twice.
             ft.PrimaryKey = new DataColumn[] { ft.Columns["Range"] };
 
             dynamic thematicData = null;
@@ -114,11 +114,11 @@ namespace ZenreVik
                    || addLayerResults.thematicType.Equals("Range Sizes", StringComparison.CurrentCultureIgnoreCase)
                    || addLayerResults.thematicType.Equals("Range Colors", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    thematicData = thematicUnion.Value2;
+                    thematicData = thematicUnion?.Value2;
                 }
                 else if (addLayerResults.thematicType.Equals("Heatmap", StringComparison.CurrentCultureIgnoreCase) && addLayerResults.Aggregation.Equals("value", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    thematicData = thematicUnion.Value2;
+                    thematicData = thematicUnion?.Value2;
                 }
                 else if (addLayerResults.thematicType.Equals("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Bar Chart", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -163,11 +163,11 @@ namespace ZenreVik
                         }
                         if (addLayerResults.thematicType.Equals("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Range Colors", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            thematicData = thematicUnion.Value2;
+                            thematicData = thematicUnion?.Value2;
                         }
                         else if (addLayerResults.thematicType.Equals("Heatmap", StringComparison.CurrentCultureIgnoreCase) && addLayerResults.Aggregation.Equals("value", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            thematicData = thematicUnion.Value2;
+                            thematicData = thematicUnion?.Value2;
                         }
                         else if (addLayerResults.thematicType.Equals("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Bar Chart", StringComparison.CurrentCultureIgnoreCase))
                         {
@@ -201,7 +201,7 @@ namespace ZenreVik
                         // The base table is keyed by sheet row number, and rows with no feature
                         // there are skipped.
                         var thematicRow = (SharpMap.Data.FeatureDataRow)fdt.Rows.Find(rowNumber + i - ignoreHeaders);
-                        if (thematicRow != null)
+                        if (thematicRow != null && ft.Rows.Find(rowNumber + i - ignoreHeaders) == null)
                         {
 
                             SharpMap.Data.FeatureDataRow tr = ft.NewRow();
@@ -223,12 +223,13 @@ namespace ZenreVik
                                     try
                                     {
                                         // Value2 of a multi-cell range is a 1-based
-                                        // two-dimensional array, so i addresses the matching row
-                                        // of the block. A single-row block yields a scalar
-                                        // instead.
-                                        if (r > 1)
+                                        // two-dimensional array whose first row is the first row of
+                                        // thematicUnion (the block, or the whole area when areas sit
+                                        // side by side), so the sheet row picks the matching row. A
+                                        // single cell yields a scalar instead.
+                                        if (thematicData is object[,])
                                         {
-                                            dataValue = thematicData[i, 1];
+                                            dataValue = thematicData[rowNumber + i - ignoreHeaders - thematicUnion.Row + 1, 1];
                                         }
                                         else
                                         {
@@ -253,12 +254,12 @@ namespace ZenreVik
                                 }
                                 else
                                 {
-                                    dataValue = "";
+                                    dataValue = null;
                                 }
 
-                                // An empty cell comes back as null and counts as 0. Text goes
-                                // through the shared parser, and other values convert with the
-                                // invariant culture.
+                                // An empty cell, or a block without the thematic column, comes back
+                                // as null and counts as 0. Text goes through the shared parser, and
+                                // other values convert with the invariant culture.
                                 if (dataValue == null)
                                 {
                                     tValue = 0;

@@ -388,6 +388,29 @@ namespace ZenreVik.Tests
             }
         }
 
+        static double[] Values(ILayer layer) => MapKit.Rows((IProvider)((dynamic)layer).DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).Select(r => (double)r["Thematic"]).ToArray();
+
+        [Fact]
+        public void J14_ThematicMapsOnAreasOfTheSheet_TakeEachRowOnceWithItsValue()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                addIn.Sheet.Range["A1:A5,G1:I5"].Select();
+                ExcelLayer side = MapKit.Points(addIn, "side");
+                Assert.Equal(new[] { 120d, 64d, 93d, 38d }, Values(MapKit.Theme<ExcelLayer>(addIn, side, "Range Colors", null, "Value")));
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = true;
+                Assert.Equal(new[] { 120d, 93d, 38d }, Values(MapKit.Theme<HeatMapLayer>(addIn, side, "Heatmap", "Value", "Value")));
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = false;
+
+                addIn.Sheet.Range["B1:I5"].Select();
+                ExcelLayer pie = MapKit.Theme<ExcelLayer>(addIn, MapKit.Points(addIn, "part"), "Pie Chart", null, "Housenumber", "Value");
+                Assert.Equal(new[] { "Housenumber", "Value" }, ((dynamic)pie.Theme).PieColors.Keys);
+
+                addIn.Sheet.Range["A1:I3,A4:H5"].Select();
+                Assert.Equal(new[] { 120d, 64d, 0d, 0d }, Values(MapKit.Theme<HeatMapLayer>(addIn, MapKit.Points(addIn, "stacked"), "Heatmap", "Value", "Value")));
+            }
+        }
+
         [Fact]
         public void J15_ThematicMapsOnShapefile_FromOwnFieldAndFromSheetPoints()
         {
