@@ -232,6 +232,23 @@ namespace ZenreVik
 													themedata = "";
 												}
 											}
+											// Charts keep one Value2 per area, so row r of every column of every
+											// area gives the slices; a cell that cannot be read counts as 0 and
+											// keeps the slices in column order.
+											if (selectedData is List<object>) {
+												List<double> slices = new List<double> ();
+												foreach (object area in (List<object>)selectedData) {
+													for (int c = 1; c <= (area is object [,] ? ((object [,])area).GetLength (1) : 1); c++) {
+														object cell = area is object [,] ? ((object [,])area) [r, c] : area;
+														try {
+															slices.Add (cell is string ? Functions.StringToDouble ((string)cell) : System.Convert.ToDouble (cell, CultureInfo.InvariantCulture.NumberFormat));
+														} catch {
+															slices.Add (0);
+														}
+													}
+												}
+												themedata = slices.ToArray ();
+											}
 										}
 										// The region's value is read and written under one lock, so no count or sum is lost.
 										lock (tmpDT) {
@@ -247,7 +264,9 @@ namespace ZenreVik
 											}
 											values = tmpD + 1d;
 										} else if (addLayerResults.Aggregation.Equals ("value", StringComparison.CurrentCultureIgnoreCase)) {
-											if (tmpDT.Columns ["Thematic"].DataType != typeof (string)) {
+											if (themedata is double []) {
+												values = themedata;
+											} else if (tmpDT.Columns ["Thematic"].DataType != typeof (string)) {
 												double val = 0;
 												if (themedata != null) {
 													if (themedata.GetType () == typeof (string)) {
@@ -263,6 +282,12 @@ namespace ZenreVik
 													val = themedata.ToString ().Trim ();
 												values = val;
 											}
+										} else if (themedata is double []) {
+											// Sum adds the slices one by one to those the region already holds.
+											double [] sums = (double [])themedata;
+											if (found ["Thematic"] is double [])
+												sums = sums.Select ((v, k) => v + (k < ((double [])found ["Thematic"]).Length ? ((double [])found ["Thematic"]) [k] : 0)).ToArray ();
+											values = sums;
 										} else {
 											double val = 0;
 											if (themedata != null) {
@@ -294,6 +319,10 @@ namespace ZenreVik
 							}
 						});
 					}
+					// The areas of a disjoint selection cover the same sheet rows, so the rows are
+					// taken once, from the first area; else each row would count once per area.
+					if (bDisjoint)
+						break;
 				}
 				tmpDT.PrimaryKey = new DataColumn [] { tmpDT.Columns ["ID"] };
 				tmpDT.Columns.Remove (tmpDT.Columns ["Geo"]);
@@ -620,7 +649,9 @@ namespace ZenreVik
 					}
 					newTheme.PieColors = new Dictionary<string, Color> ();
 					int cyt = 0;
-					string [] fieldCols = addLayerResults.shapeThematicColumn.Split (new char [] { ';' });
+					// Sheet data has no shapefile fields: its slices are named by the headers of
+					// its sheet columns.
+					string [] fieldCols = addLayerResults.shapeThematicColumn != null ? addLayerResults.shapeThematicColumn.Split (new char [] { ';' }) : addLayerResults.ThematicData.Select (td => (string)Convert.ToString (addLayerResults.selectionRng.Worksheet.Cells [1, td].Value2)).ToArray ();
 					foreach (string fieldCol in fieldCols) {
 						if (fieldCol.Trim ().Length > 0) {
 							// Colours are keyed by field name in field order at alpha 130. Blank
@@ -648,7 +679,9 @@ namespace ZenreVik
 					}
 					newTheme.PieColors = new Dictionary<string, Color> ();
 					int i = 0;
-					string [] fieldCols = addLayerResults.shapeThematicColumn.Split (new char [] { ';' });
+					// Sheet data has no shapefile fields: its slices are named by the headers of
+					// its sheet columns.
+					string [] fieldCols = addLayerResults.shapeThematicColumn != null ? addLayerResults.shapeThematicColumn.Split (new char [] { ';' }) : addLayerResults.ThematicData.Select (td => (string)Convert.ToString (addLayerResults.selectionRng.Worksheet.Cells [1, td].Value2)).ToArray ();
 					foreach (string fieldCol in fieldCols) {
 						if (fieldCol.Trim ().Length > 0) {
 							newTheme.PieColors.Add (fieldCol, Color.FromArgb (130, Functions.GetNextColor (i)));

@@ -453,6 +453,31 @@ namespace ZenreVik.Tests
             }
         }
 
+        [Fact]
+        public void J15_ShapefileThemedBySheetAreasSideBySide_TakesEachRowOnce()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                MapKit.Shapefile(addIn);
+                addIn.Sheet.Range["A1:A5,C1:C5,G1:I5"].Select();
+                MapKit.Points(addIn, "side");
+                Action<AddLayerForm> existing = f =>
+                {
+                    MapKit.Press(User.Get<CheckBox>(f, "tbThematicLayerExisting"));
+                    MapKit.Choose(f, "cbThematicLayer", "cities");
+                    MapKit.Choose(f, "cbThematicLayerData", "Data of another layer");
+                    MapKit.Choose(f, "cbThematicLayerDataSource", "side");
+                };
+                MapKit.Thematic(addIn, existing, "Range Sizes", "Count");
+                Assert.Equal(new[] { 1d, 1d, 1d }, MapKit.Rows(MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Range Sizes").DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]));
+                MapKit.Thematic(addIn, existing, "Pie Chart", "Sum", "Housenumber", "Value");
+                ThematicShapeLayer pie = MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Pie Chart");
+                Assert.Equal(new[] { "1 120", "21 64", "298 93" }, MapKit.Rows(pie.DataSource).Rows.Cast<FeatureDataRow>().Select(r => string.Join(" ", (double[])r["Thematic"])).OrderBy(v => v.Length).ThenBy(v => v));
+                Assert.Equal(new[] { "Housenumber", "Value" }, ((dynamic)pie.Theme).PieColors.Keys);
+                MapKit.Render(addIn).Dispose();
+            }
+        }
+
         static Point Pixel(AddIn addIn, double lon, double lat)
         {
             PointF p = addIn.Ribbon.mapForm.getMapBox().Map.WorldToImage(MapKit.Expected(addIn, lon, lat));
