@@ -144,9 +144,9 @@ namespace ZenreVik
                     // iStartRow 1 and r 3 give r2 = 7.
                     r2 = rangeStartRow + r - um.ul.iStartRow;
                     // A zero in either coordinate counts as empty, and values at or below -2000000
-                    // are rejected. The Find lookup on r2 keeps a row that is already in the table
-                    // from being added twice.
-                    if (dblval != 0.0 && dblval2 != 0.0 && dblval > -2000000.0 && dblval2 > -2000000.0 && ((DataTable)um.ul.VDO.fdt).Rows.Find(r2) == null)
+                    // are rejected. The Find lookup on r2, in the lock below, keeps a row that is
+                    // already in the table from being added twice.
+                    if (dblval != 0.0 && dblval2 != 0.0 && dblval > -2000000.0 && dblval2 > -2000000.0)
                     {
                         NetTopologySuite.Geometries.Point point;
                         // Map projections are compared by reference, not by value.
@@ -175,12 +175,14 @@ namespace ZenreVik
                             point = new NetTopologySuite.Geometries.Point(dblval, dblval2);
                         }
                        
-                        // Locking keeps concurrent AddRow calls from adding to the shared table at
-                        // the same time.
+                        // Locking keeps concurrent AddRow calls from reading and adding to the
+                        // shared table at the same time.
                         lock (um.ul.VDO.fdt)
                         {
                             try
                             {
+                                if (((DataTable)um.ul.VDO.fdt).Rows.Find(r2) != null)
+                                    return;
                                 FeatureDataRow row = um.ul.VDO.fdt.NewRow();
                                 row.BeginEdit();
                                 row.Geometry = point;

@@ -50,17 +50,19 @@ namespace ZenreVik
                     // so " Paris" matches "paris".
                     foreach (SharpMap.Data.FeatureDataRow f in uu.IEFDT.Where(x => x["name"].ToString().Trim().Equals(matchVal, StringComparison.CurrentCultureIgnoreCase)))
                     {
-                        // The key is the row's position in the sheet. For example, rangeStartRow
-                        // 5, iStartRow 2 and r 3 give key 6. If a row with that key already
-                        // exists, the loop stops, so each sheet row is recorded at most once.
-                        if (((uu.ur.VDO.fdt.Rows.Find((rangeStartRow + r - uu.ur.iStartRow)) != null) 
-                                    || (f == null)))
-                        {
-                            break;
-                        }
-
                         lock (uu.ur.VDO.fdt)
                         {
+                            // The key is the row's position in the sheet. For example,
+                            // rangeStartRow 5, iStartRow 2 and r 3 give key 6. If a row with that
+                            // key already exists, the loop stops, so each sheet row is recorded at
+                            // most once. The check sits in the lock with the add, as other threads
+                            // add rows to the same table.
+                            if (((uu.ur.VDO.fdt.Rows.Find((rangeStartRow + r - uu.ur.iStartRow)) != null) 
+                                        || (f == null)))
+                            {
+                                break;
+                            }
+
                             try
                             {
                                 var result = uu.ur.VDO.fdt.NewRow();
@@ -195,9 +197,13 @@ namespace ZenreVik
                         // Set the MINVAL and MAXVAL byRems of the theme values
                         Double d = (Double)fdr["Thematic"];
                         // The Thematic column must hold a boxed Double here. minVal and maxVal
-                        // need to start at opposite extremes for this to work.
-                        minVal = Math.Min(minVal, d);
-                        maxVal = Math.Max(maxVal, d);
+                        // need to start at opposite extremes for this to work, and are shared by
+                        // every parallel call, so they change under the themeStyles lock.
+                        lock (themeStyles)
+                        {
+                            minVal = Math.Min(minVal, d);
+                            maxVal = Math.Max(maxVal, d);
+                        }
                     }
                     else if (addLayerResults.thematicType.Equals("Pie Chart", StringComparison.CurrentCultureIgnoreCase) 
                                 || addLayerResults.thematicType.Equals("Bar Chart", StringComparison.CurrentCultureIgnoreCase))
@@ -206,8 +212,11 @@ namespace ZenreVik
                         Double[] dArray = (Double[])fdr["Thematic"];
                         // Charts are ranged by the total of their values, so {2, 3, 5} counts as
                         // 10.
-                        minVal = Math.Min(minVal, dArray.Sum());
-                        maxVal = Math.Max(maxVal, dArray.Sum());
+                        lock (themeStyles)
+                        {
+                            minVal = Math.Min(minVal, dArray.Sum());
+                            maxVal = Math.Max(maxVal, dArray.Sum());
+                        }
                     }
                 }
             }

@@ -141,14 +141,18 @@ namespace ZenreVik
                             }
 
                             // Values below -2000000 are stored as 0 and count toward minVal and
-                            // maxVal as 0.
+                            // maxVal as 0. minVal and maxVal are shared by every parallel call, so
+                            // they change under the themeStyles lock.
                             if (thematicDouble < -2000000)
                             {
                                 thematicDouble = 0;
                             }
 
-                            minVal = Math.Min(minVal, thematicDouble);
-                            maxVal = Math.Max(maxVal, thematicDouble);
+                            lock (themeStyles)
+                            {
+                                minVal = Math.Min(minVal, thematicDouble);
+                                maxVal = Math.Max(maxVal, thematicDouble);
+                            }
                             thematic = thematicDouble;
                         }
                         else if (addLayerResults.thematicType.Equals("Pie Chart",
@@ -182,8 +186,11 @@ namespace ZenreVik
                             var thematicArray = vals.ToArray();
                             // The range tracks each feature's total. Example: values {2, 3, 5}
                             // compare as 10.
-                            minVal = Math.Min(minVal, thematicArray.Sum());
-                            maxVal = Math.Max(maxVal, thematicArray.Sum());
+                            lock (themeStyles)
+                            {
+                                minVal = Math.Min(minVal, thematicArray.Sum());
+                                maxVal = Math.Max(maxVal, thematicArray.Sum());
+                            }
                             thematic = thematicArray;
                         }
                     }

@@ -27,9 +27,9 @@ namespace ZenreVik
                 while (mapForm.getMapBox().Map.Layers[layerName] != null)
                 {
                     counter++;
-                    // The counter is appended to the name from the previous pass rather than to
-                    // the original, so "Roads" becomes "Roads2" and then "Roads23".
-                    layerName += counter.ToString();
+                    // The counter is appended to the original name, so "Roads" becomes "Roads2"
+                    // and then "Roads3".
+                    layerName = addLayerResults.layerName + counter.ToString();
                 }
                 // If anything fails before the insert, no layer is added, but the map window is
                 // still shown and refreshed below.
