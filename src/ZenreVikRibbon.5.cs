@@ -110,9 +110,9 @@ namespace ZenreVik
             {
                 foreach (Excel.Range result in addLayerResults.selectionRng.Areas)
                 {
-                    // Only visible cells are used, so filtered or hidden rows are skipped. Excel
-                    // raises an error when an area has no visible cells.
-                    foreach (Excel.Range area in result.SpecialCells(XlCellType.xlCellTypeVisible).Areas)
+                    // The whole area's columns are gathered, hidden rows included, so the values
+                    // line up with sheet rows; the row loop below skips filtered or hidden rows.
+                    foreach (Excel.Range area in result.Areas)
                     {
                         for (int column = 1; column <= area.Columns.Count && column <= mapColumns; column++)
                         {
@@ -169,15 +169,17 @@ namespace ZenreVik
                         }
                         if (addLayerResults.thematicType.Equals("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Heatmap", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Range Colors", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            valueRng = unionRng.Value2;
+                            // A block without a thematic column gives no values.
+                            valueRng = unionRng?.Value2;
                         }
                         else if (addLayerResults.thematicType.Equals("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Bar Chart", StringComparison.CurrentCultureIgnoreCase))
                         {
                             valueRng = new List<object>();
-                            foreach (Excel.Range rng in unionRng.Areas)
-                            {
-                                ((List<object>)valueRng).Add(rng.Value2);
-                            }
+                            if (unionRng != null)
+                                foreach (Excel.Range rng in unionRng.Areas)
+                                {
+                                    ((List<object>)valueRng).Add(rng.Value2);
+                                }
                         }
                     }
                     startRow = 2;
@@ -222,11 +224,12 @@ namespace ZenreVik
                             {
                                 try
                                 {
-                                    // Indexes the 1-based Value2 array by the area-relative row,
-                                    // first column. A one-row area gives a scalar, which is used
-                                    // as it is. If indexing fails, field keeps the value it had.
-                                    if (rows > 1)
-                                        field = ((object[,])field)[row, 1];
+                                    // Indexes the 1-based Value2 array, whose first row is
+                                    // unionRng's first row, by the sheet row, first column. A single
+                                    // cell gives a scalar, which is used as it is. If indexing
+                                    // fails, field keeps the value it had.
+                                    if (field is object[,])
+                                        field = ((object[,])field)[id + row - startRow - unionRng.Row + 1, 1];
                                 }
                                 catch
                                 {
@@ -237,7 +240,7 @@ namespace ZenreVik
                                     catch { field = ""; }
                                 }
                             }
-                            else field = "";
+                            else field = null;
                             if (addLayerResults.thematicType.Equals("Individual Colors", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 string valueS = "";
@@ -297,18 +300,19 @@ namespace ZenreVik
                                     {
                                         // GetUpperBound(1) of the 1-based array is the area's
                                         // column count, so each column in the area gives one value
-                                        // for this row.
+                                        // for this row. Its first row is unionRng's first row.
                                         arraySize = field2.GetUpperBound(1);
+                                        int dataRow = id + row - startRow - unionRng.Row + 1;
                                         for (int i = 1; i <= arraySize; i++)
                                         {
                                             try
                                             {
-                                                if (field2[row, i].GetType().Equals(typeof(string)))
+                                                if (field2[dataRow, i].GetType().Equals(typeof(string)))
                                                 {
-                                                    valueList.Add(Functions.StringToDouble(field2[row, i]));
+                                                    valueList.Add(Functions.StringToDouble(field2[dataRow, i]));
                                                 }
                                                 else
-                                                    valueList.Add(Convert.ToDouble(field2[row, i], CultureInfo.InvariantCulture.NumberFormat));
+                                                    valueList.Add(Convert.ToDouble(field2[dataRow, i], CultureInfo.InvariantCulture.NumberFormat));
                                             }
                                             catch
                                             {

@@ -400,6 +400,7 @@ namespace ZenreVik.Tests
                 Assert.Equal(new[] { 120d, 64d, 93d, 38d }, Values(MapKit.Theme<ExcelLayer>(addIn, side, "Range Colors", null, "Value")));
                 addIn.Sheet.Range["A3"].EntireRow.Hidden = true;
                 Assert.Equal(new[] { 120d, 93d, 38d }, Values(MapKit.Theme<HeatMapLayer>(addIn, side, "Heatmap", "Value", "Value")));
+                Assert.Equal(new[] { 120d, 93d, 38d }, Values(MapKit.Theme<ExcelLayer>(addIn, side, "Range Sizes", null, "Value")));
                 addIn.Sheet.Range["A3"].EntireRow.Hidden = false;
 
                 addIn.Sheet.Range["B1:I5"].Select();
@@ -407,7 +408,9 @@ namespace ZenreVik.Tests
                 Assert.Equal(new[] { "Housenumber", "Value" }, ((dynamic)pie.Theme).PieColors.Keys);
 
                 addIn.Sheet.Range["A1:I3,A4:H5"].Select();
-                Assert.Equal(new[] { 120d, 64d, 0d, 0d }, Values(MapKit.Theme<HeatMapLayer>(addIn, MapKit.Points(addIn, "stacked"), "Heatmap", "Value", "Value")));
+                ExcelLayer stacked = MapKit.Points(addIn, "stacked");
+                Assert.Equal(new[] { 120d, 64d, 0d, 0d }, Values(MapKit.Theme<HeatMapLayer>(addIn, stacked, "Heatmap", "Value", "Value")));
+                Assert.Equal(new object[] { 120d, 64d, DBNull.Value, DBNull.Value }, MapKit.Rows(MapKit.Theme<ExcelLayer>(addIn, stacked, "Range Colors", null, "Value").DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).Select(r => r["Thematic"]));
             }
         }
 
