@@ -133,7 +133,7 @@ namespace ZenreVik
 						}
 					}
 					if (addLayerResults.thematicType.Equals ("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Heatmap", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Colors", StringComparison.CurrentCultureIgnoreCase)) {
-						selectedData = (object)lastSelectionRange.Value2;
+						selectedData = (object)lastSelectionRange?.Value2;
 					} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 						selectedData = new List<object> ();
 						// Each area is read on its own, because Value2 of a multi-area range
@@ -161,7 +161,7 @@ namespace ZenreVik
 								}
 							}
 							if (addLayerResults.thematicType.Equals ("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Heatmap", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Colors", StringComparison.CurrentCultureIgnoreCase)) {
-								selectedData = (object)lastSelectionRange.Value2;
+								selectedData = (object)lastSelectionRange?.Value2;
 							} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 								selectedData = new List<object> ();
 								foreach (Excel.Range range2 in lastSelectionRange.Areas) {
@@ -178,11 +178,13 @@ namespace ZenreVik
 							startRow = 1;
 						}
 						numofrows2 = (int)range.Rows.Count;
-						if (selectedData != null) {
+						if (selectedData != null && !bDisjoint) {
 							try {
 								// For pie and bar data the row count comes from the first area's
 								// array. GetLength fails on a single-cell scalar, which then
-								// counts as one row.
+								// counts as one row. A disjoint selection's data spans the whole
+								// area, hidden rows included, so there the count stays this
+								// block's own.
 								if (selectedData is List<object>) {
 									numofrows2 = selectedData [0].GetLength (0);
 								} else {
@@ -221,10 +223,11 @@ namespace ZenreVik
 										if (!addLayerResults.Aggregation.Equals ("count", StringComparison.CurrentCultureIgnoreCase)) {
 											try {
 												// Value2 of a multi-cell range is a 1-based 2D
-												// array, so [r, 1] takes column 1 of row r. A single
+												// array whose first row is lastSelectionRange's, so
+												// the sheet row picks the row, column 1. A single
 												// cell gives a scalar, indexing then throws, and the
 												// scalar itself is used.
-												themedata = selectedData [r, 1];
+												themedata = selectedData [rangeStartRow + r - startRow - lastSelectionRange.Row + 1, 1];
 											} catch {
 												try {
 													themedata = selectedData;
@@ -232,14 +235,14 @@ namespace ZenreVik
 													themedata = "";
 												}
 											}
-											// Charts keep one Value2 per area, so row r of every column of every
-											// area gives the slices; a cell that cannot be read counts as 0 and
-											// keeps the slices in column order.
+											// Charts keep one Value2 per area, so the sheet row in every column
+											// of every area gives the slices; a cell that cannot be read counts
+											// as 0 and keeps the slices in column order.
 											if (selectedData is List<object>) {
 												List<double> slices = new List<double> ();
 												foreach (object area in (List<object>)selectedData) {
 													for (int c = 1; c <= (area is object [,] ? ((object [,])area).GetLength (1) : 1); c++) {
-														object cell = area is object [,] ? ((object [,])area) [r, c] : area;
+														object cell = area is object [,] ? ((object [,])area) [rangeStartRow + r - startRow - lastSelectionRange.Row + 1, c] : area;
 														try {
 															slices.Add (cell is string ? Functions.StringToDouble ((string)cell) : System.Convert.ToDouble (cell, CultureInfo.InvariantCulture.NumberFormat));
 														} catch {

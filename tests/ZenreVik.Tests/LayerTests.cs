@@ -473,11 +473,18 @@ namespace ZenreVik.Tests
                 };
                 MapKit.Thematic(addIn, existing, "Range Sizes", "Count");
                 Assert.Equal(new[] { 1d, 1d, 1d }, MapKit.Rows(MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Range Sizes").DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]));
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = true;
                 MapKit.Thematic(addIn, existing, "Pie Chart", "Sum", "Housenumber", "Value");
                 ThematicShapeLayer pie = MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Pie Chart");
-                Assert.Equal(new[] { "1 120", "21 64", "298 93" }, MapKit.Rows(pie.DataSource).Rows.Cast<FeatureDataRow>().Select(r => string.Join(" ", (double[])r["Thematic"])).OrderBy(v => v.Length).ThenBy(v => v));
+                Assert.Equal(new[] { "", "1 120", "298 93" }, MapKit.Rows(pie.DataSource).Rows.Cast<FeatureDataRow>().Select(r => r["Thematic"] is double[] ? string.Join(" ", (double[])r["Thematic"]) : "").OrderBy(v => v.Length).ThenBy(v => v));
                 Assert.Equal(new[] { "Housenumber", "Value" }, ((dynamic)pie.Theme).PieColors.Keys);
                 MapKit.Render(addIn).Dispose();
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = false;
+
+                addIn.Sheet.Range["A1:I3,A4:H5"].Select();
+                MapKit.Points(addIn, "stacked");
+                MapKit.Thematic(addIn, f => { existing(f); MapKit.Choose(f, "cbThematicLayerDataSource", "stacked"); }, "Range Sizes", "Sum", "Value");
+                Assert.Equal(new[] { 0d, 64d, 120d }, MapKit.Rows(MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Range Sizes1").DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]).OrderBy(v => v));
             }
         }
 
