@@ -133,7 +133,7 @@ namespace ZenreVik
 						}
 					}
 					if (addLayerResults.thematicType.Equals ("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Heatmap", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Colors", StringComparison.CurrentCultureIgnoreCase)) {
-						selectedData = (object)lastSelectionRange.Value2;
+						selectedData = (object)lastSelectionRange?.Value2;
 					} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 						selectedData = new List<object> ();
 						// Each area is read on its own, because Value2 of a multi-area range
@@ -161,7 +161,7 @@ namespace ZenreVik
 								}
 							}
 							if (addLayerResults.thematicType.Equals ("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Heatmap", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Colors", StringComparison.CurrentCultureIgnoreCase)) {
-								selectedData = (object)lastSelectionRange.Value2;
+								selectedData = (object)lastSelectionRange?.Value2;
 							} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 								selectedData = new List<object> ();
 								foreach (Excel.Range range2 in lastSelectionRange.Areas) {
@@ -178,11 +178,13 @@ namespace ZenreVik
 							startRow = 1;
 						}
 						numofrows2 = (int)range.Rows.Count;
-						if (selectedData != null) {
+						if (selectedData != null && !bDisjoint) {
 							try {
 								// For pie and bar data the row count comes from the first area's
 								// array. GetLength fails on a single-cell scalar, which then
-								// counts as one row.
+								// counts as one row. A disjoint selection's data spans the whole
+								// area, hidden rows included, so there the count stays this
+								// block's own.
 								if (selectedData is List<object>) {
 									numofrows2 = selectedData [0].GetLength (0);
 								} else {
@@ -221,16 +223,34 @@ namespace ZenreVik
 										if (!addLayerResults.Aggregation.Equals ("count", StringComparison.CurrentCultureIgnoreCase)) {
 											try {
 												// Value2 of a multi-cell range is a 1-based 2D
-												// array, so [r, 1] takes column 1 of row r. A single
+												// array whose first row is lastSelectionRange's, so
+												// the sheet row picks the row, column 1. A single
 												// cell gives a scalar, indexing then throws, and the
 												// scalar itself is used.
-												themedata = selectedData [r, 1];
+												themedata = selectedData [rangeStartRow + r - startRow - lastSelectionRange.Row + 1, 1];
 											} catch {
 												try {
 													themedata = selectedData;
 												} catch {
 													themedata = "";
 												}
+											}
+											// Charts keep one Value2 per area, so the sheet row in every column
+											// of every area gives the slices; a cell that cannot be read counts
+											// as 0 and keeps the slices in column order.
+											if (selectedData is List<object>) {
+												List<double> slices = new List<double> ();
+												foreach (object area in (List<object>)selectedData) {
+													for (int c = 1; c <= (area is object [,] ? ((object [,])area).GetLength (1) : 1); c++) {
+														object cell = area is object [,] ? ((object [,])area) [rangeStartRow + r - startRow - lastSelectionRange.Row + 1, c] : area;
+														try {
+															slices.Add (cell is string ? Functions.StringToDouble ((string)cell) : System.Convert.ToDouble (cell, CultureInfo.InvariantCulture.NumberFormat));
+														} catch {
+															slices.Add (0);
+														}
+													}
+												}
+												themedata = slices.ToArray ();
 											}
 										}
 										// The region's value is read and written under one lock, so no count or sum is lost.
@@ -247,7 +267,9 @@ namespace ZenreVik
 											}
 											values = tmpD + 1d;
 										} else if (addLayerResults.Aggregation.Equals ("value", StringComparison.CurrentCultureIgnoreCase)) {
-											if (tmpDT.Columns ["Thematic"].DataType != typeof (string)) {
+											if (themedata is double []) {
+												values = themedata;
+											} else if (tmpDT.Columns ["Thematic"].DataType != typeof (string)) {
 												double val = 0;
 												if (themedata != null) {
 													if (themedata.GetType () == typeof (string)) {
@@ -263,6 +285,12 @@ namespace ZenreVik
 													val = themedata.ToString ().Trim ();
 												values = val;
 											}
+										} else if (themedata is double []) {
+											// Sum adds the slices one by one to those the region already holds.
+											double [] sums = (double [])themedata;
+											if (found ["Thematic"] is double [])
+												sums = sums.Select ((v, k) => v + (k < ((double [])found ["Thematic"]).Length ? ((double [])found ["Thematic"]) [k] : 0)).ToArray ();
+											values = sums;
 										} else {
 											double val = 0;
 											if (themedata != null) {
@@ -294,6 +322,10 @@ namespace ZenreVik
 							}
 						});
 					}
+					// The areas of a disjoint selection cover the same sheet rows, so the rows are
+					// taken once, from the first area; else each row would count once per area.
+					if (bDisjoint)
+						break;
 				}
 				tmpDT.PrimaryKey = new DataColumn [] { tmpDT.Columns ["ID"] };
 				tmpDT.Columns.Remove (tmpDT.Columns ["Geo"]);
@@ -620,7 +652,9 @@ namespace ZenreVik
 					}
 					newTheme.PieColors = new Dictionary<string, Color> ();
 					int cyt = 0;
-					string [] fieldCols = addLayerResults.shapeThematicColumn.Split (new char [] { ';' });
+					// Sheet data has no shapefile fields: its slices are named by the headers of
+					// its sheet columns.
+					string [] fieldCols = addLayerResults.shapeThematicColumn != null ? addLayerResults.shapeThematicColumn.Split (new char [] { ';' }) : addLayerResults.ThematicData.Select (td => (string)Convert.ToString (addLayerResults.selectionRng.Worksheet.Cells [1, td].Value2)).ToArray ();
 					foreach (string fieldCol in fieldCols) {
 						if (fieldCol.Trim ().Length > 0) {
 							// Colours are keyed by field name in field order at alpha 130. Blank
@@ -648,7 +682,9 @@ namespace ZenreVik
 					}
 					newTheme.PieColors = new Dictionary<string, Color> ();
 					int i = 0;
-					string [] fieldCols = addLayerResults.shapeThematicColumn.Split (new char [] { ';' });
+					// Sheet data has no shapefile fields: its slices are named by the headers of
+					// its sheet columns.
+					string [] fieldCols = addLayerResults.shapeThematicColumn != null ? addLayerResults.shapeThematicColumn.Split (new char [] { ';' }) : addLayerResults.ThematicData.Select (td => (string)Convert.ToString (addLayerResults.selectionRng.Worksheet.Cells [1, td].Value2)).ToArray ();
 					foreach (string fieldCol in fieldCols) {
 						if (fieldCol.Trim ().Length > 0) {
 							newTheme.PieColors.Add (fieldCol, Color.FromArgb (130, Functions.GetNextColor (i)));

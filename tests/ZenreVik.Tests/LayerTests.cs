@@ -425,6 +425,32 @@ namespace ZenreVik.Tests
             }
         }
 
+        static double[] Values(ILayer layer) => MapKit.Rows((IProvider)((dynamic)layer).DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).Select(r => (double)r["Thematic"]).ToArray();
+
+        [Fact]
+        public void J14_ThematicMapsOnAreasOfTheSheet_TakeEachRowOnceWithItsValue()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                addIn.Sheet.Range["A1:A5,G1:I5"].Select();
+                ExcelLayer side = MapKit.Points(addIn, "side");
+                Assert.Equal(new[] { 120d, 64d, 93d, 38d }, Values(MapKit.Theme<ExcelLayer>(addIn, side, "Range Colors", null, "Value")));
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = true;
+                Assert.Equal(new[] { 120d, 93d, 38d }, Values(MapKit.Theme<HeatMapLayer>(addIn, side, "Heatmap", "Value", "Value")));
+                Assert.Equal(new[] { 120d, 93d, 38d }, Values(MapKit.Theme<ExcelLayer>(addIn, side, "Range Sizes", null, "Value")));
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = false;
+
+                addIn.Sheet.Range["B1:I5"].Select();
+                ExcelLayer pie = MapKit.Theme<ExcelLayer>(addIn, MapKit.Points(addIn, "part"), "Pie Chart", null, "Housenumber", "Value");
+                Assert.Equal(new[] { "Housenumber", "Value" }, ((dynamic)pie.Theme).PieColors.Keys);
+
+                addIn.Sheet.Range["A1:I3,A4:H5"].Select();
+                ExcelLayer stacked = MapKit.Points(addIn, "stacked");
+                Assert.Equal(new[] { 120d, 64d, 0d, 0d }, Values(MapKit.Theme<HeatMapLayer>(addIn, stacked, "Heatmap", "Value", "Value")));
+                Assert.Equal(new object[] { 120d, 64d, DBNull.Value, DBNull.Value }, MapKit.Rows(MapKit.Theme<ExcelLayer>(addIn, stacked, "Range Colors", null, "Value").DataSource).Rows.Cast<FeatureDataRow>().OrderBy(r => (int)r["Range"]).Select(r => r["Thematic"]));
+            }
+        }
+
         [Fact]
         public void J15_ThematicMapsOnShapefile_FromOwnFieldAndFromSheetPoints()
         {
@@ -464,6 +490,38 @@ namespace ZenreVik.Tests
                 }, "Range Sizes", "Sum", "Value");
                 ThematicShapeLayer summed = MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities 1 Range Sizes");
                 Assert.Equal(new[] { 64d, 93d, 120d }, MapKit.Rows(summed.DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]).OrderBy(v => v));
+            }
+        }
+
+        [Fact]
+        public void J15_ShapefileThemedBySheetAreasSideBySide_TakesEachRowOnce()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                MapKit.Shapefile(addIn);
+                addIn.Sheet.Range["A1:A5,C1:C5,G1:I5"].Select();
+                MapKit.Points(addIn, "side");
+                Action<AddLayerForm> existing = f =>
+                {
+                    MapKit.Press(User.Get<CheckBox>(f, "tbThematicLayerExisting"));
+                    MapKit.Choose(f, "cbThematicLayer", "cities");
+                    MapKit.Choose(f, "cbThematicLayerData", "Data of another layer");
+                    MapKit.Choose(f, "cbThematicLayerDataSource", "side");
+                };
+                MapKit.Thematic(addIn, existing, "Range Sizes", "Count");
+                Assert.Equal(new[] { 1d, 1d, 1d }, MapKit.Rows(MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Range Sizes").DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]));
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = true;
+                MapKit.Thematic(addIn, existing, "Pie Chart", "Sum", "Housenumber", "Value");
+                ThematicShapeLayer pie = MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Pie Chart");
+                Assert.Equal(new[] { "", "1 120", "298 93" }, MapKit.Rows(pie.DataSource).Rows.Cast<FeatureDataRow>().Select(r => r["Thematic"] is double[] ? string.Join(" ", (double[])r["Thematic"]) : "").OrderBy(v => v.Length).ThenBy(v => v));
+                Assert.Equal(new[] { "Housenumber", "Value" }, ((dynamic)pie.Theme).PieColors.Keys);
+                MapKit.Render(addIn).Dispose();
+                addIn.Sheet.Range["A3"].EntireRow.Hidden = false;
+
+                addIn.Sheet.Range["A1:I3,A4:H5"].Select();
+                MapKit.Points(addIn, "stacked");
+                MapKit.Thematic(addIn, f => { existing(f); MapKit.Choose(f, "cbThematicLayerDataSource", "stacked"); }, "Range Sizes", "Sum", "Value");
+                Assert.Equal(new[] { 0d, 64d, 120d }, MapKit.Rows(MapKit.WaitLayer<ThematicShapeLayer>(addIn, "cities Range Sizes1").DataSource).Rows.Cast<FeatureDataRow>().Select(r => (double)r["Thematic"]).OrderBy(v => v));
             }
         }
 
