@@ -298,7 +298,7 @@ namespace ZenreVik
             if (isActivated())
             {
                 OpenFileDialog openFileDialog1 = new OpenFileDialog();
-                openFileDialog1.Filter = "ZenreVik Project(*.emp)|*.emp";
+                openFileDialog1.Filter = "ZenreVik Project, Shapefile, GPX(*.emp;*.shp;*.gpx)|*.emp;*.shp;*.gpx";
                 openFileDialog1.RestoreDirectory = true;
                 // With a single selection the loop runs once.
                 openFileDialog1.Multiselect = false;

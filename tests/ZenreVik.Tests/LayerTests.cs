@@ -355,6 +355,24 @@ namespace ZenreVik.Tests
             }
         }
 
+        [Fact]
+        public void J13_AddMapLayerDialogListsShapefiles()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                string[] listed = null;
+                User.Modal<Form>(() => addIn.Ribbon.btnAddMapLayer.PerformClick(), f =>
+                {
+                    f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType().Name != "DirComboBox").Text = Path.GetDirectoryName(MapKit.Data("cities.shp"));
+                    f.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                    ListView files = f.Controls.OfType<ListView>().Single();
+                    AddIn.Pump(() => files.Items.Count > 0, 5000);
+                    listed = files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                }, f => f.GetType().FullName.Contains("CommonDialog"));
+                Assert.Contains("cities.shp", listed);
+            }
+        }
+
         static float Size(SharpMap.Styles.IStyle style)
         {
             var v = (SharpMap.Styles.VectorStyle)style;
