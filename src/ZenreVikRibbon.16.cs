@@ -51,7 +51,7 @@ namespace ZenreVik
             int Geo1 = 0;
             int Routes = 0;
             int maxConnections = 75;
-            TimeSpan currentTimeZone = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+            TimeSpan currentTimeZone = TimeZone.CurrentTimeZone.GetUtcOffset(time);
             // The TimeSpan "hh" format carries no sign, so the sign is added by hand; "+" is sent
             // URL-encoded. UTC+01:00 gives "%2B01:00" and UTC-05:00 gives "-05:00".
             string timeZone = (currentTimeZone < TimeSpan.Zero ? "-" : "%2B") + currentTimeZone.ToString("hh\\:mm");
@@ -403,8 +403,8 @@ namespace ZenreVik
                 int destinationRowID = 0;
                 if (TravelStart.ContainsHeaders)
                 {
-                    // Row 1 of the used range is labelled only when headers are present; the sort
-                    // below always treats row 1 as a header.
+                    // Row 1 of the used range is labelled only when headers are present; only
+                    // then does the sort below keep row 1 as a header.
                     XYData.Worksheet.UsedRange.Rows[1, Type.Missing].EntireRow.Cells[1, maxColumns + 1] = "Order";
                 }
                 for (int i = 0; i < fastRoute.Count; i++)
@@ -443,7 +443,7 @@ namespace ZenreVik
                 // has already widened UsedRange, so column maxColumns + 1 is inside it.
                 XYData.Worksheet.UsedRange.Sort(XYData.Worksheet.UsedRange.Columns[maxColumns + 1, Type.Missing],
                     XlSortOrder.xlAscending, Type.Missing, Type.Missing, XlSortOrder.xlAscending,
-                    Type.Missing, XlSortOrder.xlAscending, XlYesNoGuess.xlYes, Type.Missing, Type.Missing,
+                    Type.Missing, XlSortOrder.xlAscending, TravelStart.ContainsHeaders ? XlYesNoGuess.xlYes : XlYesNoGuess.xlNo, Type.Missing, Type.Missing,
                     XlSortOrientation.xlSortColumns, XlSortMethod.xlPinYin, XlSortDataOption.xlSortNormal,
                     XlSortDataOption.xlSortNormal, XlSortDataOption.xlSortNormal);
             }

@@ -17,7 +17,7 @@ namespace ZenreVik
             int Routes = Security.RegistrationCheck.getRoutes(0);
             int Geocodes = 0;
             int MaxRecords = 75;
-            TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+            TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(time);
             string sUTCOffset = String.Concat(offset < TimeSpan.Zero ? "-" : "%2B", offset.ToString("hh\\:mm"));
             System.Net.ServicePointManager.DefaultConnectionLimit = MaxRecords;
             List<Task<Newtonsoft.Json.Linq.JObject>> dTasks = new List<Task<Newtonsoft.Json.Linq.JObject>>();

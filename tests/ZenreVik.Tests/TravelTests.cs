@@ -57,6 +57,36 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void J32_TravelOrderSortsASheetWithoutHeaderRow()
+        {
+            using (AddIn addIn = new AddIn("Domtoren,5.1214,52.0907\nRijksmuseum,4.8852,52.36\nMartinitoren,6.5683,53.2193\nMarkthal,4.4866,51.92\n", 42))
+            {
+                User.Modal<TravelOrderForm>(() => addIn.Ribbon.btnCalcTravelOrder.PerformClick(), form =>
+                {
+                    User.Modal<AddLayerForm>(() => form.btnData.PerformClick(), data =>
+                    {
+                        User.Modal<Form>(() => User.Call(data, "lbtnSelectRange_LinkClicked", null, null), box =>
+                        {
+                            box.Controls.OfType<TextBox>().First().Text = "A2:C4";
+                            box.Controls.OfType<Button>().First().PerformClick();
+                        }, box => box.Text == "Input");
+                        User.Get<CheckBox>(data, "cbColumnHeader").Checked = false;
+                        User.Click(data, "btnNext_Click");
+                        MapKit.Press(User.Get<CheckBox>(data, "rdbtnCoordinates"));
+                        User.Get<ComboBox>(data, "cbColumnX").SelectedIndex = 2;
+                        User.Get<ComboBox>(data, "cbColumnY").SelectedIndex = 3;
+                        User.Click(data, "btnNext_Click");
+                    });
+                    form.cbNewSheet.Checked = false;
+                    form.btnCalculate.PerformClick();
+                });
+                GlobalVar.ContainsHeaders = true;
+                Assert.Equal(new object[] { "Rijksmuseum", "Markthal", "Martinitoren", "Domtoren" }, Column(addIn.Sheet, 1, 1, 4));
+                Assert.Equal(new object[] { 1.0, 2.0, 3.0, null }, Column(addIn.Sheet, 4, 1, 4));
+            }
+        }
+
+        [Fact]
         public void J33_TravelMatrixSheetHasDistanceAndTimeBlocks()
         {
             using (AddIn addIn = new AddIn(Stops, 42))
