@@ -105,24 +105,24 @@ namespace ZenreVik
                                             Geocodes++;
                                             if (fixedStart)
                                             {
-                                                if (i == 0)
-                                                { list.Add("start" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                list.Add("destination" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                if (ExclusionList.Count == 0)
+                                                { list.Add("start" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                list.Add("destination" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
                                                 ExclusionList.Add(i + addMatrix);
                                             }
                                             else
                                             {
                                                 if (TravelStart.addressIsDestination)
                                                 {
-                                                    list.Add("start" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                    if (i == 0)
-                                                    { list.Add("destination" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                    list.Add("start" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    if (ExclusionList.Count == 0)
+                                                    { list.Add("destination" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
                                                     ExclusionList.Add(i + addMatrix);
                                                 }
                                                 else
                                                 {
-                                                    list.Add("start" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                    list.Add("destination" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    list.Add("start" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    list.Add("destination" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
                                                     ExclusionList.Add(i + addMatrix);
                                                 }
                                             }
@@ -181,24 +181,24 @@ namespace ZenreVik
                                                 }
                                                 if (fixedStart)
                                                 {
-                                                    if (i == 0)
-                                                    { list.Add("start" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                    list.Add("destination" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                    if (ExclusionList.Count == 0)
+                                                    { list.Add("start" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                    list.Add("destination" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
                                                     ExclusionList.Add(i + addMatrix);
                                                 }
                                                 else
                                                 {
                                                     if (TravelStart.addressIsDestination)
                                                     {
-                                                        list.Add("start" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                        if (i == 0)
-                                                        { list.Add("destination" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                        list.Add("start" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        if (ExclusionList.Count == 0)
+                                                        { list.Add("destination" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
                                                         ExclusionList.Add(i + addMatrix);
                                                     }
                                                     else
                                                     {
-                                                        list.Add("start" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                        list.Add("destination" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        list.Add("start" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        list.Add("destination" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
                                                         ExclusionList.Add(i + addMatrix);
                                                     }
                                                 }

@@ -104,6 +104,24 @@ namespace ZenreVik.Tests
             }
         }
     
+        [Fact]
+        public void J33_TravelMatrixFromAddressSkipsAnEmptyFirstRow()
+        {
+            using (AddIn addIn = new AddIn("Name,X,Y\nNowhere,,\n" + Stops.Substring(Stops.IndexOf('\n') + 1), 42))
+            {
+                User.Modal<TravelOrderForm>(() => addIn.Ribbon.btnCalcTravelMatrix.PerformClick(), form =>
+                {
+                    PickData(form.btnData);
+                    form.tbAddress.Text = "Damrak 1 Amsterdam";
+                    form.rbFromAddress.Checked = true;
+                    form.btnCalculate.PerformClick();
+                });
+                Worksheet sheet = (Worksheet)addIn.Excel.Worksheets["TravelResult"];
+                Assert.Equal(new object[] { null, 3.0, 4.0, 5.0, 6.0 }, Enumerable.Range(1, 5).Select(c => Cell(sheet, 2, c)));
+                Assert.Equal(new object[] { "Distance (km)", 2.0, 58.0, 146.0, 35.0 }, Enumerable.Range(1, 5).Select(c => Cell(sheet, 3, c)));
+            }
+        }
+
         const string Trips = "Name,X,Y,ToX,ToY\nA,4.8852,52.36,5.1214,52.0907\nB,4.4866,51.92,6.5683,53.2193\n";
 
         static void Destinations(AddLayerForm form)
