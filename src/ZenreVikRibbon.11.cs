@@ -88,10 +88,10 @@ namespace ZenreVik
                             {
                                 foreach (Excel.Range r in Target.Rows)
                                 {
-                                    // This stops once the row number passes the used range's row
-                                    // count, so selecting whole columns does not walk every row of
+                                    // This stops once the row number passes the used range's last
+                                    // row, so selecting whole columns does not walk every row of
                                     // the sheet.
-                                    if (r.Row > _excelApplication.ActiveSheet.UsedRange.Rows.Count)
+                                    if (r.Row > _excelApplication.ActiveSheet.UsedRange.Row + _excelApplication.ActiveSheet.UsedRange.Rows.Count - 1)
                                         break;
                                     Excel.Range C = r.EntireRow;
                                     // Hidden rows, such as rows removed by a filter, are not

@@ -229,6 +229,17 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void J20_SelectionBelowBlankTopRows()
+        {
+            using (AddIn addIn = new AddIn("\n\n" + AddIn.Sample))
+            {
+                MapKit.Points(addIn, "Points");
+                addIn.Sheet.Range["B6", "B7"].EntireRow.Select();
+                Assert.Equal(new[] { 6, 7 }, Rows(Box(addIn).Map.Layers["Selection"]));
+            }
+        }
+
+        [Fact]
         public void J21_WorkbookCloseRemovesItsLayers()
         {
             using (AddIn addIn = new AddIn())
