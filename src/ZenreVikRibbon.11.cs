@@ -253,6 +253,13 @@ namespace ZenreVik
                             }
 
                         }
+                        catch (Exception ex)
+                        {
+                            // A failed Save is reported on the ribbon's thread; left unhandled on
+                            // this thread it would end the host process.
+                            tracer.Warn("btnSaveImage_Click", ex.Message);
+                            mUiContext.Post(o => new Notification("Could not save the image " + saveFileDialog1.FileName + ".", "Map Error", 3000).Show(), null);
+                        }
                         finally
                         {
                             // The bitmap is disposed in finally so a failed Save does not keep the

@@ -50,6 +50,20 @@ namespace ZenreVik.Tests
             }
         }
 
+        [Fact]
+        public void J26_SaveMapImageThatCannotBeWrittenIsReported()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                Points(addIn);
+                string png = Path.Combine(MapKit.Temp(""), "map.png");
+                MapKit.FileDialog(png);
+                addIn.Ribbon.btnSaveImage.PerformClick();
+                AddIn.Pump(() => User.Notice() != null);
+                Assert.Equal("Could not save the image " + png + ".", User.Notice());
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
