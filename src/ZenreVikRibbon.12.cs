@@ -324,8 +324,11 @@ namespace ZenreVik
                     mapinfoinstance.Do("Alter ButtonPad ID 4 Show");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                // This runs on miThread, so the message is shown on the ribbon's thread.
+                tracer.Warn("SendToMapinfo", ex.Message);
+                mUiContext.Post(o => new Notification("Could not send the map to MapInfo.", "MapInfo Error", 3000).Show(), null);
             }
         }
 

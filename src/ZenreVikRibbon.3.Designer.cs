@@ -600,7 +600,14 @@ namespace ZenreVik
                                 con.Close();
                             }
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            tracer.Warn("btnSaveProject_Click", ex.Message);
+                            using (Notification alert = new Notification("Could not save project " + sfd.FileName + ".", "Map Error", 3000))
+                            {
+                                alert.ShowDialog();
+                            }
+                        }
                         finally { System.Data.SQLite.SQLiteConnection.ClearAllPools(); }
                     }
                 }

@@ -113,6 +113,20 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void J29_SaveProjectThatCannotBeWrittenIsReported()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                Points(addIn);
+                string emp = Path.Combine(MapKit.Temp(""), "Project.emp"), notice = null;
+                MapKit.FileDialog(emp);
+                MapKit.OnForm<Forms.Notification>(f => { notice = f.Controls[0].Text; f.Close(); });
+                addIn.Ribbon.btnSaveProject.PerformClick();
+                Assert.Equal("Could not save project " + emp + ".", notice);
+            }
+        }
+
+        [Fact]
         public void J29_SaveAndReopenProject_BringsTheLayersBack()
         {
             string emp = MapKit.Temp(".emp");
