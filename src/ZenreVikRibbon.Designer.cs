@@ -136,8 +136,12 @@ namespace ZenreVik
                     newMessage = newMessage.Replace(@"\n", Environment.NewLine);
                     if (newMessage.Trim().Length > 0)
                     {
-                        Notification tf = new Notification(newMessage, 10000);
-                        tf.Show();
+                        // Shown on the ribbon's thread: this task's thread has no message loop.
+                        mUiContext.Post(o =>
+                        {
+                            Notification tf = new Notification(newMessage, 10000);
+                            tf.Show();
+                        }, null);
                     }
                 });
             }
@@ -160,15 +164,19 @@ namespace ZenreVik
                         Version vThisVersion = new Version(versie);
                         if (vNewVersion > vThisVersion)
                         {
-                            btnDownloadUpdate.Visible = true;
-                            btnDownloadUpdate.Click += delegate {
-                                Uri downloadUri;
-                                if (Uri.TryCreate(aRes[2].Trim(), UriKind.Absolute, out downloadUri)
-                                    && (downloadUri.Scheme == Uri.UriSchemeHttps || downloadUri.Scheme == Uri.UriSchemeHttp))
-                                {
-                                    System.Diagnostics.Process.Start(downloadUri.AbsoluteUri);
-                                }
-                            };
+                            // The ribbon's controls are changed on the ribbon's thread.
+                            mUiContext.Post(o =>
+                            {
+                                btnDownloadUpdate.Visible = true;
+                                btnDownloadUpdate.Click += delegate {
+                                    Uri downloadUri;
+                                    if (Uri.TryCreate(aRes[2].Trim(), UriKind.Absolute, out downloadUri)
+                                        && (downloadUri.Scheme == Uri.UriSchemeHttps || downloadUri.Scheme == Uri.UriSchemeHttp))
+                                    {
+                                        System.Diagnostics.Process.Start(downloadUri.AbsoluteUri);
+                                    }
+                                };
+                            }, null);
 
                         }
 

@@ -49,6 +49,8 @@ namespace Services
         static readonly CultureInfo IC = CultureInfo.InvariantCulture;
         static readonly HashSet<string> Ignored = new HashSet<string> { "nl", "nld", "nederland", "netherlands", "the" };
         const string RegNs = "https://services.registration.example/RegistrationService/";
+        /// <summary>What GetMessage answers at the add-in's start (none by default).</summary>
+        public static string Message = "";
         HttpListener listener;
         List<Address> gazetteer;
         readonly Dictionary<string, byte[]> pngs = new Dictionary<string, byte[]>();
@@ -283,6 +285,7 @@ namespace Services
                 case "GetRouting":
                 case "GetPlots": result = "0"; break;
                 case "GetTrial": result = "NoTrial"; break;
+                case "GetMessage": result = Message; break;
                 case "setError": return Xml(Soap("<setErrorResponse xmlns=\"" + RegNs + "\" />"));
                 default: result = ""; break;
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace ZenreVik.Tests
@@ -11,6 +12,27 @@ namespace ZenreVik.Tests
             {
                 Assert.True(addIn.Ribbon.btnBaseMap.Items.Count > 3);
                 Assert.Equal("Here", GlobalVar.Geocoder);
+            }
+        }
+
+        [Fact]
+        public void J1_ServerMessageIsShownOnTheRibbonsThread()
+        {
+            Services.StandInServer.Message = "Maintenance tonight";
+            try
+            {
+                using (AddIn addIn = new AddIn())
+                {
+                    AddIn.Pump(() => User.Notice() != null);
+                    Forms.Notification notice = System.Windows.Forms.Application.OpenForms.OfType<Forms.Notification>().Single();
+                    Assert.Equal("Maintenance tonight", User.Notice());
+                    Assert.False(notice.InvokeRequired);
+                    notice.Close();
+                }
+            }
+            finally
+            {
+                Services.StandInServer.Message = "";
             }
         }
     }
