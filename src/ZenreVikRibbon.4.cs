@@ -134,12 +134,12 @@ namespace ZenreVik
                 eLayer.Style = addLayerResults.ObjectStyle;
                 eLayer.VisualizeDataToken = new CancellationTokenSource();
                 // Points load off the UI thread. The continuation runs on m_ui, so map changes
-                // happen there. It runs only if the load completed and the token was not
-                // cancelled.
+                // happen there. It always runs: a failed load, or one cancelled from the layers
+                // panel, takes the clean-up branch and leaves the map.
                 eLayer.VisualizeDataTask = Task.Factory.StartNew(() => VisualizeDataTask(addLayerResults, eLayer.VisualizeDataToken.Token))
                 .ContinueWith((task) =>
                 {
-                    if (!task.IsCanceled && !task.IsFaulted && task.Result != null)
+                    if (!task.IsCanceled && !task.IsFaulted && task.Result != null && !eLayer.VisualizeDataToken.IsCancellationRequested)
                     {
                         if (GlobalVar.addNewLayerToMap)
                         {
@@ -176,7 +176,7 @@ namespace ZenreVik
                         catch { }
                     }
                 }
-                   , eLayer.VisualizeDataToken.Token, TaskContinuationOptions.OnlyOnRanToCompletion, m_ui);
+                   , CancellationToken.None, TaskContinuationOptions.None, m_ui);
                 // The layer is added while it is still loading, just below the topmost layer.
                 // Math.Max gives index 0 when the map has no layers.
                 map.Layers.Insert(Math.Max(map.Layers.Count - 1, 0), eLayer);
