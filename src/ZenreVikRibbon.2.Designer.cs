@@ -125,7 +125,7 @@ namespace ZenreVik {
                     {
                         openFloatingPane = true;
                     }
-                    else if (Math.Round(Math.Floor(Convert.ToDouble(_excelApplication.Version))) < 15)
+                    else if (Math.Round(Math.Floor(Convert.ToDouble(_excelApplication.Version, System.Globalization.CultureInfo.InvariantCulture))) < 15)
                     {
                             openFloatingPane = false;
                     }

@@ -53,7 +53,7 @@ namespace ZenreVik
                 // Excel's Version string such as "14.0" floors to 14, so this branch runs before
                 // Excel 15. It matches layers by workbook name. The branch from 15 on matches them
                 // by window caption.
-                if (Math.Round(Math.Floor(Convert.ToDouble(_excelApplication.Version))) < 15)
+                if (Math.Round(Math.Floor(Convert.ToDouble(_excelApplication.Version, System.Globalization.CultureInfo.InvariantCulture))) < 15)
                 {
                     // With only one workbook open, removeLayer starts false, so its layers are
                     // removed without asking. When true, the user is asked once, and a Yes sets it
