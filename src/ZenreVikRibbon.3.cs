@@ -459,8 +459,7 @@ namespace ZenreVik
                                     bkgrnd.MaxVisible = 1000;
                                     bkgrnd.MapNewTileAvaliable += new MapNewTileAvaliabledHandler(mapServer.MapNewTileAvaliableHandler);
                                     mapServer.Layers.Add(bkgrnd);
-                                    // The leading comma matters: the Traffic block at the end of
-                                    // the handler truncates the credit at the first comma.
+                                    // Overlay credits follow the base map's after a comma.
                                     disclaimer.Text = disclaimer.Text + ", © Kadaster " + DateTime.Now.Year.ToString();
                                 }
                             }
@@ -950,18 +949,16 @@ namespace ZenreVik
                 if (mapServer.Layers["Traffic"] != null)
                 {
                     var result = mapServer.Layers["Traffic"];
-                    // The first comma marks where overlay credits start, so ", © Kadaster" and the
-                    // Traffic credit are both cut there. With Traffic enabled, its credit is
-                    // appended only if no comma exists yet. Whenever a comma is present,
-                    // everything from it onward is dropped, whether Traffic is enabled or not.
-                    int index = disclaimer.Text.IndexOf(",");
+                    // Only the Traffic credit is added or taken out; other overlay credits, such
+                    // as ", © Kadaster", stay. It is appended once while Traffic is enabled.
+                    int index = disclaimer.Text.IndexOf(", © Here Traffic");
                     if (result.Enabled && index < 0)
                     {
                         disclaimer.Text = disclaimer.Text + ", © Here Traffic" + DateTime.Now.Year.ToString();
                     }
-                    else if (index >= 0)
+                    else if (!result.Enabled && index >= 0)
                     {
-                        disclaimer.Text = disclaimer.Text.Remove(disclaimer.Text.IndexOf(","));
+                        disclaimer.Text = disclaimer.Text.Replace(", © Here Traffic" + DateTime.Now.Year.ToString(), "");
                     }
                 }
                 // Runs only when a case switched mapForm.mapProjection, which the PDOK and AHN3
