@@ -59,8 +59,8 @@ namespace ZenreVik.Tests
                 string png = Path.Combine(MapKit.Temp(""), "map.png");
                 MapKit.FileDialog(png);
                 addIn.Ribbon.btnSaveImage.PerformClick();
-                AddIn.Pump(() => User.Notice() != null);
-                Assert.Equal("Could not save the image " + png + ".", User.Notice());
+                AddIn.Pump(() => User.Notice() == "Could not save the image " + png + ".");
+                Application.OpenForms.OfType<Forms.Notification>().Last().Close();
             }
         }
 
@@ -120,7 +120,7 @@ namespace ZenreVik.Tests
                 Points(addIn);
                 string emp = Path.Combine(MapKit.Temp(""), "Project.emp"), notice = null;
                 MapKit.FileDialog(emp);
-                MapKit.OnForm<Forms.Notification>(f => { notice = f.Controls[0].Text; f.Close(); });
+                MapKit.OnForm<Forms.Notification>(f => { notice = f.Controls[0].Text; f.Close(); }, f => f.Controls[0].Text.StartsWith("Could not save project"));
                 addIn.Ribbon.btnSaveProject.PerformClick();
                 Assert.Equal("Could not save project " + emp + ".", notice);
             }

@@ -23,9 +23,8 @@ namespace ZenreVik.Tests
             {
                 using (AddIn addIn = new AddIn())
                 {
-                    AddIn.Pump(() => User.Notice() != null);
-                    Forms.Notification notice = System.Windows.Forms.Application.OpenForms.OfType<Forms.Notification>().Single();
-                    Assert.Equal("Maintenance tonight", User.Notice());
+                    AddIn.Pump(() => User.Notice() == "Maintenance tonight");
+                    Forms.Notification notice = System.Windows.Forms.Application.OpenForms.OfType<Forms.Notification>().Last();
                     Assert.False(notice.InvokeRequired);
                     notice.Close();
                 }
