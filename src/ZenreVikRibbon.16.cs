@@ -190,7 +190,7 @@ namespace ZenreVik
                                     if (rc.CheckValidGeoResult(geoResult1.country, geocodeISOCode, serviceCode))
                                     {
                                         Geo1++;
-                                        if (j == 0)
+                                        if (RouteCollection["start"] == null)
                                         {
                                             // The waypoint value is "rowID;lat,lon", with Y first.
                                             // Commas are swapped for points because ToString uses
@@ -277,9 +277,9 @@ namespace ZenreVik
                                             X = XX;
                                             Y = YY;
                                         }
-                                        if (j == 0)
+                                        if (RouteCollection["start"] == null)
                                         {
-                                            RouteCollection.Add("start", (0 + offset) + ";" + Y.ToString().Replace(",", ".") + "," + X.ToString().Replace(",", "."));
+                                            RouteCollection.Add("start", (j + offset) + ";" + Y.ToString().Replace(",", ".") + "," + X.ToString().Replace(",", "."));
                                         }
                                         else
                                         {

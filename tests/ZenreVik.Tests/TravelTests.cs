@@ -57,6 +57,17 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
+        public void J32_TravelOrderStartsAtTheFirstRowWithCoordinates()
+        {
+            using (AddIn addIn = new AddIn("Name,X,Y\nNowhere,,\n" + Stops.Substring(Stops.IndexOf('\n') + 1), 42))
+            {
+                Worksheet sheet = Order(addIn, "Order");
+                Assert.Equal(new object[] { "Name", "Rijksmuseum", "Domtoren", "Markthal", "Martinitoren" }, Column(sheet, 1, 1, 5));
+                Assert.Equal(new object[] { "Order", 1.0, 2.0, 3.0, 4.0 }, Column(sheet, 4, 1, 5));
+            }
+        }
+
+        [Fact]
         public void J32_TravelOrderSortsASheetWithoutHeaderRow()
         {
             using (AddIn addIn = new AddIn("Domtoren,5.1214,52.0907\nRijksmuseum,4.8852,52.36\nMartinitoren,6.5683,53.2193\nMarkthal,4.4866,51.92\n", 42))
