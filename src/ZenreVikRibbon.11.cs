@@ -88,10 +88,10 @@ namespace ZenreVik
                             {
                                 foreach (Excel.Range r in Target.Rows)
                                 {
-                                    // This stops once the row number passes the used range's row
-                                    // count, so selecting whole columns does not walk every row of
+                                    // This stops once the row number passes the used range's last
+                                    // row, so selecting whole columns does not walk every row of
                                     // the sheet.
-                                    if (r.Row > _excelApplication.ActiveSheet.UsedRange.Rows.Count)
+                                    if (r.Row > _excelApplication.ActiveSheet.UsedRange.Row + _excelApplication.ActiveSheet.UsedRange.Rows.Count - 1)
                                         break;
                                     Excel.Range C = r.EntireRow;
                                     // Hidden rows, such as rows removed by a filter, are not
@@ -253,6 +253,13 @@ namespace ZenreVik
                             }
 
                         }
+                        catch (Exception ex)
+                        {
+                            // A failed Save is reported on the ribbon's thread; left unhandled on
+                            // this thread it would end the host process.
+                            tracer.Warn("btnSaveImage_Click", ex.Message);
+                            mUiContext.Post(o => new Notification("Could not save the image " + saveFileDialog1.FileName + ".", "Map Error", 3000).Show(), null);
+                        }
                         finally
                         {
                             // The bitmap is disposed in finally so a failed Save does not keep the
@@ -298,7 +305,7 @@ namespace ZenreVik
             if (isActivated())
             {
                 OpenFileDialog openFileDialog1 = new OpenFileDialog();
-                openFileDialog1.Filter = "ZenreVik Project(*.emp)|*.emp";
+                openFileDialog1.Filter = "ZenreVik Project, Shapefile, GPX(*.emp;*.shp;*.gpx)|*.emp;*.shp;*.gpx";
                 openFileDialog1.RestoreDirectory = true;
                 // With a single selection the loop runs once.
                 openFileDialog1.Multiselect = false;

@@ -17,7 +17,7 @@ namespace ZenreVik
             int Routes = Security.RegistrationCheck.getRoutes(0);
             int Geocodes = 0;
             int MaxRecords = 75;
-            TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+            TimeSpan offset = TimeZone.CurrentTimeZone.GetUtcOffset(time);
             string sUTCOffset = String.Concat(offset < TimeSpan.Zero ? "-" : "%2B", offset.ToString("hh\\:mm"));
             System.Net.ServicePointManager.DefaultConnectionLimit = MaxRecords;
             List<Task<Newtonsoft.Json.Linq.JObject>> dTasks = new List<Task<Newtonsoft.Json.Linq.JObject>>();
@@ -105,24 +105,24 @@ namespace ZenreVik
                                             Geocodes++;
                                             if (fixedStart)
                                             {
-                                                if (i == 0)
-                                                { list.Add("start" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                list.Add("destination" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                if (ExclusionList.Count == 0)
+                                                { list.Add("start" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                list.Add("destination" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
                                                 ExclusionList.Add(i + addMatrix);
                                             }
                                             else
                                             {
                                                 if (TravelStart.addressIsDestination)
                                                 {
-                                                    list.Add("start" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                    if (i == 0)
-                                                    { list.Add("destination" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                    list.Add("start" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    if (ExclusionList.Count == 0)
+                                                    { list.Add("destination" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
                                                     ExclusionList.Add(i + addMatrix);
                                                 }
                                                 else
                                                 {
-                                                    list.Add("start" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                    list.Add("destination" + i.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    list.Add("start" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    list.Add("destination" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
                                                     ExclusionList.Add(i + addMatrix);
                                                 }
                                             }
@@ -181,24 +181,24 @@ namespace ZenreVik
                                                 }
                                                 if (fixedStart)
                                                 {
-                                                    if (i == 0)
-                                                    { list.Add("start" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                    list.Add("destination" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                    if (ExclusionList.Count == 0)
+                                                    { list.Add("start" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                    list.Add("destination" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
                                                     ExclusionList.Add(i + addMatrix);
                                                 }
                                                 else
                                                 {
                                                     if (TravelStart.addressIsDestination)
                                                     {
-                                                        list.Add("start" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                        if (i == 0)
-                                                        { list.Add("destination" + i.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                        list.Add("start" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        if (ExclusionList.Count == 0)
+                                                        { list.Add("destination" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
                                                         ExclusionList.Add(i + addMatrix);
                                                     }
                                                     else
                                                     {
-                                                        list.Add("start" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                        list.Add("destination" + i.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        list.Add("start" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        list.Add("destination" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
                                                         ExclusionList.Add(i + addMatrix);
                                                     }
                                                 }

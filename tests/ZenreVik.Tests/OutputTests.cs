@@ -50,6 +50,20 @@ namespace ZenreVik.Tests
             }
         }
 
+        [Fact]
+        public void J26_SaveMapImageThatCannotBeWrittenIsReported()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                Points(addIn);
+                string png = Path.Combine(MapKit.Temp(""), "map.png");
+                MapKit.FileDialog(png);
+                addIn.Ribbon.btnSaveImage.PerformClick();
+                AddIn.Pump(() => User.Notice() == "Could not save the image " + png + ".");
+                Application.OpenForms.OfType<Forms.Notification>().Last().Close();
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -95,6 +109,20 @@ namespace ZenreVik.Tests
                     }
                     Assert.Equal(0, page.GetPixel(50, 50).A);
                 }
+            }
+        }
+
+        [Fact]
+        public void J29_SaveProjectThatCannotBeWrittenIsReported()
+        {
+            using (AddIn addIn = new AddIn(serviceCode: 40))
+            {
+                Points(addIn);
+                string emp = Path.Combine(MapKit.Temp(""), "Project.emp"), notice = null;
+                MapKit.FileDialog(emp);
+                MapKit.OnForm<Forms.Notification>(f => { notice = f.Controls[0].Text; f.Close(); }, f => f.Controls[0].Text.StartsWith("Could not save project"));
+                addIn.Ribbon.btnSaveProject.PerformClick();
+                Assert.Equal("Could not save project " + emp + ".", notice);
             }
         }
 
