@@ -333,8 +333,8 @@ namespace ZenreVik
                 Microsoft.Office.Interop.Excel.Worksheet resultsSheet = (Microsoft.Office.Interop.Excel.Worksheet)_excelApplication.Worksheets.Add(Missing.Value, _excelApplication.ActiveWorkbook.Worksheets[_excelApplication.ActiveWorkbook.Worksheets.Count], Missing.Value, Missing.Value);
                 resultsSheet.Name = newName;
                 resultsSheet.Activate();
-                // The four result columns go just past the source sheet's used column count.
-                int maxColumns = XYData.Worksheet.UsedRange.Columns.Count;
+                // The four result columns go just past the source sheet's last used column.
+                int maxColumns = XYData.Worksheet.UsedRange.Column + XYData.Worksheet.UsedRange.Columns.Count - 1;
                 int selectedRows = XYData.Worksheet.UsedRange.Rows.Count;
                 int copyStart = 1;
                 int destinationRowID = 0;
@@ -398,7 +398,7 @@ namespace ZenreVik
             }
             else
             {
-                int maxColumns = XYData.Worksheet.UsedRange.Columns.Count;
+                int maxColumns = XYData.Worksheet.UsedRange.Column + XYData.Worksheet.UsedRange.Columns.Count - 1;
                 int selectedRows = XYData.Worksheet.UsedRange.Rows.Count;
                 int destinationRowID = 0;
                 if (TravelStart.ContainsHeaders)

@@ -24,7 +24,11 @@ namespace ZenreVik
                 if (geomStr.Length > 0)
                 {
                     NetTopologySuite.IO.WKTReader reader = new NetTopologySuite.IO.WKTReader(NetTopologySuite.Geometries.GeometryFactory.Default);
-                    if (up.uo.VDO.fdt.Rows.Find(rangeStartRow + r - up.uo.iStartRow) == null)
+                    // The table is read, like it is written, only inside its lock.
+                    bool present;
+                    lock (up.uo.VDO.fdt)
+                        present = up.uo.VDO.fdt.Rows.Find(rangeStartRow + r - up.uo.iStartRow) != null;
+                    if (!present)
                     {
                         GeoAPI.Geometries.IGeometry geom;
                         if (up.uo.addLayerResults.projection.Equals("Netherlands National System (RD)", System.StringComparison.CurrentCultureIgnoreCase) && up.uo.uk.mapForm.mapProjection != up.uo.uk.mapForm.epsg28992)
@@ -51,6 +55,8 @@ namespace ZenreVik
                         {
                             try
                             {
+                                if (up.uo.VDO.fdt.Rows.Find(rangeStartRow + r - up.uo.iStartRow) != null)
+                                    return;
                                 SharpMap.Data.FeatureDataRow dr = up.uo.VDO.fdt.NewRow();
                                 dr.BeginEdit();
                                 dr.Geometry = geom;

@@ -42,9 +42,9 @@ namespace ZenreVik
             // extremes.
             double min = double.MaxValue;
             double max = double.MinValue;
-            // The used range size caps both the column and row loops.
-            int mapColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
-            int mapRows = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+            // The used range's last column and row cap both the column and row loops.
+            int mapColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+            int mapRows = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
             int startRow = 2;
             Dictionary<string, SharpMap.Styles.IStyle> stylesThemeList = new Dictionary<string, SharpMap.Styles.IStyle>();
             try
@@ -591,13 +591,13 @@ namespace ZenreVik
                                                 else
                                                 {
                                                     pieColor = column.Cells[1].Address;
-                                                    pieColor = pieColor.Substring(1, 1);
+                                                    pieColor = pieColor.Split('$')[1];
                                                 }
                                             }
                                             else
                                             {
                                                 pieColor = column.Cells[1].Address;
-                                                pieColor = pieColor.Substring(1, 1);
+                                                pieColor = pieColor.Split('$')[1];
                                             }
                                             if (!rt.PieColors.ContainsKey(pieColor))
                                             {
@@ -698,13 +698,13 @@ namespace ZenreVik
                                                 else
                                                 {
                                                     pieColor = columnn.Cells[1].Address;
-                                                    pieColor = pieColor.Substring(1, 1);
+                                                    pieColor = pieColor.Split('$')[1];
                                                 }
                                             }
                                             else
                                             {
                                                 pieColor = columnn.Cells[1].Address;
-                                                pieColor = pieColor.Substring(1, 1);
+                                                pieColor = pieColor.Split('$')[1];
                                             }
                                             if (!rt.PieColors.ContainsKey(pieColor))
                                             {

@@ -48,8 +48,8 @@ namespace ZenreVik
             SharpMap.Map map = mapForm.getMapBox().Map;
             double min = double.MaxValue;
             double max = double.MinValue;
-            int thematicColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
-            int rowCount = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+            int thematicColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+            int rowCount = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
 
             int ignoreHeaders = 2;
             Dictionary<string, SharpMap.Styles.IStyle> Styles = new Dictionary<string, IStyle>();
@@ -194,7 +194,7 @@ namespace ZenreVik
                     // gives rows 5..8.
                     int rowNumber = visibleArea.Rows[ignoreHeaders, Type.Missing].EntireRow.Row;
 
-                    // The used-range row count caps i, so a whole-column selection stops near the
+                    // The used range's last row caps i, so a whole-column selection stops near the
                     // used rows.
                     for (int i = ignoreHeaders; i <= r && i <= rowCount; i++)
                     {

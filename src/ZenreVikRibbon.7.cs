@@ -42,10 +42,10 @@ namespace ZenreVik
             {
                 visualizeDataOptions = new ZenreVikRibbon.VisualizeDataOptions();
                 Map map = mapForm.getMapBox().Map;
-                // num2 and num3 are the used-range column and row counts; they bound the column
+                // num2 and num3 are the used range's last column and row; they bound the column
                 // scans and row loops.
-                int num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
-                int num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                int num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                int num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                 int iStartRow = 2;
                 global::SharpMap.Data.FeatureDataTable featureDataTable = new FeatureDataTable();
                 featureDataTable.Columns.Add("name", typeof(string));
@@ -87,8 +87,8 @@ namespace ZenreVik
 
                 if (addLayerResults.geoType.Equals("coordinates", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
-                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                     object Xdata = null;
                     object Ydata = null;
                     if (flag)
@@ -198,8 +198,8 @@ namespace ZenreVik
 
                 else if (addLayerResults.geoType.Equals("wkt", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
-                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                     object WKTdata = null;
                     if (flag)
                     {
@@ -534,10 +534,10 @@ namespace ZenreVik
                                     }
                                 }
                             }
-                            // The used-range counts are re-read for every visible area in this
+                            // The used range's last column and row are re-read for every visible area in this
                             // branch.
-                            num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
-                            num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+                            num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                            num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                             iStartRow = 2;
                             if (item5.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
                             {

@@ -105,8 +105,8 @@ namespace ZenreVik
 				});
 				var IEFDT = tmpDT.Rows.Cast<FeatureDataRow> ();
 				dynamic selectedData = null;
-				int numofcols = (int)addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count;
-				int numofrows = (int)addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count;
+				int numofcols = (int)(addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1);
+				int numofrows = (int)(addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1);
 				int startRow = 2;
 				bool bDisjoint = false;
 				Excel.Range lastSelectionRange = null;

@@ -157,7 +157,7 @@ namespace ZenreVik
             DIF = null;
 
             Worksheet sheet = addLayerResults.selectionRng.Worksheet;
-            int usedColumns = sheet.UsedRange.Columns.Count;
+            int usedColumns = sheet.UsedRange.Column + sheet.UsedRange.Columns.Count - 1;
             List<string> fields = addLayerResults.dataColumns;
             List<Tuple<int, string>> rows = DataRows(addLayerResults);
             List<Task<JObject>> tasks = new List<Task<JObject>>();

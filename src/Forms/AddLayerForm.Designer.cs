@@ -20,7 +20,7 @@ namespace ZenreVik.Forms
       if (this.rbMultipleCountry.Checked)
       {
         int num = 0;
-        int usedColumns = this._xlApp.ActiveSheet.UsedRange.Columns.Count;
+        int usedColumns = this._xlApp.ActiveSheet.UsedRange.Column + this._xlApp.ActiveSheet.UsedRange.Columns.Count - 1;
         foreach (Range row in this.addLayerResult.selectionRng.Rows)
         {
           for (int column = 1; column <= row.Cells.Count; ++column)

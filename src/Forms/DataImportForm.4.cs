@@ -20,7 +20,7 @@ namespace ZenreVik.Forms
             if (rbMultipleCountry.Checked)
             {
                 int cmbSelectedIndex = 0;
-                int columns = _xlApp.ActiveSheet.UsedRange.Columns.Count;
+                int columns = _xlApp.ActiveSheet.UsedRange.Column + _xlApp.ActiveSheet.UsedRange.Columns.Count - 1;
                 foreach (Microsoft.Office.Interop.Excel.Range xlRange in selectionRng.Rows)
                 {
                     int col = 1;                        

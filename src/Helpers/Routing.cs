@@ -25,7 +25,7 @@ namespace ZenreVik.Helpers
 
         /// <summary>
         /// GET url?k=v&amp;... with the HERE token; on HTTP 429 it waits 1 s, 2 s, ... and asks
-        /// again. Any other failure gives null.
+        /// again, at most five times. Any other failure gives null.
         /// </summary>
         internal static Task<JObject> GetJsonWebResponseHERE(string url, NameValueCollection parameters)
         {
@@ -52,10 +52,10 @@ namespace ZenreVik.Helpers
 
                             using (HttpResponseMessage response = await Geocoder.getHttpClient().SendAsync(request))
                             {
-                                if (response.StatusCode == (HttpStatusCode)429)
+                                if (response.StatusCode == (HttpStatusCode)429 && toWait < 5)
                                 {
                                     toWait++;
-                                    Thread.Sleep(toWait * 1000);
+                                    await Task.Delay(toWait * 1000);
                                     continue;
                                 }
                                 if (!response.IsSuccessStatusCode)

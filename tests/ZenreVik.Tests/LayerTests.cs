@@ -198,7 +198,7 @@ namespace ZenreVik.Tests
         }
 
         [Fact]
-        public void J9_PickFromEmptyColumnA_OffersTheLastColumnsAndTheirProjection()
+        public void J9_PickFromEmptyColumnA_PlacesThePointsOfTheLastColumns()
         {
             string csv = ",Name,X,Y\n";
             foreach (string[] row in Sample)
@@ -209,11 +209,13 @@ namespace ZenreVik.Tests
             using (AddIn addIn = new AddIn(csv))
             {
                 addIn.Sheet.Range["A1:D5"].Select();
-                User.Modal<AddLayerForm>(() => addIn.Ribbon.btnExcelData.PerformClick(), f =>
+                ExcelLayer layer = MapKit.Wizard<ExcelLayer>(addIn, "points", (f, tab) =>
                 {
+                    if (tab != "tabCoordinates") return;
                     Assert.Equal("Y", User.Get<ComboBox>(f, "cbColumnY").Text);
                     Assert.Equal("Netherlands National System (RD)", User.Get<ComboBox>(f, "cbColumnProjection").Text);
                 });
+                Assert.Equal(4, MapKit.Rows(layer.DataSource).Rows.Count);
             }
         }
 

@@ -467,10 +467,10 @@ namespace ZenreVik.Controls.MapLayerItem
                 Excel._Worksheet wsh = (Excel._Worksheet)lyr.ExcelWorkSheet;
                 if (wsh != null)
                 {
-                    int ColumnCnt = wsh.UsedRange.Columns.Count;
+                    int ColumnCnt = wsh.UsedRange.Column + wsh.UsedRange.Columns.Count - 1;
 
                     // Only the first row is scanned, because the return at the end of the loop
-                    // body exits after it. Columns are counted only up to the used range width. A
+                    // body exits after it. Columns are counted only up to the used range's last column. A
                     // column is listed only when its cell in that row holds a value.
                     foreach (Excel.Range row in wsh.Rows)
                     {
