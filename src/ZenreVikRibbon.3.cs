@@ -134,6 +134,8 @@ namespace ZenreVik
                                 // match leaves source null.
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("standaard", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                // The response stream is closed once read, freeing its connection.
+                                task.Result.Dispose();
                             }
                             // With no match nothing is added, but the world layer is still removed
                             // and the credit and stored selection are still set. The background
@@ -178,6 +180,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("standaard", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -208,6 +211,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("grijs", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -236,6 +240,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("pastel", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -264,6 +269,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("water", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -292,6 +298,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("Actueel_orthoHR", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -323,6 +330,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("Actueel_orthoHR", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -346,6 +354,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("lufolabels", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -366,6 +375,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("Actueel_orthoHR", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992)?mapServer.SRID:3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -394,6 +404,7 @@ namespace ZenreVik
                                 task.Wait();
                                 source = WmtsParser.Parse(task.Result)
                                 .Where(t => t.Title.Equals("Actueel_ortho25IR", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                task.Result.Dispose();
                             }
                             if (source != null)
                             {
@@ -427,6 +438,7 @@ namespace ZenreVik
                                 {
                                     task.Wait();
                                     var sources = WmtsParser.Parse(task.Result);
+                                    task.Result.Dispose();
                                     // There is no title filter here: the first matrix set offered
                                     // in the map's SRS is used.
                                     source = sources
@@ -483,6 +495,7 @@ namespace ZenreVik
                                     task.Wait();
                                     source = WmtsParser.Parse(task.Result)
                                     .Where(t => t.Title.Equals("ahn3_5m_dsm", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                    task.Result.Dispose();
                                 }
                                 if (source != null)
                                 {
@@ -512,6 +525,7 @@ namespace ZenreVik
                                     task.Wait();
                                     source = WmtsParser.Parse(task.Result)
                                     .Where(t => t.Title.Equals("ahn3_05m_dsm", StringComparison.InvariantCultureIgnoreCase) && t.Schema.Srs.Contains(((mapServer.SRID == 28992) ? mapServer.SRID : 3857).ToString())).FirstOrDefault();
+                                    task.Result.Dispose();
                                 }
                                 if (source != null)
                                 {

@@ -250,6 +250,7 @@ namespace ZenreVik.Helpers
                 }
                 else
                 {
+                    response.Dispose();
                     return null;
                 }
             });
