@@ -23,13 +23,18 @@ namespace ZenreVik.Tests
             User.Click(form, "btnNext_Click");
         });
 
-        static Worksheet Order(AddIn addIn, string mode, bool newSheet = true, bool lastIsEnd = false)
+        static Worksheet Order(AddIn addIn, string mode, bool newSheet = true, bool lastIsEnd = false, string fromAddress = null)
         {
             User.Modal<TravelOrderForm>(() => (mode == "matrix" ? addIn.Ribbon.btnCalcTravelMatrix : addIn.Ribbon.btnCalcTravelOrder).PerformClick(), form =>
             {
                 PickData(form.btnData);
                 form.cbNewSheet.Checked = newSheet;
                 form.cbLastIsEnd.Checked = lastIsEnd;
+                if (fromAddress != null)
+                {
+                    form.tbAddress.Text = fromAddress;
+                    form.rbFromAddress.Checked = true;
+                }
                 form.btnCalculate.PerformClick();
             });
             return newSheet ? (Worksheet)addIn.Excel.Worksheets["TravelResult"] : addIn.Sheet;
@@ -120,32 +125,18 @@ namespace ZenreVik.Tests
         {
             using (AddIn addIn = new AddIn(Stops, 10))
             {
-                User.Modal<TravelOrderForm>(() => addIn.Ribbon.btnCalcTravelMatrix.PerformClick(), form =>
-                {
-                    PickData(form.btnData);
-                    form.tbAddress.Text = "Stationsplein 1";
-                    form.rbFromAddress.Checked = true;
-                    form.btnCalculate.PerformClick();
-                });
-                Worksheet sheet = (Worksheet)addIn.Excel.Worksheets["TravelResult"];
+                Worksheet sheet = Order(addIn, "matrix", fromAddress: "Stationsplein 1");
                 // PDOK lists Stationsplein 1 in Amsterdam first (then Rotterdam, Arnhem): 2 km to the Rijksmuseum
                 Assert.Equal(new object[] { "From Stationsplein 1", "Distance (km)", 2.0 }, new[] { Cell(sheet, 1, 1), Cell(sheet, 3, 1), Cell(sheet, 3, 2) });
             }
         }
-    
+
         [Fact]
         public void J33_TravelMatrixFromAddressSkipsAnEmptyFirstRow()
         {
             using (AddIn addIn = new AddIn("Name,X,Y\nNowhere,,\n" + Stops.Substring(Stops.IndexOf('\n') + 1), 42))
             {
-                User.Modal<TravelOrderForm>(() => addIn.Ribbon.btnCalcTravelMatrix.PerformClick(), form =>
-                {
-                    PickData(form.btnData);
-                    form.tbAddress.Text = "Damrak 1 Amsterdam";
-                    form.rbFromAddress.Checked = true;
-                    form.btnCalculate.PerformClick();
-                });
-                Worksheet sheet = (Worksheet)addIn.Excel.Worksheets["TravelResult"];
+                Worksheet sheet = Order(addIn, "matrix", fromAddress: "Damrak 1 Amsterdam");
                 Assert.Equal(new object[] { null, 3.0, 4.0, 5.0, 6.0 }, Enumerable.Range(1, 5).Select(c => Cell(sheet, 2, c)));
                 Assert.Equal(new object[] { "Distance (km)", 2.0, 58.0, 146.0, 35.0 }, Enumerable.Range(1, 5).Select(c => Cell(sheet, 3, c)));
             }
