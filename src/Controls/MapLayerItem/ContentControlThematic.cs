@@ -517,13 +517,13 @@ namespace ZenreVik.Controls.MapLayerItem
                                             // The address comes back absolute, e.g. "$AC$1"; this
                                             // keeps the letters between the first two '$',
                                             // giving "AC".
-                                            colName = colName.Substring(1, colName.IndexOf('$', 1) - 1);
+                                            colName = colName.Split('$')[1];
                                         }
                                     }
                                     else
                                     {
                                         colName = tRange.Cells[1].Address;
-                                        colName = colName.Substring(1, colName.IndexOf('$', 1) - 1);
+                                        colName = colName.Split('$')[1];
                                     }
                                     // Excel entries carry the column Range as their value rather
                                     // than a string. cbLabelColumn_SelectedIndexChanged relies on
