@@ -61,22 +61,22 @@ namespace ZenreVik
                 };
                 visualizeDataOptions.fdt = featureDataTable;
                 LayerScope layerScope = new LayerScope { uk = this, addLayerResults = addLayerResults, VDO = visualizeDataOptions, map = map };
-                bool flag = false;
+                bool areasSideBySide = false;
 
                 #region Uniqueness check
 
-                // flag is set when the first two areas start on the same row but in different
+                // areasSideBySide is set when the first two areas start on the same row but in different
                 // columns, for example A1:A10 and C1:C10 picked with Ctrl. In that case the data
                 // columns are gathered from every area before the main loop, because X and Y can
                 // sit in different areas.
                 if (addLayerResults.selectionRng.Areas.Count > 1)
                 {
-                    dynamic comObject = addLayerResults.selectionRng.Areas[1].Cells[1, 1];
-                    if (comObject.Row == addLayerResults.selectionRng.Areas[2].Cells[1, 1].Row)
+                    dynamic firstCell = addLayerResults.selectionRng.Areas[1].Cells[1, 1];
+                    if (firstCell.Row == addLayerResults.selectionRng.Areas[2].Cells[1, 1].Row)
                     {
-                        if (comObject.Column != addLayerResults.selectionRng.Areas[2].Cells[1, 1].Column)
+                        if (firstCell.Column != addLayerResults.selectionRng.Areas[2].Cells[1, 1].Column)
                         {
-                            flag = true;
+                            areasSideBySide = true;
                         }
                     }
                 }
@@ -91,7 +91,7 @@ namespace ZenreVik
                     num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                     object Xdata = null;
                     object Ydata = null;
-                    if (flag)
+                    if (areasSideBySide)
                     {
                         foreach (object item in addLayerResults.selectionRng.Areas)
                         {
@@ -127,7 +127,7 @@ namespace ZenreVik
                         }
                         foreach (Range range3 in item2.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                         {
-                            if (!flag)
+                            if (!areasSideBySide)
                             {
                                 for (int j = 1; j <= range3.Columns.Count && j <= num2; j++)
                                 {
@@ -201,7 +201,7 @@ namespace ZenreVik
                     num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
                     num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                     object WKTdata = null;
-                    if (flag)
+                    if (areasSideBySide)
                     {
                         foreach (object item3 in addLayerResults.selectionRng.Areas)
                         {
@@ -226,7 +226,7 @@ namespace ZenreVik
                         }
                         foreach (Range range7 in item4.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                         {
-                            if (!flag)
+                            if (!areasSideBySide)
                             {
                                 for (int l = 1; l <= range7.Columns.Count && l <= num2; l++)
                                 {
@@ -501,7 +501,7 @@ namespace ZenreVik
                     });
                     IEnumerable<FeatureDataRow> IEFDT = featureDataSet.Tables[0].Rows.Cast<FeatureDataRow>();
                     dynamic Matchdata = null;
-                    if (flag)
+                    if (areasSideBySide)
                     {
                         foreach (Range range9 in addLayerResults.selectionRng.Areas)
                         {
@@ -523,7 +523,7 @@ namespace ZenreVik
                         }
                         foreach (Range range11 in item5.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                         {
-                            if (!flag)
+                            if (!areasSideBySide)
                             {
                                 for (int n = 1; n <= item5.Columns.Count && n <= num2; n++)
                                 {
@@ -547,20 +547,20 @@ namespace ZenreVik
                             {
                                 iStartRow = 1;
                             }
-                            // num8 is the number of match values. A multi-cell column gives an
+                            // matchCount is the number of match values. A multi-cell column gives an
                             // object[,] whose GetLength(0) is its row count, for example 50. A
-                            // single cell gives a scalar, so GetLength fails and num8 is 1. With
-                            // no match column num8 stays 0 and the loop below does nothing.
-                            int num8 = 0;
+                            // single cell gives a scalar, so GetLength fails and matchCount is 1. With
+                            // no match column matchCount stays 0 and the loop below does nothing.
+                            int matchCount = 0;
                             if (Matchdata != null)
                             {
                                 try
                                 {
-                                    num8 = (int)Matchdata.GetLength(0);
+                                    matchCount = Matchdata.GetLength(0);
                                 }
                                 catch
                                 {
-                                    num8 = 1;
+                                    matchCount = 1;
                                 }
                             }
                             string rangeAddress3 = range11.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
@@ -568,7 +568,7 @@ namespace ZenreVik
                             // Here the bound is the match-value count rather than the area height.
                             layerScope.iStartRow = iStartRow;
                             MatchRowClosure matchRow = new MatchRowClosure { rangeStartRow = rangeStartRow3, rangeAddress = rangeAddress3, uu = new SelectionScope { Matchdata = Matchdata, IEFDT = IEFDT, ur = layerScope } };
-                            Parallel.For(iStartRow, Math.Min(num8, num3) + 1, delegate (int i)
+                            Parallel.For(iStartRow, Math.Min(matchCount, num3) + 1, delegate (int i)
                             {
                                 try
                                 {
