@@ -144,8 +144,8 @@ namespace ZenreVik
 						}
 					}
 				}
-				foreach (object fbr in addLayerResults.selectionRng.Areas) {
-					foreach (Excel.Range range in ((Excel.Range)fbr).SpecialCells (Excel.XlCellType.xlCellTypeVisible, Type.Missing).Areas) {
+				foreach (Excel.Range selectionArea in addLayerResults.selectionRng.Areas) {
+					foreach (Excel.Range range in selectionArea.SpecialCells (Excel.XlCellType.xlCellTypeVisible, Type.Missing).Areas) {
 						int numofrows2;
 						if (!bDisjoint && !addLayerResults.Aggregation.Equals ("count", StringComparison.CurrentCultureIgnoreCase)) {
 							selectedData = null;
@@ -195,7 +195,7 @@ namespace ZenreVik
 						int rangeStartRow = (int)range.Rows [startRow, Type.Missing].EntireRow.Row;
 						// The upper bound is exclusive, hence the +1. It is also capped by the
 						// used range's row count.
-						Parallel.For (startRow, Math.Min (bDisjoint ? numofrows2 : numofrows2, numofrows) + 1, r => {
+						Parallel.For (startRow, Math.Min (numofrows2, numofrows) + 1, r => {
 							// Maps loop index r to a worksheet row, since the data layer's
 							// features are looked up by sheet row number. With startRow 2 and an
 							// area starting at row 5, rangeStartRow is 6, so r = 2 finds row 6 and
@@ -491,13 +491,13 @@ namespace ZenreVik
 					heatMapLayerName = addLayerResults.layerName;
 				}
 				try {
-					int ht = 0;
+					int nameSuffix = 0;
 					// The layer indexer returns null for an unused name, so the loop appends 1, 2,
 					// … until the name is free. Retries always build on the source layer's name,
 					// even when layerName was used first.
 					while (mapForm.getMapBox ().Map.Layers [heatMapLayerName] != null) {
-						ht++;
-						heatMapLayerName = ((Layer)sourceLayer).LayerName + " Heatmap" + ht.ToString ();
+						nameSuffix++;
+						heatMapLayerName = sourceLayer.LayerName + " Heatmap" + nameSuffix.ToString ();
 					}
 				} catch { }
 				HeatMapLayer heatLayer = new HeatMapLayer (heatMapLayerName);
@@ -546,10 +546,10 @@ namespace ZenreVik
 					thematicLayerName = addLayerResults.layerName;
 				}
 				try {
-					int xtx = 0;
+					int nameSuffix = 0;
 					while (mapForm.getMapBox ().Map.Layers [thematicLayerName] != null) {
-						xtx++;
-						thematicLayerName = ((Layer)sourceLayer).LayerName + " " + addLayerResults.thematicType + xtx.ToString ();
+						nameSuffix++;
+						thematicLayerName = sourceLayer.LayerName + " " + addLayerResults.thematicType + nameSuffix.ToString ();
 					}
 				} catch { }
 				ThematicShapeLayer lthml = new ThematicShapeLayer (thematicLayerName);
@@ -651,7 +651,7 @@ namespace ZenreVik
 						newTheme.DpiX = graphics.DpiX;
 					}
 					newTheme.PieColors = new Dictionary<string, Color> ();
-					int cyt = 0;
+					int colorIndex = 0;
 					// Sheet data has no shapefile fields: its slices are named by the headers of
 					// its sheet columns.
 					string [] fieldCols = addLayerResults.shapeThematicColumn != null ? addLayerResults.shapeThematicColumn.Split (new char [] { ';' }) : addLayerResults.ThematicData.Select (td => (string)Convert.ToString (addLayerResults.selectionRng.Worksheet.Cells [1, td].Value2)).ToArray ();
@@ -659,8 +659,8 @@ namespace ZenreVik
 						if (fieldCol.Trim ().Length > 0) {
 							// Colours are keyed by field name in field order at alpha 130. Blank
 							// fields are skipped without using up a colour index.
-							newTheme.PieColors.Add (fieldCol, Color.FromArgb (130, Functions.GetNextColor (cyt)));
-							cyt++;
+							newTheme.PieColors.Add (fieldCol, Color.FromArgb (130, Functions.GetNextColor (colorIndex)));
+							colorIndex++;
 						}
 					}
 					lthml.Theme = newTheme;
