@@ -76,7 +76,6 @@ namespace ZenreVik
                 // across all areas below instead of per visible block.
                 if (addLayerResults.selectionRng.Areas[1].Cells[1, 1].Row != addLayerResults.selectionRng.Areas[2].Cells[1, 1].Row)
                 {
-                    var t = (addLayerResults.selectionRng.Areas.Count);
                 }
                 else if (addLayerResults.selectionRng.Areas[1].Cells[1, 1].Column != addLayerResults.selectionRng.Areas[2].Cells[1, 1].Column)
                 {
