@@ -49,7 +49,7 @@ namespace ZenreVik.Controls
             this.flpLayers.Name = "flpLayers";
             this.flpLayers.Size = new Size(200, 100);
             this.flpLayers.TabIndex = 0;
-            this.flpLayers.DragDrop += new DragEventHandler(this.flowLayoutPanel1_DragDrop);
+            this.flpLayers.DragDrop += new DragEventHandler(this.flpLayers_DragDrop);
             this.flpLayers.DragEnter += new DragEventHandler(this.flpLayers_DragEnter);
             // 
             // MapLayersControl

@@ -150,7 +150,7 @@ namespace ZenreVik.Controls
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void flowLayoutPanel1_DragDrop(object sender, DragEventArgs e)
+        private void flpLayers_DragDrop(object sender, DragEventArgs e)
         {
             try
             {
