@@ -29,7 +29,7 @@ namespace ZenreVik.Controls.MapLayerItem
         private MapBox MapBox;
 
         private List<ItemControlThematic> ThematicItems;
-        private bool MouseDown;
+        private bool spinnerHeld;
         private bool valueChanged;
         /// <summary>
         /// Stays true until the constructor finishes.
@@ -169,7 +169,7 @@ namespace ZenreVik.Controls.MapLayerItem
             // Changes that arrive while a spinner's mouse button is held are not applied.
             // valueChanged records them, and the MouseUp handler replays them once. startUp keeps
             // the constructor's own Value assignments from restyling the layer.
-            if (!MouseDown && !startUp)
+            if (!spinnerHeld && !startUp)
             {
                 valueChanged = false;
                 VectorStyle style = (VectorStyle)Layer.Style;
@@ -306,7 +306,7 @@ namespace ZenreVik.Controls.MapLayerItem
         /// </summary>
         private void nudMaxPointSize_ValueChanged(object sender, EventArgs e)
         {
-            if (!MouseDown && !startUp)
+            if (!spinnerHeld && !startUp)
             {
                 valueChanged = false;
                 VectorStyle style = (VectorStyle)Layer.Style;
@@ -657,7 +657,7 @@ namespace ZenreVik.Controls.MapLayerItem
         /// </summary>
         private void nudPointSize_MouseDown(object sender, MouseEventArgs e)
         {
-            MouseDown = true;
+            spinnerHeld = true;
         }
 
         /// <summary>
@@ -666,7 +666,7 @@ namespace ZenreVik.Controls.MapLayerItem
         /// </summary>
         private void nudPointSize_MouseUp(object sender, MouseEventArgs e)
         {
-            MouseDown = false;
+            spinnerHeld = false;
             if (valueChanged)
             {
                 nudPointSize_ValueChanged(null, null);
