@@ -464,7 +464,7 @@ namespace ZenreVik.Controls.MapLayerItem
                 // Any layer that is neither a ThematicShapeLayer nor a VectorLayer is handled as
                 // an ExcelLayer; the cast throws for any other type.
                 ExcelLayer lyr = (ExcelLayer)Layer;
-                Excel._Worksheet wsh = (Excel._Worksheet)lyr.ExcelWorkSheet;
+                Excel._Worksheet wsh = lyr.ExcelWorkSheet;
                 if (wsh != null)
                 {
                     int ColumnCnt = wsh.UsedRange.Column + wsh.UsedRange.Columns.Count - 1;
@@ -582,7 +582,7 @@ namespace ZenreVik.Controls.MapLayerItem
                     try
                     {
                         ExcelLayer lyr = (ExcelLayer)Layer;
-                        Excel._Worksheet wsh = (Excel._Worksheet)lyr.ExcelWorkSheet;
+                        Excel._Worksheet wsh = lyr.ExcelWorkSheet;
                         FeatureProvider FP = (FeatureProvider)lyr.DataSource;
 
                         // The whole column is read into one 1-based two-dimensional array, so each
