@@ -215,7 +215,7 @@ namespace ZenreVik.Controls.MapLayerItem
                         // 5, 8, 11 and then 20 for the last class (forced below). Convert.ToInt32
                         // rounds the spinner decimals to the nearest integer with ties to even, so
                         // 2.5 becomes 2.
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         // If max is not above min, or the range is narrower than the class count,
                         // the step would be zero or negative. It is held at 1 so sizes still rise.
                         // For example, min 10, max 10 and 3 values give 10, 11, and then 10 for
@@ -243,7 +243,7 @@ namespace ZenreVik.Controls.MapLayerItem
                         double[] uniqueValues = Theme.UniqueValues;
                         int minSize = Convert.ToInt32(nudPointSize.Value);
                         int maxSize = Convert.ToInt32(nudMaxPointSize.Value);
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         if (step < 1)
                         {
                             step = 1;
@@ -336,7 +336,7 @@ namespace ZenreVik.Controls.MapLayerItem
 
                         int minSize = Convert.ToInt32(nudPointSize.Value);
                         int maxSize = Convert.ToInt32(nudMaxPointSize.Value);
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         if (step < 1)
                         {
                             step = 1;
@@ -358,7 +358,7 @@ namespace ZenreVik.Controls.MapLayerItem
                         double[] uniqueValues = Theme.UniqueValues;
                         int minSize = Convert.ToInt32(nudPointSize.Value);
                         int maxSize = Convert.ToInt32(nudMaxPointSize.Value);
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         if (step < 1)
                         {
                             step = 1;
