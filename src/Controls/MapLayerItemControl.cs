@@ -212,7 +212,7 @@ namespace ZenreVik.Controls
                 {
                     // calculate the square of the distance between the last point 
                     // and the current one..
-                    int x = x = Math.Abs(_mX - e.X);
+                    int x = Math.Abs(_mX - e.X);
                     x *= x;
                     int y = _mY - e.Y;
                     y *= y;
@@ -293,7 +293,7 @@ namespace ZenreVik.Controls
                 {
                     // calculate the square of the distance between the last point 
                     // and the current one..
-                    int x = x = Math.Abs(_mX - e.X);
+                    int x = Math.Abs(_mX - e.X);
                     x *= x;
                     int y = _mY - e.Y;
                     y *= y;
