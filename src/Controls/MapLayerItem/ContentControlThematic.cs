@@ -29,7 +29,7 @@ namespace ZenreVik.Controls.MapLayerItem
         private MapBox MapBox;
 
         private List<ItemControlThematic> ThematicItems;
-        private bool MouseDown;
+        private bool spinnerHeld;
         private bool valueChanged;
         /// <summary>
         /// Stays true until the constructor finishes.
@@ -169,7 +169,7 @@ namespace ZenreVik.Controls.MapLayerItem
             // Changes that arrive while a spinner's mouse button is held are not applied.
             // valueChanged records them, and the MouseUp handler replays them once. startUp keeps
             // the constructor's own Value assignments from restyling the layer.
-            if (!MouseDown && !startUp)
+            if (!spinnerHeld && !startUp)
             {
                 valueChanged = false;
                 VectorStyle style = (VectorStyle)Layer.Style;
@@ -215,7 +215,7 @@ namespace ZenreVik.Controls.MapLayerItem
                         // 5, 8, 11 and then 20 for the last class (forced below). Convert.ToInt32
                         // rounds the spinner decimals to the nearest integer with ties to even, so
                         // 2.5 becomes 2.
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         // If max is not above min, or the range is narrower than the class count,
                         // the step would be zero or negative. It is held at 1 so sizes still rise.
                         // For example, min 10, max 10 and 3 values give 10, 11, and then 10 for
@@ -243,7 +243,7 @@ namespace ZenreVik.Controls.MapLayerItem
                         double[] uniqueValues = Theme.UniqueValues;
                         int minSize = Convert.ToInt32(nudPointSize.Value);
                         int maxSize = Convert.ToInt32(nudMaxPointSize.Value);
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         if (step < 1)
                         {
                             step = 1;
@@ -306,7 +306,7 @@ namespace ZenreVik.Controls.MapLayerItem
         /// </summary>
         private void nudMaxPointSize_ValueChanged(object sender, EventArgs e)
         {
-            if (!MouseDown && !startUp)
+            if (!spinnerHeld && !startUp)
             {
                 valueChanged = false;
                 VectorStyle style = (VectorStyle)Layer.Style;
@@ -336,7 +336,7 @@ namespace ZenreVik.Controls.MapLayerItem
 
                         int minSize = Convert.ToInt32(nudPointSize.Value);
                         int maxSize = Convert.ToInt32(nudMaxPointSize.Value);
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         if (step < 1)
                         {
                             step = 1;
@@ -358,7 +358,7 @@ namespace ZenreVik.Controls.MapLayerItem
                         double[] uniqueValues = Theme.UniqueValues;
                         int minSize = Convert.ToInt32(nudPointSize.Value);
                         int maxSize = Convert.ToInt32(nudMaxPointSize.Value);
-                        int step = Convert.ToInt32((maxSize - minSize) / uniqueValues.Length);
+                        int step = (maxSize - minSize) / uniqueValues.Length;
                         if (step < 1)
                         {
                             step = 1;
@@ -464,7 +464,7 @@ namespace ZenreVik.Controls.MapLayerItem
                 // Any layer that is neither a ThematicShapeLayer nor a VectorLayer is handled as
                 // an ExcelLayer; the cast throws for any other type.
                 ExcelLayer lyr = (ExcelLayer)Layer;
-                Excel._Worksheet wsh = (Excel._Worksheet)lyr.ExcelWorkSheet;
+                Excel._Worksheet wsh = lyr.ExcelWorkSheet;
                 if (wsh != null)
                 {
                     int ColumnCnt = wsh.UsedRange.Column + wsh.UsedRange.Columns.Count - 1;
@@ -582,7 +582,7 @@ namespace ZenreVik.Controls.MapLayerItem
                     try
                     {
                         ExcelLayer lyr = (ExcelLayer)Layer;
-                        Excel._Worksheet wsh = (Excel._Worksheet)lyr.ExcelWorkSheet;
+                        Excel._Worksheet wsh = lyr.ExcelWorkSheet;
                         FeatureProvider FP = (FeatureProvider)lyr.DataSource;
 
                         // The whole column is read into one 1-based two-dimensional array, so each
@@ -657,7 +657,7 @@ namespace ZenreVik.Controls.MapLayerItem
         /// </summary>
         private void nudPointSize_MouseDown(object sender, MouseEventArgs e)
         {
-            MouseDown = true;
+            spinnerHeld = true;
         }
 
         /// <summary>
@@ -666,7 +666,7 @@ namespace ZenreVik.Controls.MapLayerItem
         /// </summary>
         private void nudPointSize_MouseUp(object sender, MouseEventArgs e)
         {
-            MouseDown = false;
+            spinnerHeld = false;
             if (valueChanged)
             {
                 nudPointSize_ValueChanged(null, null);
