@@ -633,7 +633,7 @@ namespace ZenreVik.Forms
                     // A Selection vector layer, such as the parcel outline, is always cleared on a
                     // new query. A spreadsheet selection is kept only while Ctrl is held, so it
                     // can be extended.
-                    ILayer rSelLayer = (ILayer)mapBox1.Map.GetLayerByName("Selection");
+                    ILayer rSelLayer = mapBox1.Map.GetLayerByName("Selection");
                     if (rSelLayer != null)
                     {
                         if (rSelLayer is VectorLayer)
@@ -773,7 +773,7 @@ namespace ZenreVik.Forms
                                                 {
                                                     if (vectorLayer.ExcelWindow != null)
                                                     {
-                                                        Microsoft.Office.Interop.Excel.Window oWindow = (Microsoft.Office.Interop.Excel.Window)vectorLayer.ExcelWindow;
+                                                        Microsoft.Office.Interop.Excel.Window oWindow = vectorLayer.ExcelWindow;
                                                         if (oWindow != null)
                                                         {
                                                             oWindow.Activate();
@@ -782,7 +782,7 @@ namespace ZenreVik.Forms
                                                 }
                                                 catch
                                                 { }
-                                                Microsoft.Office.Interop.Excel._Worksheet oWSheet = (Microsoft.Office.Interop.Excel._Worksheet)vectorLayer.ExcelWorkSheet;
+                                                Microsoft.Office.Interop.Excel._Worksheet oWSheet = vectorLayer.ExcelWorkSheet;
                                                 try
                                                 {
                                                     if (oWSheet != null)
@@ -804,7 +804,7 @@ namespace ZenreVik.Forms
 
                                                     // The cast unboxes, so the value must be stored as
                                                     // an int. Any other type throws and is logged below.
-                                                    Microsoft.Office.Interop.Excel.Range oSelRangeNext = oWSheet.Rows[Convert.ToInt32((int)fRow["Range"])].EntireRow;
+                                                    Microsoft.Office.Interop.Excel.Range oSelRangeNext = oWSheet.Rows[(int)fRow["Range"]].EntireRow;
                                                     if (oSelRange == null)
                                                     {
                                                         oSelRange = oSelRangeNext;
@@ -910,7 +910,7 @@ namespace ZenreVik.Forms
                                     NameValueCollection postParameters = new NameValueCollection();
                                     postParameters.Add("i", p.X.ToString());
                                     postParameters.Add("j", p.Y.ToString());
-                                    postParameters.Add("query_layers", String.Join(",", vectorLayer.QueryLayerList.Select(layerName => layerName).ToList()));
+                                    postParameters.Add("query_layers", String.Join(",", vectorLayer.QueryLayerList));
                                     postParameters.Add("INFO_FORMAT", "text/plain");
 
                                     // Wait blocks the UI thread until the feature-info response

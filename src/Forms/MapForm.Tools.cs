@@ -285,7 +285,7 @@ namespace ZenreVik.Forms
 										{
 											selectionLayer = new ExcelLayer("Selection");
 
-											selectionLayer.DataSource = new FeatureProvider((IFeatureCollection)ds.Tables[0]);
+											selectionLayer.DataSource = new FeatureProvider(ds.Tables[0]);
 
 											selectionLayer.ExcelWindow = currentLayer.ExcelWindow;
 											selectionLayer.ExcelWorkBook = currentLayer.ExcelWorkBook;
@@ -327,11 +327,11 @@ namespace ZenreVik.Forms
 												// sheet.
 												try
 												{
-													((Microsoft.Office.Interop.Excel.Window)currentLayer.ExcelWindow).Activate();
+													currentLayer.ExcelWindow.Activate();
 												}
 												catch { }
 
-												Microsoft.Office.Interop.Excel._Worksheet xlWorkSheet = (Microsoft.Office.Interop.Excel._Worksheet)currentLayer.ExcelWorkSheet;
+												Microsoft.Office.Interop.Excel._Worksheet xlWorkSheet = currentLayer.ExcelWorkSheet;
 												try
 												{													
 													xlWorkSheet.Activate();
@@ -343,7 +343,7 @@ namespace ZenreVik.Forms
 													// "Range" holds the worksheet row number of the
 													// feature. The rows are unioned so that a single
 													// Select call covers all of them.
-													Microsoft.Office.Interop.Excel.Range range = xlWorkSheet.Rows[Convert.ToInt32((int)feature["Range"])].EntireRow;
+													Microsoft.Office.Interop.Excel.Range range = xlWorkSheet.Rows[(int)feature["Range"]].EntireRow;
 													
 													if (rangeToSelect == null)
 													{
@@ -784,7 +784,7 @@ namespace ZenreVik.Forms
 					cc.Add(worldPos);
 					// This is the live distance with the cursor as a trailing vertex, computed the
 					// same way as the final measurement.
-					double cDist = ((IGeometry)(new GeometryFactory().CreateLineString(cc.Select(p => new Coordinate(p.X, p.Y)).ToArray()))).Length;
+					double cDist = new GeometryFactory().CreateLineString(cc.Select(p => new Coordinate(p.X, p.Y)).ToArray()).Length;
 
 					if (mapProjection != epsg28992)
 					{

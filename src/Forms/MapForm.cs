@@ -437,7 +437,7 @@ namespace ZenreVik.Forms
                                     {
                                         try
                                         {
-                                            Excel._Worksheet ws = (Excel._Worksheet)excelLayer.ExcelWorkSheet;
+                                            Excel._Worksheet ws = excelLayer.ExcelWorkSheet;
                                             // The "Range" column of the hit feature is taken as
                                             // the 1-based worksheet row number. Only the first
                                             // returned row is used when several features fall in
