@@ -154,9 +154,9 @@ namespace ZenreVik.Forms
                                         string transportMode = "pedestrian";
                                         // The walking budget is the time left after reaching the
                                         // stop, in whole seconds.
-                                        string transporValue = Convert.ToInt32(drivetime.TotalSeconds - stop.timeDuration.TotalSeconds).ToString();
+                                        string walkingSeconds = Convert.ToInt32(drivetime.TotalSeconds - stop.timeDuration.TotalSeconds).ToString();
                                         nvCollection.Add("Range[type]", rangetype);
-                                        nvCollection.Add("Range[values]", transporValue);
+                                        nvCollection.Add("Range[values]", walkingSeconds);
                                         nvCollection.Add("routingMode", "short");
                                         nvCollection.Add("transportMode", transportMode);
                                         nvCollection.Add("departureTime", "any");
@@ -173,9 +173,9 @@ namespace ZenreVik.Forms
                                             nvCollection.Add("origin", stop.y.ToString().Replace(",", ".") + "," + stop.x.ToString().Replace(",", "."));
                                         }
 
-                                        Task<JObject> tasktr = Routing.GetJsonWebResponseHERE(Routing.HereIso_token, nvCollection);
-                                        tasktr.Wait();
-                                        dynamic jsonISO = tasktr.Result;
+                                        Task<JObject> walkTask = Routing.GetJsonWebResponseHERE(Routing.HereIso_token, nvCollection);
+                                        walkTask.Wait();
+                                        dynamic jsonISO = walkTask.Result;
                                         routingResult.FromJson(jsonISO);
                                     }
                                 }
@@ -961,13 +961,13 @@ namespace ZenreVik.Forms
                                     pWS.Add("typenames", "kadastralekaartv4:perceel");
                                     pWS.Add("version", "2.0.0");
 
-                                    var taskk = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(oWS, pWS, "?"));
-                                    taskk.Wait();
+                                    var parcelTask = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(oWS, pWS, "?"));
+                                    parcelTask.Wait();
 
                                     Collection<IGeometry> resultGeometry = new Collection<IGeometry>();
                                     string identAttr = string.Empty;
                                     // An empty or unreadable response ends the click here.
-                                    var featureCollection = JsonConvert.DeserializeObject<GeoJSON.Net.Feature.FeatureCollection>(taskk.Result);
+                                    var featureCollection = JsonConvert.DeserializeObject<GeoJSON.Net.Feature.FeatureCollection>(parcelTask.Result);
                                     if (featureCollection == null)
                                         return;
 
