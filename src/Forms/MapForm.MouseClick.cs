@@ -403,12 +403,12 @@ namespace ZenreVik.Forms
                             // keeps its look after being replaced. The fill must be a SolidBrush
                             // for the alpha to be read.
                             int transparency = 128;
-                            VectorLayer vectorLayerr = mapBox1.Map.GetLayerByName("IsochroneLayer") as VectorLayer;
-                            if (vectorLayerr != null)
+                            VectorLayer isochroneLayer = mapBox1.Map.GetLayerByName("IsochroneLayer") as VectorLayer;
+                            if (isochroneLayer != null)
                             {
-                                style = vectorLayerr.Style;
-                                transparency = ((SolidBrush)vectorLayerr.Style.Fill).Color.A;
-                                mapBox1.Map.Layers.RemoveLayer(vectorLayerr);
+                                style = isochroneLayer.Style;
+                                transparency = ((SolidBrush)isochroneLayer.Style.Fill).Color.A;
+                                mapBox1.Map.Layers.RemoveLayer(isochroneLayer);
                             }
 
                             for (int i = 0; i < resultGeometry.Count; i++)
@@ -416,41 +416,41 @@ namespace ZenreVik.Forms
                                 resultGeometry[i] = GeometryTransform.TransformGeometry(resultGeometry[i], epsg4326, mapProjection, mapBox1.Map.Factory);
                             }
 
-                            vectorLayerr = new VectorLayer("IsochroneLayer");
-                            vectorLayerr.DataSource = new FeatureProvider(resultGeometry);
+                            isochroneLayer = new VectorLayer("IsochroneLayer");
+                            isochroneLayer.DataSource = new FeatureProvider(resultGeometry);
                             // Isochrone areas are kept out of exports.
-                            vectorLayerr.isExportable = false;
+                            isochroneLayer.isExportable = false;
 
                             if (GlobalVar.Debug)
                             {
                                 tracer.Warn("MapUserControl_MouseClick", "epsg4326: " + epsg4326.ToProj4String());
                                 tracer.Warn("MapUserControl_MouseClick", "epsg900913: " + epsg900913.ToProj4String());
-                                if (vectorLayerr.CoordinateTransformation != null)
+                                if (isochroneLayer.CoordinateTransformation != null)
                                 {
-                                    tracer.Warn("MapUserControl_MouseClick", "CoordinateTransformation: " + vectorLayerr.CoordinateTransformation.ToString());
+                                    tracer.Warn("MapUserControl_MouseClick", "CoordinateTransformation: " + isochroneLayer.CoordinateTransformation.ToString());
                                 }
                                 else
                                 {
                                     tracer.Warn("MapUserControl_MouseClick", "CoordinateTransformation: NULL");
                                 }
-                                tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Envelope: " + vectorLayerr.Envelope);
+                                tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Envelope: " + isochroneLayer.Envelope);
                             }
 
                             if (style != null)
                             {
-                                vectorLayerr.Style = style;
+                                isochroneLayer.Style = style;
                                 tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Syle: old");
                             }
                             else
                             {
                                 tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Syle: New");
                                 // A new layer gets a semi-transparent blue fill.
-                                vectorLayerr.Style.Fill = new SolidBrush(Color.FromArgb(transparency, 0, 128, 192));
+                                isochroneLayer.Style.Fill = new SolidBrush(Color.FromArgb(transparency, 0, 128, 192));
                             }
-                            mapBox1.Map.Layers.Add(vectorLayerr);
+                            mapBox1.Map.Layers.Add(isochroneLayer);
                             // The map zooms to the result and then widens the view by 10% so the
                             // area does not touch the border.
-                            mapBox1.Map.ZoomToBox(vectorLayerr.Envelope);
+                            mapBox1.Map.ZoomToBox(isochroneLayer.Envelope);
                             mapBox1.Map.Zoom *= 1.1;
                         }
 
