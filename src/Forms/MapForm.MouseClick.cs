@@ -154,9 +154,9 @@ namespace ZenreVik.Forms
                                         string transportMode = "pedestrian";
                                         // The walking budget is the time left after reaching the
                                         // stop, in whole seconds.
-                                        string transporValue = Convert.ToInt32(drivetime.TotalSeconds - stop.timeDuration.TotalSeconds).ToString();
+                                        string walkingSeconds = Convert.ToInt32(drivetime.TotalSeconds - stop.timeDuration.TotalSeconds).ToString();
                                         nvCollection.Add("Range[type]", rangetype);
-                                        nvCollection.Add("Range[values]", transporValue);
+                                        nvCollection.Add("Range[values]", walkingSeconds);
                                         nvCollection.Add("routingMode", "short");
                                         nvCollection.Add("transportMode", transportMode);
                                         nvCollection.Add("departureTime", "any");
@@ -173,9 +173,9 @@ namespace ZenreVik.Forms
                                             nvCollection.Add("origin", stop.y.ToString().Replace(",", ".") + "," + stop.x.ToString().Replace(",", "."));
                                         }
 
-                                        Task<JObject> tasktr = Routing.GetJsonWebResponseHERE(Routing.HereIso_token, nvCollection);
-                                        tasktr.Wait();
-                                        dynamic jsonISO = tasktr.Result;
+                                        Task<JObject> walkTask = Routing.GetJsonWebResponseHERE(Routing.HereIso_token, nvCollection);
+                                        walkTask.Wait();
+                                        dynamic jsonISO = walkTask.Result;
                                         routingResult.FromJson(jsonISO);
                                     }
                                 }
@@ -403,12 +403,12 @@ namespace ZenreVik.Forms
                             // keeps its look after being replaced. The fill must be a SolidBrush
                             // for the alpha to be read.
                             int transparency = 128;
-                            VectorLayer vectorLayerr = mapBox1.Map.GetLayerByName("IsochroneLayer") as VectorLayer;
-                            if (vectorLayerr != null)
+                            VectorLayer isochroneLayer = mapBox1.Map.GetLayerByName("IsochroneLayer") as VectorLayer;
+                            if (isochroneLayer != null)
                             {
-                                style = vectorLayerr.Style;
-                                transparency = ((SolidBrush)vectorLayerr.Style.Fill).Color.A;
-                                mapBox1.Map.Layers.RemoveLayer(vectorLayerr);
+                                style = isochroneLayer.Style;
+                                transparency = ((SolidBrush)isochroneLayer.Style.Fill).Color.A;
+                                mapBox1.Map.Layers.RemoveLayer(isochroneLayer);
                             }
 
                             for (int i = 0; i < resultGeometry.Count; i++)
@@ -416,41 +416,41 @@ namespace ZenreVik.Forms
                                 resultGeometry[i] = GeometryTransform.TransformGeometry(resultGeometry[i], epsg4326, mapProjection, mapBox1.Map.Factory);
                             }
 
-                            vectorLayerr = new VectorLayer("IsochroneLayer");
-                            vectorLayerr.DataSource = new FeatureProvider(resultGeometry);
+                            isochroneLayer = new VectorLayer("IsochroneLayer");
+                            isochroneLayer.DataSource = new FeatureProvider(resultGeometry);
                             // Isochrone areas are kept out of exports.
-                            vectorLayerr.isExportable = false;
+                            isochroneLayer.isExportable = false;
 
                             if (GlobalVar.Debug)
                             {
                                 tracer.Warn("MapUserControl_MouseClick", "epsg4326: " + epsg4326.ToProj4String());
                                 tracer.Warn("MapUserControl_MouseClick", "epsg900913: " + epsg900913.ToProj4String());
-                                if (vectorLayerr.CoordinateTransformation != null)
+                                if (isochroneLayer.CoordinateTransformation != null)
                                 {
-                                    tracer.Warn("MapUserControl_MouseClick", "CoordinateTransformation: " + vectorLayerr.CoordinateTransformation.ToString());
+                                    tracer.Warn("MapUserControl_MouseClick", "CoordinateTransformation: " + isochroneLayer.CoordinateTransformation.ToString());
                                 }
                                 else
                                 {
                                     tracer.Warn("MapUserControl_MouseClick", "CoordinateTransformation: NULL");
                                 }
-                                tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Envelope: " + vectorLayerr.Envelope);
+                                tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Envelope: " + isochroneLayer.Envelope);
                             }
 
                             if (style != null)
                             {
-                                vectorLayerr.Style = style;
+                                isochroneLayer.Style = style;
                                 tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Syle: old");
                             }
                             else
                             {
                                 tracer.Warn("MapUserControl_MouseClick", "vectorLayer.Syle: New");
                                 // A new layer gets a semi-transparent blue fill.
-                                vectorLayerr.Style.Fill = new SolidBrush(Color.FromArgb(transparency, 0, 128, 192));
+                                isochroneLayer.Style.Fill = new SolidBrush(Color.FromArgb(transparency, 0, 128, 192));
                             }
-                            mapBox1.Map.Layers.Add(vectorLayerr);
+                            mapBox1.Map.Layers.Add(isochroneLayer);
                             // The map zooms to the result and then widens the view by 10% so the
                             // area does not touch the border.
-                            mapBox1.Map.ZoomToBox(vectorLayerr.Envelope);
+                            mapBox1.Map.ZoomToBox(isochroneLayer.Envelope);
                             mapBox1.Map.Zoom *= 1.1;
                         }
 
@@ -633,7 +633,7 @@ namespace ZenreVik.Forms
                     // A Selection vector layer, such as the parcel outline, is always cleared on a
                     // new query. A spreadsheet selection is kept only while Ctrl is held, so it
                     // can be extended.
-                    ILayer rSelLayer = (ILayer)mapBox1.Map.GetLayerByName("Selection");
+                    ILayer rSelLayer = mapBox1.Map.GetLayerByName("Selection");
                     if (rSelLayer != null)
                     {
                         if (rSelLayer is VectorLayer)
@@ -773,7 +773,7 @@ namespace ZenreVik.Forms
                                                 {
                                                     if (vectorLayer.ExcelWindow != null)
                                                     {
-                                                        Microsoft.Office.Interop.Excel.Window oWindow = (Microsoft.Office.Interop.Excel.Window)vectorLayer.ExcelWindow;
+                                                        Microsoft.Office.Interop.Excel.Window oWindow = vectorLayer.ExcelWindow;
                                                         if (oWindow != null)
                                                         {
                                                             oWindow.Activate();
@@ -782,7 +782,7 @@ namespace ZenreVik.Forms
                                                 }
                                                 catch
                                                 { }
-                                                Microsoft.Office.Interop.Excel._Worksheet oWSheet = (Microsoft.Office.Interop.Excel._Worksheet)vectorLayer.ExcelWorkSheet;
+                                                Microsoft.Office.Interop.Excel._Worksheet oWSheet = vectorLayer.ExcelWorkSheet;
                                                 try
                                                 {
                                                     if (oWSheet != null)
@@ -804,7 +804,7 @@ namespace ZenreVik.Forms
 
                                                     // The cast unboxes, so the value must be stored as
                                                     // an int. Any other type throws and is logged below.
-                                                    Microsoft.Office.Interop.Excel.Range oSelRangeNext = oWSheet.Rows[Convert.ToInt32((int)fRow["Range"])].EntireRow;
+                                                    Microsoft.Office.Interop.Excel.Range oSelRangeNext = oWSheet.Rows[(int)fRow["Range"]].EntireRow;
                                                     if (oSelRange == null)
                                                     {
                                                         oSelRange = oSelRangeNext;
@@ -910,7 +910,7 @@ namespace ZenreVik.Forms
                                     NameValueCollection postParameters = new NameValueCollection();
                                     postParameters.Add("i", p.X.ToString());
                                     postParameters.Add("j", p.Y.ToString());
-                                    postParameters.Add("query_layers", String.Join(",", vectorLayer.QueryLayerList.Select(layerName => layerName).ToList()));
+                                    postParameters.Add("query_layers", String.Join(",", vectorLayer.QueryLayerList));
                                     postParameters.Add("INFO_FORMAT", "text/plain");
 
                                     // Wait blocks the UI thread until the feature-info response
@@ -961,13 +961,13 @@ namespace ZenreVik.Forms
                                     pWS.Add("typenames", "kadastralekaartv4:perceel");
                                     pWS.Add("version", "2.0.0");
 
-                                    var taskk = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(oWS, pWS, "?"));
-                                    taskk.Wait();
+                                    var parcelTask = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(oWS, pWS, "?"));
+                                    parcelTask.Wait();
 
                                     Collection<IGeometry> resultGeometry = new Collection<IGeometry>();
                                     string identAttr = string.Empty;
                                     // An empty or unreadable response ends the click here.
-                                    var featureCollection = JsonConvert.DeserializeObject<GeoJSON.Net.Feature.FeatureCollection>(taskk.Result);
+                                    var featureCollection = JsonConvert.DeserializeObject<GeoJSON.Net.Feature.FeatureCollection>(parcelTask.Result);
                                     if (featureCollection == null)
                                         return;
 
