@@ -27,7 +27,7 @@ namespace ZenreVik.Layers
         public HereRequest(HereMapType mapType, int size)
         {
             hereMapType = mapType;
-            _mapType = ToMapTypeChar(mapType);
+            _mapType = ToMapTypeName(mapType);
             LanguageHereMaps = "en";
             LanguageHereMaps2 = "";
             tileSizeHereMaps = size;
@@ -40,7 +40,7 @@ namespace ZenreVik.Layers
         public HereRequest(HereMapType mapType, string lang = "en", string lang2 = "", int size = 256)
         {
             hereMapType = mapType;
-            _mapType = ToMapTypeChar(mapType);
+            _mapType = ToMapTypeName(mapType);
             LanguageHereMaps = lang;
             LanguageHereMaps2 = lang2;
             tileSizeHereMaps = size;
@@ -89,7 +89,7 @@ namespace ZenreVik.Layers
         /// An unknown type throws ArgumentException, which surfaces from the constructor. The
         /// label-free and street-free variants map to the same string as their labelled type.
         /// </summary>
-        protected string ToMapTypeChar(HereMapType mapType)
+        protected string ToMapTypeName(HereMapType mapType)
         {
             switch (mapType)
             {
