@@ -62,7 +62,7 @@ namespace SharpMap.Layers
         /// <summary>
         /// Kernel stamp of size (2 * SearchRadiusPixels + 1) squared, rebuilt on every render.
         /// </summary>
-        private double[,] aGridValue ;
+        private double[,] kernelValues ;
         /// <summary>
         /// Density of the last render, indexed [x, y] in grid cells. Zero means no contribution.
         /// </summary>
@@ -449,7 +449,7 @@ namespace SharpMap.Layers
                 Convert.ToInt32(((double)sGridSize.Width / (double)mapZoom) * calcSearchRadius);
             
             GridValues = new double[sGridSize.Width, sGridSize.Height];
-            aGridValue = new double[SearchRadiusPixels*2 +1, SearchRadiusPixels*2 +1];
+            kernelValues = new double[SearchRadiusPixels*2 +1, SearchRadiusPixels*2 +1];
 
             int   CentroidX = SearchRadiusPixels;
             int   CentroidY = SearchRadiusPixels;
@@ -490,7 +490,7 @@ namespace SharpMap.Layers
 
                     }
                
-                    aGridValue[iXGrid, iYGrid] += val;
+                    kernelValues[iXGrid, iYGrid] += val;
                 });
             });
 
@@ -566,7 +566,7 @@ namespace SharpMap.Layers
                                     if (cellIndexY >= 0 & cellIndexY < sGridSize.Height)
                                     {
                                         var gridval = GridValues[cellIndexX, cellIndexY];
-                                        gridval += val * aGridValue[iXGrid, iYGrid];
+                                        gridval += val * kernelValues[iXGrid, iYGrid];
 
                                         if (gridval != 0)
                                         {
@@ -641,7 +641,7 @@ namespace SharpMap.Layers
                                                     if (cellIndexY >= 0 & cellIndexY < sGridSize.Height)
                                                     {
                                                         var gridval = GridValues[cellIndexX, cellIndexY];
-                                                        gridval += aGridValue[iXGrid, iYGrid];
+                                                        gridval += kernelValues[iXGrid, iYGrid];
 
                                                         if (gridval != 0)
                                                         {
