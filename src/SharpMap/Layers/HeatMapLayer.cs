@@ -463,7 +463,7 @@ namespace SharpMap.Layers
          
             var mapMinx = map.Envelope.MinX;
             var mapMaxY = map.Envelope.MaxY;
-            var iGridSize = sGridSize.Width;
+            var gridWidth = sGridSize.Width;
             
            
 
@@ -475,8 +475,8 @@ namespace SharpMap.Layers
                 Parallel.For(0, SearchRadiusPixels*2 +1, (iYGrid) =>
                 {
                   
-                    var cellCenterX = iXGrid * (mapZoom / iGridSize) + mapMinx;
-                    var cellCenterY =  mapMaxY - iYGrid * (mapZoom / iGridSize);
+                    var cellCenterX = iXGrid * (mapZoom / gridWidth) + mapMinx;
+                    var cellCenterY =  mapMaxY - iYGrid * (mapZoom / gridWidth);
 
                     var distance = Math.Sqrt(Math.Pow((cellCentroidMiddenX - cellCenterX), 2) +
                                              Math.Pow((cellCentroidMiddenY - cellCenterY), 2));
