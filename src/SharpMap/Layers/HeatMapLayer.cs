@@ -389,12 +389,12 @@ namespace SharpMap.Layers
            // carry over. With CellSize 1 the grid matches the map in pixels.
            SearchRadius = 250;
            CellSize =1;
-           int calcSearchRadius = (int)SearchRadius ;
+           int calcSearchRadius = SearchRadius ;
             
             if (customSearchRadius  && customRadius> 0)
             {
                 SearchRadius = (customRadius);
-                calcSearchRadius = (int)SearchRadius ;
+                calcSearchRadius = SearchRadius ;
                 
                 // A custom radius larger than the visible map width is capped at twice that width.
                 // Example: zoom 1000 and radius 5000 give 2000.
@@ -435,7 +435,7 @@ namespace SharpMap.Layers
                         
                     }
                 
-                   calcSearchRadius = (int)SearchRadius ;
+                   calcSearchRadius = SearchRadius ;
                    
             }
 
@@ -524,9 +524,9 @@ namespace SharpMap.Layers
                             CoordinateTransformation.Target, CoordinateTransformation.TargetFactory);
                     }
 
-                    if (bounds.Contains(((IGeometry) g2.Centroid).Coordinate))
+                    if (bounds.Contains(g2.Centroid.Coordinate))
                     {
-                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(((IGeometry) g2.Centroid).Coordinate, map);
+                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(g2.Centroid.Coordinate, map);
                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                         // Shifts the pixel position so that kernel index 0 lands at the stamp's
@@ -623,7 +623,7 @@ namespace SharpMap.Layers
                                         }
 
                                         PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(
-                                            ((IGeometry) g2.Centroid).Coordinate, map);
+                                            g2.Centroid.Coordinate, map);
                                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                                         cellCenterXInt = cellCenterXInt - SearchRadiusPixels;
@@ -890,7 +890,7 @@ namespace SharpMap.Layers
 
             BitMapStopwatch.Stop();
             // Stretched to the map size, which is a one-to-one copy while CellSize is 1.
-            g.DrawImage((Image) bitmap, 0, 0, map.Size.Width, map.Size.Height);
+            g.DrawImage(bitmap, 0, 0, map.Size.Width, map.Size.Height);
 
             stopwatch.Stop();
         }
