@@ -387,7 +387,7 @@ namespace SharpMap.Layers
                     case OgcGeometryType.LineString:
                          if (style.LineSymbolizer != null)
                          {
-                              style.LineSymbolizer.Render(map, (ILineal)(ILineString)feature, g);
+                              style.LineSymbolizer.Render(map, (ILineString)feature, g);
                               break;
                          }
                          else
@@ -398,7 +398,7 @@ namespace SharpMap.Layers
                     case OgcGeometryType.MultiLineString:
                          if (style.LineSymbolizer != null)
                          {
-                              style.LineSymbolizer.Render(map, (ILineal)(IMultiLineString)feature, g);
+                              style.LineSymbolizer.Render(map, (IMultiLineString)feature, g);
                               break;
                          }
                          else
