@@ -151,18 +151,18 @@ namespace SharpMap.Rendering.Thematics
         /// Metoda zwraca grafikę z wykresem słupkowym na podstawie przekazanych parametrów
         /// </summary>
         /// <param name="values"></param>
-        /// <param name="PiePointSize"></param>
+        /// <param name="pointSize"></param>
         /// <returns></returns>
-        Bitmap GetChart(double[] values, float PiePointSize)
+        Bitmap GetChart(double[] values, float pointSize)
         {
 
             
             // Points become pixels: 12 pt at DpiX 96 gives 16 px. The bitmap is 10% wider and 2 px
             // taller, so 16 px gives 18 × 18.
-            int pieSize = Convert.ToInt32((PiePointSize * DpiX) / 72);  // rozmiar symbolu
+            int chartSize = Convert.ToInt32((pointSize * DpiX) / 72);  // rozmiar symbolu
             double sumvalue = values.Sum();
 
-            Bitmap bitmap = new Bitmap(pieSize + Convert.ToInt32(pieSize * 0.1), pieSize + 2);
+            Bitmap bitmap = new Bitmap(chartSize + Convert.ToInt32(chartSize * 0.1), chartSize + 2);
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
