@@ -23,17 +23,17 @@ namespace ZenreVik.Thematics
 		private Bitmap GetChart(int[] values, Color[] myPieColors, Size myPieSize)
 		{
 			var b = new Bitmap(myPieSize.Width, myPieSize.Height);
-			using (var q = Graphics.FromImage(b))
+			using (var g = Graphics.FromImage(b))
 			{
 				var ang = 0;
 				for (var i = 0; i < values.Length; i++)
 				{
-					using (var b2 = new SolidBrush(myPieColors[i]))
+					using (var brush = new SolidBrush(myPieColors[i]))
 					{
 						// Values are percentages that sum to 100. Start and sweep are turned into
 						// degrees by integer division before conversion, so 25 gives 90 and 5
 						// gives 18 degrees.
-						q.FillPie(b2, new Rectangle(new Point(0, 0), myPieSize), Convert.ToSingle((ang * 360) / 100), Convert.ToSingle(values[i] * 360 / 100));
+						g.FillPie(brush, new Rectangle(new Point(0, 0), myPieSize), Convert.ToSingle((ang * 360) / 100), Convert.ToSingle(values[i] * 360 / 100));
 					}
 					ang = ang + values[i];
 				}
