@@ -62,7 +62,7 @@ namespace SharpMap.Layers
         /// <summary>
         /// Kernel stamp of size (2 * SearchRadiusPixels + 1) squared, rebuilt on every render.
         /// </summary>
-        private double[,] aGridValue ;
+        private double[,] kernelValues ;
         /// <summary>
         /// Density of the last render, indexed [x, y] in grid cells. Zero means no contribution.
         /// </summary>
@@ -389,12 +389,12 @@ namespace SharpMap.Layers
            // carry over. With CellSize 1 the grid matches the map in pixels.
            SearchRadius = 250;
            CellSize =1;
-           int calcSearchRadius = (int)SearchRadius ;
+           int calcSearchRadius = SearchRadius ;
             
             if (customSearchRadius  && customRadius> 0)
             {
                 SearchRadius = (customRadius);
-                calcSearchRadius = (int)SearchRadius ;
+                calcSearchRadius = SearchRadius ;
                 
                 // A custom radius larger than the visible map width is capped at twice that width.
                 // Example: zoom 1000 and radius 5000 give 2000.
@@ -435,7 +435,7 @@ namespace SharpMap.Layers
                         
                     }
                 
-                   calcSearchRadius = (int)SearchRadius ;
+                   calcSearchRadius = SearchRadius ;
                    
             }
 
@@ -449,7 +449,7 @@ namespace SharpMap.Layers
                 Convert.ToInt32(((double)sGridSize.Width / (double)mapZoom) * calcSearchRadius);
             
             GridValues = new double[sGridSize.Width, sGridSize.Height];
-            aGridValue = new double[SearchRadiusPixels*2 +1, SearchRadiusPixels*2 +1];
+            kernelValues = new double[SearchRadiusPixels*2 +1, SearchRadiusPixels*2 +1];
 
             int   CentroidX = SearchRadiusPixels;
             int   CentroidY = SearchRadiusPixels;
@@ -463,7 +463,7 @@ namespace SharpMap.Layers
          
             var mapMinx = map.Envelope.MinX;
             var mapMaxY = map.Envelope.MaxY;
-            var iGridSize = sGridSize.Width;
+            var gridWidth = sGridSize.Width;
             
            
 
@@ -475,8 +475,8 @@ namespace SharpMap.Layers
                 Parallel.For(0, SearchRadiusPixels*2 +1, (iYGrid) =>
                 {
                   
-                    var cellCenterX = iXGrid * (mapZoom / iGridSize) + mapMinx;
-                    var cellCenterY =  mapMaxY - iYGrid * (mapZoom / iGridSize);
+                    var cellCenterX = iXGrid * (mapZoom / gridWidth) + mapMinx;
+                    var cellCenterY =  mapMaxY - iYGrid * (mapZoom / gridWidth);
 
                     var distance = Math.Sqrt(Math.Pow((cellCentroidMiddenX - cellCenterX), 2) +
                                              Math.Pow((cellCentroidMiddenY - cellCenterY), 2));
@@ -490,7 +490,7 @@ namespace SharpMap.Layers
 
                     }
                
-                    aGridValue[iXGrid, iYGrid] += val;
+                    kernelValues[iXGrid, iYGrid] += val;
                 });
             });
 
@@ -524,9 +524,9 @@ namespace SharpMap.Layers
                             CoordinateTransformation.Target, CoordinateTransformation.TargetFactory);
                     }
 
-                    if (bounds.Contains(((IGeometry) g2.Centroid).Coordinate))
+                    if (bounds.Contains(g2.Centroid.Coordinate))
                     {
-                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(((IGeometry) g2.Centroid).Coordinate, map);
+                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(g2.Centroid.Coordinate, map);
                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                         // Shifts the pixel position so that kernel index 0 lands at the stamp's
@@ -566,7 +566,7 @@ namespace SharpMap.Layers
                                     if (cellIndexY >= 0 & cellIndexY < sGridSize.Height)
                                     {
                                         var gridval = GridValues[cellIndexX, cellIndexY];
-                                        gridval += val * aGridValue[iXGrid, iYGrid];
+                                        gridval += val * kernelValues[iXGrid, iYGrid];
 
                                         if (gridval != 0)
                                         {
@@ -623,7 +623,7 @@ namespace SharpMap.Layers
                                         }
 
                                         PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(
-                                            ((IGeometry) g2.Centroid).Coordinate, map);
+                                            g2.Centroid.Coordinate, map);
                                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                                         cellCenterXInt = cellCenterXInt - SearchRadiusPixels;
@@ -641,7 +641,7 @@ namespace SharpMap.Layers
                                                     if (cellIndexY >= 0 & cellIndexY < sGridSize.Height)
                                                     {
                                                         var gridval = GridValues[cellIndexX, cellIndexY];
-                                                        gridval += aGridValue[iXGrid, iYGrid];
+                                                        gridval += kernelValues[iXGrid, iYGrid];
 
                                                         if (gridval != 0)
                                                         {
@@ -890,7 +890,7 @@ namespace SharpMap.Layers
 
             BitMapStopwatch.Stop();
             // Stretched to the map size, which is a one-to-one copy while CellSize is 1.
-            g.DrawImage((Image) bitmap, 0, 0, map.Size.Width, map.Size.Height);
+            g.DrawImage(bitmap, 0, 0, map.Size.Width, map.Size.Height);
 
             stopwatch.Stop();
         }
