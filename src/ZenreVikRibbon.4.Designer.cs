@@ -314,7 +314,7 @@ namespace ZenreVik
                         Helpers.MatrixCollection collection = new Helpers.MatrixCollection();
                         collection.FromJson(dTasks[rw].Result);
                         int t = 0;
-                        foreach (Helpers.MaxtrixResult result in collection)
+                        foreach (Helpers.MatrixResult result in collection)
                         {
                             t = t + 1;
                             if (result.StartIndex > -1 && result.DestinationIndex > -1)

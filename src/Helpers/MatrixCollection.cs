@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace ZenreVik.Helpers
 {
-    class MatrixCollection: List<MaxtrixResult>
+    class MatrixCollection: List<MatrixResult>
     {
         internal void FromJson(dynamic Result)
         {
@@ -21,7 +21,7 @@ namespace ZenreVik.Helpers
                             {
                                 foreach (dynamic Item in Response.Value)
                                 {
-                                    MaxtrixResult R = new MaxtrixResult();
+                                    MatrixResult R = new MatrixResult();
                                     // Each field has its own try so that a missing or
                                     // unconvertible value sets only that field. An index of -1
                                     // marks it as unknown.

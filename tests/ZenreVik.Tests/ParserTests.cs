@@ -98,7 +98,7 @@ namespace ZenreVik.Tests
                 MatrixCollection matrix = new MatrixCollection();
                 matrix.FromJson(Here(Routing.HereCalculateMatrix_token, "mode", "fastest;car", "start0", Lat + "," + Lng, "start1", "52.0907,5.1214", "destination0", Lat + "," + Lng, "destination1", "52.0907,5.1214"));
                 Assert.Equal(4, matrix.Count);
-                MaxtrixResult across = matrix.Single(m => m.StartIndex == 0 && m.DestinationIndex == 1);
+                MatrixResult across = matrix.Single(m => m.StartIndex == 0 && m.DestinationIndex == 1);
                 Assert.Equal(Math.Round(far), across.Distance);
                 Assert.Equal(Math.Round(far / (50 / 3.6)), across.BaseTime);
 

@@ -5,7 +5,7 @@ namespace ZenreVik.Helpers
     /// <summary>
     /// One distance-matrix entry linking a start and destination point.
     /// </summary>
-    class MaxtrixResult
+    class MatrixResult
     {
         internal int StartIndex { get; set; }
         internal int DestinationIndex { get; set; }
