@@ -63,15 +63,15 @@ namespace ZenreVik.Helpers
                             // RRObjecten is created only when an isoline array is present, and
                             // later calls add to it (one call per transit stop).
                             RRObjecten = RRObjecten ?? new List<RoutingResultobject>();
-                            foreach (var Rit in Result.response.isoline)
+                            foreach (var isoline in Result.response.isoline)
                             {
                                 RoutingResultobject TimeZone = new RoutingResultobject();
-                                TimeZone.Range = Rit.range;
-                                foreach (var ritt in Rit.component)
+                                TimeZone.Range = isoline.range;
+                                foreach (var component in isoline.component)
                                 {
                                     Polygon AddPoly = new Polygon();
                                     AddPoly.Type = "Polygon";
-                                    foreach (var coor in ritt.shape)
+                                    foreach (var coor in component.shape)
                                     {
                                         string[] Split = coor.ToString().Split(',');
 
@@ -86,13 +86,13 @@ namespace ZenreVik.Helpers
                                 }
                                 // Connection shapes are optional. They go into the same Polygons
                                 // list after the component shapes and are told apart only by Type.
-                                if (Rit.connection != null)
+                                if (isoline.connection != null)
                                 {
-                                    foreach (var Conne in Rit.connection)
+                                    foreach (var connection in isoline.connection)
                                     {
                                         Polygon AddPoly = new Polygon();
                                         AddPoly.Type = "Connection";
-                                        foreach (var coor in Conne.shape)
+                                        foreach (var coor in connection.shape)
                                         {
                                             string[] Split = coor.ToString().Split(',');
 
@@ -108,28 +108,28 @@ namespace ZenreVik.Helpers
                     else if (Result.isolines != null)
                     {
                         RRObjecten = RRObjecten ?? new List<RoutingResultobject>();
-                        foreach (var QQQ in Result.isolines)
+                        foreach (var isoline in Result.isolines)
                         {
                             RoutingResultobject TimeZone = new RoutingResultobject();
                             // If the range is missing or not numeric, Range stays 0 and the zone
                             // is still added.
                             try
                             {
-                                TimeZone.Range = Convert.ToInt32(QQQ.range.value);
+                                TimeZone.Range = Convert.ToInt32(isoline.range.value);
                             }
                             catch
                             {
                             }
-                            foreach (var QQ in QQQ.polygons)
+                            foreach (var polygon in isoline.polygons)
                             {
                                 Polygon AddPoly = new Polygon();
                                 AddPoly.Type = "Polygon";
                                 // Outer holds an encoded polyline string. The decoded points are
                                 // stored as X=Lng and Y=Lat, matching the other branches.
-                                List<LatLngZ> Polys = PolylineEncoderDecoder.Decode(QQ.outer.Value);
-                                foreach (var QPol in Polys)
+                                List<LatLngZ> points = PolylineEncoderDecoder.Decode(polygon.outer.Value);
+                                foreach (var point in points)
                                 {
-                                    AddPoly.Coordinates.Add(new Coordinate(QPol.Lng, QPol.Lat));
+                                    AddPoly.Coordinates.Add(new Coordinate(point.Lng, point.Lat));
                                 }
                                 TimeZone.Polygons.Add(AddPoly);
 
