@@ -198,15 +198,15 @@ namespace ZenreVik.Helpers
                 {
                     manager.AddNamespace("soap", "http://schemas.xmlsoap.org/soap/envelope/");
                     manager.AddNamespace("a", "http://www.g1.com/services/GetTravelBoundary");
-                    XmlDocument stielRoutefinderResponse = new XmlDocument();
+                    XmlDocument travelBoundaryResponse = new XmlDocument();
                     // Without a resolver, loading does not fetch external DTDs or entities.
-                    stielRoutefinderResponse.XmlResolver = null;
+                    travelBoundaryResponse.XmlResolver = null;
                     // The navigator's XML is reloaded into an XmlDocument so the namespaced path
                     // can be run with SelectNodes.
-                    stielRoutefinderResponse.LoadXml(nav.OuterXml);
+                    travelBoundaryResponse.LoadXml(nav.OuterXml);
                     try
                     {
-                        XmlNodeList rows = stielRoutefinderResponse.DocumentElement.SelectNodes("//soap:Body/a:GetTravelBoundaryResponse/a:rows/a:IsoRouteResponse", manager);
+                        XmlNodeList rows = travelBoundaryResponse.DocumentElement.SelectNodes("//soap:Body/a:GetTravelBoundaryResponse/a:rows/a:IsoRouteResponse", manager);
                         this.Coordinates = new List<Coordinate>();
                         foreach (XmlNode item in rows)
                         {
