@@ -202,7 +202,7 @@ namespace ZenreVik.Helpers
                                 // The XmlNode indexer matches the qualified name, so the document
                                 // itself must use the "xls" prefix. Otherwise this returns null,
                                 // and the catch skips the rest of the address.
-                                XmlElement AddressRowAddress = (XmlElement)addressRow[0]["xls:Address"];
+                                XmlElement AddressRowAddress = addressRow[0]["xls:Address"];
                                 // If the countryCode attribute is missing, an exception is thrown
                                 // here and no other address field is read.
                                 country = AddressRowAddress.Attributes["countryCode"].Value.ToString();
