@@ -28,9 +28,9 @@ namespace ZenreVik.Helpers
         {
             if (Result != null && Result.Res != null)
             {
-                dynamic IsoDets = Result.Res.Isochrone.IsoDest;
+                dynamic isoDests = Result.Res.Isochrone.IsoDest;
                 IsoStops = new List<IsoTransitResult>();
-                foreach (dynamic stopData in IsoDets)
+                foreach (dynamic stopData in isoDests)
                 {
                     IsoTransitResult isoResult = new IsoTransitResult();
                     foreach (var data in (Newtonsoft.Json.Linq.JObject)stopData)
