@@ -162,8 +162,7 @@ namespace ZenreVik
                     FeatureProvider provider = new FeatureProvider(new FeatureDataTable { Columns = { { "name", typeof(string) } } });
                     cluster.DataSource = provider;
 
-                    int idx = 0;
-                    mapForm.getMapBox().Map.Layers.Insert(idx, cluster);
+                    mapForm.getMapBox().Map.Layers.Insert(0, cluster);
 
                 }
 
@@ -245,12 +244,12 @@ namespace ZenreVik
                                 if (!(layer.LayerName.Equals("Search Results", StringComparison.CurrentCultureIgnoreCase) || layer.LayerName.Equals("Selection", StringComparison.CurrentCultureIgnoreCase)))
                                 {
                                     FeatureProvider col = (FeatureProvider)layer.DataSource;
-                                    if ((col.Features != null) && (((FeatureDataTable)col.Features).Rows.Count > 0))
+                                    if ((col.Features != null) && (col.Features.Rows.Count > 0))
                                     {
                                         _Worksheet ws = (_Worksheet)layer.ExcelWorkSheet;
                                         ws.Activate();
 
-                                        foreach (FeatureDataRow row in ((FeatureDataTable)col.Features).Rows)
+                                        foreach (FeatureDataRow row in col.Features.Rows)
                                         {
                                             if (row != null)
                                             {
@@ -260,7 +259,7 @@ namespace ZenreVik
                                                 // feature. Value2 of the whole row is a 1-based
                                                 // two-dimensional array, so vall[1, 1] to vall[1, 9]
                                                 // are the first nine cells.
-                                                dynamic vall = ((Range)ws.Rows[Convert.ToInt32((int)row["Range"]), Type.Missing].EntireRow).Value2;
+                                                dynamic vall = ((Range)ws.Rows[(int)row["Range"], Type.Missing].EntireRow).Value2;
 
                                                 // Decimal commas become points so that culture
                                                 // settings cannot produce a number that collides
