@@ -165,10 +165,9 @@ namespace ZenreVik
 
                     tasks.Add(Geocoder.GetJsonWebResponseHERE(queryString));
                 }
-                Task[] topNumbers = tasks.ToArray();
                 // This blocks the ribbon click until every geocoder request has finished. If a
                 // request task faults, WaitAll throws an AggregateException out of this handler.
-                Task.WaitAll(topNumbers);
+                Task.WaitAll(tasks.ToArray());
 
                 for (int ii = 0; ii < tasks.Count; ii++)
                 {

@@ -215,8 +215,7 @@ namespace ZenreVik
             dTasks.Add(Helpers.Routing.GetJsonWebResponseHERE(Helpers.Routing.HereCalculateMatrix_token, list));
             if (dTasks.Count > 1 || (dTasks.Count == 1 && dTasks[0] != null))
             {
-                Task[] tArray = dTasks.ToArray();
-                Task.WaitAll(tArray);
+                Task.WaitAll(dTasks.ToArray());
             }
             int iWSpos = 1;
             string newName = "TravelResult";

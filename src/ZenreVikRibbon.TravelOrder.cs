@@ -314,8 +314,7 @@ namespace ZenreVik
             // Task.WaitAll throws on a null element, so a lone null task is not waited on.
             if (fastRoute.Count > 1 || (fastRoute.Count == 1 && fastRoute[0] != null))
             {
-                Task[] tasks = fastRoute.ToArray();
-                Task.WaitAll(tasks);
+                Task.WaitAll(fastRoute.ToArray());
             }
 
             if (addNewSheet)
