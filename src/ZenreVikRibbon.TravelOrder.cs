@@ -59,8 +59,8 @@ namespace ZenreVik
             List<Task<JObject>> fastRoute = new List<Task<JObject>>();
             List<Microsoft.Office.Interop.Excel.Range> cells1 = new List<Microsoft.Office.Interop.Excel.Range>();
             Microsoft.Office.Interop.Excel.Range XYData = TravelStart.addLayerResults.selectionRng;
-            dynamic Arg8 = null;
-            dynamic Arg9 = null;
+            dynamic xValues = null;
+            dynamic yValues = null;
             // 1-based index, within the selection, of the first data row. 2 means row 1 of the
             // selection is a header.
             int offset = 2;
@@ -94,11 +94,11 @@ namespace ZenreVik
                     {
                         // Value2 of a multi-cell column is a 1-based object[,], so it is indexed
                         // [row, 1] below.
-                        Arg8 = r.Value2;
+                        xValues = r.Value2;
                     }
                     if (TravelStart.addLayerResults.YData == r.Column)
                     {
-                        Arg9 = r.Value2;
+                        yValues = r.Value2;
                     }
                 }
                 if (TravelStart.addLayerResults.selectionRng.Cells[1, 1].Address != TravelStart.addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
@@ -226,19 +226,19 @@ namespace ZenreVik
                         }
                     }
                 }
-                else if (GeoStart == null && Arg8 != null)
+                else if (GeoStart == null && xValues != null)
                 {
                     // Bounds the loop by the active sheet's used rows as well as by the array
                     // length.
                     int endOfSelection = _excelApplication.ActiveSheet.UsedRange.Rows.Count;
                     Geo1++;
-                    for (int j = 0; j <= Arg8.GetLength(0) && j <= endOfSelection; j++)
+                    for (int j = 0; j <= xValues.GetLength(0) && j <= endOfSelection; j++)
                     {
                         // Guards the 1-based array index, since j + offset can run past the last
                         // element.
-                        if (Arg8.GetLength(0) >= j + offset)
+                        if (xValues.GetLength(0) >= j + offset)
                         {
-                            if (Arg8[j + offset, 1] != null)
+                            if (xValues[j + offset, 1] != null)
                             {
                                 if (RegistrationCheck.getServiceCode.EndsWith("9") && fastRoute.Count + usedRoutes >= 1000)
                                 {
@@ -248,21 +248,21 @@ namespace ZenreVik
                                 try
                                 {
                                     double X, Y, XX, YY;
-                                    if (Arg8[j + offset, 1].GetType() == typeof(String))
+                                    if (xValues[j + offset, 1].GetType() == typeof(String))
                                     {
-                                        X = Functions.StringToDouble((string)Arg8[j + offset, 1]);
+                                        X = Functions.StringToDouble((string)xValues[j + offset, 1]);
                                     }
                                     else
                                     {
-                                        X = Convert.ToDouble(Arg8[j + offset, 1], CultureInfo.InvariantCulture.NumberFormat);
+                                        X = Convert.ToDouble(xValues[j + offset, 1], CultureInfo.InvariantCulture.NumberFormat);
                                     }
-                                    if (Arg9[j + offset, 1].GetType() == typeof(String))
+                                    if (yValues[j + offset, 1].GetType() == typeof(String))
                                     {
-                                        Y = Functions.StringToDouble((string)Arg9[j + offset, 1]);
+                                        Y = Functions.StringToDouble((string)yValues[j + offset, 1]);
                                     }
                                     else
                                     {
-                                        Y = Convert.ToDouble(Arg9[j + offset, 1], CultureInfo.InvariantCulture.NumberFormat);
+                                        Y = Convert.ToDouble(yValues[j + offset, 1], CultureInfo.InvariantCulture.NumberFormat);
                                     }
                                     // Zero is treated as a blank coordinate, and values at or
                                     // below -2,000,000 are rejected.
@@ -283,7 +283,7 @@ namespace ZenreVik
                                         }
                                         else
                                         {
-                                            if (TravelStart.lastRecordIsEnd && (Arg8.GetLength(0) == j + offset || j + offset == endOfSelection))
+                                            if (TravelStart.lastRecordIsEnd && (xValues.GetLength(0) == j + offset || j + offset == endOfSelection))
                                             {
                                                 RouteCollection.Add("end", (j + offset) + ";" + Y.ToString().Replace(",", ".") + "," + X.ToString().Replace(",", "."));
                                             }
