@@ -42,15 +42,15 @@ namespace ZenreVik {
                 string worldMbtiles = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), @"Maps\World_Background.mbtiles");
 
                 string worldDB = Path.GetFileNameWithoutExtension(worldMbtiles);
-                SharpMap.Layers.TileLayer global2 = null;
+                SharpMap.Layers.TileLayer worldBackground = null;
                 if (File.Exists(worldMbtiles)) {
                     try {
                         BruTile.ITileSchema gm = new BruTile.Predefined.GlobalMercator("png", 8);
-                        // If the tile file can't be opened, global2 stays null. The map then runs
+                        // If the tile file can't be opened, worldBackground stays null. The map then runs
                         // without the world background, and the branches below skip adding it.
-                        global2 = new SharpMap.Layers.TileLayer(new BruTile.MbTilesTileSource(worldMbtiles, gm, BruTile.MbTilesType.None), "BaseMap");
-                        global2.TargetSRID = 900913;
-                        global2.SRID = 4326;
+                        worldBackground = new SharpMap.Layers.TileLayer(new BruTile.MbTilesTileSource(worldMbtiles, gm, BruTile.MbTilesType.None), "BaseMap");
+                        worldBackground.TargetSRID = 900913;
+                        worldBackground.SRID = 4326;
                     } catch (Exception ex1) {
                         tracer.Warn("WorldMap", ex1.Message);
                         if (ex1.InnerException != null) {
@@ -148,10 +148,10 @@ namespace ZenreVik {
                         btnTerrain_NS.Label = "Terrain";
                         this.btnBaseMap.Items.Add(btnTerrain_NS);
 
-                        RibbonDropDownItem btnTrainNL = this.Factory.CreateRibbonDropDownItem();
-                        btnTrainNL.Image = global::ZenreVik.Properties.Resources.HERE_Terrain_No_Label;
-                        btnTrainNL.Label = "Terrain (no labels)";
-                        this.btnBaseMap.Items.Add(btnTrainNL);
+                        RibbonDropDownItem btnTerrainNL = this.Factory.CreateRibbonDropDownItem();
+                        btnTerrainNL.Image = global::ZenreVik.Properties.Resources.HERE_Terrain_No_Label;
+                        btnTerrainNL.Label = "Terrain (no labels)";
+                        this.btnBaseMap.Items.Add(btnTerrainNL);
 
                         RibbonDropDownItem btnOSM = this.Factory.CreateRibbonDropDownItem();
                         btnOSM.Image = global::ZenreVik.Properties.Resources.OSM;
@@ -241,8 +241,8 @@ namespace ZenreVik {
                     map.SRID = 3857;
 
                     mapForm.mapProjection = mapForm.epsg900913;
-                    if (global2 != null)
-                        map.BackgroundLayer.Add(global2);
+                    if (worldBackground != null)
+                        map.BackgroundLayer.Add(worldBackground);
 
                     // Raised only around the handler call below and cleared right after it, so it
                     // is true only while that call runs.
@@ -332,20 +332,20 @@ namespace ZenreVik {
 
                     btnBaseMap.Image = global::ZenreVik.Properties.Resources.OSM;
 
-                    SharpMap.Layers.TileAsyncLayer global1 = new SharpMap.Layers.TileAsyncLayer( new BruTile.Web.OsmTileSource(null, null, null), "OpenStreetMap (OSM)");
+                    SharpMap.Layers.TileAsyncLayer osmBackground = new SharpMap.Layers.TileAsyncLayer( new BruTile.Web.OsmTileSource(null, null, null), "OpenStreetMap (OSM)");
                     // Caps parallel tile downloads for this layer at two.
-                    global1.ThreadCount = 2;
-                    global1.SRID = 900913;
+                    osmBackground.ThreadCount = 2;
+                    osmBackground.SRID = 900913;
                     map.SRID = 900913;
                     mapForm.mapProjection = mapForm.epsg900913;
-                    if (global2 != null)
-                        map.BackgroundLayer.Add(global2);
+                    if (worldBackground != null)
+                        map.BackgroundLayer.Add(worldBackground);
 
 
-                    map.BackgroundLayer.Add(global1);
+                    map.BackgroundLayer.Add(osmBackground);
 
                     // Starts the map at the tile source's full extent.
-                    map.ZoomToBox(global1.Envelope);
+                    map.ZoomToBox(osmBackground.Envelope);
 
                     if (disclaimer != null) {
                         disclaimer.Enabled = true;
