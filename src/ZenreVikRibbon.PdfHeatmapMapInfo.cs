@@ -30,28 +30,28 @@ namespace ZenreVik
                     {
                         // The resolution factor comes from the clicked button: Normal gives 1, and
                         // the 2x, 4x and 8x variants give 2, 4 and 8.
-                        int magic = 1;
+                        int factor = 1;
                         if (sender == btnPDF_Layered_2x || sender == btnPDF_Regular_2x)
                         {
-                            magic = 2;
+                            factor = 2;
                         }
                         else if (sender == btnPDF_Layered_4x || sender == btnPDF_Regular_4x)
                         {
-                            magic = 4;
+                            factor = 4;
                         }
                         else if (sender == btnPDF_Layered_8x || sender == btnPDF_Regular_8x)
                         {
-                            magic = 8;
+                            factor = 8;
                         }
                         // Only the Layered buttons pass true. The Regular buttons pass false with
                         // the same factor.
                         if (new object[] { btnPDF_Layered_Normal, btnPDF_Layered_2x, btnPDF_Layered_4x, btnPDF_Layered_8x }.Any(x => x == sender))
                         {
-                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, true, magic);
+                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, true, factor);
                         }
                         else
                         {
-                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, false, magic);
+                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, false, factor);
                         }
                         // The file is opened only if the export actually created it.
                         if (System.IO.File.Exists(dialog.FileName))
