@@ -229,7 +229,7 @@ namespace ZenreVik
                     // Rendering and saving run on a separate thread so the ribbon is not blocked
                     // while a large bitmap is drawn. IsBackground keeps this thread from holding
                     // the process open when Excel exits.
-                    Thread t41 = new Thread(() =>
+                    Thread exportThread = new Thread(() =>
                     {
                         Thread.CurrentThread.IsBackground = true;
                         Bitmap bitmap = MapFunctions.getLargeMap(mapForm.getMapBox(), exportFactor);
@@ -270,7 +270,7 @@ namespace ZenreVik
                             }
                         }
                     });
-                    t41.Start();
+                    exportThread.Start();
                 }
 
             }
