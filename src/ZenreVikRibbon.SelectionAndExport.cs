@@ -131,7 +131,7 @@ namespace ZenreVik
                                     VectorStyle s = l.Style;
                                     // XOR with 0xffffff inverts the RGB channels and leaves alpha
                                     // alone. For example, opaque red 0xFFFF0000 becomes cyan
-                                    // 0xFFFF00FF... rather 0xFF00FFFF. The cast requires the
+                                    // 0xFF00FFFF. The cast requires the
                                     // source layer's Fill and PointColor to be SolidBrush.
                                     lyr.Style.Fill = new SolidBrush(Color.FromArgb(((SolidBrush)s.Fill).Color.ToArgb() ^ 0xffffff));
                                     lyr.Style.PointColor = new SolidBrush(Color.FromArgb(((SolidBrush)s.PointColor).Color.ToArgb() ^ 0xffffff));
