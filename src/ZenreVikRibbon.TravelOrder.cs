@@ -57,7 +57,6 @@ namespace ZenreVik
             string timeZone = (currentTimeZone < TimeSpan.Zero ? "-" : "%2B") + currentTimeZone.ToString("hh\\:mm");
             ServicePointManager.DefaultConnectionLimit = maxConnections;
             List<Task<JObject>> fastRoute = new List<Task<JObject>>();
-            List<Microsoft.Office.Interop.Excel.Range> cells1 = new List<Microsoft.Office.Interop.Excel.Range>();
             Microsoft.Office.Interop.Excel.Range XYData = TravelStart.addLayerResults.selectionRng;
             dynamic xValues = null;
             dynamic yValues = null;
