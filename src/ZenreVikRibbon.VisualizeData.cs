@@ -196,13 +196,12 @@ namespace ZenreVik
             _excelApplication.Application.WindowState = XlWindowState.xlNormal;
         }
 
-        private void VisualizeExcel(AddLayerResults addLayerResults, ExcelLayer eLayer, VisualizeDataOptions VDO)
+        private void VisualizeExcel(AddLayerResults addLayerResults, ExcelLayer eLayer, VisualizeDataOptions visualizeDataOptions)
         {
 
             Map map = mapForm.getMapBox().Map;
 
-            FeatureProvider f = new FeatureProvider(VDO.fdt);
-            eLayer.DataSource = f;
+            eLayer.DataSource = new FeatureProvider(visualizeDataOptions.fdt);
             // By default the layer stays in the map SRID, with no transformation.
             eLayer.SRID = map.SRID;
             eLayer.TargetSRID = map.SRID;
