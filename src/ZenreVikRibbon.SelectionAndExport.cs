@@ -123,8 +123,7 @@ namespace ZenreVik
                                 if (dt.Rows.Count > 0)
                                 {
                                     lyr = new ExcelLayer("Selection");
-                                    FeatureProvider di = new FeatureProvider(dt);
-                                    lyr.DataSource = di;
+                                    lyr.DataSource = new FeatureProvider(dt);
                                     lyr.ExcelWindow = l.ExcelWindow;
                                     lyr.ExcelWorkBook = l.ExcelWorkBook;
                                     //Alter Color Selection here
