@@ -30,28 +30,28 @@ namespace ZenreVik
                     {
                         // The resolution factor comes from the clicked button: Normal gives 1, and
                         // the 2x, 4x and 8x variants give 2, 4 and 8.
-                        int magic = 1;
+                        int factor = 1;
                         if (sender == btnPDF_Layered_2x || sender == btnPDF_Regular_2x)
                         {
-                            magic = 2;
+                            factor = 2;
                         }
                         else if (sender == btnPDF_Layered_4x || sender == btnPDF_Regular_4x)
                         {
-                            magic = 4;
+                            factor = 4;
                         }
                         else if (sender == btnPDF_Layered_8x || sender == btnPDF_Regular_8x)
                         {
-                            magic = 8;
+                            factor = 8;
                         }
                         // Only the Layered buttons pass true. The Regular buttons pass false with
                         // the same factor.
                         if (new object[] { btnPDF_Layered_Normal, btnPDF_Layered_2x, btnPDF_Layered_4x, btnPDF_Layered_8x }.Any(x => x == sender))
                         {
-                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, true, magic);
+                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, true, factor);
                         }
                         else
                         {
-                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, false, magic);
+                            Helpers.PDFPrinter.GeneratePDF(mapForm.getMapBox(), dialog.FileName, PdfSharp.PageSize.A4, false, factor);
                         }
                         // The file is opened only if the export actually created it.
                         if (System.IO.File.Exists(dialog.FileName))
@@ -162,8 +162,7 @@ namespace ZenreVik
                     FeatureProvider provider = new FeatureProvider(new FeatureDataTable { Columns = { { "name", typeof(string) } } });
                     cluster.DataSource = provider;
 
-                    int idx = 0;
-                    mapForm.getMapBox().Map.Layers.Insert(idx, cluster);
+                    mapForm.getMapBox().Map.Layers.Insert(0, cluster);
 
                 }
 
@@ -245,12 +244,12 @@ namespace ZenreVik
                                 if (!(layer.LayerName.Equals("Search Results", StringComparison.CurrentCultureIgnoreCase) || layer.LayerName.Equals("Selection", StringComparison.CurrentCultureIgnoreCase)))
                                 {
                                     FeatureProvider col = (FeatureProvider)layer.DataSource;
-                                    if ((col.Features != null) && (((FeatureDataTable)col.Features).Rows.Count > 0))
+                                    if ((col.Features != null) && (col.Features.Rows.Count > 0))
                                     {
                                         _Worksheet ws = (_Worksheet)layer.ExcelWorkSheet;
                                         ws.Activate();
 
-                                        foreach (FeatureDataRow row in ((FeatureDataTable)col.Features).Rows)
+                                        foreach (FeatureDataRow row in col.Features.Rows)
                                         {
                                             if (row != null)
                                             {
@@ -260,7 +259,7 @@ namespace ZenreVik
                                                 // feature. Value2 of the whole row is a 1-based
                                                 // two-dimensional array, so vall[1, 1] to vall[1, 9]
                                                 // are the first nine cells.
-                                                dynamic vall = ((Range)ws.Rows[Convert.ToInt32((int)row["Range"]), Type.Missing].EntireRow).Value2;
+                                                dynamic vall = ((Range)ws.Rows[(int)row["Range"], Type.Missing].EntireRow).Value2;
 
                                                 // Decimal commas become points so that culture
                                                 // settings cannot produce a number that collides

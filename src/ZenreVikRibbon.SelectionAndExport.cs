@@ -123,15 +123,14 @@ namespace ZenreVik
                                 if (dt.Rows.Count > 0)
                                 {
                                     lyr = new ExcelLayer("Selection");
-                                    FeatureProvider di = new FeatureProvider(dt);
-                                    lyr.DataSource = di;
+                                    lyr.DataSource = new FeatureProvider(dt);
                                     lyr.ExcelWindow = l.ExcelWindow;
                                     lyr.ExcelWorkBook = l.ExcelWorkBook;
                                     //Alter Color Selection here
                                     VectorStyle s = l.Style;
                                     // XOR with 0xffffff inverts the RGB channels and leaves alpha
                                     // alone. For example, opaque red 0xFFFF0000 becomes cyan
-                                    // 0xFFFF00FF... rather 0xFF00FFFF. The cast requires the
+                                    // 0xFF00FFFF. The cast requires the
                                     // source layer's Fill and PointColor to be SolidBrush.
                                     lyr.Style.Fill = new SolidBrush(Color.FromArgb(((SolidBrush)s.Fill).Color.ToArgb() ^ 0xffffff));
                                     lyr.Style.PointColor = new SolidBrush(Color.FromArgb(((SolidBrush)s.PointColor).Color.ToArgb() ^ 0xffffff));
@@ -140,7 +139,7 @@ namespace ZenreVik
                                     {
                                         // The transformation is rebuilt from the source layer's
                                         // coordinate system to the current map projection.
-                                        lyr.CoordinateTransformation = (ICoordinateTransformation)mapForm.TranformCoordinates(l.CoordinateTransformation.Source, mapProjection());
+                                        lyr.CoordinateTransformation = mapForm.TranformCoordinates(l.CoordinateTransformation.Source, mapProjection());
                                     }
                                     mapForm.getMapBox().Map.Layers.Add(lyr);
                                     mapForm.getMapBox().Map.ZoomToBox(lyr.Envelope);
@@ -229,7 +228,7 @@ namespace ZenreVik
                     // Rendering and saving run on a separate thread so the ribbon is not blocked
                     // while a large bitmap is drawn. IsBackground keeps this thread from holding
                     // the process open when Excel exits.
-                    Thread t41 = new Thread(() =>
+                    Thread exportThread = new Thread(() =>
                     {
                         Thread.CurrentThread.IsBackground = true;
                         Bitmap bitmap = MapFunctions.getLargeMap(mapForm.getMapBox(), exportFactor);
@@ -270,7 +269,7 @@ namespace ZenreVik
                             }
                         }
                     });
-                    t41.Start();
+                    exportThread.Start();
                 }
 
             }
@@ -331,7 +330,7 @@ namespace ZenreVik
                                 {
                                     ShapeFile sf = new ShapeFile(file, true, true);
                                     VectorLayer v = new VectorLayer(layerName, sf);
-                                    v.CoordinateTransformation = (ICoordinateTransformation)mapForm.TranformCoordinates(sf.CoordinateSystem, this.mapProjection());
+                                    v.CoordinateTransformation = mapForm.TranformCoordinates(sf.CoordinateSystem, this.mapProjection());
                                     // Alpha 140 of 255 keeps underlying layers visible through the
                                     // fill.
                                     v.Style.Fill = new SolidBrush(Color.FromArgb(140,Color.Black));
@@ -387,7 +386,7 @@ namespace ZenreVik
                                     // transform is built.
                                     gpx.CoordinateSystem = mapForm.epsg4326;
                                     VectorLayer v = new VectorLayer(layerName, gpx);
-                                    v.CoordinateTransformation = (ICoordinateTransformation)mapForm.TranformCoordinates(gpx.CoordinateSystem, this.mapProjection());
+                                    v.CoordinateTransformation = mapForm.TranformCoordinates(gpx.CoordinateSystem, this.mapProjection());
                                     mapForm.getMapBox().Map.Layers.Insert(0, v);
                                 }
                                 catch
