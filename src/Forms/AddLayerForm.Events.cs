@@ -44,7 +44,7 @@ namespace ZenreVik.Forms
                 ReleaseCapture();
                 // The value 2 is the Win32 hit-test code for the caption bar, so Windows starts a
                 // normal window move.
-                SendMessage(this.Handle, WM_NCLBUTTONDOWN, 2, 0);
+                SendMessage(this.Handle, WM_NCLBUTTONDOWN, HT_CAPTION, 0);
             }
         }
 
@@ -396,7 +396,7 @@ namespace ZenreVik.Forms
                                 if (addLayerResult.selectionRng.Cells.Count > 1 || addLayerResult.selectionRng.Rows.Count > 1)
                                 {
                                     lbtnSelectRange.Text = addLayerResult.selectionRng.get_Address(false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing);
-                                    startFunctions = true; ;
+                                    startFunctions = true;
                                     getColumnnames(true);
                                 }
                             }
