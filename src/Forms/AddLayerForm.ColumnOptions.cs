@@ -27,7 +27,7 @@ namespace ZenreVik.Forms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void cbColumnHeader_CheckedChanged(object sender, EventArgs e)
         {
             GlobalVar.ContainsHeaders = cbColumnHeader.Checked;
             getColumnnames(false);

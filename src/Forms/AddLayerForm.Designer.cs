@@ -293,7 +293,7 @@ namespace ZenreVik.Forms
             tbThematicLayerExisting.CheckedChanged += tbThematicLayerExisting_CheckedChanged;
             tbThematicLayerNew.CheckedChanged += tbThematicLayerExisting_CheckedChanged;
             tbThematicLayerHeatmap.CheckedChanged += tbThematicLayerExisting_CheckedChanged;
-            cbColumnHeader.CheckedChanged += checkBox1_CheckedChanged;
+            cbColumnHeader.CheckedChanged += cbColumnHeader_CheckedChanged;
             cbColumnHeaderGeo.CheckedChanged += cbColumHeaderGeo_CheckedChanged;
             cbCoordsAdd.CheckedChanged += cbCoordsAdd_CheckedChanged;
             cbAddressAdd.CheckedChanged += cbAddressAdd_CheckedChanged;

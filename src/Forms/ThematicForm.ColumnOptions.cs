@@ -17,7 +17,7 @@ namespace ZenreVik.Forms {
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void checkBox1_CheckedChanged(object sender, System.EventArgs e) {
+        private void cbColumnHeader_CheckedChanged(object sender, System.EventArgs e) {
             // Set first so the global flag matches the checkbox before the names are rebuilt.
             GlobalVar.ContainsHeaders = cbColumnHeader.Checked;
             getColumnnames();

@@ -67,7 +67,7 @@ namespace ZenreVik.Forms
             btnNext.Click += btnNext_Click;
             btnBack.Click += btnBack_Click;
             lbtnSelectRange.LinkClicked += lbtnSelectRange_LinkClicked;
-            cbColumnHeader.CheckedChanged += checkBox1_CheckedChanged;
+            cbColumnHeader.CheckedChanged += cbColumnHeader_CheckedChanged;
             cbThematicType.SelectedIndexChanged += cbThematicType_SelectedIndexChanged;
             cbColumnHeaderGeo.CheckedChanged += cbColumHeaderGeo_CheckedChanged;
             cbCoordsAdd.CheckedChanged += cbCoordsAdd_CheckedChanged;
