@@ -43,7 +43,7 @@ namespace ZenreVik.Forms
                         GeometryFactory gf = new GeometryFactory();
 
                         ILinearRing linearring = gf.CreateLinearRing(coords);
-                        IPolygon berlinpolygon = gf.CreatePolygon(linearring, null);
+                        IPolygon rdOutline = gf.CreatePolygon(linearring, null);
 
                         dynamic firstvalue = ((Microsoft.Office.Interop.Excel.Range)((ComboboxItem)cbColumnX.SelectedItem).Value).Value2;
                         dynamic secondvalue = ((Microsoft.Office.Interop.Excel.Range)((ComboboxItem)cbColumnY.SelectedItem).Value).Value2;
@@ -55,7 +55,7 @@ namespace ZenreVik.Forms
                             // of later rows.
                             try
                             {
-                                #region check wether the first two columns are coordinates in a german cs
+                                #region check whether the first two columns are RD coordinates
                                 if (firstvalue[i, 1] != null && secondvalue[i, 1] != null)
                                 {
                                     double firstnumber = 0;
@@ -83,7 +83,7 @@ namespace ZenreVik.Forms
                                         // Contains excludes the boundary, so a point exactly on an
                                         // edge does not match. For example, (150000, 400000) lies
                                         // inside.
-                                        if (secondnumber > 0 && berlinpolygon.Contains(gf.CreatePoint(new Coordinate(firstnumber, secondnumber))))
+                                        if (secondnumber > 0 && rdOutline.Contains(gf.CreatePoint(new Coordinate(firstnumber, secondnumber))))
                                         {
                                             // The first matching row decides; the remaining rows
                                             // are not checked.
@@ -92,7 +92,7 @@ namespace ZenreVik.Forms
                                         }
                                     }
                                 }
-                                #endregion check wether the first two columns are coordinates in a german cs
+                                #endregion check whether the first two columns are RD coordinates
                             }
                             catch
                             {
