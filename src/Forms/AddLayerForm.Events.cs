@@ -130,8 +130,8 @@ namespace ZenreVik.Forms
                         }
 
                         var ext = Path.GetExtension(file).ToLower();
-                        var js = Path.GetFileNameWithoutExtension(file);
-                        lbtnShapeFile.Text += js + ext;
+                        var fileName = Path.GetFileNameWithoutExtension(file);
+                        lbtnShapeFile.Text += fileName + ext;
 
                         // The layer name can only be edited for a single file, and it is cut to
                         // 100 characters; a 130-character file name keeps its first 100.
