@@ -16,7 +16,7 @@ namespace ZenreVik.Forms
     private void getCountryColumnnames()
     {
       this.cbCountry.Items.Clear();
-      this.cbCountry.Items.Add((object) new ComboboxItem("", (object) null));
+      this.cbCountry.Items.Add(new ComboboxItem("", null));
       if (this.rbMultipleCountry.Checked)
       {
         int num = 0;
@@ -32,8 +32,8 @@ namespace ZenreVik.Forms
               if (row.Cells[column].Value2 != null)
               {
                 ++num;
-                Range columnRange = (Range) this.addLayerResult.selectionRng.Columns[column];
-                Range entireColumn = (Range) row.Cells[column].EntireColumn;
+                Range columnRange = this.addLayerResult.selectionRng.Columns[column];
+                Range entireColumn = row.Cells[column].EntireColumn;
                 string columnName;
                 if (this.cbColumnHeader.Checked)
                 {
@@ -63,14 +63,14 @@ namespace ZenreVik.Forms
                   columnName = entireColumn.Cells[1].Address;
                   columnName = columnName.Split('$')[1];
                 }
-                this.cbCountry.Items.Add((object) new ComboboxItem(columnName, (object) columnRange.Column));
+                this.cbCountry.Items.Add(new ComboboxItem(columnName, columnRange.Column));
                 try
                 {
-                  if (this.cbColumnHeader.Checked && columnName != null && ((IEnumerable<string>) new string[2]
+                  if (this.cbColumnHeader.Checked && columnName != null && new string[2]
                   {
                     "country",
                     "land"
-                  }).Any<string>((Func<string, bool>) (x => x.Equals(columnName, StringComparison.CurrentCultureIgnoreCase))))
+                  }.Any(x => x.Equals(columnName, StringComparison.CurrentCultureIgnoreCase)))
                     this.cbCountry.SelectedIndex = num;
                 }
                 catch
@@ -96,7 +96,7 @@ namespace ZenreVik.Forms
         foreach (DataRowView dataRowView in defaultView)
         {
           ++index;
-          this.cbCountry.Items.Add((object) new ComboboxItem(dataRowView["LISTNAME_EN"].ToString(), (object) dataRowView["ISO3"].ToString()));
+          this.cbCountry.Items.Add(new ComboboxItem(dataRowView["LISTNAME_EN"].ToString(), dataRowView["ISO3"].ToString()));
           if (dataRowView["ISO3"].ToString().ToLower() == "nld" && int32 >= 10 && int32 <= 10)
             this.cbCountry.SelectedIndex = index;
           else if (dataRowView["LISTNAME_EN"].ToString().Equals(RegistrationCheck.geocodeCountryName))
