@@ -19,7 +19,7 @@ namespace ZenreVik.Forms
       this.cbCountry.Items.Add(new ComboboxItem("", null));
       if (this.rbMultipleCountry.Checked)
       {
-        int num = 0;
+        int itemIndex = 0;
         int usedColumns = this._xlApp.ActiveSheet.UsedRange.Column + this._xlApp.ActiveSheet.UsedRange.Columns.Count - 1;
         foreach (Range row in this.addLayerResult.selectionRng.Rows)
         {
@@ -31,7 +31,7 @@ namespace ZenreVik.Forms
             {
               if (row.Cells[column].Value2 != null)
               {
-                ++num;
+                ++itemIndex;
                 Range columnRange = this.addLayerResult.selectionRng.Columns[column];
                 Range entireColumn = row.Cells[column].EntireColumn;
                 string columnName;
@@ -71,7 +71,7 @@ namespace ZenreVik.Forms
                     "country",
                     "land"
                   }.Any(x => x.Equals(columnName, StringComparison.CurrentCultureIgnoreCase)))
-                    this.cbCountry.SelectedIndex = num;
+                    this.cbCountry.SelectedIndex = itemIndex;
                 }
                 catch
                 {
