@@ -623,9 +623,9 @@ namespace ZenreVik.Forms
                 }
                 // Type 8 makes the Excel input box return a Range. Cancel returns a non-Range
                 // value, which is handled by the branch below.
-                object obj = _xlApp.InputBox("Select Range", Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, 8);
+                object inputResult = _xlApp.InputBox("Select Range", Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, 8);
 
-                if (!(obj is Excel.Range))
+                if (!(inputResult is Excel.Range))
                 {
                     selectionRng = null;
                     lbtnSelectRange.Text = "None";
@@ -635,9 +635,9 @@ namespace ZenreVik.Forms
                         _TravelForm.Top = tftop;
                     }
                 }
-                else if (obj is Excel.Range)
+                else if (inputResult is Excel.Range)
                 {
-                    selectionRng = (Excel.Range)obj;
+                    selectionRng = (Excel.Range)inputResult;
 
                     Top = top;
                     if (_TravelForm != null)
