@@ -300,7 +300,7 @@ namespace ZenreVik.Forms
                                 // Field names come from the table of the feature with id 0. If
                                 // that read fails, the exception is caught and ignored, and only
                                 // the blank entry remains.
-                                FeatureDataRow dr = (FeatureDataRow)_Shapefile.GetFeatureByOid(0);
+                                FeatureDataRow dr = _Shapefile.GetFeatureByOid(0);
                                 for (int ii = 0; ii < dr.Table.Columns.Count; ii++)
                                 {
                                     cbThematicColumn.Items.Add(dr.Table.Columns[ii].ColumnName);
@@ -322,7 +322,7 @@ namespace ZenreVik.Forms
                             // data source is read, so the file is neither opened nor closed here.
                             ShapeFile _Shapefile = (ShapeFile)((VectorLayer)_parentForm.mapForm.getMapBox().Map.Layers[cbShapeTable.Text]).DataSource;
 
-                            FeatureDataRow dr = (FeatureDataRow)_Shapefile.GetFeatureByOid(0);
+                            FeatureDataRow dr = _Shapefile.GetFeatureByOid(0);
                             for (int ii = 0; ii < dr.Table.Columns.Count; ii++)
                             {
                                 cbThematicColumn.Items.Add(dr.Table.Columns[ii].ColumnName);

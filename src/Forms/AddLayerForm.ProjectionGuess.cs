@@ -121,7 +121,7 @@ namespace ZenreVik.Forms
                                             }
                                             else
                                             {
-                                                newX = Convert.ToDouble(X[j, 1], (IFormatProvider)CultureInfo.InvariantCulture.NumberFormat);
+                                                newX = Convert.ToDouble(X[j, 1], CultureInfo.InvariantCulture.NumberFormat);
                                             }
 
                                             // Y is read only when X is positive. Non-positive
@@ -134,7 +134,7 @@ namespace ZenreVik.Forms
                                                 }
                                                 else
                                                 {
-                                                    newY = Convert.ToDouble(Y[j, 1], (IFormatProvider)CultureInfo.InvariantCulture.NumberFormat);
+                                                    newY = Convert.ToDouble(Y[j, 1], CultureInfo.InvariantCulture.NumberFormat);
                                                 }
 
                                                 // Contains is false for points on the outline
