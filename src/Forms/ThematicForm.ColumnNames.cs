@@ -73,11 +73,6 @@ namespace ZenreVik.Forms
                 
                 foreach (Excel.Range row in area.Rows)
                 {
-                    var count = row.Cells.Count;
-
-                    if (count > _xlApp.ActiveSheet.UsedRange.Columns.Count) 
-                        count = _xlApp.ActiveSheet.UsedRange.Columns.Count + 1;
-
                     // If a cell in this loop throws, the catch below skips only that column and
                     // carries on with the next.
                     for (int i = 1; i <= row.Cells.Count && row.Column + i - 1 <= last; i++)
