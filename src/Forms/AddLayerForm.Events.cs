@@ -44,7 +44,7 @@ namespace ZenreVik.Forms
                 ReleaseCapture();
                 // The value 2 is the Win32 hit-test code for the caption bar, so Windows starts a
                 // normal window move.
-                SendMessage(this.Handle, WM_NCLBUTTONDOWN, 2, 0);
+                SendMessage(this.Handle, WM_NCLBUTTONDOWN, HT_CAPTION, 0);
             }
         }
 
@@ -130,8 +130,8 @@ namespace ZenreVik.Forms
                         }
 
                         var ext = Path.GetExtension(file).ToLower();
-                        var js = Path.GetFileNameWithoutExtension(file);
-                        lbtnShapeFile.Text += js + ext;
+                        var fileName = Path.GetFileNameWithoutExtension(file);
+                        lbtnShapeFile.Text += fileName + ext;
 
                         // The layer name can only be edited for a single file, and it is cut to
                         // 100 characters; a 130-character file name keeps its first 100.
@@ -396,7 +396,7 @@ namespace ZenreVik.Forms
                                 if (addLayerResult.selectionRng.Cells.Count > 1 || addLayerResult.selectionRng.Rows.Count > 1)
                                 {
                                     lbtnSelectRange.Text = addLayerResult.selectionRng.get_Address(false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing);
-                                    startFunctions = true; ;
+                                    startFunctions = true;
                                     getColumnnames(true);
                                 }
                             }
