@@ -54,15 +54,14 @@ namespace ZenreVik.Helpers
                 #region Activate Error-Tracer
                 try
                 {
-                    string pathString = sPathName;
                     // 1048576 bytes is 1 MiB. Past that the whole log is deleted and restarted
                     // rather than rotated, so earlier entries are lost.
-                    if (File.Exists(pathString) && new FileInfo(pathString).Length > 1048576)
+                    if (File.Exists(sPathName) && new FileInfo(sPathName).Length > 1048576)
                     {
-                        File.Delete(pathString);
+                        File.Delete(sPathName);
                     }
                     // Append mode adds to an existing file and creates it when absent.
-                    using (StreamWriter sw = new StreamWriter(pathString, true))
+                    using (StreamWriter sw = new StreamWriter(sPathName, true))
                     {
                         // Short date and long time use the current culture, so the stamp layout
                         // differs between machines.
@@ -111,12 +110,11 @@ namespace ZenreVik.Helpers
                 #region Activate Error-Tracer
                 try
                 {
-                    string pathString = sPathName;
-                    if (File.Exists(pathString) && new FileInfo(pathString).Length > 1048576)
+                    if (File.Exists(sPathName) && new FileInfo(sPathName).Length > 1048576)
                     {
-                        File.Delete(pathString);
+                        File.Delete(sPathName);
                     }
-                    using (StreamWriter sw = new StreamWriter(pathString, true))
+                    using (StreamWriter sw = new StreamWriter(sPathName, true))
                     {
                         string stamp = DateTime.Now.ToShortDateString().ToString()
                                                     + " " + DateTime.Now.ToLongTimeString().ToString() +
