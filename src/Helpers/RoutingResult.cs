@@ -65,8 +65,8 @@ namespace ZenreVik.Helpers
                             RRObjecten = RRObjecten ?? new List<RoutingResultobject>();
                             foreach (var isoline in Result.response.isoline)
                             {
-                                RoutingResultobject TimeZone = new RoutingResultobject();
-                                TimeZone.Range = isoline.range;
+                                RoutingResultobject zone = new RoutingResultobject();
+                                zone.Range = isoline.range;
                                 foreach (var component in isoline.component)
                                 {
                                     Polygon AddPoly = new Polygon();
@@ -81,7 +81,7 @@ namespace ZenreVik.Helpers
                                         // decimal mark whatever the Windows culture is.
                                         AddPoly.Coordinates.Add(new Coordinate(Convert.ToDouble(Split[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat), Convert.ToDouble(Split[0], System.Globalization.CultureInfo.InvariantCulture.NumberFormat)));
                                     }
-                                    TimeZone.Polygons.Add(AddPoly);
+                                    zone.Polygons.Add(AddPoly);
 
                                 }
                                 // Connection shapes are optional. They go into the same Polygons
@@ -98,10 +98,10 @@ namespace ZenreVik.Helpers
 
                                             AddPoly.Coordinates.Add(new Coordinate(Convert.ToDouble(Split[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat), Convert.ToDouble(Split[0], System.Globalization.CultureInfo.InvariantCulture.NumberFormat)));
                                         }
-                                        TimeZone.Polygons.Add(AddPoly);
+                                        zone.Polygons.Add(AddPoly);
                                     }
                                 }
-                                RRObjecten.Add(TimeZone);
+                                RRObjecten.Add(zone);
                             }
                         }
                     }
@@ -110,12 +110,12 @@ namespace ZenreVik.Helpers
                         RRObjecten = RRObjecten ?? new List<RoutingResultobject>();
                         foreach (var isoline in Result.isolines)
                         {
-                            RoutingResultobject TimeZone = new RoutingResultobject();
+                            RoutingResultobject zone = new RoutingResultobject();
                             // If the range is missing or not numeric, Range stays 0 and the zone
                             // is still added.
                             try
                             {
-                                TimeZone.Range = Convert.ToInt32(isoline.range.value);
+                                zone.Range = Convert.ToInt32(isoline.range.value);
                             }
                             catch
                             {
@@ -131,10 +131,10 @@ namespace ZenreVik.Helpers
                                 {
                                     AddPoly.Coordinates.Add(new Coordinate(point.Lng, point.Lat));
                                 }
-                                TimeZone.Polygons.Add(AddPoly);
+                                zone.Polygons.Add(AddPoly);
 
                             }
-                            RRObjecten.Add(TimeZone);
+                            RRObjecten.Add(zone);
                         }
                     }
                 }
