@@ -57,9 +57,9 @@ namespace ZenreVik.Helpers
             OleSaveToStream((IPersistStream)obj, pStream);
             pStream.Seek(0, 0, IntPtr.Zero);
 
-            System.Runtime.InteropServices.ComTypes.STATSTG tat;
-            pStream.Stat(out tat, 0);
-            byte[] managedBytes = new byte[tat.cbSize];
+            System.Runtime.InteropServices.ComTypes.STATSTG streamStat;
+            pStream.Stat(out streamStat, 0);
+            byte[] managedBytes = new byte[streamStat.cbSize];
             IntPtr intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(int)));
             pStream.Read(managedBytes, managedBytes.Length, intPtr);
             var bytesRead = Marshal.ReadInt32(intPtr);
