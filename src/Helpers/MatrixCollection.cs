@@ -21,23 +21,23 @@ namespace ZenreVik.Helpers
                             {
                                 foreach (dynamic Item in Response.Value)
                                 {
-                                    MatrixResult R = new MatrixResult();
+                                    MatrixResult matrixResult = new MatrixResult();
                                     // Each field has its own try so that a missing or
                                     // unconvertible value sets only that field. An index of -1
                                     // marks it as unknown.
-                                    try{ R.StartIndex = Item.StartIndex; } catch { R.StartIndex = -1; }
-                                    try { R.DestinationIndex = Item.DestinationIndex; } catch { R.DestinationIndex = -1; }
+                                    try{ matrixResult.StartIndex = Item.StartIndex; } catch { matrixResult.StartIndex = -1; }
+                                    try { matrixResult.DestinationIndex = Item.DestinationIndex; } catch { matrixResult.DestinationIndex = -1; }
                                     if (Item.Route != null)
                                     {
                                         if (Item.Route.Summary != null)
                                         {
-                                            try { R.Distance = Item.Route.Summary.Distance; } catch { R.Distance = 0; }
-                                            try { R.BaseTime = Item.Route.Summary.BaseTime; } catch { R.BaseTime = 0; }
+                                            try { matrixResult.Distance = Item.Route.Summary.Distance; } catch { matrixResult.Distance = 0; }
+                                            try { matrixResult.BaseTime = Item.Route.Summary.BaseTime; } catch { matrixResult.BaseTime = 0; }
 
                                         }
                                     }
                                     // Added even without a route or summary.
-                                    Add(R);
+                                    Add(matrixResult);
                                 }
                             }
                         }
