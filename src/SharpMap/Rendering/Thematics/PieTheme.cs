@@ -114,25 +114,25 @@ namespace SharpMap.Rendering.Thematics
                 IStyle returnedStyle = style.Value;
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     // For thresholds 0 at 8 pt and 100 at 16 pt, a sum of 25 gives 8 + 25/100 × 8
                     // = 10 pt.
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    pointSizediff = pointSizediff + a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    pointSize = pointSize + addedPointSize;
                 }
                 // The chart goes onto the style instance stored in _styleMap, not a copy, so every
                 // feature in the band shares it.
                 if (returnedStyle != null)
                 {
                     // Lookup the style based on the attribute value
-                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSizediff);                  
+                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSize);                  
                     return returnedStyle;
 
                 }
@@ -251,20 +251,20 @@ namespace SharpMap.Rendering.Thematics
                 IStyle returnedStyle = style.Value;
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    pointSizediff = pointSizediff + a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    pointSize = pointSize + addedPointSize;
                 }
                 if (returnedStyle != null)
                 {
-                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSizediff);
+                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSize);
                     // Lookup the style based on the attribute value
                     return returnedStyle;
 
@@ -295,18 +295,18 @@ namespace SharpMap.Rendering.Thematics
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
 
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     // Same interpolation: for thresholds 0 at 8 pt and 100 at 16 pt, a value of 25
                     // gives 10 pt.
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    ((VectorStyle)returnedStyle).PointSize += a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    ((VectorStyle)returnedStyle).PointSize += addedPointSize;
                 }
                 if (returnedStyle != null)
                     return returnedStyle;
