@@ -312,7 +312,7 @@ namespace ZenreVik
                                                                 cmd.Parameters.Add("@id", System.Data.DbType.Int32).Value = i;
                                                                 cmd.Parameters.Add("@layername", System.Data.DbType.String).Value = heat.LayerName;
                                                                 cmd.Parameters.Add("@layertype", System.Data.DbType.String).Value = "Heatmap";
-                                                                cmd.Parameters.Add("@name", System.Data.DbType.String).Value = heat.themeticDataLayer != null ? heat.themeticDataLayer.LayerName : vLayer.LayerName;
+                                                                cmd.Parameters.Add("@name", System.Data.DbType.String).Value = heat.thematicDataLayer != null ? heat.thematicDataLayer.LayerName : vLayer.LayerName;
                                                                 cmd.Parameters.Add("@path", System.Data.DbType.String).Value = ((SharpMap.Data.Providers.ShapeFile)vLayer.DataSource).Filename;
                                                                 cmd.Parameters.Add("@sheet", System.Data.DbType.String).Value = "";
                                                                 cmd.Parameters.Add("@range", System.Data.DbType.String).Value = "";
@@ -455,7 +455,7 @@ namespace ZenreVik
                                                         cmd.Parameters.Add("@id", System.Data.DbType.Int32).Value = i;
                                                         cmd.Parameters.Add("@layername", System.Data.DbType.String).Value = tLayer.LayerName;
                                                         cmd.Parameters.Add("@layertype", System.Data.DbType.String).Value = "ThematicShape";
-                                                        cmd.Parameters.Add("@name", System.Data.DbType.String).Value = tLayer.themeticDataLayer != null ? tLayer.themeticDataLayer.LayerName : tLayer.baseLayer != null ? tLayer.baseLayer.LayerName : tLayer.LayerName;
+                                                        cmd.Parameters.Add("@name", System.Data.DbType.String).Value = tLayer.thematicDataLayer != null ? tLayer.thematicDataLayer.LayerName : tLayer.baseLayer != null ? tLayer.baseLayer.LayerName : tLayer.LayerName;
                                                         cmd.Parameters.Add("@path", System.Data.DbType.String).Value = tLayer.baseLayer != null ? ((SharpMap.Data.Providers.ShapeFile)tLayer.baseLayer.DataSource).Filename : tLayer.shapePath;
                                                         cmd.Parameters.Add("@sheet", System.Data.DbType.String).Value = "";
                                                         cmd.Parameters.Add("@range", System.Data.DbType.String).Value = "";

@@ -511,7 +511,7 @@ namespace ZenreVik
 				// names.
 				heatLayer.thematicColumn = addLayerResults.ThematicData != null ? string.Join ("|", addLayerResults.ThematicData.Select (p => p > 0 ? p.ToString () : "")) : addLayerResults.shapeThematicColumn;
 				heatLayer.aggregation = addLayerResults.Aggregation;
-				heatLayer.themeticDataLayer = addLayerResults.thematicDataLayer;
+				heatLayer.thematicDataLayer = addLayerResults.thematicDataLayer;
 				if (addLayerResults.sLayerSettings != null) {
 					if (addLayerResults.sLayerSettings.ContainsKey ("Gradient")) {
 						heatLayer.Gradient = Convert.ToBoolean (addLayerResults.sLayerSettings ["Gradient"]);
@@ -562,7 +562,7 @@ namespace ZenreVik
 				lthml.thematicType = addLayerResults.thematicType;
 				lthml.baseLayer = addLayerResults.thematicLayer is VectorLayer ? (VectorLayer)addLayerResults.thematicLayer : null;
 				lthml.aggregation = addLayerResults.Aggregation;
-				lthml.themeticDataLayer = addLayerResults.thematicDataLayer != null ? addLayerResults.thematicDataLayer : null;
+				lthml.thematicDataLayer = addLayerResults.thematicDataLayer != null ? addLayerResults.thematicDataLayer : null;
 				lthml.shapePath = shpFile.Filename;
 				// The source style is cloned so the theme's default style can change without
 				// touching the source layer.

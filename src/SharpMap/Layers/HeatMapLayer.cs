@@ -69,7 +69,7 @@ namespace SharpMap.Layers
         public double[,] GridValues ;
 
         internal ILayer baseLayer { get; set; }
-        internal ExcelLayer themeticDataLayer { get; set; }
+        internal ExcelLayer thematicDataLayer { get; set; }
         internal string aggregation { get; set; }
 
         /// <summary>

@@ -14,6 +14,6 @@ namespace SharpMap.Layers
         internal string aggregation { get; set; }
         internal string shapePath { get; set; }
         internal VectorLayer baseLayer { get; set; }
-        internal ExcelLayer themeticDataLayer { get; set; }
+        internal ExcelLayer thematicDataLayer { get; set; }
     }
 }
