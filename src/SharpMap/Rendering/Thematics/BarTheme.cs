@@ -181,22 +181,22 @@ namespace SharpMap.Rendering.Thematics
                         ca.BackColor = Color.Transparent;
                         chart.ChartAreas.Add(ca);
 
-                        int i2 = -1;
+                        int colorIndex = -1;
                         // Colours pair with values by position in PieColors. It needs at least as
                         // many entries as there are values, or the indexing throws.
                         Color[] arrayColors = PieColors.Values.ToArray();
-                        foreach (double i in values)
+                        foreach (double value in values)
                         {
-                            i2++;
+                            colorIndex++;
                             // Each value gets its own single-point column series, so each bar
                             // takes its own colour.
-                            Series series1 = chart.Series.Add("");
-                            series1.ChartType = SeriesChartType.Column;
-                            series1.IsValueShownAsLabel = false;
-                            series1.IsVisibleInLegend = false;
+                            Series series = chart.Series.Add("");
+                            series.ChartType = SeriesChartType.Column;
+                            series.IsValueShownAsLabel = false;
+                            series.IsVisibleInLegend = false;
                           
-                            series1.Color = arrayColors[i2];
-                            series1.Points.Add(new double[] { i });
+                            series.Color = arrayColors[colorIndex];
+                            series.Points.Add(new double[] { value });
                         }
 
                         chart.Invalidate();
