@@ -453,10 +453,10 @@ namespace SharpMap.Layers
 
             int   CentroidX = SearchRadiusPixels;
             int   CentroidY = SearchRadiusPixels;
-            var cellCentroidMiddenX = CentroidX * (mapZoom / sGridSize.Width)  + map.Envelope.MinX;
+            var kernelCenterX = CentroidX * (mapZoom / sGridSize.Width)  + map.Envelope.MinX;
             // The vertical scale also uses Width, which relies on pixels being square in world
             // units.
-            var cellCentroidMiddenY = map.Envelope.MaxY - CentroidY *  (mapZoom / (double) sGridSize.Width) ;
+            var kernelCenterY = map.Envelope.MaxY - CentroidY *  (mapZoom / sGridSize.Width) ;
 
             Stopwatch KernelStopwatch = new Stopwatch();
             KernelStopwatch.Start();
@@ -478,8 +478,8 @@ namespace SharpMap.Layers
                     var cellCenterX = iXGrid * (mapZoom / gridWidth) + mapMinx;
                     var cellCenterY =  mapMaxY - iYGrid * (mapZoom / gridWidth);
 
-                    var distance = Math.Sqrt(Math.Pow((cellCentroidMiddenX - cellCenterX), 2) +
-                                             Math.Pow((cellCentroidMiddenY - cellCenterY), 2));
+                    var distance = Math.Sqrt(Math.Pow((kernelCenterX - cellCenterX), 2) +
+                                             Math.Pow((kernelCenterY - cellCenterY), 2));
 
                     double val = 0;
                     if (!(distance > calcSearchRadius))
@@ -869,21 +869,21 @@ namespace SharpMap.Layers
                 xLoop <= (sGridSize.Width - 1);
                 xLoop++)
             {
-                Color color1;
+                Color cellColor;
                 for (int yLoop = 0;
                     yLoop <= (sGridSize.Height - 1);
                     yLoop++)
                 {
                     if (GridValues[xLoop, yLoop] != 0.0)
                     {
-                        color1 = this.getColor(GridValues[xLoop, yLoop]);
+                        cellColor = this.getColor(GridValues[xLoop, yLoop]);
                         
                         // The alpha is forced to Transparency here, replacing whatever alpha
                         // getColor produced. Transparency must be 0..255, or Color.FromArgb
                         // throws.
                         bitmap.SetPixel(xLoop,
                             yLoop,
-                            Color.FromArgb(Transparency, color1));
+                            Color.FromArgb(Transparency, cellColor));
                     }
                 }
             }
