@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
@@ -375,10 +374,6 @@ namespace SharpMap.Layers
 
         protected void RenderHeatMap(System.Drawing.Graphics g, Map map, Envelope envelope)
         {
-            Stopwatch stopwatch = new Stopwatch();
-            
-            stopwatch.Start();
-
             // Sentinels for the min and max scan. They are left unchanged when every cell is zero.
             GridMax = -99999;
             GridMin = 99999;
@@ -458,9 +453,6 @@ namespace SharpMap.Layers
             // units.
             var kernelCenterY = map.Envelope.MaxY - CentroidY *  (mapZoom / sGridSize.Width) ;
 
-            Stopwatch KernelStopwatch = new Stopwatch();
-            KernelStopwatch.Start();
-         
             var mapMinx = map.Envelope.MinX;
             var mapMaxY = map.Envelope.MaxY;
             var gridWidth = sGridSize.Width;
@@ -494,8 +486,6 @@ namespace SharpMap.Layers
                 });
             });
 
-            KernelStopwatch.Stop();
-
             var layers = new ILayer[map.Layers.Count];
                  
             map.Layers.CopyTo(layers, 0);
@@ -507,9 +497,6 @@ namespace SharpMap.Layers
             // density onto visible cells.
             bounds.ExpandBy((double)(calcSearchRadius * 2));
 
-            
-            Stopwatch FeatureStopwatch = new Stopwatch();
-            FeatureStopwatch.Start();
             if (singleLayer)
             {
                 // The cast requires this layer's DataSource to be a FeatureProvider; any other
@@ -660,11 +647,6 @@ namespace SharpMap.Layers
                 }
             }
 
-            FeatureStopwatch.Stop();
-            
-            Stopwatch GridValueStopwatch = new Stopwatch();
-            GridValueStopwatch.Start();
-
             for (int xLoop = 0; xLoop <= (sGridSize.Width - 1); xLoop++)
             {
                 for (int yLoop = 0; yLoop <= (sGridSize.Height - 1); yLoop++)
@@ -680,8 +662,6 @@ namespace SharpMap.Layers
                     }
                 }
             }
-
-            GridValueStopwatch.Stop();
 
             // Bands cover 80% of the observed range in five steps. Example: GridMax 100 gives
             // lowQuant 80 and barWidth 16, so the keys are 0, 16, 32, 48 and 64. Anything above 64
@@ -858,11 +838,6 @@ namespace SharpMap.Layers
                 presetInflectionColors.Clear();
             }
 
-
-            Stopwatch BitMapStopwatch = new Stopwatch();
-            BitMapStopwatch.Start();
-
-
             // Unset pixels stay fully transparent, so only cells with density are drawn.
             Bitmap bitmap = new Bitmap(sGridSize.Width, sGridSize.Height);
             for (int xLoop = 0;
@@ -888,11 +863,8 @@ namespace SharpMap.Layers
                 }
             }
 
-            BitMapStopwatch.Stop();
             // Stretched to the map size, which is a one-to-one copy while CellSize is 1.
             g.DrawImage(bitmap, 0, 0, map.Size.Width, map.Size.Height);
-
-            stopwatch.Stop();
         }
 
         /// <summary>
