@@ -504,16 +504,16 @@ namespace SharpMap.Layers
                 Parallel.ForEach(((FeatureProvider) DataSource).Features, (f) =>
                 {
                     FeatureDataRow fr = (FeatureDataRow) f;
-                    IGeometry g2 = fr.Geometry;
+                    IGeometry geometry = fr.Geometry;
                     if (CoordinateTransformation != null)
                     {
-                        g2 = GeometryTransform.TransformGeometry(g2, CoordinateTransformation.Source,
+                        geometry = GeometryTransform.TransformGeometry(geometry, CoordinateTransformation.Source,
                             CoordinateTransformation.Target, CoordinateTransformation.TargetFactory);
                     }
 
-                    if (bounds.Contains(g2.Centroid.Coordinate))
+                    if (bounds.Contains(geometry.Centroid.Coordinate))
                     {
-                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(g2.Centroid.Coordinate, map);
+                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(geometry.Centroid.Coordinate, map);
                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                         // Shifts the pixel position so that kernel index 0 lands at the stamp's
@@ -600,17 +600,17 @@ namespace SharpMap.Layers
                                     Parallel.ForEach(featureProvider.Features, (f) =>
                                     {
                                         FeatureDataRow fr = (FeatureDataRow) f;
-                                        IGeometry g2 = fr.Geometry;
+                                        IGeometry geometry = fr.Geometry;
                                         if (queryLayer.CoordinateTransformation != null)
                                         {
-                                            g2 = GeometryTransform.TransformGeometry(g2,
+                                            geometry = GeometryTransform.TransformGeometry(geometry,
                                                 queryLayer.CoordinateTransformation.Source,
                                                 queryLayer.CoordinateTransformation.Target,
                                                 queryLayer.CoordinateTransformation.TargetFactory);
                                         }
 
                                         PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(
-                                            g2.Centroid.Coordinate, map);
+                                            geometry.Centroid.Coordinate, map);
                                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                                         cellCenterXInt = cellCenterXInt - SearchRadiusPixels;
