@@ -159,10 +159,10 @@ namespace SharpMap.Rendering.Thematics
             // This leaves one pixel of margin on each side, because the circle is drawn at (1,1)
             // with diameter pieSize.
             Bitmap bitmap = new Bitmap(pieSize + 2, pieSize + 2);
-            // These flags choose the fill: isgradient gives a linear gradient, isgradient2 a
-            // radial one, and neither gives a flat colour. As set here, the radial branch runs.
-            bool isgradient = false;
-            bool isgradient2 = true;
+            // These flags choose the fill: a linear or a radial gradient, or with neither set a
+            // flat colour. As set here, the radial branch runs.
+            bool isLinearGradient = false;
+            bool isRadialGradient = true;
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -182,7 +182,7 @@ namespace SharpMap.Rendering.Thematics
 
 
 
-                        if (isgradient)
+                        if (isLinearGradient)
                         {
                             Rectangle circle = new Rectangle(new Point(1, 1), new Size(pieSize, pieSize));
                             using (var brush = new System.Drawing.Drawing2D.LinearGradientBrush(circle, PieColors.Values.ElementAt(i), ZenreVik.Helpers.Functions.ChangeColorBrightness(PieColors.Values.ElementAt(i), -0.8f), System.Drawing.Drawing2D.LinearGradientMode.BackwardDiagonal))
@@ -191,7 +191,7 @@ namespace SharpMap.Rendering.Thematics
                                 g.DrawPie(new Pen(new SolidBrush(Color.White), 0.5f), circle, Convert.ToSingle(prestartAngle * 360 / 100) - 90, Convert.ToSingle(angle * 360 / 100));
                             }
                         }
-                        else if (isgradient2)
+                        else if (isRadialGradient)
                         {
                             Rectangle circle = new Rectangle(new Point(1, 1), new Size(pieSize, pieSize));
                             using (System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath())
