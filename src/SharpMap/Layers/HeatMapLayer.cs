@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
@@ -69,7 +68,7 @@ namespace SharpMap.Layers
         public double[,] GridValues ;
 
         internal ILayer baseLayer { get; set; }
-        internal ExcelLayer themeticDataLayer { get; set; }
+        internal ExcelLayer thematicDataLayer { get; set; }
         internal string aggregation { get; set; }
 
         /// <summary>
@@ -375,10 +374,6 @@ namespace SharpMap.Layers
 
         protected void RenderHeatMap(System.Drawing.Graphics g, Map map, Envelope envelope)
         {
-            Stopwatch stopwatch = new Stopwatch();
-            
-            stopwatch.Start();
-
             // Sentinels for the min and max scan. They are left unchanged when every cell is zero.
             GridMax = -99999;
             GridMin = 99999;
@@ -453,14 +448,11 @@ namespace SharpMap.Layers
 
             int   CentroidX = SearchRadiusPixels;
             int   CentroidY = SearchRadiusPixels;
-            var cellCentroidMiddenX = CentroidX * (mapZoom / sGridSize.Width)  + map.Envelope.MinX;
+            var kernelCenterX = CentroidX * (mapZoom / sGridSize.Width)  + map.Envelope.MinX;
             // The vertical scale also uses Width, which relies on pixels being square in world
             // units.
-            var cellCentroidMiddenY = map.Envelope.MaxY - CentroidY *  (mapZoom / (double) sGridSize.Width) ;
+            var kernelCenterY = map.Envelope.MaxY - CentroidY *  (mapZoom / sGridSize.Width) ;
 
-            Stopwatch KernelStopwatch = new Stopwatch();
-            KernelStopwatch.Start();
-         
             var mapMinx = map.Envelope.MinX;
             var mapMaxY = map.Envelope.MaxY;
             var gridWidth = sGridSize.Width;
@@ -478,8 +470,8 @@ namespace SharpMap.Layers
                     var cellCenterX = iXGrid * (mapZoom / gridWidth) + mapMinx;
                     var cellCenterY =  mapMaxY - iYGrid * (mapZoom / gridWidth);
 
-                    var distance = Math.Sqrt(Math.Pow((cellCentroidMiddenX - cellCenterX), 2) +
-                                             Math.Pow((cellCentroidMiddenY - cellCenterY), 2));
+                    var distance = Math.Sqrt(Math.Pow((kernelCenterX - cellCenterX), 2) +
+                                             Math.Pow((kernelCenterY - cellCenterY), 2));
 
                     double val = 0;
                     if (!(distance > calcSearchRadius))
@@ -494,8 +486,6 @@ namespace SharpMap.Layers
                 });
             });
 
-            KernelStopwatch.Stop();
-
             var layers = new ILayer[map.Layers.Count];
                  
             map.Layers.CopyTo(layers, 0);
@@ -507,9 +497,6 @@ namespace SharpMap.Layers
             // density onto visible cells.
             bounds.ExpandBy((double)(calcSearchRadius * 2));
 
-            
-            Stopwatch FeatureStopwatch = new Stopwatch();
-            FeatureStopwatch.Start();
             if (singleLayer)
             {
                 // The cast requires this layer's DataSource to be a FeatureProvider; any other
@@ -517,16 +504,16 @@ namespace SharpMap.Layers
                 Parallel.ForEach(((FeatureProvider) DataSource).Features, (f) =>
                 {
                     FeatureDataRow fr = (FeatureDataRow) f;
-                    IGeometry g2 = fr.Geometry;
+                    IGeometry geometry = fr.Geometry;
                     if (CoordinateTransformation != null)
                     {
-                        g2 = GeometryTransform.TransformGeometry(g2, CoordinateTransformation.Source,
+                        geometry = GeometryTransform.TransformGeometry(geometry, CoordinateTransformation.Source,
                             CoordinateTransformation.Target, CoordinateTransformation.TargetFactory);
                     }
 
-                    if (bounds.Contains(g2.Centroid.Coordinate))
+                    if (bounds.Contains(geometry.Centroid.Coordinate))
                     {
-                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(g2.Centroid.Coordinate, map);
+                        PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(geometry.Centroid.Coordinate, map);
                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                         // Shifts the pixel position so that kernel index 0 lands at the stamp's
@@ -613,17 +600,17 @@ namespace SharpMap.Layers
                                     Parallel.ForEach(featureProvider.Features, (f) =>
                                     {
                                         FeatureDataRow fr = (FeatureDataRow) f;
-                                        IGeometry g2 = fr.Geometry;
+                                        IGeometry geometry = fr.Geometry;
                                         if (queryLayer.CoordinateTransformation != null)
                                         {
-                                            g2 = GeometryTransform.TransformGeometry(g2,
+                                            geometry = GeometryTransform.TransformGeometry(geometry,
                                                 queryLayer.CoordinateTransformation.Source,
                                                 queryLayer.CoordinateTransformation.Target,
                                                 queryLayer.CoordinateTransformation.TargetFactory);
                                         }
 
                                         PointF cellCenter = SharpMap.Utilities.Transform.WorldtoMap(
-                                            g2.Centroid.Coordinate, map);
+                                            geometry.Centroid.Coordinate, map);
                                         int cellCenterXInt = Convert.ToInt32(cellCenter.X);
                                         int cellCenterYInt = Convert.ToInt32(cellCenter.Y);
                                         cellCenterXInt = cellCenterXInt - SearchRadiusPixels;
@@ -660,11 +647,6 @@ namespace SharpMap.Layers
                 }
             }
 
-            FeatureStopwatch.Stop();
-            
-            Stopwatch GridValueStopwatch = new Stopwatch();
-            GridValueStopwatch.Start();
-
             for (int xLoop = 0; xLoop <= (sGridSize.Width - 1); xLoop++)
             {
                 for (int yLoop = 0; yLoop <= (sGridSize.Height - 1); yLoop++)
@@ -680,8 +662,6 @@ namespace SharpMap.Layers
                     }
                 }
             }
-
-            GridValueStopwatch.Stop();
 
             // Bands cover 80% of the observed range in five steps. Example: GridMax 100 gives
             // lowQuant 80 and barWidth 16, so the keys are 0, 16, 32, 48 and 64. Anything above 64
@@ -858,41 +838,33 @@ namespace SharpMap.Layers
                 presetInflectionColors.Clear();
             }
 
-
-            Stopwatch BitMapStopwatch = new Stopwatch();
-            BitMapStopwatch.Start();
-
-
             // Unset pixels stay fully transparent, so only cells with density are drawn.
             Bitmap bitmap = new Bitmap(sGridSize.Width, sGridSize.Height);
             for (int xLoop = 0;
                 xLoop <= (sGridSize.Width - 1);
                 xLoop++)
             {
-                Color color1;
+                Color cellColor;
                 for (int yLoop = 0;
                     yLoop <= (sGridSize.Height - 1);
                     yLoop++)
                 {
                     if (GridValues[xLoop, yLoop] != 0.0)
                     {
-                        color1 = this.getColor(GridValues[xLoop, yLoop]);
+                        cellColor = this.getColor(GridValues[xLoop, yLoop]);
                         
                         // The alpha is forced to Transparency here, replacing whatever alpha
                         // getColor produced. Transparency must be 0..255, or Color.FromArgb
                         // throws.
                         bitmap.SetPixel(xLoop,
                             yLoop,
-                            Color.FromArgb(Transparency, color1));
+                            Color.FromArgb(Transparency, cellColor));
                     }
                 }
             }
 
-            BitMapStopwatch.Stop();
             // Stretched to the map size, which is a one-to-one copy while CellSize is 1.
             g.DrawImage(bitmap, 0, 0, map.Size.Width, map.Size.Height);
-
-            stopwatch.Stop();
         }
 
         /// <summary>

@@ -117,18 +117,18 @@ namespace SharpMap.Rendering.Thematics
                 IStyle returnedStyle = style.Value;
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     // The size is interpolated linearly. For thresholds 0 at 8 pt and 100 at 16
                     // pt, a sum of 25 gives 8 + 25/100 × 8 = 10 pt.
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    pointSizediff = pointSizediff + a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    pointSize = pointSize + addedPointSize;
                 }
                 // The chart is written onto the style instance held in _styleMap, not a copy, so
                 // every feature in that band shares the object. The offset is minus half the
@@ -136,7 +136,7 @@ namespace SharpMap.Rendering.Thematics
                 if (returnedStyle != null)
                 {
                     // Lookup the style based on the attribute value
-                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSizediff);
+                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSize);
                     ((VectorStyle)returnedStyle).SymbolOffset = new PointF(0, ((VectorStyle)returnedStyle).Symbol.Height / 2 * -1);
                     return returnedStyle;
 
@@ -181,22 +181,22 @@ namespace SharpMap.Rendering.Thematics
                         ca.BackColor = Color.Transparent;
                         chart.ChartAreas.Add(ca);
 
-                        int i2 = -1;
+                        int colorIndex = -1;
                         // Colours pair with values by position in PieColors. It needs at least as
                         // many entries as there are values, or the indexing throws.
                         Color[] arrayColors = PieColors.Values.ToArray();
-                        foreach (double i in values)
+                        foreach (double value in values)
                         {
-                            i2++;
+                            colorIndex++;
                             // Each value gets its own single-point column series, so each bar
                             // takes its own colour.
-                            Series series1 = chart.Series.Add("");
-                            series1.ChartType = SeriesChartType.Column;
-                            series1.IsValueShownAsLabel = false;
-                            series1.IsVisibleInLegend = false;
+                            Series series = chart.Series.Add("");
+                            series.ChartType = SeriesChartType.Column;
+                            series.IsValueShownAsLabel = false;
+                            series.IsVisibleInLegend = false;
                           
-                            series1.Color = arrayColors[i2];
-                            series1.Points.Add(new double[] { i });
+                            series.Color = arrayColors[colorIndex];
+                            series.Points.Add(new double[] { value });
                         }
 
                         chart.Invalidate();
@@ -244,20 +244,20 @@ namespace SharpMap.Rendering.Thematics
                 IStyle returnedStyle = style.Value;
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    pointSizediff = pointSizediff + a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    pointSize = pointSize + addedPointSize;
                 }
                 if (returnedStyle != null)
                 {
-                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSizediff);
+                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSize);
                     // Lookup the style based on the attribute value
                     return returnedStyle;
 
@@ -295,16 +295,16 @@ namespace SharpMap.Rendering.Thematics
 
                 returnedStyle = ((VectorStyle)style.Value).Clone();
 
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    ((VectorStyle)returnedStyle).PointSize += a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    ((VectorStyle)returnedStyle).PointSize += addedPointSize;
                 }
                 if (returnedStyle != null)
                     return returnedStyle;

@@ -114,25 +114,25 @@ namespace SharpMap.Rendering.Thematics
                 IStyle returnedStyle = style.Value;
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     // For thresholds 0 at 8 pt and 100 at 16 pt, a sum of 25 gives 8 + 25/100 × 8
                     // = 10 pt.
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    pointSizediff = pointSizediff + a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    pointSize = pointSize + addedPointSize;
                 }
                 // The chart goes onto the style instance stored in _styleMap, not a copy, so every
                 // feature in the band shares it.
                 if (returnedStyle != null)
                 {
                     // Lookup the style based on the attribute value
-                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSizediff);                  
+                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSize);                  
                     return returnedStyle;
 
                 }
@@ -159,10 +159,10 @@ namespace SharpMap.Rendering.Thematics
             // This leaves one pixel of margin on each side, because the circle is drawn at (1,1)
             // with diameter pieSize.
             Bitmap bitmap = new Bitmap(pieSize + 2, pieSize + 2);
-            // These flags choose the fill: isgradient gives a linear gradient, isgradient2 a
-            // radial one, and neither gives a flat colour. As set here, the radial branch runs.
-            bool isgradient = false;
-            bool isgradient2 = true;
+            // These flags choose the fill: a linear or a radial gradient, or with neither set a
+            // flat colour. As set here, the radial branch runs.
+            bool isLinearGradient = false;
+            bool isRadialGradient = true;
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -182,7 +182,7 @@ namespace SharpMap.Rendering.Thematics
 
 
 
-                        if (isgradient)
+                        if (isLinearGradient)
                         {
                             Rectangle circle = new Rectangle(new Point(1, 1), new Size(pieSize, pieSize));
                             using (var brush = new System.Drawing.Drawing2D.LinearGradientBrush(circle, PieColors.Values.ElementAt(i), ZenreVik.Helpers.Functions.ChangeColorBrightness(PieColors.Values.ElementAt(i), -0.8f), System.Drawing.Drawing2D.LinearGradientMode.BackwardDiagonal))
@@ -191,7 +191,7 @@ namespace SharpMap.Rendering.Thematics
                                 g.DrawPie(new Pen(new SolidBrush(Color.White), 0.5f), circle, Convert.ToSingle(prestartAngle * 360 / 100) - 90, Convert.ToSingle(angle * 360 / 100));
                             }
                         }
-                        else if (isgradient2)
+                        else if (isRadialGradient)
                         {
                             Rectangle circle = new Rectangle(new Point(1, 1), new Size(pieSize, pieSize));
                             using (System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath())
@@ -251,20 +251,20 @@ namespace SharpMap.Rendering.Thematics
                 IStyle returnedStyle = style.Value;
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    pointSizediff = pointSizediff + a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    pointSize = pointSize + addedPointSize;
                 }
                 if (returnedStyle != null)
                 {
-                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSizediff);
+                    ((VectorStyle)returnedStyle).Symbol = GetChart(value, pointSize);
                     // Lookup the style based on the attribute value
                     return returnedStyle;
 
@@ -295,18 +295,18 @@ namespace SharpMap.Rendering.Thematics
 
                 KeyValuePair<double, IStyle> styleNext = _styleMap.FirstOrDefault(i => i.Key > sum);
 
-                float pointSizediff = ((VectorStyle)returnedStyle).PointSize;
+                float pointSize = ((VectorStyle)returnedStyle).PointSize;
                 if (styleNext.Value != null)
                 {
                     // Same interpolation: for thresholds 0 at 8 pt and 100 at 16 pt, a value of 25
                     // gives 10 pt.
                     double diff = styleNext.Key - style.Key;
-                    double valueTemp = sum - style.Key;
-                    float pSdif = ((VectorStyle)styleNext.Value).PointSize - pointSizediff;
+                    double sumAboveThreshold = sum - style.Key;
+                    float pointSizeDiff = ((VectorStyle)styleNext.Value).PointSize - pointSize;
 
                     // float obliczone proporjonalnie
-                    float a = Convert.ToSingle((valueTemp / diff) * pSdif);
-                    ((VectorStyle)returnedStyle).PointSize += a;
+                    float addedPointSize = Convert.ToSingle((sumAboveThreshold / diff) * pointSizeDiff);
+                    ((VectorStyle)returnedStyle).PointSize += addedPointSize;
                 }
                 if (returnedStyle != null)
                     return returnedStyle;
