@@ -459,7 +459,7 @@ namespace ZenreVik
                                             source = sources
                                             .Where(t => t.Schema.Srs.Contains("28992")).FirstOrDefault();
                                             bkgrnd = new TileAsyncLayer(source, "Kadaster DKK");
-                                            bkgrnd.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg28992, mapForm.mapProjection);
+                                            bkgrnd.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg28992, mapForm.mapProjection);
                                             bkgrnd.SRID = 3857;
                                         }
                                     }
@@ -996,7 +996,7 @@ namespace ZenreVik
                             {
                                 if (excelLayer.CoordinateTransformation != null)
                                 {
-                                    excelLayer.CoordinateTransformation = mapForm.TranformCoordinates(excelLayer.CoordinateTransformation.Source,mapProjection());
+                                    excelLayer.CoordinateTransformation = mapForm.TransformCoordinates(excelLayer.CoordinateTransformation.Source,mapProjection());
                                 }
                             }
                         }
@@ -1007,7 +1007,7 @@ namespace ZenreVik
                             {
                                 if (vectorLayer.CoordinateTransformation != null)
                                 {
-                                    vectorLayer.CoordinateTransformation = mapForm.TranformCoordinates(vectorLayer.CoordinateTransformation.Source, mapProjection());
+                                    vectorLayer.CoordinateTransformation = mapForm.TransformCoordinates(vectorLayer.CoordinateTransformation.Source, mapProjection());
                                 }
                             }
                         }

@@ -265,12 +265,12 @@ namespace ZenreVik
                     loc_CRS.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase)) && mapForm.mapProjection != mapForm.epsg28992)
                 {
                     layExcel.SRID = 4326;
-                    layExcel.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg4326, mapProjection());
+                    layExcel.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg4326, mapProjection());
                 }
                 else if (loc_CRS.Equals("Pop Visualisation", StringComparison.CurrentCultureIgnoreCase))
                 {
                     layExcel.SRID = 900931;
-                    layExcel.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg900913, mapProjection());
+                    layExcel.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg900913, mapProjection());
                 }
 
                 // The layer count seeds the colour choice, so the new layer is coloured by how

@@ -139,7 +139,7 @@ namespace ZenreVik
                                     {
                                         // The transformation is rebuilt from the source layer's
                                         // coordinate system to the current map projection.
-                                        lyr.CoordinateTransformation = mapForm.TranformCoordinates(l.CoordinateTransformation.Source, mapProjection());
+                                        lyr.CoordinateTransformation = mapForm.TransformCoordinates(l.CoordinateTransformation.Source, mapProjection());
                                     }
                                     mapForm.getMapBox().Map.Layers.Add(lyr);
                                     mapForm.getMapBox().Map.ZoomToBox(lyr.Envelope);
@@ -330,7 +330,7 @@ namespace ZenreVik
                                 {
                                     ShapeFile sf = new ShapeFile(file, true, true);
                                     VectorLayer v = new VectorLayer(layerName, sf);
-                                    v.CoordinateTransformation = mapForm.TranformCoordinates(sf.CoordinateSystem, this.mapProjection());
+                                    v.CoordinateTransformation = mapForm.TransformCoordinates(sf.CoordinateSystem, this.mapProjection());
                                     // Alpha 140 of 255 keeps underlying layers visible through the
                                     // fill.
                                     v.Style.Fill = new SolidBrush(Color.FromArgb(140,Color.Black));
@@ -386,7 +386,7 @@ namespace ZenreVik
                                     // transform is built.
                                     gpx.CoordinateSystem = mapForm.epsg4326;
                                     VectorLayer v = new VectorLayer(layerName, gpx);
-                                    v.CoordinateTransformation = mapForm.TranformCoordinates(gpx.CoordinateSystem, this.mapProjection());
+                                    v.CoordinateTransformation = mapForm.TransformCoordinates(gpx.CoordinateSystem, this.mapProjection());
                                     mapForm.getMapBox().Map.Layers.Insert(0, v);
                                 }
                                 catch

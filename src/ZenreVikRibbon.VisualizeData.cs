@@ -219,12 +219,12 @@ namespace ZenreVik
                        addLayerResults.projection.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase))
                     {
                         eLayer.SRID = 4326;
-                        eLayer.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg4326, mapProjection());
+                        eLayer.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg4326, mapProjection());
                     }
                     else if (addLayerResults.projection.Equals("Pop Visualisation (Google)", StringComparison.CurrentCultureIgnoreCase))
                     {
                         eLayer.SRID = 3857;
-                        eLayer.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg900913, mapProjection());
+                        eLayer.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg900913, mapProjection());
                     }
                 }
             }

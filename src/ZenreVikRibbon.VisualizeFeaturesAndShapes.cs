@@ -118,7 +118,7 @@ namespace ZenreVik
                                         }
                                     }
                                     layer.SRID = projection.AuthorityCode;
-                                    layer.CoordinateTransformation = mapForm.TranformCoordinates(projection, mapProjection());
+                                    layer.CoordinateTransformation = mapForm.TransformCoordinates(projection, mapProjection());
                                 }
                                 layer.Style.Fill = addLayerResults.ObjectStyle.Fill;
                                 layer.Style.Outline.Color = addLayerResults.ObjectStyle.Outline.Color;
@@ -180,7 +180,7 @@ namespace ZenreVik
                                 // system, whatever the file declares.
                                 gpx.CoordinateSystem = mapForm.epsg4326;
                                 VectorLayer layer = new VectorLayer(layerName, gpx);
-                                layer.CoordinateTransformation = mapForm.TranformCoordinates(gpx.CoordinateSystem, mapProjection());
+                                layer.CoordinateTransformation = mapForm.TransformCoordinates(gpx.CoordinateSystem, mapProjection());
                                 mapForm.getMapBox().Map.Layers.Insert(0, layer);
                             }
                             catch

@@ -353,7 +353,7 @@ namespace ZenreVik
                 else
                 {
                     layer.SRID = 4326;
-                    layer.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg4326, mapProjection());
+                    layer.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg4326, mapProjection());
                 }
 
             }
@@ -361,7 +361,7 @@ namespace ZenreVik
             {
                 // Web Mercator source points are transformed to the map's current projection.
                 layer.SRID = 3857;
-                layer.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg900913, mapProjection());
+                layer.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg900913, mapProjection());
             }
 
 

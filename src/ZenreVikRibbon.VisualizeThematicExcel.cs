@@ -383,14 +383,14 @@ namespace ZenreVik
                && mapForm.mapProjection != mapForm.epsg28992)
             {
                 excelLayer.SRID = 4326;
-                excelLayer.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg4326, mapProjection());
+                excelLayer.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg4326, mapProjection());
             }
             else if (addLayerResults.projection.Equals("Pop Visualisation (Google)", StringComparison.CurrentCultureIgnoreCase))
             {
                 // Source coordinates are taken as web mercator and transformed into the map
                 // projection.
                 excelLayer.SRID = 3857;
-                excelLayer.CoordinateTransformation = mapForm.TranformCoordinates(mapForm.epsg900913, mapProjection());
+                excelLayer.CoordinateTransformation = mapForm.TransformCoordinates(mapForm.epsg900913, mapProjection());
             }
             excelLayer.ExcelWorkSheet = tLayer.ExcelWorkSheet;
             excelLayer.ExcelWorkBook = tLayer.ExcelWorkBook;

@@ -52,7 +52,7 @@ namespace ZenreVik
 				if (addLayerResults.shapeFiles != null) {
 					shpFile = new ShapeFile (addLayerResults.shapeFiles.FileName);
 					sourceLayer = new VectorLayer ("tmp", shpFile);
-					((Layer)sourceLayer).CoordinateTransformation = mapForm.TranformCoordinates (shpFile.CoordinateSystem, mapProjection ());
+					((Layer)sourceLayer).CoordinateTransformation = mapForm.TransformCoordinates (shpFile.CoordinateSystem, mapProjection ());
 					bCreatedLayers = true;
 				}
 			}

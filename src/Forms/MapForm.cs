@@ -194,7 +194,7 @@ namespace ZenreVik.Forms
         }
 
         // Coordinate Transformation two pre defined epsg system
-        internal CoordinateTransformation TranformCoordinates(string proj4From, string proj4To)
+        internal CoordinateTransformation TransformCoordinates(string proj4From, string proj4To)
         {
             // Parse Projection
             ProjectionInfo projectionFrom = new ProjectionInfo();
@@ -211,7 +211,7 @@ namespace ZenreVik.Forms
         }
 
         // Coordiante Transformation a defined projection with a epsg system
-        internal CoordinateTransformation TranformCoordinates(ProjectionInfo projectionFrom, string proj4To)
+        internal CoordinateTransformation TransformCoordinates(ProjectionInfo projectionFrom, string proj4To)
         {
             // Parse Projection
             ProjectionInfo projectionTo = new ProjectionInfo();
@@ -225,7 +225,7 @@ namespace ZenreVik.Forms
         }
 
         // Coordiante Transformation a epsg with a defined projection
-        internal CoordinateTransformation TranformCoordinates(string proj4From, ProjectionInfo projectionTo)
+        internal CoordinateTransformation TransformCoordinates(string proj4From, ProjectionInfo projectionTo)
         {
             // Parse Projection
             ProjectionInfo projectionFrom = new ProjectionInfo();
@@ -239,7 +239,7 @@ namespace ZenreVik.Forms
         }
 
         // Coordiante Transformation with 2 predefined projections
-        internal CoordinateTransformation TranformCoordinates(ProjectionInfo projectionFrom, ProjectionInfo projectionTo)
+        internal CoordinateTransformation TransformCoordinates(ProjectionInfo projectionFrom, ProjectionInfo projectionTo)
         {
             return new CoordinateTransformation
             {

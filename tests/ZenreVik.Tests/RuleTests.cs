@@ -27,8 +27,8 @@ namespace ZenreVik.Tests
             {
                 Forms.MapForm form = addIn.Ribbon.mapForm;
                 IGeometryFactory factory = form.getMapBox().Map.Factory;
-                var toMercator = form.TranformCoordinates(form.epsg4326, form.epsg900913);
-                var rdToWgs = form.TranformCoordinates(form.epsg28992, form.epsg4326);
+                var toMercator = form.TransformCoordinates(form.epsg4326, form.epsg900913);
+                var rdToWgs = form.TransformCoordinates(form.epsg28992, form.epsg4326);
                 foreach (double[] p in new[] { new[] { 4.8852, 52.36 }, new[] { 6.5683, 53.2193 }, new[] { 3.6, 51.45 }, new[] { 5.7, 50.85 } })
                 {
                     Coordinate rd = MapKit.Expected(addIn, p[0], p[1], form.epsg28992);
