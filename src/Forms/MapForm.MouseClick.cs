@@ -628,7 +628,7 @@ namespace ZenreVik.Forms
                     // Holding Ctrl adds the new hits to the existing spreadsheet selection instead
                     // of replacing it.
                     var ctrl = ModifierKeys.HasFlag(Keys.Control);
-                    ExcelLayer oExceLayer = null;
+                    ExcelLayer excelSelectionLayer = null;
 
                     // A Selection vector layer, such as the parcel outline, is always cleared on a
                     // new query. A spreadsheet selection is kept only while Ctrl is held, so it
@@ -643,12 +643,12 @@ namespace ZenreVik.Forms
                         }
                         else if (rSelLayer is ExcelLayer)
                         {
-                            oExceLayer = rSelLayer as ExcelLayer;
-                            if (oExceLayer != null && !ctrl)
+                            excelSelectionLayer = rSelLayer as ExcelLayer;
+                            if (excelSelectionLayer != null && !ctrl)
                             {
-                                mapBox1.Map.Layers.RemoveLayer(oExceLayer);
+                                mapBox1.Map.Layers.RemoveLayer(excelSelectionLayer);
                                 zoomUpdate = true;
-                                oExceLayer = null;
+                                excelSelectionLayer = null;
                             }
                         }
                     }
@@ -706,32 +706,32 @@ namespace ZenreVik.Forms
                                     if (!vectorLayer.LayerName.Equals("Search Results", StringComparison.CurrentCultureIgnoreCase))
                                     {
                                         bool createVectorLayer = true;
-                                        if (oExceLayer != null && ctrl)
+                                        if (excelSelectionLayer != null && ctrl)
                                         {
                                             // Ctrl only extends the current selection when the hit
                                             // rows come from the same window and workbook.
                                             // Otherwise the old selection layer is dropped and a
                                             // new one is built.
-                                            if (oExceLayer.ExcelWindow == vectorLayer.ExcelWindow && oExceLayer.ExcelWorkBook == vectorLayer.ExcelWorkBook)
+                                            if (excelSelectionLayer.ExcelWindow == vectorLayer.ExcelWindow && excelSelectionLayer.ExcelWorkBook == vectorLayer.ExcelWorkBook)
                                             {
-                                                ((FeatureProvider)oExceLayer.DataSource).Features.AddRange(fds.Tables[0]);
+                                                ((FeatureProvider)excelSelectionLayer.DataSource).Features.AddRange(fds.Tables[0]);
                                                 createVectorLayer = false;
                                                 zoomUpdate = true;
                                             }
                                             else
                                             {
-                                                mapBox1.Map.Layers.RemoveLayer(oExceLayer);
+                                                mapBox1.Map.Layers.RemoveLayer(excelSelectionLayer);
                                                 zoomUpdate = true;
-                                                oExceLayer = null;
+                                                excelSelectionLayer = null;
                                             }
                                         }
 
                                         if (createVectorLayer)
                                         {
-                                            oExceLayer = new ExcelLayer("Selection");
-                                            oExceLayer.DataSource = new FeatureProvider(fds.Tables[0]);
-                                            oExceLayer.ExcelWindow = vectorLayer.ExcelWindow;
-                                            oExceLayer.ExcelWorkBook = vectorLayer.ExcelWorkBook;
+                                            excelSelectionLayer = new ExcelLayer("Selection");
+                                            excelSelectionLayer.DataSource = new FeatureProvider(fds.Tables[0]);
+                                            excelSelectionLayer.ExcelWindow = vectorLayer.ExcelWindow;
+                                            excelSelectionLayer.ExcelWorkBook = vectorLayer.ExcelWorkBook;
 
                                             VectorStyle style = vectorLayer.Style;
                                             if (vectorLayer.Style.PointSymbolizer != null && vectorLayer.Style.PointSymbolizer is CharacterPointSymbolizer)
@@ -740,23 +740,23 @@ namespace ZenreVik.Forms
                                                 // bytes and keeps alpha, so the selection contrasts
                                                 // with its source layer. ARGB 80 00 80 C0 becomes 80
                                                 // FF 7F 3F.
-                                                oExceLayer.Style.PointSymbolizer = style.PointSymbolizer.Copy();
-                                                ((CharacterPointSymbolizer)oExceLayer.Style.PointSymbolizer).Foreground = new SolidBrush(Color.FromArgb(((SolidBrush)((CharacterPointSymbolizer)oExceLayer.Style.PointSymbolizer).Foreground).Color.ToArgb() ^ 0xffffff));
+                                                excelSelectionLayer.Style.PointSymbolizer = style.PointSymbolizer.Copy();
+                                                ((CharacterPointSymbolizer)excelSelectionLayer.Style.PointSymbolizer).Foreground = new SolidBrush(Color.FromArgb(((SolidBrush)((CharacterPointSymbolizer)excelSelectionLayer.Style.PointSymbolizer).Foreground).Color.ToArgb() ^ 0xffffff));
                                             }
                                             else
                                             {
-                                                oExceLayer.Style.PointSize = style.PointSize;
+                                                excelSelectionLayer.Style.PointSize = style.PointSize;
                                                 // Both casts require the source style to use
                                                 // SolidBrush for Fill and PointColor. Any other
                                                 // brush throws, and the outer catch ends the click.
-                                                oExceLayer.Style.Fill = new SolidBrush(Color.FromArgb(((SolidBrush)style.Fill).Color.ToArgb() ^ 0xffffff));
-                                                oExceLayer.Style.PointColor = new SolidBrush(Color.FromArgb(((SolidBrush)style.PointColor).Color.ToArgb() ^ 0xffffff));
+                                                excelSelectionLayer.Style.Fill = new SolidBrush(Color.FromArgb(((SolidBrush)style.Fill).Color.ToArgb() ^ 0xffffff));
+                                                excelSelectionLayer.Style.PointColor = new SolidBrush(Color.FromArgb(((SolidBrush)style.PointColor).Color.ToArgb() ^ 0xffffff));
                                             }
 
                                             // The selection copies the source transformation, so
                                             // it draws on top of the rows it came from.
-                                            oExceLayer.CoordinateTransformation = vectorLayer.CoordinateTransformation;
-                                            mapBox1.Map.Layers.Add(oExceLayer);
+                                            excelSelectionLayer.CoordinateTransformation = vectorLayer.CoordinateTransformation;
+                                            mapBox1.Map.Layers.Add(excelSelectionLayer);
                                         }
 
                                         if (removeSelection)
@@ -794,7 +794,7 @@ namespace ZenreVik.Forms
                                                 { }
 
 
-                                                foreach (FeatureDataRow fRow in ((FeatureProvider)oExceLayer.DataSource).Features)
+                                                foreach (FeatureDataRow fRow in ((FeatureProvider)excelSelectionLayer.DataSource).Features)
                                                 {
                                                     // Rows must carry a "Range" column holding the
                                                     // worksheet row number. All rows share one table, so
