@@ -80,7 +80,7 @@ namespace ZenreVik.Forms
 
 							if (this.mapBox1.ActiveTool == MapBox.Tools.QueryPointLayer && activeTool == "drawCircle")
 							{
-								double cDistD1 = ERibbon.ddDrawingUnits.SelectedItem.Label.ToLower().Equals("kilometers")
+								double radius = ERibbon.ddDrawingUnits.SelectedItem.Label.ToLower().Equals("kilometers")
 									? ERibbon.drawingValue * 1000 : ERibbon.drawingValue;
 
 								if (mapProjection != epsg28992)
@@ -90,14 +90,14 @@ namespace ZenreVik.Forms
 									// mapBox1_Paint and the circle selection use the same factor,
 									// so any change must be made in all of them. For example, 1000
 									// becomes 1609.347219.
-									cDistD1 = cDistD1 * 1.609347219;
+									radius = radius * 1.609347219;
 								}
 
 								List<IGeometry> geoms = new List<GeoAPI.Geometries.IGeometry>();
 
 								for (int i = 1; i <= ERibbon.drawingAmount; i++)
 								{
-									IGeometry buf = geometry.Buffer(cDistD1 * i, 60);
+									IGeometry buf = geometry.Buffer(radius * i, 60);
 									// Insert at 0 keeps the list ordered from largest to smallest
 									// radius. With drawingValue 2 in kilometers, a drawingAmount
 									// of 3 and no extra factor, the list is 6000, 4000, 2000.
@@ -161,12 +161,12 @@ namespace ZenreVik.Forms
 
 					// The measured length uses the same factor as the circle radii, applied in
 					// reverse.
-					double cDist = geometry.Length;
+					double distance = geometry.Length;
 					if (mapProjection != epsg28992)
 					{
-						cDist = cDist / 1.609347219;
+						distance = distance / 1.609347219;
 					}
-					measureForm.setDistance(cDist);
+					measureForm.setDistance(distance);
 
 					// Clearing the points lets the next measurement start fresh.
 					this.mapBox1._pointArray = null;
@@ -225,22 +225,22 @@ namespace ZenreVik.Forms
 
 								if (this.mapBox1.ActiveTool == MapBox.Tools.QueryPointLayer && activeTool == "Circle")
 								{
-									double cDist = ERibbon.ddDrivetime.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
+									double radius = ERibbon.ddDrivetime.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
 									if (mapProjection != epsg28992)
 									{
-										cDist = cDist * 1.609347219;
+										radius = radius * 1.609347219;
 									}
 
-									IGeometry incG = geometry.Buffer(cDist, 60);
+									IGeometry queryCircle = geometry.Buffer(radius, 60);
 
 									// The query shape is in map coordinates, so it is moved into
 									// the layer's source projection before the intersection query.
 									if (currentLayer.CoordinateTransformation != null)
 									{
-										incG = DotSpatial.Projections.GeometryTransform.TransformGeometry(incG, mapProjection, currentLayer.CoordinateTransformation.Source, this.mapBox1.Map.Factory);
+										queryCircle = DotSpatial.Projections.GeometryTransform.TransformGeometry(queryCircle, mapProjection, currentLayer.CoordinateTransformation.Source, this.mapBox1.Map.Factory);
 									}
 
-									currentLayer.DataSource.ExecuteIntersectionQuery(incG, ds);
+									currentLayer.DataSource.ExecuteIntersectionQuery(queryCircle, ds);
 								}
 								else if (geometry != null)
 								{
@@ -784,13 +784,13 @@ namespace ZenreVik.Forms
 					cc.Add(worldPos);
 					// This is the live distance with the cursor as a trailing vertex, computed the
 					// same way as the final measurement.
-					double cDist = new GeometryFactory().CreateLineString(cc.Select(p => new Coordinate(p.X, p.Y)).ToArray()).Length;
+					double distance = new GeometryFactory().CreateLineString(cc.Select(p => new Coordinate(p.X, p.Y)).ToArray()).Length;
 
 					if (mapProjection != epsg28992)
 					{
-						cDist = cDist / 1.609347219;
+						distance = distance / 1.609347219;
 					}
-					measureForm.setDistance(cDist);
+					measureForm.setDistance(distance);
 				}
 			}
 		}
@@ -802,23 +802,23 @@ namespace ZenreVik.Forms
 				System.Drawing.Point mouseLocation = this.PointToClient(System.Windows.Forms.Cursor.Position);
 
 				Coordinate world = this.mapBox1.Map.ImageToWorld(mouseLocation);
-				double cDistD1 = 0;
+				double radius = 0;
 				if (activeTool.Equals("drawCircle"))
 				{
-					cDistD1 = ERibbon.ddDrawingUnits.SelectedItem.Label.ToLower().Equals("kilometers")
+					radius = ERibbon.ddDrawingUnits.SelectedItem.Label.ToLower().Equals("kilometers")
 						? ERibbon.drawingValue * 1000 : ERibbon.drawingValue;
 				}
 				else
 				{
-					cDistD1 = ERibbon.ddDrivetime.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
+					radius = ERibbon.ddDrivetime.SelectedItem.Label.ToLower().Equals("kilometers") ? ERibbon.drivetimeMinutes * 1000 : ERibbon.drivetimeMinutes;
 				}
 
 				if (mapProjection != epsg28992)
 				{
-					cDistD1 = cDistD1 * 1.609347219;
+					radius = radius * 1.609347219;
 				}
 
-				Coordinate top;
+				Coordinate edge;
 
 				if (activeTool.Equals("drawCircle"))
 				{
@@ -826,23 +826,23 @@ namespace ZenreVik.Forms
 					// mapBox1_GeometryDefined.
 					for (int i = 1; i <= ERibbon.drawingAmount; i++)
 					{
-						top = new Coordinate(world.X + cDistD1 * i, world.Y);
-						PointF pt_top = this.mapBox1.Map.WorldToImage(top);
+						edge = new Coordinate(world.X + radius * i, world.Y);
+						PointF edgePoint = this.mapBox1.Map.WorldToImage(edge);
 						// The radius in pixels comes from projecting a point that lies the radius
 						// to the right of the cursor. With the map's scale this gives the same
 						// circle the buffer will produce.
-						int radio_topD1 = Convert.ToInt32(pt_top.X - mouseLocation.X);
-						e.Graphics.DrawEllipse(Pens.Red, mouseLocation.X - radio_topD1, mouseLocation.Y - radio_topD1,
-							radio_topD1 * 2, radio_topD1 * 2);
+						int radiusPixels = Convert.ToInt32(edgePoint.X - mouseLocation.X);
+						e.Graphics.DrawEllipse(Pens.Red, mouseLocation.X - radiusPixels, mouseLocation.Y - radiusPixels,
+							radiusPixels * 2, radiusPixels * 2);
 					}
 				}
 				else
 				{
-					top = new Coordinate(world.X + cDistD1, world.Y);
-					PointF pt_top = this.mapBox1.Map.WorldToImage(top);
-					int radio_topD1 = Convert.ToInt32(pt_top.X - mouseLocation.X);
-					e.Graphics.DrawEllipse(Pens.Red, mouseLocation.X - radio_topD1, mouseLocation.Y - radio_topD1,
-						radio_topD1 * 2, radio_topD1 * 2);
+					edge = new Coordinate(world.X + radius, world.Y);
+					PointF edgePoint = this.mapBox1.Map.WorldToImage(edge);
+					int radiusPixels = Convert.ToInt32(edgePoint.X - mouseLocation.X);
+					e.Graphics.DrawEllipse(Pens.Red, mouseLocation.X - radiusPixels, mouseLocation.Y - radiusPixels,
+						radiusPixels * 2, radiusPixels * 2);
 				}
 			}
 		}
