@@ -373,7 +373,7 @@ namespace ZenreVik.Forms
 
                                 for (int i = 0; i < resultGeometry.Count; i++)
                                 {
-                                    var nxtIsoline = resultGeometry[i];
+                                    var isoline = resultGeometry[i];
 
                                     IGeometry nextGeometry = null;
                                     if (i < resultGeometry.Count - 1)
@@ -386,12 +386,12 @@ namespace ZenreVik.Forms
                                         // ranges into separate bands, so the translucent fills do
                                         // not stack. The last entry has no neighbour and is drawn
                                         // whole.
-                                        nxtIsoline = nxtIsoline.Difference(nextGeometry);
+                                        isoline = isoline.Difference(nextGeometry);
                                     }
 
                                     // Areas accumulate in DrawingLayer across clicks and are
                                     // reprojected from EPSG:4326 to the map's projection for display.
-                                    fP.Features.Add(fP.Factory.Create(GeometryTransform.TransformGeometry(nxtIsoline, epsg4326, mapProjection, mapBox1.Map.Factory)));
+                                    fP.Features.Add(fP.Factory.Create(GeometryTransform.TransformGeometry(isoline, epsg4326, mapProjection, mapBox1.Map.Factory)));
                                 }
                             }
                         }
@@ -633,17 +633,17 @@ namespace ZenreVik.Forms
                     // A Selection vector layer, such as the parcel outline, is always cleared on a
                     // new query. A spreadsheet selection is kept only while Ctrl is held, so it
                     // can be extended.
-                    ILayer rSelLayer = mapBox1.Map.GetLayerByName("Selection");
-                    if (rSelLayer != null)
+                    ILayer prevSelectionLayer = mapBox1.Map.GetLayerByName("Selection");
+                    if (prevSelectionLayer != null)
                     {
-                        if (rSelLayer is VectorLayer)
+                        if (prevSelectionLayer is VectorLayer)
                         {
-                            mapBox1.Map.Layers.RemoveLayer(rSelLayer);
+                            mapBox1.Map.Layers.RemoveLayer(prevSelectionLayer);
                             zoomUpdate = true;
                         }
-                        else if (rSelLayer is ExcelLayer)
+                        else if (prevSelectionLayer is ExcelLayer)
                         {
-                            excelSelectionLayer = rSelLayer as ExcelLayer;
+                            excelSelectionLayer = prevSelectionLayer as ExcelLayer;
                             if (excelSelectionLayer != null && !ctrl)
                             {
                                 mapBox1.Map.Layers.RemoveLayer(excelSelectionLayer);
@@ -705,7 +705,7 @@ namespace ZenreVik.Forms
                                     // cancel the pending refresh.
                                     if (!vectorLayer.LayerName.Equals("Search Results", StringComparison.CurrentCultureIgnoreCase))
                                     {
-                                        bool createVectorLayer = true;
+                                        bool createNewLayer = true;
                                         if (excelSelectionLayer != null && ctrl)
                                         {
                                             // Ctrl only extends the current selection when the hit
@@ -715,7 +715,7 @@ namespace ZenreVik.Forms
                                             if (excelSelectionLayer.ExcelWindow == vectorLayer.ExcelWindow && excelSelectionLayer.ExcelWorkBook == vectorLayer.ExcelWorkBook)
                                             {
                                                 ((FeatureProvider)excelSelectionLayer.DataSource).Features.AddRange(fds.Tables[0]);
-                                                createVectorLayer = false;
+                                                createNewLayer = false;
                                                 zoomUpdate = true;
                                             }
                                             else
@@ -726,7 +726,7 @@ namespace ZenreVik.Forms
                                             }
                                         }
 
-                                        if (createVectorLayer)
+                                        if (createNewLayer)
                                         {
                                             excelSelectionLayer = new ExcelLayer("Selection");
                                             excelSelectionLayer.DataSource = new FeatureProvider(fds.Tables[0]);
@@ -948,20 +948,20 @@ namespace ZenreVik.Forms
                                     }
                                     c = new Coordinate(xy[0], xy[1]);
 
-                                    var oWS = Properties.Settings.Default.PDOK_Kadaster_WFS;
+                                    var parcelServiceUrl = Properties.Settings.Default.PDOK_Kadaster_WFS;
 
-                                    var pWS = new NameValueCollection();
+                                    var parcelQuery = new NameValueCollection();
                                     // The invariant culture keeps a dot as the decimal separator.
                                     // The X and Y values are separated by an encoded space inside
                                     // the GML coordinates.
-                                    pWS.Add("filter", string.Format(System.Globalization.CultureInfo.InvariantCulture, "<Filter><Intersects><PropertyName>begrenzingPerceel</PropertyName><gml:Point><gml:coordinates>{0}%20{1}</gml:coordinates></gml:Point></Intersects></Filter>", c.X, c.Y));
-                                    pWS.Add("outputformat", "application/json");
-                                    pWS.Add("request", "GetFeature");
-                                    pWS.Add("service", "WFS");
-                                    pWS.Add("typenames", "kadastralekaartv4:perceel");
-                                    pWS.Add("version", "2.0.0");
+                                    parcelQuery.Add("filter", string.Format(System.Globalization.CultureInfo.InvariantCulture, "<Filter><Intersects><PropertyName>begrenzingPerceel</PropertyName><gml:Point><gml:coordinates>{0}%20{1}</gml:coordinates></gml:Point></Intersects></Filter>", c.X, c.Y));
+                                    parcelQuery.Add("outputformat", "application/json");
+                                    parcelQuery.Add("request", "GetFeature");
+                                    parcelQuery.Add("service", "WFS");
+                                    parcelQuery.Add("typenames", "kadastralekaartv4:perceel");
+                                    parcelQuery.Add("version", "2.0.0");
 
-                                    var parcelTask = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(oWS, pWS, "?"));
+                                    var parcelTask = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(parcelServiceUrl, parcelQuery, "?"));
                                     parcelTask.Wait();
 
                                     Collection<IGeometry> resultGeometry = new Collection<IGeometry>();
