@@ -263,8 +263,8 @@ namespace ZenreVik.Forms
                 int markerWidth = 5;
                 int markerHeight = 5;
 
-                int _mouseX = this.PointToClient(Cursor.Position).X;
-                int _mouseY = this.PointToClient(Cursor.Position).Y;
+                int mouseX = this.PointToClient(Cursor.Position).X;
+                int mouseY = this.PointToClient(Cursor.Position).Y;
 
                 Point markerPoint = this.PointToClient(Cursor.Position);
 
@@ -295,11 +295,11 @@ namespace ZenreVik.Forms
 
                     // The query box is markerWidth by markerHeight pixels on each side of the
                     // cursor; a cursor at (100, 50) gives corners (95, 45) and (105, 55).
-                    Point point1 = new Point(_mouseX - markerWidth,
-                                             _mouseY - markerHeight);
+                    Point point1 = new Point(mouseX - markerWidth,
+                                             mouseY - markerHeight);
 
-                    Point point2 = new Point(_mouseX + markerWidth,
-                                             _mouseY + markerHeight);
+                    Point point2 = new Point(mouseX + markerWidth,
+                                             mouseY + markerHeight);
 
                     Coordinate c1 = mapBox1.Map.ImageToWorld(point1);
                     Coordinate c2 = mapBox1.Map.ImageToWorld(point2);
@@ -307,22 +307,22 @@ namespace ZenreVik.Forms
                     ExcelLayer overlayLayer = null;
 
                     // Check if the set found a intersected with previous set.
-                    ILayer tempOverlayLayer = mapBox1.Map.GetLayerByName("Selection");
+                    ILayer prevOverlayLayer = mapBox1.Map.GetLayerByName("Selection");
 
                     // The previous overlay is removed before the query runs, so the map never
                     // holds more than one Selection layer.
-                    if (tempOverlayLayer != null)
+                    if (prevOverlayLayer != null)
                     {
                         // Determine if the map has already shown a layer, the remove and refresh the map
-                        if (tempOverlayLayer is VectorLayer)
+                        if (prevOverlayLayer is VectorLayer)
                         {
-                            mapBox1.Map.Layers.RemoveLayer(tempOverlayLayer);
+                            mapBox1.Map.Layers.RemoveLayer(prevOverlayLayer);
                             hasSelectionLayer = true;
                             refreshMap = true;
                         }
-                        else if (tempOverlayLayer is ExcelLayer)
+                        else if (prevOverlayLayer is ExcelLayer)
                         {
-                            overlayLayer = tempOverlayLayer as ExcelLayer;
+                            overlayLayer = prevOverlayLayer as ExcelLayer;
                             if (overlayLayer != null)
                             {
                                 mapBox1.Map.Layers.RemoveLayer(overlayLayer);
@@ -398,7 +398,7 @@ namespace ZenreVik.Forms
                                     overlayLayer.ExcelWorkBook = excelLayer.ExcelWorkBook;
 
                                     // Set layer settings
-                                    VectorStyle setVectorStyle = excelLayer.Style as VectorStyle;
+                                    VectorStyle sourceStyle = excelLayer.Style as VectorStyle;
 
                                     // The symbolizer is copied before its Foreground is inverted,
                                     // so the source layer keeps its own colour. A Foreground that
@@ -406,20 +406,20 @@ namespace ZenreVik.Forms
                                     // catch.
                                     if (excelLayer.Style.PointSymbolizer != null && excelLayer.Style.PointSymbolizer is CharacterPointSymbolizer)
                                     {
-                                        overlayLayer.Style.PointSymbolizer = setVectorStyle.PointSymbolizer.Copy();
+                                        overlayLayer.Style.PointSymbolizer = sourceStyle.PointSymbolizer.Copy();
                                         ((CharacterPointSymbolizer)overlayLayer.Style.PointSymbolizer).Foreground = new SolidBrush(Color.FromArgb(((SolidBrush)((CharacterPointSymbolizer)overlayLayer.Style.PointSymbolizer).Foreground).Color.ToArgb() ^ 16777215));
                                     }
                                     else
                                     {
-                                        overlayLayer.Style.PointSize = setVectorStyle.PointSize;
+                                        overlayLayer.Style.PointSize = sourceStyle.PointSize;
                                         // XOR with 16777215 (0xFFFFFF) flips the RGB bits and
                                         // keeps alpha, so the highlight is the inverse colour at
                                         // the same opacity; opaque red 0xFFFF0000 becomes opaque
                                         // cyan 0xFF00FFFF. A Fill or PointColor that is not a
                                         // SolidBrush makes the cast throw, and the outer catch
                                         // logs it.
-                                        overlayLayer.Style.Fill = new SolidBrush(System.Drawing.Color.FromArgb(((SolidBrush)setVectorStyle.Fill).Color.ToArgb() ^ 16777215));
-                                        overlayLayer.Style.PointColor = new SolidBrush(System.Drawing.Color.FromArgb(((SolidBrush)setVectorStyle.PointColor).Color.ToArgb() ^ 16777215));
+                                        overlayLayer.Style.Fill = new SolidBrush(System.Drawing.Color.FromArgb(((SolidBrush)sourceStyle.Fill).Color.ToArgb() ^ 16777215));
+                                        overlayLayer.Style.PointColor = new SolidBrush(System.Drawing.Color.FromArgb(((SolidBrush)sourceStyle.PointColor).Color.ToArgb() ^ 16777215));
                                     }
 
                                     // The overlay shares the source layer's transformation so the
