@@ -874,13 +874,13 @@ namespace ZenreVik.Forms
                                     // under the click is shown, and the search stops there.
                                     if (fds.Tables.Count > 0 && fds.Tables[0].Rows.Count > 0)
                                     {
-                                        if (tif == null || tif.IsDisposed)
+                                        if (tableInfoForm == null || tableInfoForm.IsDisposed)
                                         {
-                                            tif = new TableInfoForm();
+                                            tableInfoForm = new TableInfoForm();
                                         }
-                                        tif.ShowData(fds.Tables[0], l.LayerName);
-                                        tif.TopMost = true;
-                                        tif.Show();
+                                        tableInfoForm.ShowData(fds.Tables[0], l.LayerName);
+                                        tableInfoForm.TopMost = true;
+                                        tableInfoForm.Show();
                                         break;
                                     }
                                 }
@@ -919,13 +919,13 @@ namespace ZenreVik.Forms
                                     task.Wait();
                                     if (task.Result != null && task.Result.Trim().Length > 0)
                                     {
-                                        if (tif == null || tif.IsDisposed)
+                                        if (tableInfoForm == null || tableInfoForm.IsDisposed)
                                         {
-                                            tif = new TableInfoForm();
+                                            tableInfoForm = new TableInfoForm();
                                         }
-                                        tif.ShowData(task.Result.Trim(), l.LayerName);
-                                        tif.TopMost = true;
-                                        tif.Show();
+                                        tableInfoForm.ShowData(task.Result.Trim(), l.LayerName);
+                                        tableInfoForm.TopMost = true;
+                                        tableInfoForm.Show();
                                         break;
                                     }
                                 }
@@ -1031,13 +1031,13 @@ namespace ZenreVik.Forms
 
                                     if (!String.IsNullOrEmpty(identAttr))
                                     {
-                                        if (tif == null || tif.IsDisposed)
+                                        if (tableInfoForm == null || tableInfoForm.IsDisposed)
                                         {
-                                            tif = new TableInfoForm();
+                                            tableInfoForm = new TableInfoForm();
                                         }
-                                        tif.ShowData(identAttr.Trim(), l.LayerName);
-                                        tif.TopMost = true;
-                                        tif.Show();
+                                        tableInfoForm.ShowData(identAttr.Trim(), l.LayerName);
+                                        tableInfoForm.TopMost = true;
+                                        tableInfoForm.Show();
                                         break;
                                     }
                                 }

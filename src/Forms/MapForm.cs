@@ -47,7 +47,7 @@ namespace ZenreVik.Forms
         string activeTool = "Pan";
 
         // Forms
-        private TableInfoForm tif = new TableInfoForm();
+        private TableInfoForm tableInfoForm = new TableInfoForm();
 
         internal ProjectionInfo epsg4326 = ProjectionInfo.FromEpsgCode(4326);
         internal ProjectionInfo epsg28992 = ProjectionInfo.FromEpsgCode(28992);
