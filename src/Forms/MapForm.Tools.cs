@@ -60,23 +60,23 @@ namespace ZenreVik.Forms
 					{
 						// The drawing layer is created on first use and then reused, so all drawn
 						// shapes pile up in one provider.
-						VectorLayer dLayer = this.mapBox1.Map.GetLayerByName("DrawingLayer") as VectorLayer;
+						VectorLayer drawingLayer = this.mapBox1.Map.GetLayerByName("DrawingLayer") as VectorLayer;
 
-						if (dLayer == null)
+						if (drawingLayer == null)
 						{
-							dLayer = new VectorLayer("DrawingLayer");
-							dLayer.DataSource = new FeatureProvider(new Collection<IGeometry>());
+							drawingLayer = new VectorLayer("DrawingLayer");
+							drawingLayer.DataSource = new FeatureProvider(new Collection<IGeometry>());
 							AdjustableArrowCap arrowCap = new AdjustableArrowCap(5f, 5f);
-							dLayer.Style.Line.CustomEndCap = arrowCap;
-							dLayer.Style.Fill = new SolidBrush(Color.FromArgb(128, Color.DarkBlue));
-							dLayer.Style.PointColor = new SolidBrush(Color.FromArgb(128, Color.DarkBlue));
-							dLayer.Style.PointSize = 14f;
-							this.mapBox1.Map.Layers.Add(dLayer);
+							drawingLayer.Style.Line.CustomEndCap = arrowCap;
+							drawingLayer.Style.Fill = new SolidBrush(Color.FromArgb(128, Color.DarkBlue));
+							drawingLayer.Style.PointColor = new SolidBrush(Color.FromArgb(128, Color.DarkBlue));
+							drawingLayer.Style.PointSize = 14f;
+							this.mapBox1.Map.Layers.Add(drawingLayer);
 						}
 
-						if (dLayer != null && geometry != null)
+						if (drawingLayer != null && geometry != null)
 						{
-							FeatureProvider fp = ((FeatureProvider)dLayer.DataSource);
+							FeatureProvider fp = ((FeatureProvider)drawingLayer.DataSource);
 
 							if (this.mapBox1.ActiveTool == MapBox.Tools.QueryPointLayer && activeTool == "drawCircle")
 							{
@@ -779,12 +779,12 @@ namespace ZenreVik.Forms
 			{
 				if (this.mapBox1._pointArray != null)
 				{
-					List<Coordinate> cc = new List<Coordinate>();
-					cc.AddRange(this.mapBox1._pointArray);
-					cc.Add(worldPos);
+					List<Coordinate> measurePoints = new List<Coordinate>();
+					measurePoints.AddRange(this.mapBox1._pointArray);
+					measurePoints.Add(worldPos);
 					// This is the live distance with the cursor as a trailing vertex, computed the
 					// same way as the final measurement.
-					double distance = new GeometryFactory().CreateLineString(cc.Select(p => new Coordinate(p.X, p.Y)).ToArray()).Length;
+					double distance = new GeometryFactory().CreateLineString(measurePoints.Select(p => new Coordinate(p.X, p.Y)).ToArray()).Length;
 
 					if (mapProjection != epsg28992)
 					{
