@@ -1013,9 +1013,9 @@ namespace ZenreVik.Forms
                                                             }
 
                                                         }
-                                                        ILinearRing en = geometryFactory.CreateLinearRing(coords.ToArray());
-                                                        IPolygon ep = geometryFactory.CreatePolygon(en, null);
-                                                        resultGeometry.Add(ep);
+                                                        ILinearRing parcelRing = geometryFactory.CreateLinearRing(coords.ToArray());
+                                                        IPolygon parcelPolygon = geometryFactory.CreatePolygon(parcelRing, null);
+                                                        resultGeometry.Add(parcelPolygon);
                                                     }
                                                 }
                                                 break;
