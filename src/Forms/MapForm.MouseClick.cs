@@ -373,7 +373,7 @@ namespace ZenreVik.Forms
 
                                 for (int i = 0; i < resultGeometry.Count; i++)
                                 {
-                                    var nxtIsoline = resultGeometry[i];
+                                    var isoline = resultGeometry[i];
 
                                     IGeometry nextGeometry = null;
                                     if (i < resultGeometry.Count - 1)
@@ -386,12 +386,12 @@ namespace ZenreVik.Forms
                                         // ranges into separate bands, so the translucent fills do
                                         // not stack. The last entry has no neighbour and is drawn
                                         // whole.
-                                        nxtIsoline = nxtIsoline.Difference(nextGeometry);
+                                        isoline = isoline.Difference(nextGeometry);
                                     }
 
                                     // Areas accumulate in DrawingLayer across clicks and are
                                     // reprojected from EPSG:4326 to the map's projection for display.
-                                    fP.Features.Add(fP.Factory.Create(GeometryTransform.TransformGeometry(nxtIsoline, epsg4326, mapProjection, mapBox1.Map.Factory)));
+                                    fP.Features.Add(fP.Factory.Create(GeometryTransform.TransformGeometry(isoline, epsg4326, mapProjection, mapBox1.Map.Factory)));
                                 }
                             }
                         }
@@ -628,27 +628,27 @@ namespace ZenreVik.Forms
                     // Holding Ctrl adds the new hits to the existing spreadsheet selection instead
                     // of replacing it.
                     var ctrl = ModifierKeys.HasFlag(Keys.Control);
-                    ExcelLayer oExceLayer = null;
+                    ExcelLayer excelSelectionLayer = null;
 
                     // A Selection vector layer, such as the parcel outline, is always cleared on a
                     // new query. A spreadsheet selection is kept only while Ctrl is held, so it
                     // can be extended.
-                    ILayer rSelLayer = mapBox1.Map.GetLayerByName("Selection");
-                    if (rSelLayer != null)
+                    ILayer prevSelectionLayer = mapBox1.Map.GetLayerByName("Selection");
+                    if (prevSelectionLayer != null)
                     {
-                        if (rSelLayer is VectorLayer)
+                        if (prevSelectionLayer is VectorLayer)
                         {
-                            mapBox1.Map.Layers.RemoveLayer(rSelLayer);
+                            mapBox1.Map.Layers.RemoveLayer(prevSelectionLayer);
                             zoomUpdate = true;
                         }
-                        else if (rSelLayer is ExcelLayer)
+                        else if (prevSelectionLayer is ExcelLayer)
                         {
-                            oExceLayer = rSelLayer as ExcelLayer;
-                            if (oExceLayer != null && !ctrl)
+                            excelSelectionLayer = prevSelectionLayer as ExcelLayer;
+                            if (excelSelectionLayer != null && !ctrl)
                             {
-                                mapBox1.Map.Layers.RemoveLayer(oExceLayer);
+                                mapBox1.Map.Layers.RemoveLayer(excelSelectionLayer);
                                 zoomUpdate = true;
-                                oExceLayer = null;
+                                excelSelectionLayer = null;
                             }
                         }
                     }
@@ -705,33 +705,33 @@ namespace ZenreVik.Forms
                                     // cancel the pending refresh.
                                     if (!vectorLayer.LayerName.Equals("Search Results", StringComparison.CurrentCultureIgnoreCase))
                                     {
-                                        bool createVectorLayer = true;
-                                        if (oExceLayer != null && ctrl)
+                                        bool createNewLayer = true;
+                                        if (excelSelectionLayer != null && ctrl)
                                         {
                                             // Ctrl only extends the current selection when the hit
                                             // rows come from the same window and workbook.
                                             // Otherwise the old selection layer is dropped and a
                                             // new one is built.
-                                            if (oExceLayer.ExcelWindow == vectorLayer.ExcelWindow && oExceLayer.ExcelWorkBook == vectorLayer.ExcelWorkBook)
+                                            if (excelSelectionLayer.ExcelWindow == vectorLayer.ExcelWindow && excelSelectionLayer.ExcelWorkBook == vectorLayer.ExcelWorkBook)
                                             {
-                                                ((FeatureProvider)oExceLayer.DataSource).Features.AddRange(fds.Tables[0]);
-                                                createVectorLayer = false;
+                                                ((FeatureProvider)excelSelectionLayer.DataSource).Features.AddRange(fds.Tables[0]);
+                                                createNewLayer = false;
                                                 zoomUpdate = true;
                                             }
                                             else
                                             {
-                                                mapBox1.Map.Layers.RemoveLayer(oExceLayer);
+                                                mapBox1.Map.Layers.RemoveLayer(excelSelectionLayer);
                                                 zoomUpdate = true;
-                                                oExceLayer = null;
+                                                excelSelectionLayer = null;
                                             }
                                         }
 
-                                        if (createVectorLayer)
+                                        if (createNewLayer)
                                         {
-                                            oExceLayer = new ExcelLayer("Selection");
-                                            oExceLayer.DataSource = new FeatureProvider(fds.Tables[0]);
-                                            oExceLayer.ExcelWindow = vectorLayer.ExcelWindow;
-                                            oExceLayer.ExcelWorkBook = vectorLayer.ExcelWorkBook;
+                                            excelSelectionLayer = new ExcelLayer("Selection");
+                                            excelSelectionLayer.DataSource = new FeatureProvider(fds.Tables[0]);
+                                            excelSelectionLayer.ExcelWindow = vectorLayer.ExcelWindow;
+                                            excelSelectionLayer.ExcelWorkBook = vectorLayer.ExcelWorkBook;
 
                                             VectorStyle style = vectorLayer.Style;
                                             if (vectorLayer.Style.PointSymbolizer != null && vectorLayer.Style.PointSymbolizer is CharacterPointSymbolizer)
@@ -740,23 +740,23 @@ namespace ZenreVik.Forms
                                                 // bytes and keeps alpha, so the selection contrasts
                                                 // with its source layer. ARGB 80 00 80 C0 becomes 80
                                                 // FF 7F 3F.
-                                                oExceLayer.Style.PointSymbolizer = style.PointSymbolizer.Copy();
-                                                ((CharacterPointSymbolizer)oExceLayer.Style.PointSymbolizer).Foreground = new SolidBrush(Color.FromArgb(((SolidBrush)((CharacterPointSymbolizer)oExceLayer.Style.PointSymbolizer).Foreground).Color.ToArgb() ^ 0xffffff));
+                                                excelSelectionLayer.Style.PointSymbolizer = style.PointSymbolizer.Copy();
+                                                ((CharacterPointSymbolizer)excelSelectionLayer.Style.PointSymbolizer).Foreground = new SolidBrush(Color.FromArgb(((SolidBrush)((CharacterPointSymbolizer)excelSelectionLayer.Style.PointSymbolizer).Foreground).Color.ToArgb() ^ 0xffffff));
                                             }
                                             else
                                             {
-                                                oExceLayer.Style.PointSize = style.PointSize;
+                                                excelSelectionLayer.Style.PointSize = style.PointSize;
                                                 // Both casts require the source style to use
                                                 // SolidBrush for Fill and PointColor. Any other
                                                 // brush throws, and the outer catch ends the click.
-                                                oExceLayer.Style.Fill = new SolidBrush(Color.FromArgb(((SolidBrush)style.Fill).Color.ToArgb() ^ 0xffffff));
-                                                oExceLayer.Style.PointColor = new SolidBrush(Color.FromArgb(((SolidBrush)style.PointColor).Color.ToArgb() ^ 0xffffff));
+                                                excelSelectionLayer.Style.Fill = new SolidBrush(Color.FromArgb(((SolidBrush)style.Fill).Color.ToArgb() ^ 0xffffff));
+                                                excelSelectionLayer.Style.PointColor = new SolidBrush(Color.FromArgb(((SolidBrush)style.PointColor).Color.ToArgb() ^ 0xffffff));
                                             }
 
                                             // The selection copies the source transformation, so
                                             // it draws on top of the rows it came from.
-                                            oExceLayer.CoordinateTransformation = vectorLayer.CoordinateTransformation;
-                                            mapBox1.Map.Layers.Add(oExceLayer);
+                                            excelSelectionLayer.CoordinateTransformation = vectorLayer.CoordinateTransformation;
+                                            mapBox1.Map.Layers.Add(excelSelectionLayer);
                                         }
 
                                         if (removeSelection)
@@ -794,7 +794,7 @@ namespace ZenreVik.Forms
                                                 { }
 
 
-                                                foreach (FeatureDataRow fRow in ((FeatureProvider)oExceLayer.DataSource).Features)
+                                                foreach (FeatureDataRow fRow in ((FeatureProvider)excelSelectionLayer.DataSource).Features)
                                                 {
                                                     // Rows must carry a "Range" column holding the
                                                     // worksheet row number. All rows share one table, so
@@ -874,13 +874,13 @@ namespace ZenreVik.Forms
                                     // under the click is shown, and the search stops there.
                                     if (fds.Tables.Count > 0 && fds.Tables[0].Rows.Count > 0)
                                     {
-                                        if (tif == null || tif.IsDisposed)
+                                        if (tableInfoForm == null || tableInfoForm.IsDisposed)
                                         {
-                                            tif = new TableInfoForm();
+                                            tableInfoForm = new TableInfoForm();
                                         }
-                                        tif.ShowData(fds.Tables[0], l.LayerName);
-                                        tif.TopMost = true;
-                                        tif.Show();
+                                        tableInfoForm.ShowData(fds.Tables[0], l.LayerName);
+                                        tableInfoForm.TopMost = true;
+                                        tableInfoForm.Show();
                                         break;
                                     }
                                 }
@@ -919,13 +919,13 @@ namespace ZenreVik.Forms
                                     task.Wait();
                                     if (task.Result != null && task.Result.Trim().Length > 0)
                                     {
-                                        if (tif == null || tif.IsDisposed)
+                                        if (tableInfoForm == null || tableInfoForm.IsDisposed)
                                         {
-                                            tif = new TableInfoForm();
+                                            tableInfoForm = new TableInfoForm();
                                         }
-                                        tif.ShowData(task.Result.Trim(), l.LayerName);
-                                        tif.TopMost = true;
-                                        tif.Show();
+                                        tableInfoForm.ShowData(task.Result.Trim(), l.LayerName);
+                                        tableInfoForm.TopMost = true;
+                                        tableInfoForm.Show();
                                         break;
                                     }
                                 }
@@ -948,20 +948,20 @@ namespace ZenreVik.Forms
                                     }
                                     c = new Coordinate(xy[0], xy[1]);
 
-                                    var oWS = Properties.Settings.Default.PDOK_Kadaster_WFS;
+                                    var parcelServiceUrl = Properties.Settings.Default.PDOK_Kadaster_WFS;
 
-                                    var pWS = new NameValueCollection();
+                                    var parcelQuery = new NameValueCollection();
                                     // The invariant culture keeps a dot as the decimal separator.
                                     // The X and Y values are separated by an encoded space inside
                                     // the GML coordinates.
-                                    pWS.Add("filter", string.Format(System.Globalization.CultureInfo.InvariantCulture, "<Filter><Intersects><PropertyName>begrenzingPerceel</PropertyName><gml:Point><gml:coordinates>{0}%20{1}</gml:coordinates></gml:Point></Intersects></Filter>", c.X, c.Y));
-                                    pWS.Add("outputformat", "application/json");
-                                    pWS.Add("request", "GetFeature");
-                                    pWS.Add("service", "WFS");
-                                    pWS.Add("typenames", "kadastralekaartv4:perceel");
-                                    pWS.Add("version", "2.0.0");
+                                    parcelQuery.Add("filter", string.Format(System.Globalization.CultureInfo.InvariantCulture, "<Filter><Intersects><PropertyName>begrenzingPerceel</PropertyName><gml:Point><gml:coordinates>{0}%20{1}</gml:coordinates></gml:Point></Intersects></Filter>", c.X, c.Y));
+                                    parcelQuery.Add("outputformat", "application/json");
+                                    parcelQuery.Add("request", "GetFeature");
+                                    parcelQuery.Add("service", "WFS");
+                                    parcelQuery.Add("typenames", "kadastralekaartv4:perceel");
+                                    parcelQuery.Add("version", "2.0.0");
 
-                                    var parcelTask = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(oWS, pWS, "?"));
+                                    var parcelTask = Task.Factory.StartNew(() => WMSinfo.GetWebResponse(parcelServiceUrl, parcelQuery, "?"));
                                     parcelTask.Wait();
 
                                     Collection<IGeometry> resultGeometry = new Collection<IGeometry>();
@@ -1013,9 +1013,9 @@ namespace ZenreVik.Forms
                                                             }
 
                                                         }
-                                                        ILinearRing en = geometryFactory.CreateLinearRing(coords.ToArray());
-                                                        IPolygon ep = geometryFactory.CreatePolygon(en, null);
-                                                        resultGeometry.Add(ep);
+                                                        ILinearRing parcelRing = geometryFactory.CreateLinearRing(coords.ToArray());
+                                                        IPolygon parcelPolygon = geometryFactory.CreatePolygon(parcelRing, null);
+                                                        resultGeometry.Add(parcelPolygon);
                                                     }
                                                 }
                                                 break;
@@ -1031,13 +1031,13 @@ namespace ZenreVik.Forms
 
                                     if (!String.IsNullOrEmpty(identAttr))
                                     {
-                                        if (tif == null || tif.IsDisposed)
+                                        if (tableInfoForm == null || tableInfoForm.IsDisposed)
                                         {
-                                            tif = new TableInfoForm();
+                                            tableInfoForm = new TableInfoForm();
                                         }
-                                        tif.ShowData(identAttr.Trim(), l.LayerName);
-                                        tif.TopMost = true;
-                                        tif.Show();
+                                        tableInfoForm.ShowData(identAttr.Trim(), l.LayerName);
+                                        tableInfoForm.TopMost = true;
+                                        tableInfoForm.Show();
                                         break;
                                     }
                                 }
