@@ -227,7 +227,7 @@ namespace ZenreVik
         private sealed class SelectionScope {
             internal dynamic Matchdata;
             internal IEnumerable<FeatureDataRow> IEFDT;
-            internal LayerScope ur;
+            internal LayerScope layerScope;
 
             public SelectionScope() {
             }

@@ -39,9 +39,9 @@ namespace ZenreVik
 
         private sealed class LayerScope
         {
-            internal ZenreVikRibbon uk;
+            internal ZenreVikRibbon ribbon;
             internal ZenreVik.Forms.AddLayerResults addLayerResults;
-            internal VisualizeDataOptions VDO;
+            internal VisualizeDataOptions visualizeDataOptions;
             internal int iStartRow;
             internal Map map;
 
@@ -53,7 +53,7 @@ namespace ZenreVik
         private sealed partial class RowScope
         {
             internal int xDatalenght;
-            internal CallbackScope um;
+            internal CallbackScope callbackScope;
             internal int rangeStartRow;
             internal string rangeAddress;
 
@@ -71,18 +71,18 @@ namespace ZenreVik
                     // fallback if indexing throws.
                     if (xDatalenght > 1)
                     {
-                        val = um.Xdata[r, 1];
+                        val = callbackScope.Xdata[r, 1];
                     }
                     else
                     {
-                        val = um.Xdata;
+                        val = callbackScope.Xdata;
                     }
                 }
                 catch
                 {
                     try
                     {
-                        val = um.Xdata;
+                        val = callbackScope.Xdata;
                     }
                     catch
                     {
@@ -95,18 +95,18 @@ namespace ZenreVik
                 {
                     if (xDatalenght > 1)
                     {
-                        val2 = um.Ydata[r, 1];
+                        val2 = callbackScope.Ydata[r, 1];
                     }
                     else
                     {
-                        val2 = um.Ydata;
+                        val2 = callbackScope.Ydata;
                     }
                 }
                 catch
                 {
                     try
                     {
-                        val2 = um.Ydata;
+                        val2 = callbackScope.Ydata;
                     }
                     catch
                     {
@@ -142,7 +142,7 @@ namespace ZenreVik
                     int r2 = default(int);
                     // Maps the data index to a worksheet row. For example, rangeStartRow 5,
                     // iStartRow 1 and r 3 give r2 = 7.
-                    r2 = rangeStartRow + r - um.ul.iStartRow;
+                    r2 = rangeStartRow + r - callbackScope.layerScope.iStartRow;
                     // A zero in either coordinate counts as empty, and values at or below -2000000
                     // are rejected. The Find lookup on r2, in the lock below, keeps a row that is
                     // already in the table from being added twice.
@@ -150,7 +150,7 @@ namespace ZenreVik
                     {
                         NetTopologySuite.Geometries.Point point;
                         // Map projections are compared by reference, not by value.
-                        if (um.ul.addLayerResults.projection.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase) && (object)um.ul.uk.mapForm.mapProjection != (object)um.ul.uk.mapForm.epsg28992)
+                        if (callbackScope.layerScope.addLayerResults.projection.Equals("Netherlands National System (RD)", StringComparison.CurrentCultureIgnoreCase) && (object)callbackScope.layerScope.ribbon.mapForm.mapProjection != (object)callbackScope.layerScope.ribbon.mapForm.epsg28992)
                         {
                             double lat;
                             double lon;
@@ -159,7 +159,7 @@ namespace ZenreVik
                             // Point takes x first, so longitude comes before latitude.
                             point = new NetTopologySuite.Geometries.Point(lon, lat);
                         }
-                        else if (um.ul.addLayerResults.projection.Equals("LatLong (WGS84)", StringComparison.CurrentCultureIgnoreCase) && (object)um.ul.uk.mapForm.mapProjection == (object)um.ul.uk.mapForm.epsg28992)
+                        else if (callbackScope.layerScope.addLayerResults.projection.Equals("LatLong (WGS84)", StringComparison.CurrentCultureIgnoreCase) && (object)callbackScope.layerScope.ribbon.mapForm.mapProjection == (object)callbackScope.layerScope.ribbon.mapForm.epsg28992)
                         {
                             double x;
                             double y;
@@ -177,13 +177,13 @@ namespace ZenreVik
                        
                         // Locking keeps concurrent AddRow calls from reading and adding to the
                         // shared table at the same time.
-                        lock (um.ul.VDO.fdt)
+                        lock (callbackScope.layerScope.visualizeDataOptions.fdt)
                         {
                             try
                             {
-                                if (((DataTable)um.ul.VDO.fdt).Rows.Find(r2) != null)
+                                if (((DataTable)callbackScope.layerScope.visualizeDataOptions.fdt).Rows.Find(r2) != null)
                                     return;
-                                FeatureDataRow row = um.ul.VDO.fdt.NewRow();
+                                FeatureDataRow row = callbackScope.layerScope.visualizeDataOptions.fdt.NewRow();
                                 row.BeginEdit();
                                 row.Geometry = point;
                                 // The name holds the data index r, not the worksheet row.
@@ -191,7 +191,7 @@ namespace ZenreVik
                                 row["Range"] = r2;
                                 row["RangeString"] = rangeAddress;
                                 row.EndEdit();
-                                ((DataTable)um.ul.VDO.fdt).Rows.Add(row);
+                                ((DataTable)callbackScope.layerScope.visualizeDataOptions.fdt).Rows.Add(row);
                             }
                             catch
                             {
@@ -206,7 +206,7 @@ namespace ZenreVik
         {
             internal dynamic Xdata;
             internal dynamic Ydata;
-            internal LayerScope ul;
+            internal LayerScope layerScope;
 
             public CallbackScope()
             {
@@ -216,7 +216,7 @@ namespace ZenreVik
         private sealed class TaskScope
         {
             internal dynamic WKTdata;
-            internal LayerScope uo;
+            internal LayerScope layerScope;
 
             public TaskScope()
             {

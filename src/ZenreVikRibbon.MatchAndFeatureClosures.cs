@@ -9,7 +9,7 @@ namespace ZenreVik
     {
         private sealed partial class MatchRowClosure
         {
-            internal SelectionScope uu;
+            internal SelectionScope selectionScope;
             internal int rangeStartRow;
             internal string rangeAddress;
 
@@ -20,13 +20,13 @@ namespace ZenreVik
                 // used as the value. If that also fails, the row is skipped.
                 try
                 {
-                    a = uu.Matchdata[r, 1];
+                    a = selectionScope.Matchdata[r, 1];
                 }
                 catch
                 {
                     try
                     {
-                        a = uu.Matchdata;
+                        a = selectionScope.Matchdata;
                     }
                     catch
                     {
@@ -48,16 +48,16 @@ namespace ZenreVik
 
                     // Both sides are trimmed and compared ignoring case under the current culture,
                     // so " Paris" matches "paris".
-                    foreach (SharpMap.Data.FeatureDataRow f in uu.IEFDT.Where(x => x["name"].ToString().Trim().Equals(matchVal, StringComparison.CurrentCultureIgnoreCase)))
+                    foreach (SharpMap.Data.FeatureDataRow f in selectionScope.IEFDT.Where(x => x["name"].ToString().Trim().Equals(matchVal, StringComparison.CurrentCultureIgnoreCase)))
                     {
-                        lock (uu.ur.VDO.fdt)
+                        lock (selectionScope.layerScope.visualizeDataOptions.fdt)
                         {
                             // The key is the row's position in the sheet. For example,
                             // rangeStartRow 5, iStartRow 2 and r 3 give key 6. If a row with that
                             // key already exists, the loop stops, so each sheet row is recorded at
                             // most once. The check sits in the lock with the add, as other threads
                             // add rows to the same table.
-                            if (((uu.ur.VDO.fdt.Rows.Find((rangeStartRow + r - uu.ur.iStartRow)) != null) 
+                            if (((selectionScope.layerScope.visualizeDataOptions.fdt.Rows.Find((rangeStartRow + r - selectionScope.layerScope.iStartRow)) != null) 
                                         || (f == null)))
                             {
                                 break;
@@ -65,14 +65,14 @@ namespace ZenreVik
 
                             try
                             {
-                                var result = uu.ur.VDO.fdt.NewRow();
+                                var result = selectionScope.layerScope.visualizeDataOptions.fdt.NewRow();
                                 result.BeginEdit();
                                 result.Geometry = f.Geometry;
                                 result["name"] = r.ToString();
-                                result["Range"] = (rangeStartRow + r - uu.ur.iStartRow);
+                                result["Range"] = (rangeStartRow + r - selectionScope.layerScope.iStartRow);
                                 result["RangeString"] = rangeAddress;
                                 result.EndEdit();
-                                uu.ur.VDO.fdt.Rows.Add(result);
+                                selectionScope.layerScope.visualizeDataOptions.fdt.Rows.Add(result);
                                 // Only the first feature whose name matches is recorded for a row.
                                 // Any later matches are ignored.
                                 return;

@@ -60,7 +60,7 @@ namespace ZenreVik
                     featureDataTable.Columns["Range"]
                 };
                 visualizeDataOptions.fdt = featureDataTable;
-                LayerScope layerScope = new LayerScope { uk = this, addLayerResults = addLayerResults, VDO = visualizeDataOptions, map = map };
+                LayerScope layerScope = new LayerScope { ribbon = this, addLayerResults = addLayerResults, visualizeDataOptions = visualizeDataOptions, map = map };
                 bool areasSideBySide = false;
 
                 #region Uniqueness check
@@ -165,7 +165,7 @@ namespace ZenreVik
                                 // with headers visits rows 2 to 300. This runs only when both the
                                 // X and the Y column were found.
                                 layerScope.iStartRow = iStartRow;
-                                RowScope rowScope = new RowScope { xDatalenght = xDatalenght, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, um = new CallbackScope { Xdata = Xdata, Ydata = Ydata, ul = layerScope } };
+                                RowScope rowScope = new RowScope { xDatalenght = xDatalenght, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, callbackScope = new CallbackScope { Xdata = Xdata, Ydata = Ydata, layerScope = layerScope } };
                                 Parallel.For(iStartRow, Math.Min(xDatalenght, num3) + 1, delegate (int i)
                                 {
                                     // Each row traps its own exceptions, so one failing cell is
@@ -250,7 +250,7 @@ namespace ZenreVik
                             string rangeAddress2 = range7.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
                             int rangeStartRow2 = range7.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             layerScope.iStartRow = iStartRow;
-                            WktRowClosure wktRow = new WktRowClosure { wktDatalenght = wktDatalenght, rangeStartRow = rangeStartRow2, rangeAddress = rangeAddress2, up = new TaskScope { WKTdata = WKTdata, uo = layerScope } };
+                            WktRowClosure wktRow = new WktRowClosure { wktDatalenght = wktDatalenght, rangeStartRow = rangeStartRow2, rangeAddress = rangeAddress2, taskScope = new TaskScope { WKTdata = WKTdata, layerScope = layerScope } };
                             Parallel.For(iStartRow, Math.Min(wktDatalenght, num3) + 1, delegate (int i)
                             {
                                 try
@@ -567,7 +567,7 @@ namespace ZenreVik
                             int rangeStartRow3 = range11.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             // Here the bound is the match-value count rather than the area height.
                             layerScope.iStartRow = iStartRow;
-                            MatchRowClosure matchRow = new MatchRowClosure { rangeStartRow = rangeStartRow3, rangeAddress = rangeAddress3, uu = new SelectionScope { Matchdata = Matchdata, IEFDT = IEFDT, ur = layerScope } };
+                            MatchRowClosure matchRow = new MatchRowClosure { rangeStartRow = rangeStartRow3, rangeAddress = rangeAddress3, selectionScope = new SelectionScope { Matchdata = Matchdata, IEFDT = IEFDT, layerScope = layerScope } };
                             Parallel.For(iStartRow, Math.Min(matchCount, num3) + 1, delegate (int i)
                             {
                                 try
