@@ -42,10 +42,10 @@ namespace ZenreVik
             {
                 visualizeDataOptions = new ZenreVikRibbon.VisualizeDataOptions();
                 Map map = mapForm.getMapBox().Map;
-                // num2 and num3 are the used range's last column and row; they bound the column
+                // lastUsedColumn and lastUsedRow are the used range's last column and row; they bound the column
                 // scans and row loops.
-                int num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
-                int num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
+                int lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                int lastUsedRow = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                 int iStartRow = 2;
                 global::SharpMap.Data.FeatureDataTable featureDataTable = new FeatureDataTable();
                 featureDataTable.Columns.Add("name", typeof(string));
@@ -87,8 +87,8 @@ namespace ZenreVik
 
                 if (addLayerResults.geoType.Equals("coordinates", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
-                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
+                    lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                    lastUsedRow = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                     object Xdata = null;
                     object Ydata = null;
                     if (areasSideBySide)
@@ -97,7 +97,7 @@ namespace ZenreVik
                         {
                             foreach (Range range in ((Range)item).SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                             {
-                                for (int i = 1; i <= range.Columns.Count && i <= num2; i++)
+                                for (int i = 1; i <= range.Columns.Count && i <= lastUsedColumn; i++)
                                 {
                                     Range range2 = (Range)range.Columns[i, Type.Missing];
                                     // XData and YData are absolute sheet column numbers, compared
@@ -129,7 +129,7 @@ namespace ZenreVik
                         {
                             if (!areasSideBySide)
                             {
-                                for (int j = 1; j <= range3.Columns.Count && j <= num2; j++)
+                                for (int j = 1; j <= range3.Columns.Count && j <= lastUsedColumn; j++)
                                 {
                                     Range range4 = (Range)range3.Columns[j, Type.Missing];
                                     if (addLayerResults.XData == range4.Column)
@@ -166,7 +166,7 @@ namespace ZenreVik
                                 // X and the Y column were found.
                                 layerScope.iStartRow = iStartRow;
                                 RowScope rowScope = new RowScope { xDatalenght = xDatalenght, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, callbackScope = new CallbackScope { Xdata = Xdata, Ydata = Ydata, layerScope = layerScope } };
-                                Parallel.For(iStartRow, Math.Min(xDatalenght, num3) + 1, delegate (int i)
+                                Parallel.For(iStartRow, Math.Min(xDatalenght, lastUsedRow) + 1, delegate (int i)
                                 {
                                     // Each row traps its own exceptions, so one failing cell is
                                     // logged and the other iterations keep running.
@@ -198,8 +198,8 @@ namespace ZenreVik
 
                 else if (addLayerResults.geoType.Equals("wkt", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
-                    num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
+                    lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                    lastUsedRow = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                     object WKTdata = null;
                     if (areasSideBySide)
                     {
@@ -207,7 +207,7 @@ namespace ZenreVik
                         {
                             foreach (Range range5 in ((Range)item3).SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                             {
-                                for (int k = 1; k <= range5.Columns.Count && k <= num2; k++)
+                                for (int k = 1; k <= range5.Columns.Count && k <= lastUsedColumn; k++)
                                 {
                                     Range range6 = (Range)range5.Columns[k, Type.Missing];
                                     if (addLayerResults.WKTData == range6.Column)
@@ -228,7 +228,7 @@ namespace ZenreVik
                         {
                             if (!areasSideBySide)
                             {
-                                for (int l = 1; l <= range7.Columns.Count && l <= num2; l++)
+                                for (int l = 1; l <= range7.Columns.Count && l <= lastUsedColumn; l++)
                                 {
                                     Range range8 = (Range)range7.Columns[l, Type.Missing];
                                     if (addLayerResults.WKTData == range8.Column)
@@ -251,7 +251,7 @@ namespace ZenreVik
                             int rangeStartRow2 = range7.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             layerScope.iStartRow = iStartRow;
                             WktRowClosure wktRow = new WktRowClosure { wktDatalenght = wktDatalenght, rangeStartRow = rangeStartRow2, rangeAddress = rangeAddress2, taskScope = new TaskScope { WKTdata = WKTdata, layerScope = layerScope } };
-                            Parallel.For(iStartRow, Math.Min(wktDatalenght, num3) + 1, delegate (int i)
+                            Parallel.For(iStartRow, Math.Min(wktDatalenght, lastUsedRow) + 1, delegate (int i)
                             {
                                 try
                                 {
@@ -281,43 +281,43 @@ namespace ZenreVik
                 else if (addLayerResults.geoType.Equals("geocode", StringComparison.CurrentCultureIgnoreCase))
                 {
                     // Output columns start just past the used range found before any headers were
-                    // written. num5 makes room for a Result column and num6 for X and Y. Example:
-                    // num2 = 6 with all options on gives Result in column 7, X in 8, Y in 9, and
+                    // written. resultWidth makes room for a Result column and coordsWidth for X and Y. Example:
+                    // lastUsedColumn = 6 with all options on gives Result in column 7, X in 8, Y in 9, and
                     // Street through Country in 10 to 14; with Result off, X moves to 7.
-                    int num5 = 0;
-                    int num6 = 0;
+                    int resultWidth = 0;
+                    int coordsWidth = 0;
                     if (addLayerResults.colorRed)
                     {
-                        num5 = 1;
+                        resultWidth = 1;
                     }
                     if (addCoords)
                     {
-                        num6 = 2;
+                        coordsWidth = 2;
                     }
                     // Header labels go in row 1 only when the selection has headers.
                     if (addLayerResults.ContainsHeaders && addLayerResults.colorRed)
                     {
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 1] = "Result";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 1] = "Result";
                     }
                     if (addLayerResults.ContainsHeaders && addCoords)
                     {
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 1 + num5] = "X";
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 2 + num5] = "Y";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 1 + resultWidth] = "X";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 2 + resultWidth] = "Y";
                     }
                     if (addLayerResults.ContainsHeaders && addAddress)
                     {
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 1 + num5 + num6] = "Street";
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 2 + num5 + num6] = "Housenumber";
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 3 + num5 + num6] = "Zipcode";
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 4 + num5 + num6] = "City";
-                        addLayerResults.selectionRng.Worksheet.Cells[1, num2 + 5 + num5 + num6] = "Country";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 1 + resultWidth + coordsWidth] = "Street";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 2 + resultWidth + coordsWidth] = "Housenumber";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 3 + resultWidth + coordsWidth] = "Zipcode";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 4 + resultWidth + coordsWidth] = "City";
+                        addLayerResults.selectionRng.Worksheet.Cells[1, lastUsedColumn + 5 + resultWidth + coordsWidth] = "Country";
                     }
                     // dTasks and eRows are read by the same index, so the k-th task's result is
                     // written to sheet row eRows[k].Item1.
                     GeocodeDataSet geocodeDataSet = GeocodeData(addLayerResults, ct, null);
                     dynamic dTasks = geocodeDataSet.dTasks;
                     List<Tuple<int, string>> eRows = geocodeDataSet.eRows;
-                    for (int num7 = 0; num7 < dTasks.Count; num7++)
+                    for (int taskIndex = 0; taskIndex < dTasks.Count; taskIndex++)
                     {
                         if (ct.IsCancellationRequested)
                         {
@@ -325,20 +325,20 @@ namespace ZenreVik
                         }
                         // A task with no result produces only "No Match", and only when the Result
                         // column is on.
-                        if (dTasks[num7].Result != null)
+                        if (dTasks[taskIndex].Result != null)
                         {
                             try
                             {
                                 GeocodeResult geocodeResult = new GeocodeResult();
                                 // The geocoder result is either an XPathDocument or JSON text, and
                                 // the parser is picked by its runtime type.
-                                if (dTasks[num7].Result is XPathDocument)
+                                if (dTasks[taskIndex].Result is XPathDocument)
                                 {
-                                    geocodeResult.FromXPath(dTasks[num7].Result);
+                                    geocodeResult.FromXPath(dTasks[taskIndex].Result);
                                 }
                                 else
                                 {
-                                    geocodeResult.FromJson(dTasks[num7].Result);
+                                    geocodeResult.FromJson(dTasks[taskIndex].Result);
                                 }
                                 // Results outside the licensed country or service are not plotted,
                                 // not written and not counted. They only get "No Match".
@@ -377,28 +377,28 @@ namespace ZenreVik
                                         // MatchLevel is lower-cased and then title-cased, for
                                         // example "STREET" becomes "Street". A null MatchLevel
                                         // throws here, and the outer catch writes "No Match".
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(geocodeResult.MatchLevel.ToLower());
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1] = Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(geocodeResult.MatchLevel.ToLower());
                                     }
                                     if (addCoords)
                                     {
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1 + num5] = geocodeResult.X;
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 2 + num5] = geocodeResult.Y;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1 + resultWidth] = geocodeResult.X;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 2 + resultWidth] = geocodeResult.Y;
                                     }
                                     if (addAddress)
                                     {
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1 + num5 + num6] = geocodeResult.street;
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 2 + num5 + num6] = geocodeResult.housenr;
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 3 + num5 + num6] = geocodeResult.zipcode;
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 4 + num5 + num6] = geocodeResult.city;
-                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 5 + num5 + num6] = geocodeResult.country;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1 + resultWidth + coordsWidth] = geocodeResult.street;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 2 + resultWidth + coordsWidth] = geocodeResult.housenr;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 3 + resultWidth + coordsWidth] = geocodeResult.zipcode;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 4 + resultWidth + coordsWidth] = geocodeResult.city;
+                                        addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 5 + resultWidth + coordsWidth] = geocodeResult.country;
                                     }
                                     if (GlobalVar.addNewLayerToMap)
                                     {
                                         // name is the loop index, not the sheet row; the sheet row
                                         // goes in Range.
-                                        featureDataRow["name"] = num7.ToString();
-                                        featureDataRow["Range"] = eRows[num7].Item1;
-                                        featureDataRow["RangeString"] = eRows[num7].Item2;
+                                        featureDataRow["name"] = taskIndex.ToString();
+                                        featureDataRow["Range"] = eRows[taskIndex].Item1;
+                                        featureDataRow["RangeString"] = eRows[taskIndex].Item2;
                                         featureDataRow.EndEdit();
                                     }
                                     try
@@ -410,9 +410,9 @@ namespace ZenreVik
                                             // counted as a geocode.
                                             if (featureDataRow.Geometry.Centroid.X == 0.0 && featureDataRow.Geometry.Centroid.Y == 0.0)
                                             {
-                                                if (eRows[num7] != null && addLayerResults.colorRed)
+                                                if (eRows[taskIndex] != null && addLayerResults.colorRed)
                                                 {
-                                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1] = "No Match";
                                                 }
                                                 if (GlobalVar.Geocoder.Equals("Spectrum"))
                                                 {
@@ -427,9 +427,9 @@ namespace ZenreVik
                                         }
                                         else if (geocodeResult.X == 0.0 && geocodeResult.Y == 0.0)
                                         {
-                                            if (eRows[num7] != null && addLayerResults.colorRed)
+                                            if (eRows[taskIndex] != null && addLayerResults.colorRed)
                                             {
-                                                addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                                addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1] = "No Match";
                                             }
                                             if (GlobalVar.Geocoder.Equals("Spectrum"))
                                             {
@@ -445,23 +445,23 @@ namespace ZenreVik
                                     {
                                     }
                                 }
-                                else if (eRows[num7] != null && addLayerResults.colorRed)
+                                else if (eRows[taskIndex] != null && addLayerResults.colorRed)
                                 {
-                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1] = "No Match";
                                 }
                             }
                             catch (global::System.Exception ex)
                             {
                                 tracer.ErrorLog("VisualizeData GeocodeResult", ex.Message);
-                                if (eRows[num7] != null && addLayerResults.colorRed)
+                                if (eRows[taskIndex] != null && addLayerResults.colorRed)
                                 {
-                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                                    addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1] = "No Match";
                                 }
                             }
                         }
-                        else if (eRows[num7] != null && addLayerResults.colorRed)
+                        else if (eRows[taskIndex] != null && addLayerResults.colorRed)
                         {
-                            addLayerResults.selectionRng.Worksheet.Cells[eRows[num7].Item1, num2 + 1] = "No Match";
+                            addLayerResults.selectionRng.Worksheet.Cells[eRows[taskIndex].Item1, lastUsedColumn + 1] = "No Match";
                         }
                     }
                 }
@@ -505,7 +505,7 @@ namespace ZenreVik
                     {
                         foreach (Range range9 in addLayerResults.selectionRng.Areas)
                         {
-                            for (int m = 1; m <= range9.Columns.Count && m <= num2; m++)
+                            for (int m = 1; m <= range9.Columns.Count && m <= lastUsedColumn; m++)
                             {
                                 Range range10 = (Range)range9.Columns[m, Type.Missing];
                                 if (addLayerResults.shapeMatchData == range10.Column)
@@ -525,7 +525,7 @@ namespace ZenreVik
                         {
                             if (!areasSideBySide)
                             {
-                                for (int n = 1; n <= item5.Columns.Count && n <= num2; n++)
+                                for (int n = 1; n <= item5.Columns.Count && n <= lastUsedColumn; n++)
                                 {
                                     Range range12 = (Range)item5.Columns[n, Type.Missing];
                                     if (addLayerResults.shapeMatchData == range12.Column)
@@ -536,8 +536,8 @@ namespace ZenreVik
                             }
                             // The used range's last column and row are re-read for every visible area in this
                             // branch.
-                            num2 = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
-                            num3 = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
+                            lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+                            lastUsedRow = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                             iStartRow = 2;
                             if (item5.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
                             {
@@ -568,7 +568,7 @@ namespace ZenreVik
                             // Here the bound is the match-value count rather than the area height.
                             layerScope.iStartRow = iStartRow;
                             MatchRowClosure matchRow = new MatchRowClosure { rangeStartRow = rangeStartRow3, rangeAddress = rangeAddress3, selectionScope = new SelectionScope { Matchdata = Matchdata, IEFDT = IEFDT, layerScope = layerScope } };
-                            Parallel.For(iStartRow, Math.Min(matchCount, num3) + 1, delegate (int i)
+                            Parallel.For(iStartRow, Math.Min(matchCount, lastUsedRow) + 1, delegate (int i)
                             {
                                 try
                                 {
