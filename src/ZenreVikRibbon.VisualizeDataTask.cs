@@ -93,31 +93,31 @@ namespace ZenreVik
                     object Ydata = null;
                     if (areasSideBySide)
                     {
-                        foreach (object item in addLayerResults.selectionRng.Areas)
+                        foreach (Range area in addLayerResults.selectionRng.Areas)
                         {
-                            foreach (Range range in ((Range)item).SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                            foreach (Range visibleArea in area.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                             {
-                                for (int i = 1; i <= range.Columns.Count && i <= lastUsedColumn; i++)
+                                for (int i = 1; i <= visibleArea.Columns.Count && i <= lastUsedColumn; i++)
                                 {
-                                    Range range2 = (Range)range.Columns[i, Type.Missing];
+                                    Range column = (Range)visibleArea.Columns[i, Type.Missing];
                                     // XData and YData are absolute sheet column numbers, compared
                                     // with Range.Column rather than with the position inside the
                                     // selection.
-                                    if (addLayerResults.XData == range2.Column)
+                                    if (addLayerResults.XData == column.Column)
                                     {
                                         // Value2 of a multi-cell column is a 1-based object[,]; a
                                         // single cell gives a scalar.
-                                        Xdata = range2.Value2;
+                                        Xdata = column.Value2;
                                     }
-                                    if (addLayerResults.YData == range2.Column)
+                                    if (addLayerResults.YData == column.Column)
                                     {
-                                        Ydata = range2.Value2;
+                                        Ydata = column.Value2;
                                     }
                                 }
                             }
                         }
                     }
-                    foreach (Range item2 in addLayerResults.selectionRng.Areas)
+                    foreach (Range area in addLayerResults.selectionRng.Areas)
                     {
                         // On cancellation the loops stop early. Whatever was gathered so far is
                         // returned, and counts are still reported for it.
@@ -125,20 +125,20 @@ namespace ZenreVik
                         {
                             break;
                         }
-                        foreach (Range range3 in item2.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                        foreach (Range visibleArea in area.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                         {
                             if (!areasSideBySide)
                             {
-                                for (int j = 1; j <= range3.Columns.Count && j <= lastUsedColumn; j++)
+                                for (int j = 1; j <= visibleArea.Columns.Count && j <= lastUsedColumn; j++)
                                 {
-                                    Range range4 = (Range)range3.Columns[j, Type.Missing];
-                                    if (addLayerResults.XData == range4.Column)
+                                    Range column = (Range)visibleArea.Columns[j, Type.Missing];
+                                    if (addLayerResults.XData == column.Column)
                                     {
-                                        Xdata = range4.Value2;
+                                        Xdata = column.Value2;
                                     }
-                                    if (addLayerResults.YData == range4.Column)
+                                    if (addLayerResults.YData == column.Column)
                                     {
-                                        Ydata = range4.Value2;
+                                        Ydata = column.Value2;
                                     }
                                 }
                             }
@@ -146,7 +146,7 @@ namespace ZenreVik
                             // The header row is skipped only when this visible area starts at row
                             // 1 of the selection's first column and ContainsHeaders is set. Every
                             // other area starts at its own first row.
-                            if (range3.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
+                            if (visibleArea.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
                             {
                                 iStartRow = 1;
                             }
@@ -154,9 +154,9 @@ namespace ZenreVik
                             {
                                 iStartRow = 1;
                             }
-                            int xDatalenght = range3.Rows.Count;
-                            string rangeAddress = range3.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
-                            int rangeStartRow = range3.Rows[iStartRow, Type.Missing].EntireRow.Row;
+                            int xDatalenght = visibleArea.Rows.Count;
+                            string rangeAddress = visibleArea.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
+                            int rangeStartRow = visibleArea.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             if (Xdata != null && Ydata != null)
                             {
                                 // Parallel.For excludes its upper bound, so + 1 makes the last row
@@ -180,7 +180,7 @@ namespace ZenreVik
                                     }
                                     try
                                     {
-                                        Marshal.FinalReleaseComObject(range3.Cells[i, 1]);
+                                        Marshal.FinalReleaseComObject(visibleArea.Cells[i, 1]);
                                         GC.Collect();
                                     }
                                     catch (Exception)
@@ -203,42 +203,42 @@ namespace ZenreVik
                     object WKTdata = null;
                     if (areasSideBySide)
                     {
-                        foreach (object item3 in addLayerResults.selectionRng.Areas)
+                        foreach (Range area in addLayerResults.selectionRng.Areas)
                         {
-                            foreach (Range range5 in ((Range)item3).SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                            foreach (Range visibleArea in area.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                             {
-                                for (int k = 1; k <= range5.Columns.Count && k <= lastUsedColumn; k++)
+                                for (int k = 1; k <= visibleArea.Columns.Count && k <= lastUsedColumn; k++)
                                 {
-                                    Range range6 = (Range)range5.Columns[k, Type.Missing];
-                                    if (addLayerResults.WKTData == range6.Column)
+                                    Range column = (Range)visibleArea.Columns[k, Type.Missing];
+                                    if (addLayerResults.WKTData == column.Column)
                                     {
-                                        WKTdata = range6.Value2;
+                                        WKTdata = column.Value2;
                                     }
                                 }
                             }
                         }
                     }
-                    foreach (Range item4 in addLayerResults.selectionRng.Areas)
+                    foreach (Range area in addLayerResults.selectionRng.Areas)
                     {
                         if (ct.IsCancellationRequested)
                         {
                             break;
                         }
-                        foreach (Range range7 in item4.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                        foreach (Range visibleArea in area.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                         {
                             if (!areasSideBySide)
                             {
-                                for (int l = 1; l <= range7.Columns.Count && l <= lastUsedColumn; l++)
+                                for (int l = 1; l <= visibleArea.Columns.Count && l <= lastUsedColumn; l++)
                                 {
-                                    Range range8 = (Range)range7.Columns[l, Type.Missing];
-                                    if (addLayerResults.WKTData == range8.Column)
+                                    Range column = (Range)visibleArea.Columns[l, Type.Missing];
+                                    if (addLayerResults.WKTData == column.Column)
                                     {
-                                        WKTdata = range8.Value2;
+                                        WKTdata = column.Value2;
                                     }
                                 }
                             }
                             iStartRow = 2;
-                            if (range7.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
+                            if (visibleArea.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
                             {
                                 iStartRow = 1;
                             }
@@ -246,11 +246,11 @@ namespace ZenreVik
                             {
                                 iStartRow = 1;
                             }
-                            int wktDatalenght = range7.Rows.Count;
-                            string rangeAddress2 = range7.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
-                            int rangeStartRow2 = range7.Rows[iStartRow, Type.Missing].EntireRow.Row;
+                            int wktDatalenght = visibleArea.Rows.Count;
+                            string rangeAddress = visibleArea.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
+                            int rangeStartRow = visibleArea.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             layerScope.iStartRow = iStartRow;
-                            WktRowClosure wktRow = new WktRowClosure { wktDatalenght = wktDatalenght, rangeStartRow = rangeStartRow2, rangeAddress = rangeAddress2, taskScope = new TaskScope { WKTdata = WKTdata, layerScope = layerScope } };
+                            WktRowClosure wktRow = new WktRowClosure { wktDatalenght = wktDatalenght, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, taskScope = new TaskScope { WKTdata = WKTdata, layerScope = layerScope } };
                             Parallel.For(iStartRow, Math.Min(wktDatalenght, lastUsedRow) + 1, delegate (int i)
                             {
                                 try
@@ -263,7 +263,7 @@ namespace ZenreVik
                                 }
                                 try
                                 {
-                                    Marshal.FinalReleaseComObject(range7.Cells[i, 1]);
+                                    Marshal.FinalReleaseComObject(visibleArea.Cells[i, 1]);
                                     GC.Collect();
                                 }
                                 catch (Exception)
@@ -503,34 +503,34 @@ namespace ZenreVik
                     dynamic Matchdata = null;
                     if (areasSideBySide)
                     {
-                        foreach (Range range9 in addLayerResults.selectionRng.Areas)
+                        foreach (Range area in addLayerResults.selectionRng.Areas)
                         {
-                            for (int m = 1; m <= range9.Columns.Count && m <= lastUsedColumn; m++)
+                            for (int m = 1; m <= area.Columns.Count && m <= lastUsedColumn; m++)
                             {
-                                Range range10 = (Range)range9.Columns[m, Type.Missing];
-                                if (addLayerResults.shapeMatchData == range10.Column)
+                                Range column = (Range)area.Columns[m, Type.Missing];
+                                if (addLayerResults.shapeMatchData == column.Column)
                                 {
-                                    Matchdata = range10.Value2;
+                                    Matchdata = column.Value2;
                                 }
                             }
                         }
                     }
-                    foreach (Range item5 in addLayerResults.selectionRng.Areas)
+                    foreach (Range area in addLayerResults.selectionRng.Areas)
                     {
                         if (ct.IsCancellationRequested)
                         {
                             break;
                         }
-                        foreach (Range range11 in item5.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
+                        foreach (Range visibleArea in area.SpecialCells(XlCellType.xlCellTypeVisible, Type.Missing).Areas)
                         {
                             if (!areasSideBySide)
                             {
-                                for (int n = 1; n <= item5.Columns.Count && n <= lastUsedColumn; n++)
+                                for (int n = 1; n <= area.Columns.Count && n <= lastUsedColumn; n++)
                                 {
-                                    Range range12 = (Range)item5.Columns[n, Type.Missing];
-                                    if (addLayerResults.shapeMatchData == range12.Column)
+                                    Range column = (Range)area.Columns[n, Type.Missing];
+                                    if (addLayerResults.shapeMatchData == column.Column)
                                     {
-                                        Matchdata = range12.Value2;
+                                        Matchdata = column.Value2;
                                     }
                                 }
                             }
@@ -539,7 +539,7 @@ namespace ZenreVik
                             lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
                             lastUsedRow = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
                             iStartRow = 2;
-                            if (item5.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
+                            if (area.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address)
                             {
                                 iStartRow = 1;
                             }
@@ -563,11 +563,11 @@ namespace ZenreVik
                                     matchCount = 1;
                                 }
                             }
-                            string rangeAddress3 = range11.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
-                            int rangeStartRow3 = range11.Rows[iStartRow, Type.Missing].EntireRow.Row;
+                            string rangeAddress = visibleArea.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
+                            int rangeStartRow = visibleArea.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             // Here the bound is the match-value count rather than the area height.
                             layerScope.iStartRow = iStartRow;
-                            MatchRowClosure matchRow = new MatchRowClosure { rangeStartRow = rangeStartRow3, rangeAddress = rangeAddress3, selectionScope = new SelectionScope { Matchdata = Matchdata, IEFDT = IEFDT, layerScope = layerScope } };
+                            MatchRowClosure matchRow = new MatchRowClosure { rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, selectionScope = new SelectionScope { Matchdata = Matchdata, IEFDT = IEFDT, layerScope = layerScope } };
                             Parallel.For(iStartRow, Math.Min(matchCount, lastUsedRow) + 1, delegate (int i)
                             {
                                 try
@@ -580,7 +580,7 @@ namespace ZenreVik
                                 }
                                 try
                                 {
-                                    Marshal.FinalReleaseComObject(range11.Cells[i, 1]);
+                                    Marshal.FinalReleaseComObject(visibleArea.Cells[i, 1]);
                                     GC.Collect();
                                 }
                                 catch (Exception)
