@@ -98,7 +98,7 @@ namespace ZenreVik
                         {
                             // Null becomes the empty key, and trimming makes "A " and "A" share
                             // one style.
-                            thematic = thematicVal == null ? "" : (string)Convert.ToString(thematicVal).Trim();
+                            thematic = thematicVal == null ? "" : Convert.ToString(thematicVal).Trim();
                             // themeStyles is shared by every parallel call, so the lookup, the
                             // Count read and the Add must stay in one lock. Otherwise two threads
                             // could give different keys the same palette index or add one key

@@ -181,7 +181,7 @@ namespace ZenreVik
                         {
                             try
                             {
-                                if (((DataTable)callbackScope.layerScope.visualizeDataOptions.fdt).Rows.Find(r2) != null)
+                                if (callbackScope.layerScope.visualizeDataOptions.fdt.Rows.Find(r2) != null)
                                     return;
                                 FeatureDataRow row = callbackScope.layerScope.visualizeDataOptions.fdt.NewRow();
                                 row.BeginEdit();
@@ -191,7 +191,7 @@ namespace ZenreVik
                                 row["Range"] = r2;
                                 row["RangeString"] = rangeAddress;
                                 row.EndEdit();
-                                ((DataTable)callbackScope.layerScope.visualizeDataOptions.fdt).Rows.Add(row);
+                                callbackScope.layerScope.visualizeDataOptions.fdt.Rows.Add(row);
                             }
                             catch
                             {

@@ -530,7 +530,7 @@ namespace ZenreVik
                 int j = 0;
                 if (addLayerResults.sThemeColors is object  && addLayerResults.sThemeColors.Count > 0)
                 {
-                    foreach (var themeColor in (Dictionary<string, Color>)(addLayerResults.sThemeColors))
+                    foreach (var themeColor in addLayerResults.sThemeColors)
                     {
                         if (!rt.PieColors.ContainsKey(themeColor.Key))
                         {
@@ -540,7 +540,7 @@ namespace ZenreVik
                 }
                 if (_excelApplication.ActiveSheet is object )
                 {
-                    int totalColumns = (int)_excelApplication.ActiveSheet.UsedRange.Columns.Count;
+                    int totalColumns = _excelApplication.ActiveSheet.UsedRange.Columns.Count;
                     foreach (Excel.Range result in addLayerResults.selectionRng.Areas)
                     {
                         // Only the first row of each area is examined, and the break below leaves
@@ -570,7 +570,7 @@ namespace ZenreVik
                                                 {
                                                     if (column.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(column.Cells[1].Value2);
+                                                        pieColor = column.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
@@ -581,7 +581,7 @@ namespace ZenreVik
                                                 {
                                                     if (columnn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(columnn.Cells[1].Value2);
+                                                        pieColor = columnn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
@@ -643,7 +643,7 @@ namespace ZenreVik
                 int j = 0;
                 if (addLayerResults.sThemeColors is object  && addLayerResults.sThemeColors.Count > 0)
                 {
-                    foreach (var themeColor in (Dictionary<string, Color>)(addLayerResults.sThemeColors))
+                    foreach (var themeColor in addLayerResults.sThemeColors)
                     {
                         if (!rt.PieColors.ContainsKey(themeColor.Key))
                         {
@@ -653,7 +653,7 @@ namespace ZenreVik
                 }
                 if (_excelApplication.ActiveSheet is object )
                 {
-                    int totalColumns = (int)_excelApplication.ActiveSheet.UsedRange.Columns.Count;
+                    int totalColumns = _excelApplication.ActiveSheet.UsedRange.Columns.Count;
                     foreach (Excel.Range result in addLayerResults.selectionRng.Areas)
                     {
                         foreach (Excel.Range row in result.Rows)
@@ -677,7 +677,7 @@ namespace ZenreVik
                                                 {
                                                     if (columnn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(columnn.Cells[1].Value2);
+                                                        pieColor = columnn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
@@ -688,7 +688,7 @@ namespace ZenreVik
                                                 {
                                                     if (column.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(column.Cells[1].Value2);
+                                                        pieColor = column.Cells[1].Value2;
                                                     }
                                                     else
                                                     {

@@ -52,7 +52,7 @@ namespace ZenreVik
 				if (addLayerResults.shapeFiles != null) {
 					shpFile = new ShapeFile (addLayerResults.shapeFiles.FileName);
 					sourceLayer = new VectorLayer ("tmp", shpFile);
-					((Layer)sourceLayer).CoordinateTransformation = mapForm.TranformCoordinates (shpFile.CoordinateSystem, mapProjection ());
+					sourceLayer.CoordinateTransformation = mapForm.TranformCoordinates (shpFile.CoordinateSystem, mapProjection ());
 					bCreatedLayers = true;
 				}
 			}
@@ -105,8 +105,8 @@ namespace ZenreVik
 				});
 				var IEFDT = tmpDT.Rows.Cast<FeatureDataRow> ();
 				dynamic selectedData = null;
-				int numofcols = (int)(addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1);
-				int numofrows = (int)(addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1);
+				int numofcols = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+				int numofrows = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
 				int startRow = 2;
 				bool bDisjoint = false;
 				Excel.Range lastSelectionRange = null;
@@ -133,7 +133,7 @@ namespace ZenreVik
 						}
 					}
 					if (addLayerResults.thematicType.Equals ("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Heatmap", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Colors", StringComparison.CurrentCultureIgnoreCase)) {
-						selectedData = (object)lastSelectionRange?.Value2;
+						selectedData = lastSelectionRange?.Value2;
 					} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 						selectedData = new List<object> ();
 						// Each area is read on its own, because Value2 of a multi-area range
@@ -161,7 +161,7 @@ namespace ZenreVik
 								}
 							}
 							if (addLayerResults.thematicType.Equals ("Individual Colors", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Heatmap", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Range Colors", StringComparison.CurrentCultureIgnoreCase)) {
-								selectedData = (object)lastSelectionRange?.Value2;
+								selectedData = lastSelectionRange?.Value2;
 							} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 								selectedData = new List<object> ();
 								foreach (Excel.Range range2 in lastSelectionRange.Areas) {
@@ -177,7 +177,7 @@ namespace ZenreVik
 						} else if (!addLayerResults.ContainsHeaders) {
 							startRow = 1;
 						}
-						numofrows2 = (int)range.Rows.Count;
+						numofrows2 = range.Rows.Count;
 						if (selectedData != null && !bDisjoint) {
 							try {
 								// For pie and bar data the row count comes from the first area's
@@ -192,7 +192,7 @@ namespace ZenreVik
 								}
 							} catch { numofrows2 = 1; }
 						}
-						int rangeStartRow = (int)range.Rows [startRow, Type.Missing].EntireRow.Row;
+						int rangeStartRow = range.Rows [startRow, Type.Missing].EntireRow.Row;
 						// The upper bound is exclusive, hence the +1. It is also capped by the
 						// used range's row count.
 						Parallel.For (startRow, Math.Min (numofrows2, numofrows) + 1, r => {
@@ -402,7 +402,7 @@ namespace ZenreVik
 						} catch { }
 						if (addLayerResults.Aggregation.Equals ("count", StringComparison.CurrentCultureIgnoreCase)) {
 							// Count gives every shapefile feature the value 1.
-							value = (object)1;
+							value = 1;
 						} else {
 							object columndata = null;
 							// A ';' in the column name marks a list of fields for pie and bar
@@ -486,7 +486,7 @@ namespace ZenreVik
 			ILayer thLayer = null;
 			LabelLayer labLayer = null;
 			if (addLayerResults.thematicType.Equals ("Heatmap", StringComparison.CurrentCultureIgnoreCase)) {
-				string heatMapLayerName = ((Layer)sourceLayer).LayerName + " Heatmap";
+				string heatMapLayerName = sourceLayer.LayerName + " Heatmap";
 				if (bCreatedLayers) {
 					heatMapLayerName = addLayerResults.layerName;
 				}
@@ -541,7 +541,7 @@ namespace ZenreVik
 				labLayer.DataSource = heatLayer.DataSource;
 			}
 			else {
-				string thematicLayerName = ((Layer)sourceLayer).LayerName + " " + addLayerResults.thematicType;
+				string thematicLayerName = sourceLayer.LayerName + " " + addLayerResults.thematicType;
 				if (bCreatedLayers) {
 					thematicLayerName = addLayerResults.layerName;
 				}
