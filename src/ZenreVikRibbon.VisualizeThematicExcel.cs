@@ -526,8 +526,6 @@ namespace ZenreVik
                 // Series colours: preset colours go in first, and later names only add entries
                 // that are missing.
                 rt.PieColors = new Dictionary<string, Color>();
-                int pieColorIndex = -1;
-                int j = 0;
                 if (addLayerResults.sThemeColors is object  && addLayerResults.sThemeColors.Count > 0)
                 {
                     foreach (var themeColor in addLayerResults.sThemeColors)
@@ -541,14 +539,13 @@ namespace ZenreVik
                 if (_excelApplication.ActiveSheet is object )
                 {
                     int totalColumns = _excelApplication.ActiveSheet.UsedRange.Columns.Count;
-                    foreach (Excel.Range result in addLayerResults.selectionRng.Areas)
+                    foreach (Excel.Range area in addLayerResults.selectionRng.Areas)
                     {
                         // Only the first row of each area is examined, and the break below leaves
                         // the row loop after it. A series whose first cell is empty gets no colour
                         // here.
-                        foreach (Excel.Range row in result.Rows)
+                        foreach (Excel.Range row in area.Rows)
                         {
-                            int columns = row.Cells.Count;
                             for (int c = 1; c <= row.Cells.Count && c <= totalColumns; c++)
                             {
                                 try
@@ -557,53 +554,52 @@ namespace ZenreVik
                                     {
                                         if (row.Cells[c].Value2 != null)
                                         {
-                                            pieColorIndex++;
-                                            Excel.Range columnn = result.Columns[c];
-                                            Excel.Range column = row.Cells[c].EntireColumn;
-                                            string pieColor;
+                                            Excel.Range areaColumn = area.Columns[c];
+                                            Excel.Range sheetColumn = row.Cells[c].EntireColumn;
+                                            string seriesName;
                                             // The series name is the header in sheet row 1 of that
                                             // column, then the area's first cell, else the column
                                             // letter. "$B$1" gives "B".
                                             if (addLayerResults.ContainsHeaders)
                                             {
-                                                if (column != null && column.Cells[1].Value2 != null)
+                                                if (sheetColumn != null && sheetColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (column.Cells[1].Value2 is string)
+                                                    if (sheetColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = column.Cells[1].Value2;
+                                                        seriesName = sheetColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(column.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(sheetColumn.Cells[1].Value2);
                                                     }
                                                 }
-                                                else if (columnn != null && columnn.Cells[1].Value2 != null)
+                                                else if (areaColumn != null && areaColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (columnn.Cells[1].Value2 is string)
+                                                    if (areaColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = columnn.Cells[1].Value2;
+                                                        seriesName = areaColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(columnn.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(areaColumn.Cells[1].Value2);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    pieColor = column.Cells[1].Address;
-                                                    pieColor = pieColor.Split('$')[1];
+                                                    seriesName = sheetColumn.Cells[1].Address;
+                                                    seriesName = seriesName.Split('$')[1];
                                                 }
                                             }
                                             else
                                             {
-                                                pieColor = column.Cells[1].Address;
-                                                pieColor = pieColor.Split('$')[1];
+                                                seriesName = sheetColumn.Cells[1].Address;
+                                                seriesName = seriesName.Split('$')[1];
                                             }
-                                            if (!rt.PieColors.ContainsKey(pieColor))
+                                            if (!rt.PieColors.ContainsKey(seriesName))
                                             {
                                                 // New series take the next palette colour at alpha
                                                 // 130. The bar chart uses alpha 200.
-                                                rt.PieColors.Add(pieColor, Color.FromArgb(130, Functions.GetNextColor(rt.PieColors.Count)));
+                                                rt.PieColors.Add(seriesName, Color.FromArgb(130, Functions.GetNextColor(rt.PieColors.Count)));
                                             }
                                         }
                                     }
@@ -612,7 +608,6 @@ namespace ZenreVik
                                 {
 
                                 }
-                                j++;
                             }
                             break;
                         }
@@ -639,8 +634,6 @@ namespace ZenreVik
                 using (Graphics graphics = mapForm.getMapBox().CreateGraphics())
                     rt.DpiX = graphics.DpiX;
                 rt.PieColors = new Dictionary<string, Color>();
-                int pieColorIndex = -1;
-                int j = 0;
                 if (addLayerResults.sThemeColors is object  && addLayerResults.sThemeColors.Count > 0)
                 {
                     foreach (var themeColor in addLayerResults.sThemeColors)
@@ -654,11 +647,10 @@ namespace ZenreVik
                 if (_excelApplication.ActiveSheet is object )
                 {
                     int totalColumns = _excelApplication.ActiveSheet.UsedRange.Columns.Count;
-                    foreach (Excel.Range result in addLayerResults.selectionRng.Areas)
+                    foreach (Excel.Range area in addLayerResults.selectionRng.Areas)
                     {
-                        foreach (Excel.Range row in result.Rows)
+                        foreach (Excel.Range row in area.Rows)
                         {
-                            int columns = row.Cells.Count;
                             for (int c = 1; c <= row.Cells.Count && c <= totalColumns; c++)
                             {
                                 try
@@ -667,48 +659,47 @@ namespace ZenreVik
                                     {
                                         if (row.Cells[c].Value2 != null)
                                         {
-                                            pieColorIndex++;
-                                            Excel.Range column = result.Columns[c];
-                                            Excel.Range columnn = row.Cells[c].EntireColumn;
-                                            string pieColor;
+                                            Excel.Range areaColumn = area.Columns[c];
+                                            Excel.Range sheetColumn = row.Cells[c].EntireColumn;
+                                            string seriesName;
                                             if (addLayerResults.ContainsHeaders)
                                             {
-                                                if (columnn != null && columnn.Cells[1].Value2 != null)
+                                                if (sheetColumn != null && sheetColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (columnn.Cells[1].Value2 is string)
+                                                    if (sheetColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = columnn.Cells[1].Value2;
+                                                        seriesName = sheetColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(columnn.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(sheetColumn.Cells[1].Value2);
                                                     }
                                                 }
-                                                else if (column != null && column.Cells[1].Value2 != null)
+                                                else if (areaColumn != null && areaColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (column.Cells[1].Value2 is string)
+                                                    if (areaColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = column.Cells[1].Value2;
+                                                        seriesName = areaColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(column.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(areaColumn.Cells[1].Value2);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    pieColor = columnn.Cells[1].Address;
-                                                    pieColor = pieColor.Split('$')[1];
+                                                    seriesName = sheetColumn.Cells[1].Address;
+                                                    seriesName = seriesName.Split('$')[1];
                                                 }
                                             }
                                             else
                                             {
-                                                pieColor = columnn.Cells[1].Address;
-                                                pieColor = pieColor.Split('$')[1];
+                                                seriesName = sheetColumn.Cells[1].Address;
+                                                seriesName = seriesName.Split('$')[1];
                                             }
-                                            if (!rt.PieColors.ContainsKey(pieColor))
+                                            if (!rt.PieColors.ContainsKey(seriesName))
                                             {
-                                                rt.PieColors.Add(pieColor, Color.FromArgb(200, Functions.GetNextColor(rt.PieColors.Count)));
+                                                rt.PieColors.Add(seriesName, Color.FromArgb(200, Functions.GetNextColor(rt.PieColors.Count)));
                                             }
                                         }
                                     }
@@ -717,7 +708,6 @@ namespace ZenreVik
                                 {
 
                                 }
-                                j++;
                             }
                             break;
                         }
