@@ -63,7 +63,7 @@ namespace ZenreVik
 
             internal void AddRow(int r)
             {
-                object val;
+                object xValue;
                 try
                 {
                     // When there is more than one value, Xdata is read as a two-dimensional array
@@ -71,82 +71,82 @@ namespace ZenreVik
                     // fallback if indexing throws.
                     if (xDatalenght > 1)
                     {
-                        val = callbackScope.Xdata[r, 1];
+                        xValue = callbackScope.Xdata[r, 1];
                     }
                     else
                     {
-                        val = callbackScope.Xdata;
+                        xValue = callbackScope.Xdata;
                     }
                 }
                 catch
                 {
                     try
                     {
-                        val = callbackScope.Xdata;
+                        xValue = callbackScope.Xdata;
                     }
                     catch
                     {
-                        val = null;
+                        xValue = null;
                     }
                 }
 
-                object val2;
+                object yValue;
                 try
                 {
                     if (xDatalenght > 1)
                     {
-                        val2 = callbackScope.Ydata[r, 1];
+                        yValue = callbackScope.Ydata[r, 1];
                     }
                     else
                     {
-                        val2 = callbackScope.Ydata;
+                        yValue = callbackScope.Ydata;
                     }
                 }
                 catch
                 {
                     try
                     {
-                        val2 = callbackScope.Ydata;
+                        yValue = callbackScope.Ydata;
                     }
                     catch
                     {
-                        val2 = null;
+                        yValue = null;
                     }
                 }
 
                 // The row is skipped if either coordinate cell is null.
-                if (val != null && val2 != null)
+                if (xValue != null && yValue != null)
                 {
-                    double dblval;
+                    double xCoord;
                     // Strings are parsed by Functions.StringToDouble. Other values are converted
                     // with the invariant culture.
-                    if (Convert.ToString(val.GetType()) == typeof(string).ToString())
+                    if (Convert.ToString(xValue.GetType()) == typeof(string).ToString())
                     {
-                        dblval = Functions.StringToDouble(Convert.ToString(val));
+                        xCoord = Functions.StringToDouble(Convert.ToString(xValue));
                     }
                     else
                     {
-                        dblval = Convert.ToDouble(val, CultureInfo.InvariantCulture.NumberFormat);
+                        xCoord = Convert.ToDouble(xValue, CultureInfo.InvariantCulture.NumberFormat);
                     }
 
-                    double dblval2;
-                    if (Convert.ToString(val2.GetType()) == typeof(string).ToString())
+                    double yCoord;
+                    if (Convert.ToString(yValue.GetType()) == typeof(string).ToString())
                     {
-                        dblval2 = Functions.StringToDouble(Convert.ToString(val2));
+                        yCoord = Functions.StringToDouble(Convert.ToString(yValue));
                     }
                     else
                     {
-                        dblval2 = Convert.ToDouble(val2, CultureInfo.InvariantCulture.NumberFormat);
+                        yCoord = Convert.ToDouble(yValue, CultureInfo.InvariantCulture.NumberFormat);
                     }
 
-                    int r2 = default(int);
+                    int sheetRow = default(int);
                     // Maps the data index to a worksheet row. For example, rangeStartRow 5,
-                    // iStartRow 1 and r 3 give r2 = 7.
-                    r2 = rangeStartRow + r - callbackScope.layerScope.iStartRow;
+                    // iStartRow 1 and r 3 give sheetRow = 7.
+                    sheetRow = rangeStartRow + r - callbackScope.layerScope.iStartRow;
                     // A zero in either coordinate counts as empty, and values at or below -2000000
-                    // are rejected. The Find lookup on r2, in the lock below, keeps a row that is
+                    // are rejected. The Find lookup on sheetRow, in the lock below, keeps a row that is
                     // already in the table from being added twice.
-                    if (dblval != 0.0 && dblval2 != 0.0 && dblval > -2000000.0 && dblval2 > -2000000.0)
+                    if (xCoord != 0.0 && yCoord != 0.0 && xCoord > -2000000.0 && yCoord > -2000000.0)
                     {
                         NetTopologySuite.Geometries.Point point;
                         // Map projections are compared by reference, not by value.
@@ -155,7 +155,7 @@ namespace ZenreVik
                             double lat;
                             double lon;
                             // The casts to int drop any fractional part of the RD coordinates.
-                            CoordinateTransform.RDToLatLong((int)dblval, (int)dblval2, out lat, out lon);
+                            CoordinateTransform.RDToLatLong((int)xCoord, (int)yCoord, out lat, out lon);
                             // Point takes x first, so longitude comes before latitude.
                             point = new NetTopologySuite.Geometries.Point(lon, lat);
                         }
@@ -165,14 +165,14 @@ namespace ZenreVik
                             double y;
                             // The Y value is passed first as latitude and the X value as
                             // longitude.
-                            CoordinateTransform.LatLongToRD(dblval2, dblval, out x, out y);
+                            CoordinateTransform.LatLongToRD(yCoord, xCoord, out x, out y);
                             point = new NetTopologySuite.Geometries.Point(x, y);
                         }
                         else
                         {
                             // When the data and map projections already agree, the values are used
                             // unchanged.
-                            point = new NetTopologySuite.Geometries.Point(dblval, dblval2);
+                            point = new NetTopologySuite.Geometries.Point(xCoord, yCoord);
                         }
                        
                         // Locking keeps concurrent AddRow calls from reading and adding to the
@@ -181,14 +181,14 @@ namespace ZenreVik
                         {
                             try
                             {
-                                if (callbackScope.layerScope.visualizeDataOptions.fdt.Rows.Find(r2) != null)
+                                if (callbackScope.layerScope.visualizeDataOptions.fdt.Rows.Find(sheetRow) != null)
                                     return;
                                 FeatureDataRow row = callbackScope.layerScope.visualizeDataOptions.fdt.NewRow();
                                 row.BeginEdit();
                                 row.Geometry = point;
                                 // The name holds the data index r, not the worksheet row.
                                 row["name"] = Convert.ToString(r);
-                                row["Range"] = r2;
+                                row["Range"] = sheetRow;
                                 row["RangeString"] = rangeAddress;
                                 row.EndEdit();
                                 callbackScope.layerScope.visualizeDataOptions.fdt.Rows.Add(row);
