@@ -293,26 +293,26 @@ namespace ZenreVik
                             else if (addLayerResults.thematicType.Equals("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Bar Chart", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 List<double> valueList = new List<double>();
-                                foreach (dynamic field2 in (System.Collections.IEnumerable)valueRng)
+                                foreach (dynamic areaValues in (System.Collections.IEnumerable)valueRng)
                                 {
                                     int arraySize = 1;
-                                    if (field2.GetType().IsArray)
+                                    if (areaValues.GetType().IsArray)
                                     {
                                         // GetUpperBound(1) of the 1-based array is the area's
                                         // column count, so each column in the area gives one value
                                         // for this row. Its first row is unionRng's first row.
-                                        arraySize = field2.GetUpperBound(1);
+                                        arraySize = areaValues.GetUpperBound(1);
                                         int dataRow = id + row - startRow - unionRng.Row + 1;
                                         for (int i = 1; i <= arraySize; i++)
                                         {
                                             try
                                             {
-                                                if (field2[dataRow, i].GetType().Equals(typeof(string)))
+                                                if (areaValues[dataRow, i].GetType().Equals(typeof(string)))
                                                 {
-                                                    valueList.Add(Functions.StringToDouble(field2[dataRow, i]));
+                                                    valueList.Add(Functions.StringToDouble(areaValues[dataRow, i]));
                                                 }
                                                 else
-                                                    valueList.Add(Convert.ToDouble(field2[dataRow, i], CultureInfo.InvariantCulture.NumberFormat));
+                                                    valueList.Add(Convert.ToDouble(areaValues[dataRow, i], CultureInfo.InvariantCulture.NumberFormat));
                                             }
                                             catch
                                             {
@@ -330,11 +330,11 @@ namespace ZenreVik
                                         // value is added for every row.
                                         try
                                         {
-                                            if (field2.GetType().Equals(typeof(System.String)))
+                                            if (areaValues.GetType().Equals(typeof(System.String)))
                                             {
-                                                valueList.Add(Functions.StringToDouble(field2));
+                                                valueList.Add(Functions.StringToDouble(areaValues));
                                             }
-                                            else valueList.Add(Convert.ToDouble(field2, CultureInfo.InvariantCulture.NumberFormat));
+                                            else valueList.Add(Convert.ToDouble(areaValues, CultureInfo.InvariantCulture.NumberFormat));
                                         }
                                         catch
                                         {

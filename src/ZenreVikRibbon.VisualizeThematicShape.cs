@@ -146,7 +146,7 @@ namespace ZenreVik
 				}
 				foreach (Excel.Range selectionArea in addLayerResults.selectionRng.Areas) {
 					foreach (Excel.Range range in selectionArea.SpecialCells (Excel.XlCellType.xlCellTypeVisible, Type.Missing).Areas) {
-						int numofrows2;
+						int areaRowCount;
 						if (!bDisjoint && !addLayerResults.Aggregation.Equals ("count", StringComparison.CurrentCultureIgnoreCase)) {
 							selectedData = null;
 							lastSelectionRange = null;
@@ -164,8 +164,8 @@ namespace ZenreVik
 								selectedData = lastSelectionRange?.Value2;
 							} else if (addLayerResults.thematicType.Equals ("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals ("Bar Chart", StringComparison.CurrentCultureIgnoreCase)) {
 								selectedData = new List<object> ();
-								foreach (Excel.Range range2 in lastSelectionRange.Areas) {
-									((List<object>)selectedData).Add (range2.Value2);
+								foreach (Excel.Range thematicArea in lastSelectionRange.Areas) {
+									((List<object>)selectedData).Add (thematicArea.Value2);
 								}
 							}
 						}
@@ -177,7 +177,7 @@ namespace ZenreVik
 						} else if (!addLayerResults.ContainsHeaders) {
 							startRow = 1;
 						}
-						numofrows2 = range.Rows.Count;
+						areaRowCount = range.Rows.Count;
 						if (selectedData != null && !bDisjoint) {
 							try {
 								// For pie and bar data the row count comes from the first area's
@@ -186,16 +186,16 @@ namespace ZenreVik
 								// area, hidden rows included, so there the count stays this
 								// block's own.
 								if (selectedData is List<object>) {
-									numofrows2 = selectedData [0].GetLength (0);
+									areaRowCount = selectedData [0].GetLength (0);
 								} else {
-									numofrows2 = selectedData.GetLength (0);
+									areaRowCount = selectedData.GetLength (0);
 								}
-							} catch { numofrows2 = 1; }
+							} catch { areaRowCount = 1; }
 						}
 						int rangeStartRow = range.Rows [startRow, Type.Missing].EntireRow.Row;
 						// The upper bound is exclusive, hence the +1. It is also capped by the
 						// used range's row count.
-						Parallel.For (startRow, Math.Min (numofrows2, numofrows) + 1, r => {
+						Parallel.For (startRow, Math.Min (areaRowCount, numofrows) + 1, r => {
 							// Maps loop index r to a worksheet row, since the data layer's
 							// features are looked up by sheet row number. With startRow 2 and an
 							// area starting at row 5, rangeStartRow is 6, so r = 2 finds row 6 and
@@ -571,8 +571,8 @@ namespace ZenreVik
 				newStyle.Outline = ((VectorStyle)addLayerResults.ObjectStyle).Outline;
 				newStyle.EnableOutline = true;
 				if (addLayerResults.thematicType.Equals ("Individual Colors", StringComparison.CurrentCultureIgnoreCase)) {
-					UniqueValuesTheme<string> nTheme2 = new UniqueValuesTheme<string> ("Thematic", themeStyles, newStyle);
-					lthml.Theme = nTheme2;
+					UniqueValuesTheme<string> uniqueTheme = new UniqueValuesTheme<string> ("Thematic", themeStyles, newStyle);
+					lthml.Theme = uniqueTheme;
 				} else if (addLayerResults.thematicType.Equals ("Range Sizes", StringComparison.CurrentCultureIgnoreCase)) {
 					VectorStyle sStyle = new VectorStyle ();
 					VectorStyle eStyle = new VectorStyle ();
