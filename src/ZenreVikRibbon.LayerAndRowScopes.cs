@@ -52,7 +52,7 @@ namespace ZenreVik
 
         private sealed partial class RowScope
         {
-            internal int xDatalenght;
+            internal int xDataLength;
             internal CallbackScope callbackScope;
             internal int rangeStartRow;
             internal string rangeAddress;
@@ -69,7 +69,7 @@ namespace ZenreVik
                     // When there is more than one value, Xdata is read as a two-dimensional array
                     // at [r, 1]. Otherwise it holds the single cell's value, which is also the
                     // fallback if indexing throws.
-                    if (xDatalenght > 1)
+                    if (xDataLength > 1)
                     {
                         xValue = callbackScope.Xdata[r, 1];
                     }
@@ -93,7 +93,7 @@ namespace ZenreVik
                 object yValue;
                 try
                 {
-                    if (xDatalenght > 1)
+                    if (xDataLength > 1)
                     {
                         yValue = callbackScope.Ydata[r, 1];
                     }

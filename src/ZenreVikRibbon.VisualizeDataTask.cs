@@ -154,7 +154,7 @@ namespace ZenreVik
                             {
                                 iStartRow = 1;
                             }
-                            int xDatalenght = visibleArea.Rows.Count;
+                            int xDataLength = visibleArea.Rows.Count;
                             string rangeAddress = visibleArea.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
                             int rangeStartRow = visibleArea.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             if (Xdata != null && Ydata != null)
@@ -165,8 +165,8 @@ namespace ZenreVik
                                 // with headers visits rows 2 to 300. This runs only when both the
                                 // X and the Y column were found.
                                 layerScope.iStartRow = iStartRow;
-                                RowScope rowScope = new RowScope { xDatalenght = xDatalenght, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, callbackScope = new CallbackScope { Xdata = Xdata, Ydata = Ydata, layerScope = layerScope } };
-                                Parallel.For(iStartRow, Math.Min(xDatalenght, lastUsedRow) + 1, delegate (int i)
+                                RowScope rowScope = new RowScope { xDataLength = xDataLength, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, callbackScope = new CallbackScope { Xdata = Xdata, Ydata = Ydata, layerScope = layerScope } };
+                                Parallel.For(iStartRow, Math.Min(xDataLength, lastUsedRow) + 1, delegate (int i)
                                 {
                                     // Each row traps its own exceptions, so one failing cell is
                                     // logged and the other iterations keep running.
@@ -246,12 +246,12 @@ namespace ZenreVik
                             {
                                 iStartRow = 1;
                             }
-                            int wktDatalenght = visibleArea.Rows.Count;
+                            int wktDataLength = visibleArea.Rows.Count;
                             string rangeAddress = visibleArea.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
                             int rangeStartRow = visibleArea.Rows[iStartRow, Type.Missing].EntireRow.Row;
                             layerScope.iStartRow = iStartRow;
-                            WktRowClosure wktRow = new WktRowClosure { wktDatalenght = wktDatalenght, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, taskScope = new TaskScope { WKTdata = WKTdata, layerScope = layerScope } };
-                            Parallel.For(iStartRow, Math.Min(wktDatalenght, lastUsedRow) + 1, delegate (int i)
+                            WktRowClosure wktRow = new WktRowClosure { wktDataLength = wktDataLength, rangeStartRow = rangeStartRow, rangeAddress = rangeAddress, taskScope = new TaskScope { WKTdata = WKTdata, layerScope = layerScope } };
+                            Parallel.For(iStartRow, Math.Min(wktDataLength, lastUsedRow) + 1, delegate (int i)
                             {
                                 try
                                 {

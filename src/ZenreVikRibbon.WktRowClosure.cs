@@ -5,14 +5,14 @@ namespace ZenreVik
         private sealed class WktRowClosure
         {
         internal TaskScope taskScope;
-        internal int wktDatalenght;
+        internal int wktDataLength;
         internal int rangeStartRow;
         internal string rangeAddress;
 
         internal void AddWktRow(int r)
         {
             dynamic wktData;
-            try { wktData = wktDatalenght > 1 ? taskScope.WKTdata[r, 1] : taskScope.WKTdata; } catch { try { wktData = taskScope.WKTdata; } catch { wktData = null; } }
+            try { wktData = wktDataLength > 1 ? taskScope.WKTdata[r, 1] : taskScope.WKTdata; } catch { try { wktData = taskScope.WKTdata; } catch { wktData = null; } }
             if (wktData != null)
             {
                 string geomStr;
