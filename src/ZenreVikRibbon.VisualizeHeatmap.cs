@@ -51,7 +51,7 @@ namespace ZenreVik
             int thematicColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
             int rowCount = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
 
-            int ignoreHeaders = 2;
+            int startRow = 2;
             Dictionary<string, SharpMap.Styles.IStyle> Styles = new Dictionary<string, IStyle>();
 
             ExcelLayer eLayer = (ExcelLayer)addLayerResults.thematicLayer;
@@ -66,7 +66,7 @@ namespace ZenreVik
 
             dynamic thematicData = null;
 
-            bool doubleRange = false;
+            bool areasSideBySide = false;
             Microsoft.Office.Interop.Excel.Range thematicUnion = null;
 
             if (addLayerResults.selectionRng.Areas.Count > 1)
@@ -79,11 +79,11 @@ namespace ZenreVik
                 }
                 else if (addLayerResults.selectionRng.Areas[1].Cells[1, 1].Column != addLayerResults.selectionRng.Areas[2].Cells[1, 1].Column)
                 {
-                    doubleRange = true;
+                    areasSideBySide = true;
                 }
             }
 
-            if (doubleRange && addLayerResults.ThematicData != null)
+            if (areasSideBySide && addLayerResults.ThematicData != null)
             {
 
                 foreach (Microsoft.Office.Interop.Excel.Range areas in addLayerResults.selectionRng.Areas)
@@ -136,7 +136,7 @@ namespace ZenreVik
                 // check and row numbering.
                 foreach (Microsoft.Office.Interop.Excel.Range visibleArea in allArea.SpecialCells(Microsoft.Office.Interop.Excel.XlCellType.xlCellTypeVisible).Areas)
                 { 
-                    if (!doubleRange)
+                    if (!areasSideBySide)
                     {
                         // Cleared per block so that a block without thematic columns does not
                         // reuse the previous block's values.
@@ -178,35 +178,35 @@ namespace ZenreVik
                         }
                     }
 
-                    ignoreHeaders = 2;
+                    startRow = 2;
                     // Only a block that starts on its column's first cell can hold the header row.
                     // Any other block, or any block when the sheet has no headers, starts its data
                     // at i = 1.
-                    if (visibleArea.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address) ignoreHeaders = 1;
-                    else if (!addLayerResults.ContainsHeaders) ignoreHeaders = 1;
+                    if (visibleArea.Cells[1, 1].Address != addLayerResults.selectionRng.Cells[1, 1].EntireColumn.Cells[1, 1].Address) startRow = 1;
+                    else if (!addLayerResults.ContainsHeaders) startRow = 1;
 
                     int r = visibleArea.Rows.Count;
                     string rangeString = visibleArea.Address[false, false, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1];
                     // Sheet row of the first data row in this block. Keys are rowNumber + i -
-                    // ignoreHeaders. For A1:A10 with headers, ignoreHeaders is 2 and rowNumber is
+                    // startRow. For A1:A10 with headers, startRow is 2 and rowNumber is
                     // 2, so i = 2..10 gives rows 2..10. For A5:A8 they are 1 and 5, so i = 1..4
                     // gives rows 5..8.
-                    int rowNumber = visibleArea.Rows[ignoreHeaders, Type.Missing].EntireRow.Row;
+                    int rowNumber = visibleArea.Rows[startRow, Type.Missing].EntireRow.Row;
 
                     // The used range's last row caps i, so a whole-column selection stops near the
                     // used rows.
-                    for (int i = ignoreHeaders; i <= r && i <= rowCount; i++)
+                    for (int i = startRow; i <= r && i <= rowCount; i++)
                     {
                         // The base table is keyed by sheet row number, and rows with no feature
                         // there are skipped.
-                        var thematicRow = (SharpMap.Data.FeatureDataRow)fdt.Rows.Find(rowNumber + i - ignoreHeaders);
-                        if (thematicRow != null && ft.Rows.Find(rowNumber + i - ignoreHeaders) == null)
+                        var thematicRow = (SharpMap.Data.FeatureDataRow)fdt.Rows.Find(rowNumber + i - startRow);
+                        if (thematicRow != null && ft.Rows.Find(rowNumber + i - startRow) == null)
                         {
 
                             SharpMap.Data.FeatureDataRow tr = ft.NewRow();
                             tr.BeginEdit();
                             tr["name"] = i.ToString();
-                            tr["Range"] = rowNumber + i - ignoreHeaders;
+                            tr["Range"] = rowNumber + i - startRow;
                             tr["RangeString"] = rangeString;
                             // Each feature is reduced to its centroid, so lines and polygons count
                             // as single points.
@@ -228,7 +228,7 @@ namespace ZenreVik
                                         // single cell yields a scalar instead.
                                         if (thematicData is object[,])
                                         {
-                                            dataValue = thematicData[rowNumber + i - ignoreHeaders - thematicUnion.Row + 1, 1];
+                                            dataValue = thematicData[rowNumber + i - startRow - thematicUnion.Row + 1, 1];
                                         }
                                         else
                                         {
@@ -303,11 +303,11 @@ namespace ZenreVik
             // last name tried.
             try
             {
-                int nr = 0;
+                int nameSuffix = 0;
                 while (mapForm.getMapBox().Map.Layers[layername] != null)
                 {
-                    nr++;
-                    layername = eLayer.LayerName + " Heatmap" + nr.ToString();
+                    nameSuffix++;
+                    layername = eLayer.LayerName + " Heatmap" + nameSuffix.ToString();
                 }
             }
             catch
