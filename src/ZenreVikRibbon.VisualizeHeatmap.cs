@@ -48,7 +48,7 @@ namespace ZenreVik
             SharpMap.Map map = mapForm.getMapBox().Map;
             double min = double.MaxValue;
             double max = double.MinValue;
-            int thematicColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+            int lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
             int rowCount = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
 
             int startRow = 2;
@@ -90,7 +90,7 @@ namespace ZenreVik
                 {
                     // The column index is capped by the used-range width, so full-row selections
                     // stop at the last used column.
-                    for (int x = 1; x <= areas.Columns.Count && x <= thematicColumns; x++)
+                    for (int x = 1; x <= areas.Columns.Count && x <= lastUsedColumn; x++)
                     {
                         Microsoft.Office.Interop.Excel.Range ColumnCell = areas.Columns[x];
                         // ThematicData holds sheet column numbers, and only those columns join the
@@ -144,7 +144,7 @@ namespace ZenreVik
                         thematicUnion = null;
                         if (addLayerResults.ThematicData != null)
                         {
-                            for (int x = 1; x <= visibleArea.Columns.Count && x <= thematicColumns; x++)
+                            for (int x = 1; x <= visibleArea.Columns.Count && x <= lastUsedColumn; x++)
                             {
                                 Microsoft.Office.Interop.Excel.Range ColumnCell = visibleArea.Columns[x];
                                 if (addLayerResults.ThematicData.Any(c => c.Equals(ColumnCell.Column)))

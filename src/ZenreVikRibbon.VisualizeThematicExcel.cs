@@ -43,8 +43,8 @@ namespace ZenreVik
             double min = double.MaxValue;
             double max = double.MinValue;
             // The used range's last column and row cap both the column and row loops.
-            int mapColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
-            int mapRows = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
+            int lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+            int lastUsedRow = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
             int startRow = 2;
             Dictionary<string, SharpMap.Styles.IStyle> stylesThemeList = new Dictionary<string, SharpMap.Styles.IStyle>();
             try
@@ -114,7 +114,7 @@ namespace ZenreVik
                     // line up with sheet rows; the row loop below skips filtered or hidden rows.
                     foreach (Excel.Range area in result.Areas)
                     {
-                        for (int column = 1; column <= area.Columns.Count && column <= mapColumns; column++)
+                        for (int column = 1; column <= area.Columns.Count && column <= lastUsedColumn; column++)
                         {
                             Excel.Range bCol = area.Columns[column];
                             // Only columns listed in ThematicData are combined. Other selected
@@ -156,7 +156,7 @@ namespace ZenreVik
                         valueRng = null;
                         unionRng = null;
 
-                        for (int column = 1; column <= area.Columns.Count && column <= mapColumns; column++)
+                        for (int column = 1; column <= area.Columns.Count && column <= lastUsedColumn; column++)
                         {
                             Excel.Range bCol = area.Columns[column];
                             if (addLayerResults.ThematicData.Any(v => v == bCol.Column))
@@ -200,7 +200,7 @@ namespace ZenreVik
                     // Absolute sheet row of the first data row. For area B5:D9 with startRow 1, id
                     // is 5, so area row 3 maps to sheet row 5 + 3 - 1 = 7.
                     int id = area.Rows[startRow].EntireRow.Row;
-                    for (int row = startRow; row <= rows && row <= mapRows; row++)
+                    for (int row = startRow; row <= rows && row <= lastUsedRow; row++)
                     {
                         // Looks up the base feature by absolute sheet row number. A sheet row with
                         // no base feature, or one an earlier area already gave, gets no new point.
