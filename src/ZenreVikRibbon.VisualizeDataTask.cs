@@ -63,7 +63,7 @@ namespace ZenreVik
                 LayerScope layerScope = new LayerScope { ribbon = this, addLayerResults = addLayerResults, visualizeDataOptions = visualizeDataOptions, map = map };
                 bool areasSideBySide = false;
 
-                #region Uniqueness check
+                #region Areas side by side
 
                 // areasSideBySide is set when the first two areas start on the same row but in different
                 // columns, for example A1:A10 and C1:C10 picked with Ctrl. In that case the data
@@ -81,7 +81,7 @@ namespace ZenreVik
                     }
                 }
 
-                #endregion Uniqueness check
+                #endregion Areas side by side
 
                 #region Coordinates
 
