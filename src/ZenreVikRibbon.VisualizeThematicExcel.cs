@@ -43,8 +43,8 @@ namespace ZenreVik
             double min = double.MaxValue;
             double max = double.MinValue;
             // The used range's last column and row cap both the column and row loops.
-            int mapColumns = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
-            int mapRows = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
+            int lastUsedColumn = addLayerResults.selectionRng.Worksheet.UsedRange.Column + addLayerResults.selectionRng.Worksheet.UsedRange.Columns.Count - 1;
+            int lastUsedRow = addLayerResults.selectionRng.Worksheet.UsedRange.Row + addLayerResults.selectionRng.Worksheet.UsedRange.Rows.Count - 1;
             int startRow = 2;
             Dictionary<string, SharpMap.Styles.IStyle> stylesThemeList = new Dictionary<string, SharpMap.Styles.IStyle>();
             try
@@ -114,7 +114,7 @@ namespace ZenreVik
                     // line up with sheet rows; the row loop below skips filtered or hidden rows.
                     foreach (Excel.Range area in result.Areas)
                     {
-                        for (int column = 1; column <= area.Columns.Count && column <= mapColumns; column++)
+                        for (int column = 1; column <= area.Columns.Count && column <= lastUsedColumn; column++)
                         {
                             Excel.Range bCol = area.Columns[column];
                             // Only columns listed in ThematicData are combined. Other selected
@@ -156,7 +156,7 @@ namespace ZenreVik
                         valueRng = null;
                         unionRng = null;
 
-                        for (int column = 1; column <= area.Columns.Count && column <= mapColumns; column++)
+                        for (int column = 1; column <= area.Columns.Count && column <= lastUsedColumn; column++)
                         {
                             Excel.Range bCol = area.Columns[column];
                             if (addLayerResults.ThematicData.Any(v => v == bCol.Column))
@@ -200,7 +200,7 @@ namespace ZenreVik
                     // Absolute sheet row of the first data row. For area B5:D9 with startRow 1, id
                     // is 5, so area row 3 maps to sheet row 5 + 3 - 1 = 7.
                     int id = area.Rows[startRow].EntireRow.Row;
-                    for (int row = startRow; row <= rows && row <= mapRows; row++)
+                    for (int row = startRow; row <= rows && row <= lastUsedRow; row++)
                     {
                         // Looks up the base feature by absolute sheet row number. A sheet row with
                         // no base feature, or one an earlier area already gave, gets no new point.
@@ -293,26 +293,26 @@ namespace ZenreVik
                             else if (addLayerResults.thematicType.Equals("Pie Chart", StringComparison.CurrentCultureIgnoreCase) || addLayerResults.thematicType.Equals("Bar Chart", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 List<double> valueList = new List<double>();
-                                foreach (dynamic field2 in (System.Collections.IEnumerable)valueRng)
+                                foreach (dynamic areaValues in (System.Collections.IEnumerable)valueRng)
                                 {
                                     int arraySize = 1;
-                                    if (field2.GetType().IsArray)
+                                    if (areaValues.GetType().IsArray)
                                     {
                                         // GetUpperBound(1) of the 1-based array is the area's
                                         // column count, so each column in the area gives one value
                                         // for this row. Its first row is unionRng's first row.
-                                        arraySize = field2.GetUpperBound(1);
+                                        arraySize = areaValues.GetUpperBound(1);
                                         int dataRow = id + row - startRow - unionRng.Row + 1;
                                         for (int i = 1; i <= arraySize; i++)
                                         {
                                             try
                                             {
-                                                if (field2[dataRow, i].GetType().Equals(typeof(string)))
+                                                if (areaValues[dataRow, i].GetType().Equals(typeof(string)))
                                                 {
-                                                    valueList.Add(Functions.StringToDouble(field2[dataRow, i]));
+                                                    valueList.Add(Functions.StringToDouble(areaValues[dataRow, i]));
                                                 }
                                                 else
-                                                    valueList.Add(Convert.ToDouble(field2[dataRow, i], CultureInfo.InvariantCulture.NumberFormat));
+                                                    valueList.Add(Convert.ToDouble(areaValues[dataRow, i], CultureInfo.InvariantCulture.NumberFormat));
                                             }
                                             catch
                                             {
@@ -330,11 +330,11 @@ namespace ZenreVik
                                         // value is added for every row.
                                         try
                                         {
-                                            if (field2.GetType().Equals(typeof(System.String)))
+                                            if (areaValues.GetType().Equals(typeof(System.String)))
                                             {
-                                                valueList.Add(Functions.StringToDouble(field2));
+                                                valueList.Add(Functions.StringToDouble(areaValues));
                                             }
-                                            else valueList.Add(Convert.ToDouble(field2, CultureInfo.InvariantCulture.NumberFormat));
+                                            else valueList.Add(Convert.ToDouble(areaValues, CultureInfo.InvariantCulture.NumberFormat));
                                         }
                                         catch
                                         {
@@ -526,11 +526,9 @@ namespace ZenreVik
                 // Series colours: preset colours go in first, and later names only add entries
                 // that are missing.
                 rt.PieColors = new Dictionary<string, Color>();
-                int pieColorIndex = -1;
-                int j = 0;
                 if (addLayerResults.sThemeColors is object  && addLayerResults.sThemeColors.Count > 0)
                 {
-                    foreach (var themeColor in (Dictionary<string, Color>)(addLayerResults.sThemeColors))
+                    foreach (var themeColor in addLayerResults.sThemeColors)
                     {
                         if (!rt.PieColors.ContainsKey(themeColor.Key))
                         {
@@ -540,15 +538,14 @@ namespace ZenreVik
                 }
                 if (_excelApplication.ActiveSheet is object )
                 {
-                    int totalColumns = (int)_excelApplication.ActiveSheet.UsedRange.Columns.Count;
-                    foreach (Excel.Range result in addLayerResults.selectionRng.Areas)
+                    int totalColumns = _excelApplication.ActiveSheet.UsedRange.Columns.Count;
+                    foreach (Excel.Range area in addLayerResults.selectionRng.Areas)
                     {
                         // Only the first row of each area is examined, and the break below leaves
                         // the row loop after it. A series whose first cell is empty gets no colour
                         // here.
-                        foreach (Excel.Range row in result.Rows)
+                        foreach (Excel.Range row in area.Rows)
                         {
-                            int columns = row.Cells.Count;
                             for (int c = 1; c <= row.Cells.Count && c <= totalColumns; c++)
                             {
                                 try
@@ -557,53 +554,52 @@ namespace ZenreVik
                                     {
                                         if (row.Cells[c].Value2 != null)
                                         {
-                                            pieColorIndex++;
-                                            Excel.Range columnn = result.Columns[c];
-                                            Excel.Range column = row.Cells[c].EntireColumn;
-                                            string pieColor;
+                                            Excel.Range areaColumn = area.Columns[c];
+                                            Excel.Range sheetColumn = row.Cells[c].EntireColumn;
+                                            string seriesName;
                                             // The series name is the header in sheet row 1 of that
                                             // column, then the area's first cell, else the column
                                             // letter. "$B$1" gives "B".
                                             if (addLayerResults.ContainsHeaders)
                                             {
-                                                if (column != null && column.Cells[1].Value2 != null)
+                                                if (sheetColumn != null && sheetColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (column.Cells[1].Value2 is string)
+                                                    if (sheetColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(column.Cells[1].Value2);
+                                                        seriesName = sheetColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(column.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(sheetColumn.Cells[1].Value2);
                                                     }
                                                 }
-                                                else if (columnn != null && columnn.Cells[1].Value2 != null)
+                                                else if (areaColumn != null && areaColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (columnn.Cells[1].Value2 is string)
+                                                    if (areaColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(columnn.Cells[1].Value2);
+                                                        seriesName = areaColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(columnn.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(areaColumn.Cells[1].Value2);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    pieColor = column.Cells[1].Address;
-                                                    pieColor = pieColor.Split('$')[1];
+                                                    seriesName = sheetColumn.Cells[1].Address;
+                                                    seriesName = seriesName.Split('$')[1];
                                                 }
                                             }
                                             else
                                             {
-                                                pieColor = column.Cells[1].Address;
-                                                pieColor = pieColor.Split('$')[1];
+                                                seriesName = sheetColumn.Cells[1].Address;
+                                                seriesName = seriesName.Split('$')[1];
                                             }
-                                            if (!rt.PieColors.ContainsKey(pieColor))
+                                            if (!rt.PieColors.ContainsKey(seriesName))
                                             {
                                                 // New series take the next palette colour at alpha
                                                 // 130. The bar chart uses alpha 200.
-                                                rt.PieColors.Add(pieColor, Color.FromArgb(130, Functions.GetNextColor(rt.PieColors.Count)));
+                                                rt.PieColors.Add(seriesName, Color.FromArgb(130, Functions.GetNextColor(rt.PieColors.Count)));
                                             }
                                         }
                                     }
@@ -612,7 +608,6 @@ namespace ZenreVik
                                 {
 
                                 }
-                                j++;
                             }
                             break;
                         }
@@ -639,11 +634,9 @@ namespace ZenreVik
                 using (Graphics graphics = mapForm.getMapBox().CreateGraphics())
                     rt.DpiX = graphics.DpiX;
                 rt.PieColors = new Dictionary<string, Color>();
-                int pieColorIndex = -1;
-                int j = 0;
                 if (addLayerResults.sThemeColors is object  && addLayerResults.sThemeColors.Count > 0)
                 {
-                    foreach (var themeColor in (Dictionary<string, Color>)(addLayerResults.sThemeColors))
+                    foreach (var themeColor in addLayerResults.sThemeColors)
                     {
                         if (!rt.PieColors.ContainsKey(themeColor.Key))
                         {
@@ -653,12 +646,11 @@ namespace ZenreVik
                 }
                 if (_excelApplication.ActiveSheet is object )
                 {
-                    int totalColumns = (int)_excelApplication.ActiveSheet.UsedRange.Columns.Count;
-                    foreach (Excel.Range result in addLayerResults.selectionRng.Areas)
+                    int totalColumns = _excelApplication.ActiveSheet.UsedRange.Columns.Count;
+                    foreach (Excel.Range area in addLayerResults.selectionRng.Areas)
                     {
-                        foreach (Excel.Range row in result.Rows)
+                        foreach (Excel.Range row in area.Rows)
                         {
-                            int columns = row.Cells.Count;
                             for (int c = 1; c <= row.Cells.Count && c <= totalColumns; c++)
                             {
                                 try
@@ -667,48 +659,47 @@ namespace ZenreVik
                                     {
                                         if (row.Cells[c].Value2 != null)
                                         {
-                                            pieColorIndex++;
-                                            Excel.Range column = result.Columns[c];
-                                            Excel.Range columnn = row.Cells[c].EntireColumn;
-                                            string pieColor;
+                                            Excel.Range areaColumn = area.Columns[c];
+                                            Excel.Range sheetColumn = row.Cells[c].EntireColumn;
+                                            string seriesName;
                                             if (addLayerResults.ContainsHeaders)
                                             {
-                                                if (columnn != null && columnn.Cells[1].Value2 != null)
+                                                if (sheetColumn != null && sheetColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (columnn.Cells[1].Value2 is string)
+                                                    if (sheetColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(columnn.Cells[1].Value2);
+                                                        seriesName = sheetColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(columnn.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(sheetColumn.Cells[1].Value2);
                                                     }
                                                 }
-                                                else if (column != null && column.Cells[1].Value2 != null)
+                                                else if (areaColumn != null && areaColumn.Cells[1].Value2 != null)
                                                 {
-                                                    if (column.Cells[1].Value2 is string)
+                                                    if (areaColumn.Cells[1].Value2 is string)
                                                     {
-                                                        pieColor = (string)(column.Cells[1].Value2);
+                                                        seriesName = areaColumn.Cells[1].Value2;
                                                     }
                                                     else
                                                     {
-                                                        pieColor = Convert.ToString(column.Cells[1].Value2);
+                                                        seriesName = Convert.ToString(areaColumn.Cells[1].Value2);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    pieColor = columnn.Cells[1].Address;
-                                                    pieColor = pieColor.Split('$')[1];
+                                                    seriesName = sheetColumn.Cells[1].Address;
+                                                    seriesName = seriesName.Split('$')[1];
                                                 }
                                             }
                                             else
                                             {
-                                                pieColor = columnn.Cells[1].Address;
-                                                pieColor = pieColor.Split('$')[1];
+                                                seriesName = sheetColumn.Cells[1].Address;
+                                                seriesName = seriesName.Split('$')[1];
                                             }
-                                            if (!rt.PieColors.ContainsKey(pieColor))
+                                            if (!rt.PieColors.ContainsKey(seriesName))
                                             {
-                                                rt.PieColors.Add(pieColor, Color.FromArgb(200, Functions.GetNextColor(rt.PieColors.Count)));
+                                                rt.PieColors.Add(seriesName, Color.FromArgb(200, Functions.GetNextColor(rt.PieColors.Count)));
                                             }
                                         }
                                     }
@@ -717,7 +708,6 @@ namespace ZenreVik
                                 {
 
                                 }
-                                j++;
                             }
                             break;
                         }
