@@ -103,27 +103,27 @@ namespace ZenreVik.Controls
                 // and other change types are ignored.
                 if (args.ListChangedType.Equals(ListChangedType.ItemAdded))
                 {
-                    MapLayerItemControl MLI = null;
+                    MapLayerItemControl layerItem = null;
                     // The item is built on the control's thread and then added to the panel in a
                     // second call.
                     ControlHelpers.InvokeIfRequired(this, c =>
                     {
-                        MLI = new MapLayerItemControl(this, this.mapBox.Map.Layers[args.NewIndex] as Layer, this.mapBox, Parent.mUiContext);
+                        layerItem = new MapLayerItemControl(this, this.mapBox.Map.Layers[args.NewIndex] as Layer, this.mapBox, Parent.mUiContext);
                         // Selection, label and watermark layers still get an item, hidden, so
                         // panel positions stay aligned with the layer list.
                         if (this.mapBox.Map.Layers[args.NewIndex].LayerName.Equals("Selection", StringComparison.CurrentCultureIgnoreCase) || this.mapBox.Map.Layers[args.NewIndex] is LabelLayer || this.mapBox.Map.Layers[args.NewIndex] is WatermarkLayer)
-                            MLI.Visible = false;
+                            layerItem.Visible = false;
                     });
                     ControlHelpers.InvokeIfRequired(flpLayers, c =>
                     {
-                        flpLayers.Controls.Add(MLI);
+                        flpLayers.Controls.Add(layerItem);
                         if (this.mapBox.Map.Layers.Count > 1 && args.NewIndex > 0)
                         {
                             // The panel lists the top layer first: with 5 layers, index 4 goes to
                             // slot 0 and index 2 to slot 2, while index 0 stays appended at the
                             // bottom.
                             int iIndex = this.mapBox.Map.Layers.Count - args.NewIndex - 1;
-                            flpLayers.Controls.SetChildIndex(MLI, iIndex > -1 ? iIndex : 0);
+                            flpLayers.Controls.SetChildIndex(layerItem, iIndex > -1 ? iIndex : 0);
                         }
                     });
 
