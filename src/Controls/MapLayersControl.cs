@@ -122,8 +122,8 @@ namespace ZenreVik.Controls
                             // The panel lists the top layer first: with 5 layers, index 4 goes to
                             // slot 0 and index 2 to slot 2, while index 0 stays appended at the
                             // bottom.
-                            int iIndex = this.mapBox.Map.Layers.Count - args.NewIndex - 1;
-                            flpLayers.Controls.SetChildIndex(layerItem, iIndex > -1 ? iIndex : 0);
+                            int childIndex = this.mapBox.Map.Layers.Count - args.NewIndex - 1;
+                            flpLayers.Controls.SetChildIndex(layerItem, childIndex > -1 ? childIndex : 0);
                         }
                     });
 
