@@ -156,8 +156,8 @@ namespace ZenreVik.Controls
             {
                 MapLayerItemControl compDrag = ((MapLayerItemControl)e.Data.GetData(typeof(MapLayerItemControl)));
                 FlowLayoutPanel flowCont = (FlowLayoutPanel)sender;
-                Point _newLOcation = flowCont.PointToClient(new Point(e.X, e.Y));
-                Control cntr = flowCont.GetChildAtPoint(_newLOcation);
+                Point dropPoint = flowCont.PointToClient(new Point(e.X, e.Y));
+                Control cntr = flowCont.GetChildAtPoint(dropPoint);
                 int NewIndex = flowCont.Controls.GetChildIndex(cntr, false);
                 MapLayerItemControl before = null, after = null;
                 Boolean IsAfter = false;
@@ -172,7 +172,7 @@ namespace ZenreVik.Controls
                 {
                         if (ctrl is MapLayerItemControl && ctrl.Visible)
                         {
-                            if (ctrl.Bounds.Contains(_newLOcation))
+                            if (ctrl.Bounds.Contains(dropPoint))
                             {
                                 if (this.flpLayers.Controls.GetChildIndex(ctrl, false) > this.flpLayers.Controls.GetChildIndex(compDrag, false))
                                 {
@@ -189,15 +189,15 @@ namespace ZenreVik.Controls
                             }
                             else
                             {
-                                if (Math.Abs(ctrl.Bounds.Top - _newLOcation.Y) < DistToTreshold)
+                                if (Math.Abs(ctrl.Bounds.Top - dropPoint.Y) < DistToTreshold)
                                 {
-                                    DistToTreshold = Math.Abs(ctrl.Bounds.Top - _newLOcation.Y);
+                                    DistToTreshold = Math.Abs(ctrl.Bounds.Top - dropPoint.Y);
                                     before = ctrl as MapLayerItemControl;
                                 }
 
-                                if (Math.Abs(ctrl.Bounds.Bottom - _newLOcation.Y) < DistToTreshold)
+                                if (Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y) < DistToTreshold)
                                 {
-                                    DistToTreshold = Math.Abs(ctrl.Bounds.Bottom - _newLOcation.Y);
+                                    DistToTreshold = Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y);
                                     before = ctrl as MapLayerItemControl;
                                 }
 
