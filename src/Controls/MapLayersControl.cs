@@ -162,7 +162,7 @@ namespace ZenreVik.Controls
                 MapLayerItemControl before = null, after = null;
                 Boolean IsAfter = false;
                 // The large start value lets the first visible item set the nearest edge.
-                double DistToTreshold = 99999;
+                double nearestEdgeDistance = 99999;
                 
                 // Hidden items are skipped. An item under the pointer that sits below the dragged
                 // one is the target; otherwise the target is the last item passed, or the hit item
@@ -189,15 +189,15 @@ namespace ZenreVik.Controls
                             }
                             else
                             {
-                                if (Math.Abs(ctrl.Bounds.Top - dropPoint.Y) < DistToTreshold)
+                                if (Math.Abs(ctrl.Bounds.Top - dropPoint.Y) < nearestEdgeDistance)
                                 {
-                                    DistToTreshold = Math.Abs(ctrl.Bounds.Top - dropPoint.Y);
+                                    nearestEdgeDistance = Math.Abs(ctrl.Bounds.Top - dropPoint.Y);
                                     before = ctrl as MapLayerItemControl;
                                 }
 
-                                if (Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y) < DistToTreshold)
+                                if (Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y) < nearestEdgeDistance)
                                 {
-                                    DistToTreshold = Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y);
+                                    nearestEdgeDistance = Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y);
                                     before = ctrl as MapLayerItemControl;
                                 }
 
