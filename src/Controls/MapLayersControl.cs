@@ -209,10 +209,10 @@ namespace ZenreVik.Controls
                
                 // Both layers must be in the list and differ, otherwise nothing moves.
                 int iLayDrag = this.mapBox.Map.Layers.IndexOf(compDrag.Layer);
-                int iLaybef = this.mapBox.Map.Layers.IndexOf(before.Layer);
-                if(iLaybef != iLayDrag && iLayDrag > -1 && iLaybef > -1)
+                int iLayBefore = this.mapBox.Map.Layers.IndexOf(before.Layer);
+                if(iLayBefore != iLayDrag && iLayDrag > -1 && iLayBefore > -1)
                 {
-                    this.mapBox.Map.Layers.SetIndex(iLayDrag, iLaybef, IsAfter);
+                    this.mapBox.Map.Layers.SetIndex(iLayDrag, iLayBefore, IsAfter);
                     // The map is redrawn so the new drawing order shows at once.
                     this.mapBox.RaiseZoomHandler();
                     this.mapBox.Refresh();
