@@ -21,7 +21,7 @@ namespace ZenreVik.Controls
         private SharpMap.Forms.MapBox MapBox;
 
         private Expander.Expander expander1; //Expander whis will display the layer Header and Content
-        private Controls.MapLayerItem.HeaderControl hc;  //Control used to display Header
+        private Controls.MapLayerItem.HeaderControl header;  //Control used to display Header
 
         //Variables Needed to Drag and Drop control
         private bool _isDragging = false;
@@ -63,18 +63,18 @@ namespace ZenreVik.Controls
             #endregion
 
             //Creatte the HeaderControl
-            this.hc = new Controls.MapLayerItem.HeaderControl(this.expander1, this.Layer, this.MapBox);
+            this.header = new Controls.MapLayerItem.HeaderControl(this.expander1, this.Layer, this.MapBox);
             // The header width follows the parent minus 4 pixels and its height is capped at 100;
             // a 200 pixel wide parent gives a 196 by 100 limit.
-            this.hc.MaximumSize = new System.Drawing.Size(this.Parent.Width - 4, 100);
+            this.header.MaximumSize = new System.Drawing.Size(this.Parent.Width - 4, 100);
             //Set the HeaderControl As expander1 Header
-            this.expander1.Header = hc;
+            this.expander1.Header = header;
 
             //Hook all the mouse move possible events
-            this.hc.tlpHeader.MouseDown += Header_MouseDown;
-            this.hc.tlpHeader.MouseMove += Header_MouseMove;
-            this.hc.tlpHeader.MouseUp += Header_MouseUp;
-            this.hc.tlpHeader.MouseClick += Header_MouseClick;
+            this.header.tlpHeader.MouseDown += Header_MouseDown;
+            this.header.tlpHeader.MouseMove += Header_MouseMove;
+            this.header.tlpHeader.MouseUp += Header_MouseUp;
+            this.header.tlpHeader.MouseClick += Header_MouseClick;
 
             this.AllowDrag = true;
 
@@ -165,7 +165,7 @@ namespace ZenreVik.Controls
             // and the handler released: the container no longer holds the removed item.
             if (this.Parent != null)
             {
-                hc.MaximumSize = new System.Drawing.Size(this.Parent.Width - 4, 100);
+                header.MaximumSize = new System.Drawing.Size(this.Parent.Width - 4, 100);
                 if (this.expander1.Content != null)
                 {
                     // Only the content's width is capped; its height stays unbounded so it can
