@@ -19,10 +19,10 @@ namespace ZenreVik.Controls.MapLayerItem
         private Color Color;
         private string Value;
         private double dValue;
-        private UniqueValuesTheme<string> Thema;
-        private RangeTheme gThema;
-        private PieTheme pThema;
-        private BarTheme bThema;
+        private UniqueValuesTheme<string> uniqueValuesTheme;
+        private RangeTheme rangeTheme;
+        private PieTheme pieTheme;
+        private BarTheme barTheme;
         private SharpMap.Forms.MapBox MapBox;
         private string ObjectType = "";
         private ThematicShapeLayer Layer;
@@ -34,7 +34,7 @@ namespace ZenreVik.Controls.MapLayerItem
             InitializeComponent();
             Style = _style;
             Value = _value;
-            Thema = _thema;
+            uniqueValuesTheme = _thema;
             MapBox = _mapBox;
             ObjectType = type;
             // PointColor must be a SolidBrush, even for region entries, because this cast runs
@@ -74,7 +74,7 @@ namespace ZenreVik.Controls.MapLayerItem
             Value = _value;
             MapBox = _mapBox;
             ObjectType = type;
-            pThema = _thema;
+            pieTheme = _thema;
             btnColor.ForeColor = _color;
             btnColor.Halo = false;
             btnValue.Visible = false;
@@ -87,7 +87,7 @@ namespace ZenreVik.Controls.MapLayerItem
             Value = _value;
             MapBox = _mapBox;
             ObjectType = type;
-            bThema = _thema;
+            barTheme = _thema;
             btnColor.ForeColor = _color;
             btnColor.Halo = false;
             btnValue.Visible = false;
@@ -95,7 +95,7 @@ namespace ZenreVik.Controls.MapLayerItem
         }
 
         /// <summary>
-        /// Range-theme entry. dValue is the break value used as the key in gThema, and the value is
+        /// Range-theme entry. dValue is the break value used as the key in rangeTheme, and the value is
         /// shown as a flat button so the break can be edited.
         /// </summary>
         internal ItemControlThematic(VectorStyle _style, string _value,RangeTheme _thema, SharpMap.Forms.MapBox _mapBox, string type,double _dValue)
@@ -103,7 +103,7 @@ namespace ZenreVik.Controls.MapLayerItem
             InitializeComponent();
             Style = _style;
             Value = _value;
-            gThema = _thema;
+            rangeTheme = _thema;
             MapBox = _mapBox;
             ObjectType = type;
             dValue = _dValue;
@@ -226,19 +226,19 @@ namespace ZenreVik.Controls.MapLayerItem
                     {
                         ((HaloLabel)sender).ForeColor = frm._FillColor;
                         ((HaloLabel)sender).HaloColor = new SolidBrush(frm._BorderColor);
-                        if (Thema != null)
+                        if (uniqueValuesTheme != null)
                         {
                             // Style is changed in place and then passed back to the theme under
                             // this entry's key.
                             Style.Fill = new SolidBrush(frm._FillColor);
                             Style.Outline.Color = frm._BorderColor;
-                            Thema.SetStyle(Value, Style);
+                            uniqueValuesTheme.SetStyle(Value, Style);
                         }
-                        else if (gThema !=null)
+                        else if (rangeTheme !=null)
                         {
                             Style.Fill = new SolidBrush(frm._FillColor);
                             Style.Outline.Color = frm._BorderColor;
-                            gThema.SetStyle(dValue, Style);
+                            rangeTheme.SetStyle(dValue, Style);
                         }
                         else
                         {
@@ -310,7 +310,7 @@ namespace ZenreVik.Controls.MapLayerItem
                     if (frm.ShowDialog() == DialogResult.OK)
                     {
                         ((HaloLabel)sender).ForeColor = frm.Color;
-                        if (Thema != null)
+                        if (uniqueValuesTheme != null)
                         {
                             Style.PointColor = new SolidBrush(frm.Color);
                             Style.Fill = new SolidBrush(frm.Color);
@@ -320,9 +320,9 @@ namespace ZenreVik.Controls.MapLayerItem
                             {
                                 ((CharacterPointSymbolizer)Style.PointSymbolizer).Foreground = Style.PointColor;
                             }
-                            Thema.SetStyle(Value, Style);
+                            uniqueValuesTheme.SetStyle(Value, Style);
                         }
-                        else if (gThema != null)
+                        else if (rangeTheme != null)
                         {
                             Style.PointColor = new SolidBrush(frm.Color);
                             Style.Fill = new SolidBrush(frm.Color);
@@ -330,16 +330,16 @@ namespace ZenreVik.Controls.MapLayerItem
                             {
                                 ((CharacterPointSymbolizer)Style.PointSymbolizer).Foreground = Style.PointColor;
                             }
-                            gThema.SetStyle(dValue, Style);
+                            rangeTheme.SetStyle(dValue, Style);
                         }
-                        else if (pThema != null)
+                        else if (pieTheme != null)
                         {
                             // Pie and bar segments are keyed by the label text in Value.
-                            pThema.SetStyle(Value, frm.Color);
+                            pieTheme.SetStyle(Value, frm.Color);
                         }
-                        else if (bThema != null)
+                        else if (barTheme != null)
                         {
-                            bThema.SetStyle(Value, frm.Color);
+                            barTheme.SetStyle(Value, frm.Color);
                         }
                         else
                         {
@@ -433,7 +433,7 @@ namespace ZenreVik.Controls.MapLayerItem
                     catch { }
                 }
             }
-            else if (gThema != null)
+            else if (rangeTheme != null)
             {
                 
                 string newValue=Microsoft.VisualBasic.Interaction.InputBox("Enter the new value", "Modify thematic value", dValue.ToString());
@@ -445,7 +445,7 @@ namespace ZenreVik.Controls.MapLayerItem
                         newKey = Convert.ToDouble(newValue.Trim());
                     }
                     catch { }
-                    while ((gThema.KeyExist(newKey) || newValue.Trim().Length == 0 || !Microsoft.VisualBasic.Information.IsNumeric(newValue.Trim())) && newKey != dValue && newKey > double.MinValue)
+                    while ((rangeTheme.KeyExist(newKey) || newValue.Trim().Length == 0 || !Microsoft.VisualBasic.Information.IsNumeric(newValue.Trim())) && newKey != dValue && newKey > double.MinValue)
                     {
                         MessageBox.Show("The entered value already exists or is invalid, please modify the value.", "Invalid value", MessageBoxButtons.OK);
                         newValue = Microsoft.VisualBasic.Interaction.InputBox("Enter the new value", "Modify thematic value", newValue).Trim();
@@ -471,12 +471,12 @@ namespace ZenreVik.Controls.MapLayerItem
                     double KeyToSet = newKey;
                     // The button text and dValue change only when the entry is a number and the
                     // theme accepts the move from dValue to KeyToSet.
-                    if(KeyToSet > double.MinValue && gThema.SetValue(KeyToSet,dValue))
+                    if(KeyToSet > double.MinValue && rangeTheme.SetValue(KeyToSet,dValue))
                     {
                         // Only the old number's text is replaced, so "10 - 20" with 20 changed to
                         // 25 reads "10 - 25".
                         btnValue.Text = btnValue.Text.Replace(dValue.ToString(), KeyToSet.ToString());
-                        // Later colour edits call gThema.SetStyle(dValue, …), so dValue must
+                        // Later colour edits call rangeTheme.SetStyle(dValue, …), so dValue must
                         // follow the new key.
                         dValue = KeyToSet;
                         MapBox.Refresh();
