@@ -403,8 +403,8 @@ namespace ZenreVik.Controls.MapLayerItem
                 {
                     if (lyr.DataSource is FeatureProvider)
                     {
-                        FeatureProvider FP = (FeatureProvider)lyr.DataSource;
-                        foreach (DataColumn dc in FP.Features.Columns)
+                        FeatureProvider featureProvider = (FeatureProvider)lyr.DataSource;
+                        foreach (DataColumn dc in featureProvider.Features.Columns)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(dc.ColumnName, dc.ColumnName));
                         }
@@ -437,8 +437,8 @@ namespace ZenreVik.Controls.MapLayerItem
                 {
                     if (lyr.DataSource is FeatureProvider)
                     {
-                        FeatureProvider FP = (FeatureProvider)lyr.DataSource;
-                        foreach (DataColumn dc in FP.Features.Columns)
+                        FeatureProvider featureProvider = (FeatureProvider)lyr.DataSource;
+                        foreach (DataColumn dc in featureProvider.Features.Columns)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(dc.ColumnName, dc.ColumnName));
                         }
@@ -583,14 +583,14 @@ namespace ZenreVik.Controls.MapLayerItem
                     {
                         ExcelLayer lyr = (ExcelLayer)Layer;
                         Excel._Worksheet wsh = lyr.ExcelWorkSheet;
-                        FeatureProvider FP = (FeatureProvider)lyr.DataSource;
+                        FeatureProvider featureProvider = (FeatureProvider)lyr.DataSource;
 
                         // The whole column is read into one 1-based two-dimensional array, so each
                         // feature below costs an array lookup instead of a COM call per cell.
                         dynamic values = ((Excel.Range)((ComboboxItem)cbLabelColumn.SelectedItem).Value).EntireColumn.Value2;
-                        if (FP.Features != null && FP.Features.Rows.Count > 0)
+                        if (featureProvider.Features != null && featureProvider.Features.Rows.Count > 0)
                         {
-                            foreach (FeatureDataRow FPrw in FP.Features.Rows)
+                            foreach (FeatureDataRow featureRow in featureProvider.Features.Rows)
                             {
                                 try
                                 {
@@ -598,10 +598,10 @@ namespace ZenreVik.Controls.MapLayerItem
                                     // and the cell from that row is copied into the feature's
                                     // "name" field. Features whose lookup fails are skipped and
                                     // keep their previous name.
-                                    Excel.Range hrRow = wsh.Rows[Convert.ToInt32(FPrw["Range"]), Type.Missing].EntireRow;
+                                    Excel.Range hrRow = wsh.Rows[Convert.ToInt32(featureRow["Range"]), Type.Missing].EntireRow;
                                     if (values[hrRow.Row, 1] != null)
                                     {
-                                        FPrw["name"] = values[hrRow.Row, 1].ToString();
+                                        featureRow["name"] = values[hrRow.Row, 1].ToString();
                                     }
                                 }
                                 catch
