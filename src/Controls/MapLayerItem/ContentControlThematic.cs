@@ -411,11 +411,11 @@ namespace ZenreVik.Controls.MapLayerItem
                     }
                     else if (lyr.DataSource is ShapeFile)
                     {
-                        ShapeFile SP = (ShapeFile)lyr.DataSource;
+                        ShapeFile shapeFile = (ShapeFile)lyr.DataSource;
 
                         // Column names come from the table of the feature with OID 0. If that read
                         // throws, the catch below leaves only "None".
-                        FeatureDataRow fdr = SP.GetFeatureByOid(0);
+                        FeatureDataRow fdr = shapeFile.GetFeatureByOid(0);
                         for (int i = 0; i < fdr.Table.Columns.Count; i++)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(fdr.Table.Columns[i].ColumnName, fdr.Table.Columns[i].ColumnName));
@@ -445,9 +445,9 @@ namespace ZenreVik.Controls.MapLayerItem
                     }
                     else if (lyr.DataSource is ShapeFile)
                     {
-                        ShapeFile SP = (ShapeFile)lyr.DataSource;
+                        ShapeFile shapeFile = (ShapeFile)lyr.DataSource;
 
-                        FeatureDataRow fdr = SP.GetFeatureByOid(0);
+                        FeatureDataRow fdr = shapeFile.GetFeatureByOid(0);
                         for (int i = 0; i < fdr.Table.Columns.Count; i++)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(fdr.Table.Columns[i].ColumnName, fdr.Table.Columns[i].ColumnName));
