@@ -598,10 +598,10 @@ namespace ZenreVik.Controls.MapLayerItem
                                     // and the cell from that row is copied into the feature's
                                     // "name" field. Features whose lookup fails are skipped and
                                     // keep their previous name.
-                                    Excel.Range hrRow = wsh.Rows[Convert.ToInt32(featureRow["Range"]), Type.Missing].EntireRow;
-                                    if (values[hrRow.Row, 1] != null)
+                                    Excel.Range sheetRow = wsh.Rows[Convert.ToInt32(featureRow["Range"]), Type.Missing].EntireRow;
+                                    if (values[sheetRow.Row, 1] != null)
                                     {
-                                        featureRow["name"] = values[hrRow.Row, 1].ToString();
+                                        featureRow["name"] = values[sheetRow.Row, 1].ToString();
                                     }
                                 }
                                 catch
