@@ -197,8 +197,8 @@ namespace ZenreVik.Controls.MapLayerItem
                                 // CharacterPointSymbolizer; the cast throws otherwise. The Font is
                                 // rebuilt because a Font's size cannot be changed in place, and
                                 // this way the glyph follows the new point size.
-                                SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer symb = (SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer)s.PointSymbolizer;
-                                symb.Font = new System.Drawing.Font(symb.Font.FontFamily, s.PointSize, symb.Font.Style);
+                                SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer symbolizer = (SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer)s.PointSymbolizer;
+                                symbolizer.Font = new System.Drawing.Font(symbolizer.Font.FontFamily, s.PointSize, symbolizer.Font.Style);
                             }
                             Theme.SetStyle(key, s);
                         }
