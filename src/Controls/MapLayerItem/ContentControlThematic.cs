@@ -482,22 +482,22 @@ namespace ZenreVik.Controls.MapLayerItem
                                 {
                                     string colName;
                                     Excel.Range headerRange = wsh.Columns[iCol];
-                                    Excel.Range tRange = row.Cells[iCol].EntireColumn;
+                                    Excel.Range cellColumn = row.Cells[iCol].EntireColumn;
 
                                     // With FirstRowTitle set, the column's first cell supplies the
                                     // name; otherwise the column letter from the cell address is
                                     // used.
                                     if (lyr.FirstRowTitle)
                                     {
-                                        if (tRange != null && tRange.Cells[1].Value2 != null)
+                                        if (cellColumn != null && cellColumn.Cells[1].Value2 != null)
                                         {
-                                            if (tRange.Cells[1].Value2 is string)
+                                            if (cellColumn.Cells[1].Value2 is string)
                                             {
-                                                colName = tRange.Cells[1].Value2;
+                                                colName = cellColumn.Cells[1].Value2;
                                             }
                                             else
                                             {
-                                                colName = Convert.ToString(tRange.Cells[1].Value2);
+                                                colName = Convert.ToString(cellColumn.Cells[1].Value2);
                                             }
                                         }
                                         else if (headerRange != null && headerRange.Cells[1].Value2 != null)
@@ -513,7 +513,7 @@ namespace ZenreVik.Controls.MapLayerItem
                                         }
                                         else
                                         {
-                                            colName = tRange.Cells[1].Address;
+                                            colName = cellColumn.Cells[1].Address;
                                             // The address comes back absolute, e.g. "$AC$1"; this
                                             // keeps the letters between the first two '$',
                                             // giving "AC".
@@ -522,7 +522,7 @@ namespace ZenreVik.Controls.MapLayerItem
                                     }
                                     else
                                     {
-                                        colName = tRange.Cells[1].Address;
+                                        colName = cellColumn.Cells[1].Address;
                                         colName = colName.Split('$')[1];
                                     }
                                     // Excel entries carry the column Range as their value rather
