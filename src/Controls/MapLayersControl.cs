@@ -103,27 +103,27 @@ namespace ZenreVik.Controls
                 // and other change types are ignored.
                 if (args.ListChangedType.Equals(ListChangedType.ItemAdded))
                 {
-                    MapLayerItemControl MLI = null;
+                    MapLayerItemControl layerItem = null;
                     // The item is built on the control's thread and then added to the panel in a
                     // second call.
                     ControlHelpers.InvokeIfRequired(this, c =>
                     {
-                        MLI = new MapLayerItemControl(this, this.mapBox.Map.Layers[args.NewIndex] as Layer, this.mapBox, Parent.mUiContext);
+                        layerItem = new MapLayerItemControl(this, this.mapBox.Map.Layers[args.NewIndex] as Layer, this.mapBox, Parent.mUiContext);
                         // Selection, label and watermark layers still get an item, hidden, so
                         // panel positions stay aligned with the layer list.
                         if (this.mapBox.Map.Layers[args.NewIndex].LayerName.Equals("Selection", StringComparison.CurrentCultureIgnoreCase) || this.mapBox.Map.Layers[args.NewIndex] is LabelLayer || this.mapBox.Map.Layers[args.NewIndex] is WatermarkLayer)
-                            MLI.Visible = false;
+                            layerItem.Visible = false;
                     });
                     ControlHelpers.InvokeIfRequired(flpLayers, c =>
                     {
-                        flpLayers.Controls.Add(MLI);
+                        flpLayers.Controls.Add(layerItem);
                         if (this.mapBox.Map.Layers.Count > 1 && args.NewIndex > 0)
                         {
                             // The panel lists the top layer first: with 5 layers, index 4 goes to
                             // slot 0 and index 2 to slot 2, while index 0 stays appended at the
                             // bottom.
-                            int iIndex = this.mapBox.Map.Layers.Count - args.NewIndex - 1;
-                            flpLayers.Controls.SetChildIndex(MLI, iIndex > -1 ? iIndex : 0);
+                            int childIndex = this.mapBox.Map.Layers.Count - args.NewIndex - 1;
+                            flpLayers.Controls.SetChildIndex(layerItem, childIndex > -1 ? childIndex : 0);
                         }
                     });
 
@@ -156,13 +156,13 @@ namespace ZenreVik.Controls
             {
                 MapLayerItemControl compDrag = ((MapLayerItemControl)e.Data.GetData(typeof(MapLayerItemControl)));
                 FlowLayoutPanel flowCont = (FlowLayoutPanel)sender;
-                Point _newLOcation = flowCont.PointToClient(new Point(e.X, e.Y));
-                Control cntr = flowCont.GetChildAtPoint(_newLOcation);
+                Point dropPoint = flowCont.PointToClient(new Point(e.X, e.Y));
+                Control cntr = flowCont.GetChildAtPoint(dropPoint);
                 int NewIndex = flowCont.Controls.GetChildIndex(cntr, false);
                 MapLayerItemControl before = null, after = null;
                 Boolean IsAfter = false;
                 // The large start value lets the first visible item set the nearest edge.
-                double DistToTreshold = 99999;
+                double nearestEdgeDistance = 99999;
                 
                 // Hidden items are skipped. An item under the pointer that sits below the dragged
                 // one is the target; otherwise the target is the last item passed, or the hit item
@@ -172,7 +172,7 @@ namespace ZenreVik.Controls
                 {
                         if (ctrl is MapLayerItemControl && ctrl.Visible)
                         {
-                            if (ctrl.Bounds.Contains(_newLOcation))
+                            if (ctrl.Bounds.Contains(dropPoint))
                             {
                                 if (this.flpLayers.Controls.GetChildIndex(ctrl, false) > this.flpLayers.Controls.GetChildIndex(compDrag, false))
                                 {
@@ -189,15 +189,15 @@ namespace ZenreVik.Controls
                             }
                             else
                             {
-                                if (Math.Abs(ctrl.Bounds.Top - _newLOcation.Y) < DistToTreshold)
+                                if (Math.Abs(ctrl.Bounds.Top - dropPoint.Y) < nearestEdgeDistance)
                                 {
-                                    DistToTreshold = Math.Abs(ctrl.Bounds.Top - _newLOcation.Y);
+                                    nearestEdgeDistance = Math.Abs(ctrl.Bounds.Top - dropPoint.Y);
                                     before = ctrl as MapLayerItemControl;
                                 }
 
-                                if (Math.Abs(ctrl.Bounds.Bottom - _newLOcation.Y) < DistToTreshold)
+                                if (Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y) < nearestEdgeDistance)
                                 {
-                                    DistToTreshold = Math.Abs(ctrl.Bounds.Bottom - _newLOcation.Y);
+                                    nearestEdgeDistance = Math.Abs(ctrl.Bounds.Bottom - dropPoint.Y);
                                     before = ctrl as MapLayerItemControl;
                                 }
 
@@ -209,10 +209,10 @@ namespace ZenreVik.Controls
                
                 // Both layers must be in the list and differ, otherwise nothing moves.
                 int iLayDrag = this.mapBox.Map.Layers.IndexOf(compDrag.Layer);
-                int iLaybef = this.mapBox.Map.Layers.IndexOf(before.Layer);
-                if(iLaybef != iLayDrag && iLayDrag > -1 && iLaybef > -1)
+                int iLayBefore = this.mapBox.Map.Layers.IndexOf(before.Layer);
+                if(iLayBefore != iLayDrag && iLayDrag > -1 && iLayBefore > -1)
                 {
-                    this.mapBox.Map.Layers.SetIndex(iLayDrag, iLaybef, IsAfter);
+                    this.mapBox.Map.Layers.SetIndex(iLayDrag, iLayBefore, IsAfter);
                     // The map is redrawn so the new drawing order shows at once.
                     this.mapBox.RaiseZoomHandler();
                     this.mapBox.Refresh();

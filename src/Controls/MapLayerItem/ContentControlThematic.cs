@@ -197,8 +197,8 @@ namespace ZenreVik.Controls.MapLayerItem
                                 // CharacterPointSymbolizer; the cast throws otherwise. The Font is
                                 // rebuilt because a Font's size cannot be changed in place, and
                                 // this way the glyph follows the new point size.
-                                SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer symb = (SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer)s.PointSymbolizer;
-                                symb.Font = new System.Drawing.Font(symb.Font.FontFamily, s.PointSize, symb.Font.Style);
+                                SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer symbolizer = (SharpMap.Rendering.Symbolizer.CharacterPointSymbolizer)s.PointSymbolizer;
+                                symbolizer.Font = new System.Drawing.Font(symbolizer.Font.FontFamily, s.PointSize, symbolizer.Font.Style);
                             }
                             Theme.SetStyle(key, s);
                         }
@@ -403,19 +403,19 @@ namespace ZenreVik.Controls.MapLayerItem
                 {
                     if (lyr.DataSource is FeatureProvider)
                     {
-                        FeatureProvider FP = (FeatureProvider)lyr.DataSource;
-                        foreach (DataColumn dc in FP.Features.Columns)
+                        FeatureProvider featureProvider = (FeatureProvider)lyr.DataSource;
+                        foreach (DataColumn dc in featureProvider.Features.Columns)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(dc.ColumnName, dc.ColumnName));
                         }
                     }
                     else if (lyr.DataSource is ShapeFile)
                     {
-                        ShapeFile SP = (ShapeFile)lyr.DataSource;
+                        ShapeFile shapeFile = (ShapeFile)lyr.DataSource;
 
                         // Column names come from the table of the feature with OID 0. If that read
                         // throws, the catch below leaves only "None".
-                        FeatureDataRow fdr = SP.GetFeatureByOid(0);
+                        FeatureDataRow fdr = shapeFile.GetFeatureByOid(0);
                         for (int i = 0; i < fdr.Table.Columns.Count; i++)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(fdr.Table.Columns[i].ColumnName, fdr.Table.Columns[i].ColumnName));
@@ -437,17 +437,17 @@ namespace ZenreVik.Controls.MapLayerItem
                 {
                     if (lyr.DataSource is FeatureProvider)
                     {
-                        FeatureProvider FP = (FeatureProvider)lyr.DataSource;
-                        foreach (DataColumn dc in FP.Features.Columns)
+                        FeatureProvider featureProvider = (FeatureProvider)lyr.DataSource;
+                        foreach (DataColumn dc in featureProvider.Features.Columns)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(dc.ColumnName, dc.ColumnName));
                         }
                     }
                     else if (lyr.DataSource is ShapeFile)
                     {
-                        ShapeFile SP = (ShapeFile)lyr.DataSource;
+                        ShapeFile shapeFile = (ShapeFile)lyr.DataSource;
 
-                        FeatureDataRow fdr = SP.GetFeatureByOid(0);
+                        FeatureDataRow fdr = shapeFile.GetFeatureByOid(0);
                         for (int i = 0; i < fdr.Table.Columns.Count; i++)
                         {
                             cbLabelColumn.Items.Add(new ComboboxItem(fdr.Table.Columns[i].ColumnName, fdr.Table.Columns[i].ColumnName));
@@ -482,22 +482,22 @@ namespace ZenreVik.Controls.MapLayerItem
                                 {
                                     string colName;
                                     Excel.Range headerRange = wsh.Columns[iCol];
-                                    Excel.Range tRange = row.Cells[iCol].EntireColumn;
+                                    Excel.Range cellColumn = row.Cells[iCol].EntireColumn;
 
                                     // With FirstRowTitle set, the column's first cell supplies the
                                     // name; otherwise the column letter from the cell address is
                                     // used.
                                     if (lyr.FirstRowTitle)
                                     {
-                                        if (tRange != null && tRange.Cells[1].Value2 != null)
+                                        if (cellColumn != null && cellColumn.Cells[1].Value2 != null)
                                         {
-                                            if (tRange.Cells[1].Value2 is string)
+                                            if (cellColumn.Cells[1].Value2 is string)
                                             {
-                                                colName = tRange.Cells[1].Value2;
+                                                colName = cellColumn.Cells[1].Value2;
                                             }
                                             else
                                             {
-                                                colName = Convert.ToString(tRange.Cells[1].Value2);
+                                                colName = Convert.ToString(cellColumn.Cells[1].Value2);
                                             }
                                         }
                                         else if (headerRange != null && headerRange.Cells[1].Value2 != null)
@@ -513,7 +513,7 @@ namespace ZenreVik.Controls.MapLayerItem
                                         }
                                         else
                                         {
-                                            colName = tRange.Cells[1].Address;
+                                            colName = cellColumn.Cells[1].Address;
                                             // The address comes back absolute, e.g. "$AC$1"; this
                                             // keeps the letters between the first two '$',
                                             // giving "AC".
@@ -522,7 +522,7 @@ namespace ZenreVik.Controls.MapLayerItem
                                     }
                                     else
                                     {
-                                        colName = tRange.Cells[1].Address;
+                                        colName = cellColumn.Cells[1].Address;
                                         colName = colName.Split('$')[1];
                                     }
                                     // Excel entries carry the column Range as their value rather
@@ -583,14 +583,14 @@ namespace ZenreVik.Controls.MapLayerItem
                     {
                         ExcelLayer lyr = (ExcelLayer)Layer;
                         Excel._Worksheet wsh = lyr.ExcelWorkSheet;
-                        FeatureProvider FP = (FeatureProvider)lyr.DataSource;
+                        FeatureProvider featureProvider = (FeatureProvider)lyr.DataSource;
 
                         // The whole column is read into one 1-based two-dimensional array, so each
                         // feature below costs an array lookup instead of a COM call per cell.
                         dynamic values = ((Excel.Range)((ComboboxItem)cbLabelColumn.SelectedItem).Value).EntireColumn.Value2;
-                        if (FP.Features != null && FP.Features.Rows.Count > 0)
+                        if (featureProvider.Features != null && featureProvider.Features.Rows.Count > 0)
                         {
-                            foreach (FeatureDataRow FPrw in FP.Features.Rows)
+                            foreach (FeatureDataRow featureRow in featureProvider.Features.Rows)
                             {
                                 try
                                 {
@@ -598,10 +598,10 @@ namespace ZenreVik.Controls.MapLayerItem
                                     // and the cell from that row is copied into the feature's
                                     // "name" field. Features whose lookup fails are skipped and
                                     // keep their previous name.
-                                    Excel.Range hrRow = wsh.Rows[Convert.ToInt32(FPrw["Range"]), Type.Missing].EntireRow;
-                                    if (values[hrRow.Row, 1] != null)
+                                    Excel.Range sheetRow = wsh.Rows[Convert.ToInt32(featureRow["Range"]), Type.Missing].EntireRow;
+                                    if (values[sheetRow.Row, 1] != null)
                                     {
-                                        FPrw["name"] = values[hrRow.Row, 1].ToString();
+                                        featureRow["name"] = values[sheetRow.Row, 1].ToString();
                                     }
                                 }
                                 catch
