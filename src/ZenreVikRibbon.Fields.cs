@@ -13,7 +13,7 @@ namespace ZenreVik
         internal Helpers.Tracer tracer;
         internal Security.RegistrationCheck rc;
         private System.ComponentModel.BackgroundWorker bw;
-        internal Forms.AddLayerForm DIF;
+        internal Forms.AddLayerForm addLayerForm;
         internal Forms.TravelCalculationForm TCF;
         internal Forms.TravelOrderForm TOF;
         internal string newLayerName;

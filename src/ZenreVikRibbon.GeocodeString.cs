@@ -120,15 +120,15 @@ namespace ZenreVik
                 // opens.
                 try
                 {
-                    if (DIF != null)
+                    if (addLayerForm != null)
                     {
-                        DIF.Dispose();
+                        addLayerForm.Dispose();
                     }
                 }
                 catch { }
 
-                DIF = new AddLayerForm(this, true);
-                DIF.ShowDialog();
+                addLayerForm = new AddLayerForm(this, true);
+                addLayerForm.ShowDialog();
             }
         }
     }

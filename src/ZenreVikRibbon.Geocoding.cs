@@ -152,9 +152,9 @@ namespace ZenreVik
         /// </summary>
         internal void closeReverseGeocodeForm(AddLayerResults addLayerResults)
         {
-            DIF.Close();
-            DIF.Dispose();
-            DIF = null;
+            addLayerForm.Close();
+            addLayerForm.Dispose();
+            addLayerForm = null;
 
             Worksheet sheet = addLayerResults.selectionRng.Worksheet;
             int usedColumns = sheet.UsedRange.Column + sheet.UsedRange.Columns.Count - 1;

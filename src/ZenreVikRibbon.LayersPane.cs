@@ -260,9 +260,9 @@ namespace ZenreVik {
             {
                 try
                 {
-                    if (DIF != null)
+                    if (addLayerForm != null)
                     {
-                        DIF.Dispose();
+                        addLayerForm.Dispose();
                     }
                 }
                 catch { }
@@ -281,8 +281,8 @@ namespace ZenreVik {
                 }
                 catch { }
 
-                DIF = new Forms.AddLayerForm(this);
-                DIF.ShowDialog();
+                addLayerForm = new Forms.AddLayerForm(this);
+                addLayerForm.ShowDialog();
             }
         }
     }

@@ -73,11 +73,11 @@ namespace ZenreVik
             if (isActivated())
             {
                 // Any open layer dialog is closed and released before a new heatmap is built.
-                if (DIF != null)
+                if (addLayerForm != null)
                 {
-                    DIF.Close();
-                    DIF.Dispose();
-                    DIF = null;
+                    addLayerForm.Close();
+                    addLayerForm.Dispose();
+                    addLayerForm = null;
                 }
 
                 HeatMapLayer heatMapLayer = mapForm.getMapBox().Map.GetLayerByName("Heatmap") as HeatMapLayer;
@@ -400,8 +400,8 @@ namespace ZenreVik
             {
                 try
                 {
-                    if (DIF != null)
-                        DIF.Dispose();
+                    if (addLayerForm != null)
+                        addLayerForm.Dispose();
                 }
                 catch
                 {
@@ -421,10 +421,10 @@ namespace ZenreVik
                 catch
                 {
                 }
-                // The dialog keeps a reference to this ribbon and is stored in DIF, so the next
+                // The dialog keeps a reference to this ribbon and is stored in addLayerForm, so the next
                 // heatmap or thematic action can close or dispose it.
-                DIF = new AddLayerForm(this, ZenreVik.Forms.AddLayerForm.DataImportType.ThematicMap);
-                DIF.ShowDialog();
+                addLayerForm = new AddLayerForm(this, ZenreVik.Forms.AddLayerForm.DataImportType.ThematicMap);
+                addLayerForm.ShowDialog();
             }
         }
     }

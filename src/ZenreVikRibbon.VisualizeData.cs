@@ -50,11 +50,11 @@ namespace ZenreVik
                 mapForm.Show(new ArbitraryWindow(new IntPtr(_excelApplication.Hwnd)));
             btnAddMap.Checked = true;
 
-            // The form is disposed and cleared before the layer is built, so DIF is null from here
+            // The form is disposed and cleared before the layer is built, so addLayerForm is null from here
             // on.
-            DIF.Close();
-            DIF.Dispose();
-            DIF = null;
+            addLayerForm.Close();
+            addLayerForm.Dispose();
+            addLayerForm = null;
 
             // A layer already on the map is themed as it is; new data is loaded first.
             if (addLayerResults.thematicLayer is ExcelLayer)
@@ -86,9 +86,9 @@ namespace ZenreVik
                     mapForm.Show(new ArbitraryWindow(new IntPtr(_excelApplication.Hwnd)));
                 btnAddMap.Checked = true;
             }
-            DIF.Close();
-            DIF.Dispose();
-            DIF = null;
+            addLayerForm.Close();
+            addLayerForm.Dispose();
+            addLayerForm = null;
 
             VisualizeData(addLayerResults);
         }
