@@ -48,21 +48,21 @@ namespace ZenreVik
                 // the map, and changing the live collection while iterating it would throw.
                 ILayer[] layers = new ILayer[mapForm.getMapBox().Map.Layers.Count];
                 mapForm.getMapBox().Map.Layers.CopyTo(layers, 0);
-                ILayer Player;
+                ILayer oldSelectionLayer;
                 //Clear old Selection layers
                 ExcelLayer lyr = null;
                 // The previous highlight is removed whether it was built as a plain VectorLayer or
                 // as an ExcelLayer.
-                Player = mapForm.getMapBox().Map.GetLayerByName("Selection");
-                if (Player != null)
+                oldSelectionLayer = mapForm.getMapBox().Map.GetLayerByName("Selection");
+                if (oldSelectionLayer != null)
                 {
-                    if (Player is VectorLayer)
+                    if (oldSelectionLayer is VectorLayer)
                     {
-                        mapForm.getMapBox().Map.Layers.RemoveLayer(Player);
+                        mapForm.getMapBox().Map.Layers.RemoveLayer(oldSelectionLayer);
                     }
-                    else if (Player is ExcelLayer)
+                    else if (oldSelectionLayer is ExcelLayer)
                     {
-                        lyr = Player as ExcelLayer;
+                        lyr = oldSelectionLayer as ExcelLayer;
                         if (lyr != null)
                         {
                             mapForm.getMapBox().Map.Layers.RemoveLayer(lyr);
