@@ -76,7 +76,7 @@ namespace ZenreVik
             list.Add("representation", "overview");
             list.Add("metricSystem", "metric");
             list.Add("walkSpeed", "1.8");
-            var ExclusionList = new List<int>();
+            var includedRows = new List<int>();
             NetTopologySuite.Geometries.Point resultD = null;
             if (TravelStart.address != null && TravelStart.address != "")
                 resultD = this.GeocodeString(TravelStart.address);
@@ -105,25 +105,25 @@ namespace ZenreVik
                                             Geocodes++;
                                             if (fixedStart)
                                             {
-                                                if (ExclusionList.Count == 0)
-                                                { list.Add("start" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                list.Add("destination" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                ExclusionList.Add(i + addMatrix);
+                                                if (includedRows.Count == 0)
+                                                { list.Add("start" + includedRows.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                list.Add("destination" + includedRows.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                includedRows.Add(i + addMatrix);
                                             }
                                             else
                                             {
                                                 if (TravelStart.addressIsDestination)
                                                 {
-                                                    list.Add("start" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                    if (ExclusionList.Count == 0)
-                                                    { list.Add("destination" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                    ExclusionList.Add(i + addMatrix);
+                                                    list.Add("start" + includedRows.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    if (includedRows.Count == 0)
+                                                    { list.Add("destination" + includedRows.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                    includedRows.Add(i + addMatrix);
                                                 }
                                                 else
                                                 {
-                                                    list.Add("start" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                    list.Add("destination" + ExclusionList.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
-                                                    ExclusionList.Add(i + addMatrix);
+                                                    list.Add("start" + includedRows.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    list.Add("destination" + includedRows.Count.ToString(), ResultConvert.Y.ToString().Replace(",", ".") + "," + ResultConvert.X.ToString().Replace(",", "."));
+                                                    includedRows.Add(i + addMatrix);
                                                 }
                                             }
                                         }
@@ -181,25 +181,25 @@ namespace ZenreVik
                                                 }
                                                 if (fixedStart)
                                                 {
-                                                    if (ExclusionList.Count == 0)
-                                                    { list.Add("start" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                    list.Add("destination" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                    ExclusionList.Add(i + addMatrix);
+                                                    if (includedRows.Count == 0)
+                                                    { list.Add("start" + includedRows.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                    list.Add("destination" + includedRows.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                    includedRows.Add(i + addMatrix);
                                                 }
                                                 else
                                                 {
                                                     if (TravelStart.addressIsDestination)
                                                     {
-                                                        list.Add("start" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                        if (ExclusionList.Count == 0)
-                                                        { list.Add("destination" + ExclusionList.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
-                                                        ExclusionList.Add(i + addMatrix);
+                                                        list.Add("start" + includedRows.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        if (includedRows.Count == 0)
+                                                        { list.Add("destination" + includedRows.Count.ToString(), resultD.Y.ToString().Replace(",", ".") + "," + resultD.X.ToString().Replace(",", ".")); }
+                                                        includedRows.Add(i + addMatrix);
                                                     }
                                                     else
                                                     {
-                                                        list.Add("start" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                        list.Add("destination" + ExclusionList.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
-                                                        ExclusionList.Add(i + addMatrix);
+                                                        list.Add("start" + includedRows.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        list.Add("destination" + includedRows.Count.ToString(), Yd.ToString().Replace(",", ".") + "," + Xd.ToString().Replace(",", "."));
+                                                        includedRows.Add(i + addMatrix);
                                                     }
                                                 }
                                             }
@@ -232,7 +232,7 @@ namespace ZenreVik
             int cl = 0;
             int a = 1;
             int y = 1;
-            int addPosB = a + ExclusionList.Count + 4;
+            int addPosB = a + includedRows.Count + 4;
             int subPos = y;
             int icnt = 0;
             if (fixedStart)
@@ -258,27 +258,27 @@ namespace ZenreVik
             }
             a = a + 1;
             addPosB = addPosB + 1;
-            for (int i = 0; i < ExclusionList.Count; i++)
+            for (int i = 0; i < includedRows.Count; i++)
             {
                 if (TravelStart.addressIsDestination)
                 {
                     workSheet.Cells[a, y + 1] = "Distance (km)";
                     workSheet.Cells[a, y + 1].Font.Bold = true;
-                    workSheet.Cells[i + a + 1, y] = selectionRng.Rows[ExclusionList[i], System.Type.Missing].Row.ToString();
+                    workSheet.Cells[i + a + 1, y] = selectionRng.Rows[includedRows[i], System.Type.Missing].Row.ToString();
                     workSheet.Cells[i + a + 1, y].Font.Bold = true;
                 }
                 else if (fixedStart)
                 {
                     workSheet.Cells[a + 1, y] = "Distance (km)";
                     workSheet.Cells[a + 1, y].Font.Bold = true;
-                    workSheet.Cells[a, i + y + 1] = selectionRng.Rows[ExclusionList[i], System.Type.Missing].Row.ToString();
+                    workSheet.Cells[a, i + y + 1] = selectionRng.Rows[includedRows[i], System.Type.Missing].Row.ToString();
                     workSheet.Cells[a, i + y + 1].Font.Bold = true;
                 }
                 else
                 {
 
-                    workSheet.Cells[a, i + y + 1] = selectionRng.Rows[ExclusionList[i], System.Type.Missing].Row.ToString();
-                    workSheet.Cells[i + a + 1, y] = selectionRng.Rows[ExclusionList[i], System.Type.Missing].Row.ToString();
+                    workSheet.Cells[a, i + y + 1] = selectionRng.Rows[includedRows[i], System.Type.Missing].Row.ToString();
+                    workSheet.Cells[i + a + 1, y] = selectionRng.Rows[includedRows[i], System.Type.Missing].Row.ToString();
                     workSheet.Cells[a, i + y + 1].Font.Bold = true;
                     workSheet.Cells[i + a + 1, y].Font.Bold = true;
                 }
@@ -294,9 +294,9 @@ namespace ZenreVik
                 }
                 else
                 {
-                    workSheet.Cells[addPosB, i + subPos + 1] = selectionRng.Rows[ExclusionList[i], System.Type.Missing].Row.ToString();
+                    workSheet.Cells[addPosB, i + subPos + 1] = selectionRng.Rows[includedRows[i], System.Type.Missing].Row.ToString();
                     workSheet.Cells[addPosB, i + subPos + 1].Font.Bold = true;
-                    workSheet.Cells[i + addPosB + 1, subPos] = selectionRng.Rows[ExclusionList[i], System.Type.Missing].Row.ToString();
+                    workSheet.Cells[i + addPosB + 1, subPos] = selectionRng.Rows[includedRows[i], System.Type.Missing].Row.ToString();
                     workSheet.Cells[i + addPosB + 1, subPos].Font.Bold = true;
                 }
             }
