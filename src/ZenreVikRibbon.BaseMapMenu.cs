@@ -314,15 +314,15 @@ namespace ZenreVik {
                 } else {
                 #endregion
 
-                    RibbonDropDownItem btnOSMB1 = this.Factory.CreateRibbonDropDownItem();
-                    btnOSMB1.Image = global::ZenreVik.Properties.Resources.OSM;
-                    btnOSMB1.Label = "OpenStreetMap (OSM)";
-                    this.btnBaseMap.Items.Add(btnOSMB1);
-
                     RibbonDropDownItem btnOSM1 = this.Factory.CreateRibbonDropDownItem();
-                    btnOSM1.Image = global::ZenreVik.Properties.Resources.OSM_BW;
-                    btnOSM1.Label = "OSM Gray";
+                    btnOSM1.Image = global::ZenreVik.Properties.Resources.OSM;
+                    btnOSM1.Label = "OpenStreetMap (OSM)";
                     this.btnBaseMap.Items.Add(btnOSM1);
+
+                    RibbonDropDownItem btnOSMB1 = this.Factory.CreateRibbonDropDownItem();
+                    btnOSMB1.Image = global::ZenreVik.Properties.Resources.OSM_BW;
+                    btnOSMB1.Label = "OSM Gray";
+                    this.btnBaseMap.Items.Add(btnOSMB1);
 
                     RibbonDropDownItem btnBlank = this.Factory.CreateRibbonDropDownItem();
                     btnBlank.Image = global::ZenreVik.Properties.Resources.blank;
