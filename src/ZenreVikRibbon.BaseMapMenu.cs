@@ -230,7 +230,7 @@ namespace ZenreVik {
                     // Online codes 41 and 42 also get the Dutch items, in the web Mercator
                     // projection set below.
                     if (serviceCode == 41 || serviceCode == 42 || RegistrationCheck.getUsername.ToLower().EndsWith("mapvendor.example") && (GlobalVar.versionOverride < 0)) {
-                        AddPDOKMapButons();
+                        AddPDOKMapButtons();
                     }
 
                     RibbonDropDownItem btnBlank = this.Factory.CreateRibbonDropDownItem();
@@ -277,7 +277,7 @@ namespace ZenreVik {
                     }
 
                 } else if ( serviceCode >= 10 && !RegistrationCheck.getServiceCode.StartsWith("5")) {
-                    AddPDOKMapButons();
+                    AddPDOKMapButtons();
                     RibbonDropDownItem btnBlank = this.Factory.CreateRibbonDropDownItem();
                     btnBlank.Image = global::ZenreVik.Properties.Resources.blank;
                     btnBlank.Label = "Blank";
@@ -299,7 +299,7 @@ namespace ZenreVik {
 
                             btnBaseMap.SelectedItem = btnBaseMap.Items.FirstOrDefault(i => i.Label == RegistrationCheck.baseMap);
                         } else {
-                            // AddPDOKMapButons always adds "PDOK BRT", so this fallback always
+                            // AddPDOKMapButtons always adds "PDOK BRT", so this fallback always
                             // finds an item.
                             btnBaseMap.SelectedItem = btnBaseMap.Items.FirstOrDefault(i => i.Label == "PDOK BRT");
 
@@ -377,7 +377,7 @@ namespace ZenreVik {
         /// elevation items appear only when the service code is exactly "10". The upper tier
         /// therefore gets only the basic set.
         /// </summary>
-        private void AddPDOKMapButons() {
+        private void AddPDOKMapButtons() {
 
             RibbonDropDownItem btnPDOK = this.Factory.CreateRibbonDropDownItem();
             btnPDOK.Image = global::ZenreVik.Properties.Resources.PDOK_BRT;
