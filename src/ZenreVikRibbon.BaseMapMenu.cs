@@ -415,10 +415,10 @@ namespace ZenreVik {
             if (RegistrationCheck.getServiceCode.Equals("10")) {
 
 
-                RibbonDropDownItem btnPDOKHibrid = this.Factory.CreateRibbonDropDownItem();
-                btnPDOKHibrid.Image = global::ZenreVik.Properties.Resources.PDOK_Hybrid;
-                btnPDOKHibrid.Label = "PDOK Hybrid";
-                this.btnBaseMap.Items.Add(btnPDOKHibrid);
+                RibbonDropDownItem btnPDOKHybrid = this.Factory.CreateRibbonDropDownItem();
+                btnPDOKHybrid.Image = global::ZenreVik.Properties.Resources.PDOK_Hybrid;
+                btnPDOKHybrid.Label = "PDOK Hybrid";
+                this.btnBaseMap.Items.Add(btnPDOKHybrid);
 
                 RibbonDropDownItem btnPDOKAHR = this.Factory.CreateRibbonDropDownItem();
                 btnPDOKAHR.Image = global::ZenreVik.Properties.Resources.PDOK_Aerial;
