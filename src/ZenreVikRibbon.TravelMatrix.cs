@@ -229,7 +229,6 @@ namespace ZenreVik
             Excel.Worksheet workSheet = (Excel.Worksheet)_excelApplication.Worksheets.Add(System.Reflection.Missing.Value, _excelApplication.ActiveWorkbook.Worksheets[_excelApplication.ActiveWorkbook.Worksheets.Count], System.Reflection.Missing.Value, System.Reflection.Missing.Value);
             workSheet.Name = newName;
             workSheet.Activate();
-            int cl = 0;
             int a = 1;
             int y = 1;
             int addPosB = a + includedRows.Count + 4;
@@ -312,15 +311,12 @@ namespace ZenreVik
                     {
                         Helpers.MatrixCollection collection = new Helpers.MatrixCollection();
                         collection.FromJson(dTasks[rw].Result);
-                        int t = 0;
                         foreach (Helpers.MaxtrixResult result in collection)
                         {
-                            t = t + 1;
                             if (result.StartIndex > -1 && result.DestinationIndex > -1)
                             {
                                 workSheet.Cells[result.StartIndex + a, result.DestinationIndex + y] = result.Distance > 0 ? Convert.ToInt32((result.Distance / 1000)).ToString() : "";
                                 workSheet.Cells[result.StartIndex + addPosB, result.DestinationIndex + subPos] = result.BaseTime > 0 ? Convert.ToInt32((result.BaseTime / 60)).ToString() : "";
-                                cl = cl + 1;
                                 icnt = icnt + 1;
                             }
                         }
