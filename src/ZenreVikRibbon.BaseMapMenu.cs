@@ -41,7 +41,6 @@ namespace ZenreVik {
                 // points at the add-in's install folder, not at a shadow copy.
                 string worldMbtiles = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), @"Maps\World_Background.mbtiles");
 
-                string worldDB = Path.GetFileNameWithoutExtension(worldMbtiles);
                 SharpMap.Layers.TileLayer worldBackground = null;
                 if (File.Exists(worldMbtiles)) {
                     try {
