@@ -41,7 +41,6 @@ namespace ZenreVik {
                 // points at the add-in's install folder, not at a shadow copy.
                 string worldMbtiles = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), @"Maps\World_Background.mbtiles");
 
-                string worldDB = Path.GetFileNameWithoutExtension(worldMbtiles);
                 SharpMap.Layers.TileLayer worldBackground = null;
                 if (File.Exists(worldMbtiles)) {
                     try {
@@ -230,7 +229,7 @@ namespace ZenreVik {
                     // Online codes 41 and 42 also get the Dutch items, in the web Mercator
                     // projection set below.
                     if (serviceCode == 41 || serviceCode == 42 || RegistrationCheck.getUsername.ToLower().EndsWith("mapvendor.example") && (GlobalVar.versionOverride < 0)) {
-                        AddPDOKMapButons();
+                        AddPDOKMapButtons();
                     }
 
                     RibbonDropDownItem btnBlank = this.Factory.CreateRibbonDropDownItem();
@@ -277,7 +276,7 @@ namespace ZenreVik {
                     }
 
                 } else if ( serviceCode >= 10 && !RegistrationCheck.getServiceCode.StartsWith("5")) {
-                    AddPDOKMapButons();
+                    AddPDOKMapButtons();
                     RibbonDropDownItem btnBlank = this.Factory.CreateRibbonDropDownItem();
                     btnBlank.Image = global::ZenreVik.Properties.Resources.blank;
                     btnBlank.Label = "Blank";
@@ -299,7 +298,7 @@ namespace ZenreVik {
 
                             btnBaseMap.SelectedItem = btnBaseMap.Items.FirstOrDefault(i => i.Label == RegistrationCheck.baseMap);
                         } else {
-                            // AddPDOKMapButons always adds "PDOK BRT", so this fallback always
+                            // AddPDOKMapButtons always adds "PDOK BRT", so this fallback always
                             // finds an item.
                             btnBaseMap.SelectedItem = btnBaseMap.Items.FirstOrDefault(i => i.Label == "PDOK BRT");
 
@@ -314,15 +313,15 @@ namespace ZenreVik {
                 } else {
                 #endregion
 
-                    RibbonDropDownItem btnOSMB1 = this.Factory.CreateRibbonDropDownItem();
-                    btnOSMB1.Image = global::ZenreVik.Properties.Resources.OSM;
-                    btnOSMB1.Label = "OpenStreetMap (OSM)";
-                    this.btnBaseMap.Items.Add(btnOSMB1);
-
                     RibbonDropDownItem btnOSM1 = this.Factory.CreateRibbonDropDownItem();
-                    btnOSM1.Image = global::ZenreVik.Properties.Resources.OSM_BW;
-                    btnOSM1.Label = "OSM Gray";
+                    btnOSM1.Image = global::ZenreVik.Properties.Resources.OSM;
+                    btnOSM1.Label = "OpenStreetMap (OSM)";
                     this.btnBaseMap.Items.Add(btnOSM1);
+
+                    RibbonDropDownItem btnOSMB1 = this.Factory.CreateRibbonDropDownItem();
+                    btnOSMB1.Image = global::ZenreVik.Properties.Resources.OSM_BW;
+                    btnOSMB1.Label = "OSM Gray";
+                    this.btnBaseMap.Items.Add(btnOSMB1);
 
                     RibbonDropDownItem btnBlank = this.Factory.CreateRibbonDropDownItem();
                     btnBlank.Image = global::ZenreVik.Properties.Resources.blank;
@@ -377,7 +376,7 @@ namespace ZenreVik {
         /// elevation items appear only when the service code is exactly "10". The upper tier
         /// therefore gets only the basic set.
         /// </summary>
-        private void AddPDOKMapButons() {
+        private void AddPDOKMapButtons() {
 
             RibbonDropDownItem btnPDOK = this.Factory.CreateRibbonDropDownItem();
             btnPDOK.Image = global::ZenreVik.Properties.Resources.PDOK_BRT;
@@ -415,10 +414,10 @@ namespace ZenreVik {
             if (RegistrationCheck.getServiceCode.Equals("10")) {
 
 
-                RibbonDropDownItem btnPDOKHibrid = this.Factory.CreateRibbonDropDownItem();
-                btnPDOKHibrid.Image = global::ZenreVik.Properties.Resources.PDOK_Hybrid;
-                btnPDOKHibrid.Label = "PDOK Hybrid";
-                this.btnBaseMap.Items.Add(btnPDOKHibrid);
+                RibbonDropDownItem btnPDOKHybrid = this.Factory.CreateRibbonDropDownItem();
+                btnPDOKHybrid.Image = global::ZenreVik.Properties.Resources.PDOK_Hybrid;
+                btnPDOKHybrid.Label = "PDOK Hybrid";
+                this.btnBaseMap.Items.Add(btnPDOKHybrid);
 
                 RibbonDropDownItem btnPDOKAHR = this.Factory.CreateRibbonDropDownItem();
                 btnPDOKAHR.Image = global::ZenreVik.Properties.Resources.PDOK_Aerial;
